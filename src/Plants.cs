@@ -161,8 +161,8 @@ static class Plants {
     Plant container = plant.GetComponent<Plant>(); container.m_name = PlantCatalog.PlantNames[model]; container.m_growTime = PlantCatalog.GrowSeconds(row); container.m_growTimeMax = container.m_growTime;
     container.m_grownPrefabs = [pickable]; container.m_minScale = 1; container.m_maxScale = 1; container.m_growRadius = PlantCatalog.Radius(row); container.m_needCultivatedGround = true; container.m_biome = Heightmap.Biome.Meadows | Heightmap.Biome.BlackForest | Heightmap.Biome.Plains; container.m_destroyIfCantGrow = false;
     RnrPlantVisuals links = plant.AddComponent<RnrPlantVisuals>();
-    links.Young = PlantModels.Visual(plant, model * 4);
-    links.Middle = PlantModels.Visual(plant, model * 4 + 1);
+    links.Young = PlantModels.Visual(plant, model * 4, 0);
+    links.Middle = PlantModels.Visual(plant, model * 4 + 1, 0);
     links.YoungUnhealthy = PlantModels.Visual(plant, model * 4, 0, true);
     links.MiddleUnhealthy = PlantModels.Visual(plant, model * 4 + 1, 0, true);
     // Only the healthy young stage starts visible. Plant toggles the four objects bound below.

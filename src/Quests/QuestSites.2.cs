@@ -78,7 +78,7 @@ namespace RootsAndRemedies.Foods.Quests
             return img;
         }
 
-        internal static Text Label(string name, Transform parent, Vector2 anchor, Vector2 pivot, Vector2 pos, Vector2 size, int fontSize, Color color, TextAnchor align, bool outline = false, bool bold = true)
+        internal static Text Label(string name, Transform parent, Vector2 anchor, Vector2 pivot, Vector2 pos, Vector2 size, int fontSize, Color color, TextAnchor align = TextAnchor.MiddleLeft, bool outline = false, bool bold = true)
         {
             RectTransform rt = Rect(name, parent, anchor, pivot, pos, size);
             Text txt = rt.gameObject.AddComponent<Text>();
@@ -164,6 +164,15 @@ namespace RootsAndRemedies.Foods.Quests
             Image img = rt.gameObject.AddComponent<Image>();
             img.color = Green;
             img.raycastTarget = false;
+        }
+
+        // Shrinks the 760x580 food window (and a margin) to fit the canvas; never enlarges it.
+        internal static float Scale()
+        {
+            Canvas canvas = GUIManager.CustomGUIFront ? GUIManager.CustomGUIFront.GetComponentInParent<Canvas>() : null;
+            float units = canvas && canvas.scaleFactor > 0f ? canvas.scaleFactor : 1f;
+            float fit = Mathf.Min(Screen.width / units / 800f, Screen.height / units / 620f);
+            return fit > 0f ? Mathf.Min(1f, fit) : 1f;
         }
 
         internal static string Hex(Color c)

@@ -1,0 +1,162 @@
+// Stand-in for the game's HUD pieces the code decorates (inventory grid, hotkey bar, tooltip, message HUD) and ZSFX.
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using TMPro;
+using UnityEngine;
+
+/// <summary>One slot of an inventory grid.</summary>
+public class InventoryElement : MonoBehaviour
+{
+    public ItemDrop.ItemData m_item;
+}
+
+/// <summary>The grid of slots showing an inventory.</summary>
+public class InventoryGrid : MonoBehaviour
+{
+    private Inventory m_inventory;
+    private List<InventoryElement> m_elements = new();
+
+    public Inventory GetInventory() => m_inventory;
+
+    public void UpdateInventory(Inventory inventory, Player player, ItemDrop.ItemData dragItem)
+    {
+        m_inventory = inventory;
+        UpdateGui(player, dragItem);
+    }
+
+    /// <summary>One element per slot, row by row; each shows the item in its slot.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void UpdateGui(Player player, ItemDrop.ItemData dragItem)
+    {
+        if (m_inventory == null) return;
+        int width = m_inventory.GetWidth();
+        int count = width * m_inventory.GetHeight();
+        while (m_elements.Count < count)
+        {
+            var go = new GameObject("Element " + m_elements.Count, typeof(RectTransform));
+            go.transform.SetParent(transform, false);
+            m_elements.Add(go.AddComponent<InventoryElement>());
+        }
+        foreach (var element in m_elements) element.m_item = null;
+        foreach (var item in m_inventory.GetAllItems())
+        {
+            int index = item.m_gridPos.y * width + item.m_gridPos.x;
+            if (index >= 0 && index < m_elements.Count) m_elements[index].m_item = item;
+        }
+    }
+}
+
+/// <summary>The bar of the first inventory row, on keys 1 to 8.</summary>
+public class HotkeyBar : MonoBehaviour
+{
+    public class ElementData
+    {
+        public GameObject m_go;
+        public ItemDrop.ItemData m_item;
+    }
+
+    private List<ElementData> m_elements = new();
+    private List<ItemDrop.ItemData> m_items = new();
+
+    private void Update()
+    {
+        if (Player.m_localPlayer) UpdateIcons(Player.m_localPlayer);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void UpdateIcons(Player player)
+    {
+        if (!player) return;
+        var inventory = player.GetInventory();
+        int width = inventory.GetWidth();
+        m_items.Clear();
+        foreach (var item in inventory.GetAllItems())
+            if (item.m_gridPos.y == 0) m_items.Add(item);
+        while (m_elements.Count < width)
+        {
+            var go = new GameObject("Slot " + (m_elements.Count + 1), typeof(RectTransform));
+            go.transform.SetParent(transform, false);
+            m_elements.Add(new ElementData { m_go = go });
+        }
+        foreach (var element in m_elements) element.m_item = null;
+        foreach (var item in m_items)
+            if (item.m_gridPos.x >= 0 && item.m_gridPos.x < m_elements.Count) m_elements[item.m_gridPos.x].m_item = item;
+    }
+}
+
+/// <summary>Shows a tooltip window (topic and text) while the pointer is over its object.</summary>
+public class UITooltip : MonoBehaviour
+{
+    /// <summary>The one tooltip window on screen.</summary>
+    private static GameObject m_tooltip;
+
+    public GameObject m_tooltipPrefab;
+    public string m_topic = "";
+    public string m_text = "";
+
+    public void Set(string topic, string text)
+    {
+        m_topic = topic;
+        m_text = text;
+        if (m_tooltip) UpdateTextElements();
+    }
+
+    /// <summary>Opens this tooltip's window (a copy of m_tooltipPrefab) under the same parent.</summary>
+    public void OnHoverStart(GameObject go)
+    {
+        if (m_tooltip) Object.Destroy(m_tooltip);
+        m_tooltip = null;
+        if (!m_tooltipPrefab) return;
+        m_tooltip = Object.Instantiate(m_tooltipPrefab, transform.parent != null ? transform.parent : transform);
+        m_tooltip.SetActive(true);
+        UpdateTextElements();
+    }
+
+    /// <summary>Writes the localized topic and text into the window's "Topic" and "Text" children.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void UpdateTextElements()
+    {
+        if (!m_tooltip) return;
+        var topic = Utils.FindChild(m_tooltip.transform, "Topic");
+        var topicText = topic ? topic.GetComponent<TMP_Text>() : null;
+        if (topicText) topicText.text = Localization.instance != null ? Localization.instance.Localize(m_topic) : m_topic;
+        var body = Utils.FindChild(m_tooltip.transform, "Text");
+        var bodyText = body ? body.GetComponent<TMP_Text>() : null;
+        if (bodyText) bodyText.text = Localization.instance != null ? Localization.instance.Localize(m_text) : m_text;
+    }
+}
+
+/// <summary>The messages shown in the middle and the top left of the screen; the last ones are kept.</summary>
+public class MessageHud : MonoBehaviour
+{
+    public enum MessageType
+    {
+        TopLeft = 1,
+        Center = 2,
+    }
+
+    public const int MaxMessages = 10;
+
+    public static MessageHud instance;
+
+    /// <summary>The last messages, oldest first, already localized.</summary>
+    public readonly List<string> m_lastMessages = new();
+
+    private void Awake() => instance = this;
+
+    private void OnDestroy()
+    {
+        if (instance == this) instance = null;
+    }
+
+    public void ShowMessage(MessageType type, string text, int amount = 0, Sprite icon = null)
+    {
+        m_lastMessages.Add(amount > 1 ? text + " x" + amount : text);
+        if (m_lastMessages.Count > MaxMessages) m_lastMessages.RemoveAt(0);
+    }
+}
+
+/// <summary>A sound effect; nothing is played here.</summary>
+public class ZSFX : MonoBehaviour
+{
+}

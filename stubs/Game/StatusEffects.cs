@@ -1,0 +1,39 @@
+// Stand-in for the game's status effects (StatusEffect, SE_Stats): names, timing and tooltip text.
+using System.Runtime.CompilerServices;
+using System.Text;
+using UnityEngine;
+
+public class StatusEffect : ScriptableObject
+{
+    public string m_name = "";
+    public string m_category = "";
+    public string m_tooltip = "";
+    public Sprite m_icon;
+    public float m_ttl;
+    public float m_cooldown;
+
+    public virtual string GetTooltipString() => m_tooltip;
+
+    public virtual void ModifyRunStaminaDrain(float baseDrain, ref float drain) { }
+    public virtual void ModifyBlockStaminaUsage(float baseStaminaUse, ref float staminaUse) { }
+    public virtual void ModifyAttackStaminaUsage(float baseStaminaUse, ref float staminaUse) { }
+    public virtual void ModifyJumpStaminaUsage(float baseStaminaUse, ref float staminaUse) { }
+    public virtual void ModifyDodgeStaminaUsage(float baseStaminaUse, ref float staminaUse) { }
+    public virtual void ModifyStaminaRegen(ref float staminaMultiplier) { }
+}
+
+public class SE_Stats : StatusEffect
+{
+    /// <summary>The effect's own text and its duration, with $words left for the UI.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override string GetTooltipString()
+    {
+        var text = new StringBuilder(m_tooltip);
+        if (m_ttl > 0f)
+        {
+            if (text.Length > 0) text.Append('\n');
+            text.Append("$se_ttl: <color=orange>" + m_ttl + "</color>");
+        }
+        return text.ToString();
+    }
+}

@@ -1,0 +1,264 @@
+// Stand-in for the game's world at start: the game's own prefabs that the plug-in names, the
+// ground and the local player. The host builds it before the plug-ins load.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using static ItemDrop.ItemData;
+
+namespace Host;
+
+public static class World
+{
+    // The game's dishes that the catalog takes as sources.
+    private const string Dishes = "BoarJerky MinceMeatSauce QueensJam CarrotSoup DeerStew ShocklateSmoothie TurnipStew Sausages BlackSoup SerpentStew WolfJerky WolfMeatSkewer Eyescream FishWraps LoxPie BloodPudding MeatPlatter HoneyGlazedChicken MisthareSupreme Salad MushroomOmelette FishAndBread MagicallyStuffedShroom YggdrasilPorridge SeekerAspic FierySvinstew MashedMeat PiquantPie SpicyMarmalade ScorchingMedley RoastedCrustPie SizzlingBerryBroth SparklingShroomshake MarinatedGreens CookedSealBlubber CookedMooseMeat KaleChips BakedPoteitr OatMilk Lingondricka SmokedMooseMeat SmokedFish MeatballsMashedPoteitr MooseKebab FishSoup SealSoup OatmealLingonberryJam Pancakes OvenPancake";
+    private const string Materials = "Stone Wood FineWood RoundLog ElderBark YggdrasilWood Resin BronzeNails Needle Carrot CarrotSeeds RawMeat Raspberry Honey Fish1 Fish2 Fish3 Fish4_cave Fish5 Fish6 Fish7 Fish8 Fish9 Fish10 Fish11 Fish12 SerpentMeat BoneMawSerpentMeat";
+    // Each mead's status effect, named as the game names it.
+    private static readonly (string Mead, string Effect, float Ttl, float Cooldown)[] Meads =
+    {
+        ("MeadHealthMinor", "Potion_health_minor", 0, 120), ("MeadStaminaMinor", "Potion_stamina_minor", 0, 120),
+        ("MeadPoisonResist", "Potion_poisonresist", 600, 0), ("MeadTasty", "Potion_tasty", 600, 0),
+        ("MeadSwimmer", "Potion_swimmer", 600, 0), ("MeadFrostResist", "Potion_frostresist", 600, 0),
+        ("MeadTrollPheromones", "Potion_TrollPheromones", 600, 0), ("MeadStrength", "Potion_strength", 600, 0),
+        ("MeadHealthMedium", "Potion_health_medium", 0, 120), ("MeadHasty", "Potion_hasty", 600, 0),
+        ("MeadBzerker", "Potion_bzerker", 20, 120), ("MeadTamer", "Potion_tamer", 600, 0),
+        ("MeadBugRepellent", "Potion_BugRepellent", 600, 0), ("BarleyWine", "Potion_barleywine", 600, 0),
+        ("MeadStaminaMedium", "Potion_stamina_medium", 0, 120), ("MeadLightfoot", "Potion_LightFoot", 600, 0),
+        ("MeadStaminaLingering", "Potion_stamina_lingering", 300, 120), ("MeadHealthMajor", "Potion_health_major", 0, 120),
+        ("MeadEitrMinor", "Potion_eitr_minor", 0, 120), ("MeadEitrLingering", "Potion_eitr_lingering", 300, 120),
+        ("MeadHealthLingering", "Potion_health_lingering", 300, 120),
+    };
+
+    private static GameObject prefabs;
+    private static readonly List<GameObject> items = new();
+    private static readonly List<GameObject> scene = new();
+    public static readonly Dictionary<string, string> Words = new();
+    public static Sprite Blank;
+    public static Terminal Terminal;
+
+    /// <summary>Builds the world: the game's managers, its prefabs, the ground and the local player.</summary>
+    public static void Build(string language)
+    {
+        prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        var blank = new Texture2D(4, 4, TextureFormat.RGBA32, false);
+        Blank = Sprite.Create(blank, new Rect(0, 0, 4, 4), new Vector2(.5f, .5f));
+
+        foreach (var name in Dishes.Split(' ')) Food(name, name.Contains("Shroom") || name.Contains("Yggdrasil") || name.Contains("Seeker") || name.Contains("Eyescream") || name.Contains("Pancake") || name.Contains("Sizzling"));
+        Food("CookedMeat", false);
+        foreach (var name in Materials.Split(' ')) Item(name, ItemType.Material, 50);
+        foreach (var (mead, effect, ttl, cooldown) in Meads)
+        {
+            var se = ScriptableObject.CreateInstance<SE_Stats>();
+            se.name = effect;
+            se.m_name = Word("$se_" + effect.ToLowerInvariant(), Split(mead));
+            se.m_ttl = ttl;
+            se.m_cooldown = cooldown;
+            se.m_category = "";
+            Item(mead, ItemType.Consumable, 10).m_consumeStatusEffect = se;
+        }
+        var staff = Item("StaffFireball", ItemType.TwoHandedWeapon, 1);
+        staff.m_attack = new Attack { m_attackEitr = 30 };
+        var bow = Item("BowAshlands", ItemType.Bow, 1);
+        bow.m_attack = new Attack { m_drawEitrDrain = 10 };
+
+        var hammer = Item("Hammer", ItemType.Tool, 1);
+        hammer.m_buildPieces = Table("_HammerPieceTable");
+        var cultivator = Item("Cultivator", ItemType.Tool, 1);
+        cultivator.m_buildPieces = Table("_CultivatorPieceTable");
+
+        Station("piece_workbench", "$piece_workbench", "Workbench");
+        var prep = Station("piece_preptable", "$piece_preptable", "Food preparation table");
+        var mortar = Piece("cauldron_ext5_mortarandpestle", "Mortar and pestle", hammer.m_buildPieces);
+        mortar.AddComponent<StationExtension>().m_craftingStation = prep.GetComponent<CraftingStation>();
+        Oven();
+        Hive();
+        Cooking();
+        Feast();
+        Crops();
+        foreach (var name in new[] { "stone_wall_1x1", "wood_beam" }) Piece(name, Split(name), hammer.m_buildPieces).AddComponent<WearNTear>();
+        var bush = Prefab("Bush01");
+        bush.AddComponent<Destructible>();
+        Chest();
+
+        Localization.SetLanguage(language);
+        var main = new GameObject("_GameMain");
+        main.SetActive(false);
+        main.AddComponent<ZNet>();
+        main.AddComponent<ZDOMan>();
+        main.AddComponent<ObjectDB>().m_items.AddRange(items);
+        main.AddComponent<ZNetScene>().m_prefabs.AddRange(items.Concat(scene));
+        main.AddComponent<ZoneSystem>();
+        main.AddComponent<EnvMan>();
+        Terminal = main.AddComponent<Terminal>();
+        main.AddComponent<MessageHud>();
+        main.SetActive(true);
+        foreach (var pair in Words) Localization.instance.AddWord(pair.Key, pair.Value);
+        ObjectDB.instance.m_recipes.Add(Recipe("Recipe_Sausages", "Sausages", "piece_cauldron"));
+
+        var player = new GameObject("Player").AddComponent<Player>();
+        player.transform.position = Vector3.zero;
+        // A house chest that the world held before any plug-in was loaded.
+        UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab("TreasureChest_meadows"), new Vector3(20, 0, 20), Quaternion.identity);
+    }
+
+    private static string Split(string prefab) => string.Concat(prefab.Select((c, i) => i > 0 && char.IsUpper(c) && !char.IsUpper(prefab[i - 1]) ? " " + c : c.ToString())).Replace("_", " ");
+
+    private static string Word(string key, string english)
+    {
+        Words[key.TrimStart('$')] = english;
+        return key;
+    }
+
+    private static GameObject Prefab(string name, bool item = false)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(prefabs.transform, false);
+        go.AddComponent<ZNetView>();
+        (item ? items : scene).Add(go);
+        return go;
+    }
+
+    private static SharedData Item(string name, ItemType type, int stack)
+    {
+        var go = Prefab(name, true);
+        var shared = new SharedData { m_name = Word("$item_" + name.ToLowerInvariant(), Split(name)), m_itemType = type, m_maxStackSize = stack, m_weight = 1, m_icons = new[] { Blank } };
+        go.AddComponent<ItemDrop>().m_itemData = new ItemDrop.ItemData { m_shared = shared, m_dropPrefab = go };
+        go.AddComponent<Rigidbody>();
+        return shared;
+    }
+
+    private static SharedData Food(string name, bool eitr)
+    {
+        var shared = Item(name, ItemType.Consumable, 10);
+        shared.m_food = 30;
+        shared.m_foodStamina = 20;
+        shared.m_foodEitr = eitr ? 40 : 0;
+        shared.m_foodBurnTime = 1800;
+        shared.m_foodRegen = 2;
+        return shared;
+    }
+
+    private static PieceTable Table(string name)
+    {
+        var go = Prefab(name);
+        return go.AddComponent<PieceTable>();
+    }
+
+    private static GameObject Piece(string name, string english, PieceTable table, params (string Item, int Amount)[] resources)
+    {
+        var go = Prefab(name);
+        var piece = go.AddComponent<Piece>();
+        piece.m_name = Word("$piece_" + name.ToLowerInvariant(), english);
+        piece.m_icon = Blank;
+        piece.m_resources = resources.Select(r => new Piece.Requirement { m_resItem = items.First(i => i.name == r.Item).GetComponent<ItemDrop>(), m_amount = r.Amount, m_recover = true }).ToArray();
+        table?.m_pieces.Add(go);
+        return go;
+    }
+
+    private static GameObject Station(string name, string key, string english)
+    {
+        var go = Piece(name, english, ObjectDBTable("Hammer"), ("Wood", 10));
+        go.AddComponent<CraftingStation>().m_name = Word(key, english);
+        return go;
+    }
+
+    private static PieceTable ObjectDBTable(string tool) => items.First(i => i.name == tool).GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces;
+
+    private static Switch Switch(GameObject parent, string name)
+    {
+        var child = new GameObject(name);
+        child.transform.SetParent(parent.transform, false);
+        return child.AddComponent<Switch>();
+    }
+
+    private static void Oven()
+    {
+        var go = Piece("piece_oven", "Stone oven", ObjectDBTable("Hammer"), ("Stone", 15));
+        go.AddComponent<WearNTear>();
+        var smelter = go.AddComponent<Smelter>();
+        smelter.m_name = Word("$piece_oven", "Stone oven");
+        smelter.m_addOreSwitch = Switch(go, "add_ore");
+        smelter.m_addWoodSwitch = Switch(go, "add_wood");
+        smelter.m_emptyOreSwitch = Switch(go, "empty");
+        var output = new GameObject("output");
+        output.transform.SetParent(go.transform, false);
+        output.transform.localPosition = new Vector3(0, .5f, 1);
+        smelter.m_outputPoint = output.transform;
+        smelter.m_fuelItem = items.First(i => i.name == "Wood").GetComponent<ItemDrop>();
+        smelter.m_maxOre = 9;
+        smelter.m_maxFuel = 10;
+        smelter.m_fuelPerProduct = 1;
+        smelter.m_secPerProduct = 60;
+    }
+
+    private static void Hive()
+    {
+        var go = Piece("piece_beehive", "Beehive", ObjectDBTable("Hammer"), ("FineWood", 10));
+        go.AddComponent<WearNTear>();
+        var hive = go.AddComponent<Beehive>();
+        hive.m_name = Word("$piece_beehive", "Beehive");
+        hive.m_honeyItem = items.First(i => i.name == "Honey").GetComponent<ItemDrop>();
+        hive.m_maxHoney = 4;
+        hive.m_secPerUnit = 1200;
+        var effect = new GameObject("BeeEffect");
+        effect.transform.SetParent(go.transform, false);
+    }
+
+    private static void Cooking()
+    {
+        var go = Piece("piece_cookingstation", "Cooking station", ObjectDBTable("Hammer"), ("Wood", 2));
+        var station = go.AddComponent<CookingStation>();
+        station.m_conversion.Add(new CookingStation.ItemConversion { m_to = Drop("CookedMeat") });
+        Piece("piece_cauldron", "Cauldron", ObjectDBTable("Hammer"), ("Stone", 10)).AddComponent<CraftingStation>().m_name = Word("$piece_cauldron", "Cauldron");
+    }
+
+    private static ItemDrop Drop(string name) => items.First(i => i.name == name).GetComponent<ItemDrop>();
+
+    private static void Feast()
+    {
+        var shared = Food("FeastMeadows", false);
+        shared.m_maxStackSize = 1;
+        var go = items.First(i => i.name == "FeastMeadows");
+        go.AddComponent<Feast>();
+        var piece = go.AddComponent<Piece>();
+        piece.m_name = shared.m_name;
+        piece.m_resources = new[] { new Piece.Requirement { m_resItem = Drop("Raspberry"), m_amount = 5, m_recover = true } };
+    }
+
+    private static void Crops()
+    {
+        var cultivator = ObjectDBTable("Cultivator");
+        var pickable = Prefab("Pickable_Carrot").AddComponent<Pickable>();
+        pickable.m_itemPrefab = items.First(i => i.name == "Carrot");
+        pickable.m_amount = 1;
+        var bush = Prefab("BlueberryBush");
+        bush.AddComponent<Pickable>().m_itemPrefab = items.First(i => i.name == "Raspberry");
+        bush.AddComponent<Destructible>();
+        var sapling = Piece("sapling_carrot", "Carrot", cultivator, ("CarrotSeeds", 1));
+        var plant = sapling.AddComponent<Plant>();
+        plant.m_name = Word("$prop_carrot", "Carrot");
+        plant.m_growTime = plant.m_growTimeMax = 3000;
+        plant.m_grownPrefabs = new[] { pickable.gameObject };
+        plant.m_needCultivatedGround = true;
+    }
+
+    private static void Chest()
+    {
+        var go = Prefab("TreasureChest_meadows");
+        var chest = go.AddComponent<Container>();
+        chest.m_name = Word("$piece_chest", "Chest");
+        chest.m_defaultItems = new DropTable { m_dropMin = 1, m_dropMax = 2, m_dropChance = 1, m_drops = new List<DropTable.DropData> { new() { m_item = items.First(i => i.name == "Resin"), m_stackMin = 2, m_stackMax = 5, m_weight = 1 } } };
+    }
+
+    private static Recipe Recipe(string name, string item, string station)
+    {
+        var recipe = ScriptableObject.CreateInstance<Recipe>();
+        recipe.name = name;
+        recipe.m_item = Drop(item);
+        recipe.m_amount = 1;
+        recipe.m_craftingStation = ZNetScene.instance.GetPrefab(station).GetComponent<CraftingStation>();
+        recipe.m_resources = new[] { new Piece.Requirement { m_resItem = Drop("RawMeat"), m_amount = 1 } };
+        return recipe;
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the ImmersiveTrader mod: a loadable plug-in that other mods find in the loader's plug-in table.
+using BepInEx;
+
+namespace ImmersiveTrader;
+
+[BepInPlugin("welbevik.immersivetrader", "ImmersiveTrader", "1.2.0")]
+public class Plugin : BaseUnityPlugin
+{
+}

@@ -1,0 +1,85 @@
+using System.Linq;
+using Xunit;
+
+namespace RootsAndRemedies.Tests;
+
+/// <summary>The start: the plug-in loads in the host, the foods register, and rnr's food, status and world commands work.</summary>
+public class StartTests
+{
+    [Fact]
+    public void HostConsoleAndInventory()
+    {
+        var output = HostRun.Run(new[] { "devcommands", "/give Wood 5", "/inventory", "/give NoSuchThing" });
+        Assert.Contains("Devcommands: True", output);
+        Assert.Contains("Wood x5", output);
+        Assert.Contains("No such prefab: NoSuchThing", output);
+    }
+
+    [Fact]
+    public void RnrNeedsDevcommands()
+    {
+        var output = HostRun.Run(new[] { "rnr list" });
+        Assert.Contains("Type devcommands first.", output);
+        Assert.DoesNotContain("F01 — ", output);
+    }
+
+    [Fact]
+    public void RegistersEveryTierAndCountsItInStatus()
+    {
+        var output = HostRun.Run(new[] { "devcommands", "rnr status", "rnr list" });
+        Assert.Contains("R&R foods: 147/147 (3 tiers each)", output);
+        Assert.Contains("R&R foods: 147/147\n", output.Replace("\r", ""));
+        Assert.DoesNotContain("Missing:", output);
+        Assert.Contains("R&R plants: 6/6; items: 6/6", output);
+        Assert.Contains("R&R garden: 8/8 pieces; 12/12 items", output);
+        Assert.Contains("F01 — Smoked Boar Jerky — RNR_F01_SmokedBoarJerky", output);
+        Assert.Equal(49, output.Split('\n').Count(line => line.Contains(" — RNR_F")));
+    }
+
+    [Fact]
+    public void SpawnFood()
+    {
+        var output = HostRun.Run(new[] { "devcommands", "rnr spawn food F05 3 2", "/near", "rnr spawn food F99", "rnr spawn food 25" });
+        Assert.Contains("Spawned 1 kinds of food in front of the player.", output);
+        Assert.Contains("RNR_F05_SmokedDeerStew_T2(Clone) x3", output);
+        Assert.Contains("Unknown food ID.", output);
+        Assert.Contains("rnr spawn food [Fxx] [1–20] [tier 1–3]", output);
+    }
+
+    [Fact]
+    public void SpawnRaw()
+    {
+        var output = HostRun.Run(new[] { "devcommands", "rnr spawn raw 2", "rnr spawn raw 21" });
+        Assert.Contains("Spawned 49 raw foods.", output);
+        Assert.Contains("rnr spawn raw [1–20]", output);
+    }
+
+    [Fact]
+    public void WorldRefreshFollowsTheItemSource()
+    {
+        var world = HostRun.Run(new[] { "devcommands", "rnr world refresh", "rnr world refresh" });
+        Assert.Contains("World refresh: placed 1 seed stacks in 1 explored areas and 1 items in chests.", world);
+        Assert.Contains("World refresh: placed 0 seed stacks in 1 explored areas and 0 items in chests.", world);
+        var quests = HostRun.Run(new[] { "devcommands", "rnr world refresh" }, prepare: HostRun.Config("[Items]\nItemSource = Quests\n"));
+        Assert.Contains("nothing was placed", quests);
+    }
+
+    [Fact]
+    public void TraderVersions()
+    {
+        var off = HostRun.Run(new[] { "devcommands", "rnr list" }, "--mods ImmersiveTrader=1.5.0");
+        Assert.Contains("this mod stays off", off);
+        Assert.DoesNotContain("R&R foods:", off);
+        Assert.Contains("too old for Roots & Remedies", HostRun.Run(new string[0], "--mods ImmersiveTrader=1.0.0"));
+        Assert.Contains("the items of this mod come from its quests", HostRun.Run(new string[0], "--mods ImmersiveTrader=1.2.0"));
+    }
+
+    [Fact]
+    public void ScanPreservesTheWorldsOwnDishes()
+    {
+        var output = HostRun.Run(new[] { "/give RNR_X_CookedMeat_T2", "/inventory" });
+        Assert.Contains("1 dishes and 1 feasts", output);
+        Assert.Contains("RNR_X_CookedMeat_T2 x1", output);
+        Assert.Contains("Foods: 147/147", output);
+    }
+}
