@@ -1,41 +1,81 @@
 // The host's actions: what the player or the clock does, each a short call into the game stand-in.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Host;
 
 public static class Actions
 {
+    private static GameObject faced;
+
     private static Player Player => Player.m_localPlayer;
 
-    private static void Say(string text) => System.Console.WriteLine(text);
+    private static Inventory Inventory => Player.GetInventory();
+
+    private static void Say(string text) => System.Console.WriteLine(Localization.instance.Localize(text));
 
     private static int Number(string[] words, int index, int fallback) => words.Length > index && int.TryParse(words[index], out var n) ? n : fallback;
 
     public static void Run(string[] words)
     {
+        var rest = string.Join(" ", words.Skip(1));
         switch (words.FirstOrDefault())
         {
             case "wait":
                 // The world runs frame by frame, ten frames a second.
                 var seconds = words.Length > 1 && float.TryParse(words[1], out var s) ? s : 1;
-                for (var t = 0f; t < seconds; t += .1f) EngineLoop.Frame(.1f);
+                for (var t = 0f; t < seconds - .001f; t += .1f) EngineLoop.Frame(.1f);
                 break;
-            case "give":
-                Give(words.ElementAtOrDefault(1), Number(words, 2, 1));
-                break;
+            case "give": Give(words.ElementAtOrDefault(1), Number(words, 2, 1)); break;
             case "inventory":
-                foreach (var item in Player.GetInventory().GetAllItems())
-                    Say(item.m_dropPrefab.name + " x" + item.m_stack + " (" + Localization.instance.Localize(item.m_shared.m_name) + ")");
-                if (Player.GetInventory().GetAllItems().Count == 0) Say("The inventory is empty.");
+                foreach (var item in Inventory.GetAllItems()) Say(item.m_dropPrefab.name + " x" + item.m_stack + " (" + item.m_shared.m_name + ")");
+                if (Inventory.GetAllItems().Count == 0) Say("The inventory is empty.");
                 break;
-            case "near":
-                Near(words.Length > 1 && float.TryParse(words[1], out var r) ? r : 10);
+            case "pickup":
+                foreach (var drop in UnityEngine.Object.FindObjectsOfType<ItemDrop>().Where(d => Vector3.Distance(d.transform.position, Player.transform.position) < 3).ToList()) Player.Pickup(drop.gameObject);
                 break;
-            default:
-                Say("Unknown action: /" + string.Join(" ", words));
+            case "near": Near(words.Length > 1 && float.TryParse(words[1], out var r) ? r : 10); break;
+            case "eat": Use(rest, item => Player.ConsumeItem(Inventory, item)); break;
+            case "foods":
+                foreach (var food in Player.GetFoods()) Say(food.m_item.m_shared.m_name + ": " + Math.Ceiling(food.m_time) + " s left");
+                if (Player.GetFoods().Count == 0) Say("No foods.");
                 break;
+            case "tooltip":
+                var tip = Inventory.GetAllItems().FirstOrDefault(i => i.m_dropPrefab.name == rest) ?? ObjectDB.instance.GetItemPrefab(rest)?.GetComponent<ItemDrop>().m_itemData;
+                if (tip == null) Say("No such item: " + rest);
+                else Say(tip.m_shared.m_name + "\n" + ItemDrop.ItemData.GetTooltip(tip, 1, false, 0, -1, false));
+                break;
+            case "build": Build(rest); break;
+            case "look": Look(rest); break;
+            case "hover":
+                if (!faced) { Say("Nothing faced."); break; }
+                foreach (var hoverable in faced.GetComponentsInChildren<Hoverable>()) Say(hoverable.GetHoverText());
+                break;
+            case "interact":
+                if (!faced) { Say("Nothing faced."); break; }
+                Input.Hold(KeyCode.LeftShift, rest == "shift");
+                Player.Interact(Target(null), false, rest == "alt");
+                Input.Hold(KeyCode.LeftShift, false);
+                break;
+            case "use": Use(rest, item => faced && Target(item).GetComponent<Interactable>().UseItem(Player, item)); break;
+            case "craft": Craft(rest); break;
+            case "click": Click(rest); break;
+            case "key":
+                if (!Enum.TryParse<KeyCode>(words.ElementAtOrDefault(1), out var key)) { Say("No such key: " + words.ElementAtOrDefault(1)); break; }
+                Input.Press(key);
+                Input.Hold(KeyCode.LeftShift, words.ElementAtOrDefault(2) == "shift");
+                EngineLoop.Frame(.02f);
+                Input.Hold(KeyCode.LeftShift, false);
+                break;
+            case "goto":
+                Player.transform.position = new Vector3(Number(words, 1, 0), 0, Number(words, 2, 0));
+                Say("The player is at " + Player.transform.position.x + ", " + Player.transform.position.z + ".");
+                break;
+            case "screen": Screen(); break;
+            default: Say("Unknown action: /" + string.Join(" ", words)); break;
         }
     }
 
@@ -43,8 +83,110 @@ public static class Actions
     {
         var prefab = name == null ? null : ObjectDB.instance.GetItemPrefab(name);
         if (!prefab) { Say("No such prefab: " + name); return; }
-        Player.GetInventory().AddItem(prefab, amount);
+        Inventory.AddItem(prefab, amount);
         Say("Gave " + amount + " " + name + ".");
+    }
+
+    private static void Use(string name, Func<ItemDrop.ItemData, bool> use)
+    {
+        var item = Inventory.GetAllItems().FirstOrDefault(i => i.m_dropPrefab.name == name);
+        if (item == null) { Say("No " + name + " in the inventory."); return; }
+        if (!use(item)) Say("Nothing happened.");
+    }
+
+    /// <summary>The part of the faced object the player aims at: for a machine, the switch that takes the item.</summary>
+    private static GameObject Target(ItemDrop.ItemData item)
+    {
+        var smelter = faced.GetComponent<Smelter>();
+        if (item != null && smelter)
+            foreach (var sw in faced.GetComponentsInChildren<Switch>())
+                if (smelter.TryGetItems(Player, sw, out var names) && names.Contains(item.m_shared.m_name)) return sw.gameObject;
+        return ((Component)faced.GetComponentsInChildren<Interactable>().FirstOrDefault())?.gameObject ?? faced;
+    }
+
+    private static void Look(string prefab)
+    {
+        var here = Player.transform.position;
+        faced = UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects()
+            .Where(go => go.activeInHierarchy && go != Player.gameObject && Utils.GetPrefabName(go) == prefab)
+            .OrderBy(go => Vector3.Distance(go.transform.position, here)).FirstOrDefault();
+        if (!faced) { Say("No " + prefab + " in sight."); return; }
+        var direction = faced.transform.position - here;
+        direction.y = 0;
+        if (direction.sqrMagnitude > 0) Player.transform.rotation = Quaternion.LookRotation(direction);
+        Say("Facing " + faced.name + " at " + Vector3.Distance(faced.transform.position, here).ToString("0.0") + " m.");
+    }
+
+    /// <summary>Places a piece of the hammer or cultivator 2 m in front of the player, as the game does.</summary>
+    private static void Build(string name)
+    {
+        var tables = ObjectDB.instance.m_items.Select(i => i.GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces).Where(t => t).ToList();
+        var prefab = tables.SelectMany(t => t.m_pieces).FirstOrDefault(p => p.name == name);
+        if (!prefab) { Say("No piece " + name + " on the hammer or the cultivator."); return; }
+        var piece = prefab.GetComponent<Piece>();
+        var position = Player.transform.position + Player.transform.forward * 2;
+        if (!Player.HaveRequirements(piece, Player.RequirementMode.CanBuild)) { Say("$msg_missingrequirement " + piece.m_name); return; }
+        if (piece.m_cultivatedGroundOnly && !Heightmap.IsCultivated(position)) { Say("$msg_needcultivated"); return; }
+        foreach (var requirement in piece.m_resources ?? new Piece.Requirement[0])
+        {
+            var item = requirement.m_resItem ? Inventory.GetItem(requirement.m_resItem.m_itemData.m_shared.m_name) : null;
+            if (item != null) Inventory.RemoveItem(item, requirement.m_amount);
+        }
+        faced = UnityEngine.Object.Instantiate(prefab, position, Player.transform.rotation);
+        if (name == "cultivate") Heightmap.AddCultivated(position, 2);
+        Say("Built " + piece.m_name + " at " + position.x.ToString("0.#") + ", " + position.z.ToString("0.#") + ".");
+    }
+
+    /// <summary>Crafts one of the item at a station in reach, with the first recipe whose materials the player has.</summary>
+    private static void Craft(string name)
+    {
+        var recipes = ObjectDB.instance.m_recipes.Where(r => r.m_item && r.m_item.name == name).ToList();
+        if (recipes.Count == 0) { Say("No recipe for " + name + "."); return; }
+        foreach (var recipe in recipes)
+        {
+            var station = recipe.m_craftingStation ? CraftingStation.HaveBuildStationInRange(recipe.m_craftingStation.m_name, Player.transform.position) : null;
+            if (recipe.m_craftingStation && (!station || station.GetLevel() < recipe.m_minStationLevel)) continue;
+            if (!Player.HaveRequirements(recipe, false, 1, 1)) continue;
+            foreach (var requirement in recipe.m_resources)
+            {
+                var item = Inventory.GetItem(requirement.m_resItem.m_itemData.m_shared.m_name);
+                if (item == null) continue;
+                Inventory.RemoveItem(item, requirement.m_amount);
+                if (recipe.m_requireOnlyOneIngredient) break;
+            }
+            Inventory.AddItem(recipe.m_item.gameObject, recipe.m_amount);
+            Say("Crafted " + recipe.m_amount + " " + recipe.m_item.m_itemData.m_shared.m_name + ".");
+            return;
+        }
+        Say("Cannot craft " + name + " here: a station in reach at its level and the materials are needed.");
+    }
+
+    /// <summary>Clicks the active button or toggle that shows this text.</summary>
+    private static void Click(string label)
+    {
+        foreach (var text in Active<Text>().Where(t => t.text.Trim().Equals(label, StringComparison.OrdinalIgnoreCase)))
+        {
+            var button = text.GetComponentInParent<Button>();
+            if (button) { button.onClick.Invoke(); return; }
+            var toggle = text.GetComponentInParent<Toggle>();
+            if (toggle) { toggle.isOn = !toggle.isOn; return; }
+        }
+        Say("No button shows " + label + ".");
+    }
+
+    private static IEnumerable<T> Active<T>() where T : Component =>
+        UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects().Where(go => go.activeInHierarchy).SelectMany(go => go.GetComponentsInChildren<T>());
+
+    /// <summary>The stand-in for a screenshot: the texts of every active window and HUD, and the messages.</summary>
+    private static void Screen()
+    {
+        foreach (var text in Active<Text>().Where(t => t.text.Length > 0))
+        {
+            var toggle = text.GetComponentInParent<Toggle>();
+            Say((toggle ? (toggle.isOn ? "[x] " : "[ ] ") : "") + text.text);
+        }
+        foreach (var text in Active<TMPro.TMP_Text>().Where(t => t.text.Length > 0)) Say(text.text);
+        foreach (var message in MessageHud.instance.m_lastMessages) Say("[Message] " + message);
     }
 
     /// <summary>Lists the world's objects within the radius, nearest first.</summary>
@@ -57,8 +199,7 @@ public static class Actions
         foreach (var go in found)
         {
             var drop = go.GetComponent<ItemDrop>();
-            var view = go.GetComponent<ZNetView>();
-            Say(go.name + (drop ? " x" + drop.m_itemData.m_stack : "") + " at " + Vector3.Distance(go.transform.position, here).ToString("0.0") + " m" + (view.GetZDO() == null ? " (no ZDO)" : ""));
+            Say(go.name + (drop ? " x" + drop.m_itemData.m_stack : "") + " at " + Vector3.Distance(go.transform.position, here).ToString("0.0") + " m" + (go.GetComponent<ZNetView>().GetZDO() == null ? " (no ZDO)" : ""));
         }
         if (found.Count == 0) Say("Nothing within " + radius + " m.");
     }
