@@ -805,7 +805,7 @@ namespace RootsAndRemedies.Foods
         {
           if (line.Length == 0 || line[0] == '#') continue;
           string[] f = line.Split('\t');
-          if (f.Length < 5) continue;
+          if (f.Length < 4) continue;
           GameObject prefab = ZNetScene.instance.GetPrefab(f[0]);
           if (prefab == null) { missing++; unknown.Add(f[0]); continue; }
           float[] p = numbers(f[1]), q = numbers(f[2]), s = numbers(f[3]);

@@ -5,7 +5,8 @@ namespace RootsAndRemedies.Foods
 {
     /// <summary>
     /// The looks of the garden items and pieces. Their art is not part of this build, so each
-    /// model is a blank placeholder object named after it; the originals are hidden by the callers.
+    /// model is a blank placeholder named after it: a renderer with no mesh, seen (and hidden) as
+    /// a model is. The originals are hidden by the callers.
     /// </summary>
     internal static class GardenVisual
     {
@@ -33,6 +34,8 @@ namespace RootsAndRemedies.Foods
             visual.transform.localPosition = offset;
             visual.transform.localRotation = Quaternion.Euler(euler);
             visual.transform.localScale = Vector3.one * scale;
+            visual.AddComponent<MeshFilter>();
+            visual.AddComponent<MeshRenderer>();
             return visual;
         }
     }

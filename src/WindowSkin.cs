@@ -6,9 +6,14 @@ namespace RootsAndRemedies.Foods
 {
     // The look of the mod's windows: the game's own panel and button sprites when they can be
     // found, plain colours otherwise. Positions are in the panel's units: buttons from its
-    // bottom-left corner, insets from its top-left corner and braids from its top centre.
-    internal static class WindowSkin
+    // bottom-left corner, insets from its top-left corner and braids from its top centre. The
+    // class is not static so that the quest window's skin can derive from it and share these.
+    internal class WindowSkin
     {
+        protected WindowSkin()
+        {
+        }
+
         internal static readonly Color EdgeGold = new Color(0.9f, 0.7f, 0.3f, 1f);
 
         private static Sprite panelSprite;

@@ -26,7 +26,7 @@ public class StartTests
     [Fact]
     public void RegistersEveryTierAndCountsItInStatus()
     {
-        var output = HostRun.Run(new[] { "devcommands", "rnr status", "rnr list" });
+        var output = HostRun.Run(new[] { "devcommands", "rnr status", "rnr list", "/give RNR_F05_SmokedDeerStew_T3", "/give RNR_F04_DriedCarrotSoup", "/inventory", "/eat RNR_F05_SmokedDeerStew_T3", "/foods" });
         Assert.Contains("R&R foods: 147/147 (3 tiers each)", output);
         Assert.Contains("R&R foods: 147/147\n", output.Replace("\r", ""));
         Assert.DoesNotContain("Missing:", output);
@@ -34,6 +34,10 @@ public class StartTests
         Assert.Contains("R&R garden: 8/8 pieces; 12/12 items", output);
         Assert.Contains("F01 — Smoked Boar Jerky — RNR_F01_SmokedBoarJerky", output);
         Assert.Equal(49, output.Split('\n').Count(line => line.Contains(" — RNR_F")));
+        // Each tier is named with its adjective and burns its extra minutes: 30 min + 7 min for tier 3.
+        Assert.Contains("RNR_F05_SmokedDeerStew_T3 x1 (Golden Deer Stew)", output);
+        Assert.Contains("RNR_F04_DriedCarrotSoup x1 (Crisp Carrot Soup)", output);
+        Assert.Contains("Golden Deer Stew: 2220 s left", output);
     }
 
     [Fact]

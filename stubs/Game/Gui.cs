@@ -1,4 +1,4 @@
-// Stand-in for the game's HUD pieces the code decorates (inventory grid, hotkey bar, tooltip, message HUD) and ZSFX.
+// Stand-in for the game's HUD pieces the code decorates (inventory window and grid, hotkey bar, tooltip, message HUD) and ZSFX.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using TMPro;
@@ -10,9 +10,33 @@ public class InventoryElement : MonoBehaviour
     public ItemDrop.ItemData m_item;
 }
 
+/// <summary>The inventory window, open all the time here: its grid shows the player's inventory every frame.</summary>
+public class InventoryGui : MonoBehaviour
+{
+    public static InventoryGui instance;
+
+    public InventoryGrid m_playerGrid;
+
+    private void Awake() => instance = this;
+
+    private void OnDestroy()
+    {
+        if (instance == this) instance = null;
+    }
+
+    private void Update()
+    {
+        var player = Player.m_localPlayer;
+        if (player && m_playerGrid) m_playerGrid.UpdateInventory(player.GetInventory(), player, null);
+    }
+}
+
 /// <summary>The grid of slots showing an inventory.</summary>
 public class InventoryGrid : MonoBehaviour
 {
+    /// <summary>A slot: an InventoryElement, with a UITooltip that shows the item's tooltip.</summary>
+    public GameObject m_elementPrefab;
+
     private Inventory m_inventory;
     private List<InventoryElement> m_elements = new();
 
@@ -24,7 +48,7 @@ public class InventoryGrid : MonoBehaviour
         UpdateGui(player, dragItem);
     }
 
-    /// <summary>One element per slot, row by row; each shows the item in its slot.</summary>
+    /// <summary>One element per slot, row by row; each shows the item in its slot and its tooltip.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void UpdateGui(Player player, ItemDrop.ItemData dragItem)
     {
@@ -33,15 +57,21 @@ public class InventoryGrid : MonoBehaviour
         int count = width * m_inventory.GetHeight();
         while (m_elements.Count < count)
         {
-            var go = new GameObject("Element " + m_elements.Count, typeof(RectTransform));
+            var go = m_elementPrefab ? Object.Instantiate(m_elementPrefab, transform) : new GameObject("", typeof(RectTransform), typeof(InventoryElement));
             go.transform.SetParent(transform, false);
-            m_elements.Add(go.AddComponent<InventoryElement>());
+            go.name = "Element " + m_elements.Count;
+            m_elements.Add(go.GetComponent<InventoryElement>());
         }
         foreach (var element in m_elements) element.m_item = null;
         foreach (var item in m_inventory.GetAllItems())
         {
             int index = item.m_gridPos.y * width + item.m_gridPos.x;
             if (index >= 0 && index < m_elements.Count) m_elements[index].m_item = item;
+        }
+        foreach (var element in m_elements)
+        {
+            var tooltip = element.GetComponent<UITooltip>();
+            if (tooltip) tooltip.Set(element.m_item != null ? element.m_item.m_shared.m_name : "", element.m_item != null ? element.m_item.GetTooltip() : "");
         }
     }
 }
@@ -87,8 +117,9 @@ public class HotkeyBar : MonoBehaviour
 /// <summary>Shows a tooltip window (topic and text) while the pointer is over its object.</summary>
 public class UITooltip : MonoBehaviour
 {
-    /// <summary>The one tooltip window on screen.</summary>
+    /// <summary>The one tooltip window on screen, and the tooltip it shows.</summary>
     private static GameObject m_tooltip;
+    private static UITooltip m_current;
 
     public GameObject m_tooltipPrefab;
     public string m_topic = "";
@@ -96,9 +127,10 @@ public class UITooltip : MonoBehaviour
 
     public void Set(string topic, string text)
     {
+        if (topic == m_topic && text == m_text) return;
         m_topic = topic;
         m_text = text;
-        if (m_tooltip) UpdateTextElements();
+        if (m_current == this && m_tooltip) UpdateTextElements();
     }
 
     /// <summary>Opens this tooltip's window (a copy of m_tooltipPrefab) under the same parent.</summary>
@@ -106,6 +138,7 @@ public class UITooltip : MonoBehaviour
     {
         if (m_tooltip) Object.Destroy(m_tooltip);
         m_tooltip = null;
+        m_current = this;
         if (!m_tooltipPrefab) return;
         m_tooltip = Object.Instantiate(m_tooltipPrefab, transform.parent != null ? transform.parent : transform);
         m_tooltip.SetActive(true);

@@ -128,6 +128,9 @@ public class ItemDrop : MonoBehaviour
 
         private static bool IsFood(SharedData shared) => shared.m_food > 0f || shared.m_foodStamina > 0f || shared.m_foodEitr > 0f;
 
+        /// <summary>This item's tooltip, at its own quality.</summary>
+        public string GetTooltip(int stackOverride = -1) => GetTooltip(this, m_quality, false, 0, stackOverride, false);
+
         /// <summary>The tooltip text with $words left for the UI to localize.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetTooltip(ItemData item, int qualityLevel, bool crafting, float worldLevel, int stackOverride, bool compact)
@@ -336,10 +339,11 @@ public class Inventory
     private void Changed() => m_onChanged?.Invoke();
 }
 
-/// <summary>How a weapon attacks; here only its eitr costs.</summary>
+/// <summary>How a weapon attacks; here only its stamina and eitr costs.</summary>
 [Serializable]
 public class Attack
 {
+    public float m_attackStamina = 20f;
     public float m_attackEitr;
     public float m_drawEitrDrain;
 

@@ -7,6 +7,12 @@ public class Localization
 {
     public static Localization instance;
 
+    /// <summary>
+    /// The game's own words as its language files hold them (filled by the host before the
+    /// language is set up); English in every language here.
+    /// </summary>
+    public static readonly Dictionary<string, string> LanguageFile = new();
+
     private readonly Dictionary<string, string> m_translations = new();
     private string m_language = "English";
 
@@ -20,14 +26,15 @@ public class Localization
     public string GetSelectedLanguage() => m_language;
 
     /// <summary>
-    /// Selects a language and starts its table afresh: words added before (by the game's
-    /// owner or by mods) are gone and must be added again.
+    /// Selects a language and starts its table afresh from the game's language file: words
+    /// mods added before are gone and must be added again.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool SetupLanguage(string language)
     {
         m_language = language;
         m_translations.Clear();
+        foreach (var pair in LanguageFile) m_translations[pair.Key] = pair.Value;
         return true;
     }
 

@@ -37,7 +37,7 @@ public class PieceTable : MonoBehaviour
     public List<GameObject> m_pieces = new List<GameObject>();
 }
 
-public class CraftingStation : MonoBehaviour
+public class CraftingStation : MonoBehaviour, Hoverable
 {
     public string m_name = "";
     public float m_rangeBuild = 10f;
@@ -65,6 +65,10 @@ public class CraftingStation : MonoBehaviour
             if (extension && extension.Serves(this)) kinds.Add(Utils.GetPrefabName(extension.gameObject));
         return 1 + kinds.Count;
     }
+
+    public string GetHoverText() => GameText.Localize(m_name + " ( level " + GetLevel() + " )");
+
+    public string GetHoverName() => m_name;
 
     /// <summary>A placed station of that name whose build range covers the point, or null.</summary>
     public static CraftingStation HaveBuildStationInRange(string name, Vector3 point)

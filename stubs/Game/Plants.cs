@@ -202,6 +202,8 @@ public class Beehive : MonoBehaviour, Interactable, Hoverable
     public EffectList m_spawnEffect = new EffectList();
 
     private ZNetView m_nview;
+    // The time towards the next unit (also kept in the ZDO), summed in a double: a float sum of frame steps drifts.
+    private double m_product = -1;
 
     private void Awake() => m_nview = GetComponent<ZNetView>();
 
@@ -216,16 +218,18 @@ public class Beehive : MonoBehaviour, Interactable, Hoverable
         int level = GetHoneyLevel();
         if (level >= m_maxHoney)
         {
+            m_product = 0;
             zdo.Set("product", 0f);
             return;
         }
-        float product = zdo.GetFloat("product", 0f) + Time.deltaTime;
-        while (m_secPerUnit > 0f && product >= m_secPerUnit && level < m_maxHoney)
+        if (m_product < 0) m_product = zdo.GetFloat("product", 0f);
+        m_product += Time.deltaTime;
+        while (m_secPerUnit > 0f && m_product >= m_secPerUnit && level < m_maxHoney)
         {
-            product -= m_secPerUnit;
+            m_product -= m_secPerUnit;
             level++;
         }
-        zdo.Set("product", product);
+        zdo.Set("product", (float)m_product);
         zdo.Set("level", level);
     }
 

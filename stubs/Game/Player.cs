@@ -18,6 +18,8 @@ public interface Interactable
 
 public class Character : MonoBehaviour
 {
+    public float m_jumpStaminaUsage = 10f;
+
     protected ZNetView m_nview;
     protected SEMan m_seman;
 
@@ -29,13 +31,23 @@ public class Character : MonoBehaviour
 
     public SEMan GetSEMan() => m_seman;
 
-    public virtual bool IsDead() => false;
+    private float m_healthNow = 25f;
+
+    public float GetHealth() => m_healthNow;
+
+    /// <summary>Health down to 0 is death (the host's /kill).</summary>
+    public void SetHealth(float health) => m_healthNow = Math.Max(0f, health);
+
+    public virtual bool IsDead() => m_healthNow <= 0f;
 
     public virtual void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null) { }
 }
 
 public class Humanoid : Character
 {
+    public float m_blockStaminaDrain = 10f;
+    public ItemDrop m_unarmedWeapon;
+
     protected Inventory m_inventory;
 
     protected override void Awake()
@@ -45,6 +57,9 @@ public class Humanoid : Character
     }
 
     public Inventory GetInventory() => m_inventory;
+
+    /// <summary>The weapon in hand; nothing is equipped here, so the bare hands.</summary>
+    public ItemDrop.ItemData GetCurrentWeapon() => m_unarmedWeapon ? m_unarmedWeapon.m_itemData : null;
 
     /// <summary>Takes a lying item into the inventory and removes it from the world.</summary>
     public bool Pickup(GameObject go)
@@ -72,6 +87,10 @@ public class Player : Humanoid
     public static Player m_localPlayer;
 
     public const int MaxFoods = 3;
+
+    public float m_runStaminaDrain = 10f;
+    public float m_dodgeStaminaUsage = 10f;
+    public float m_staminaRegen = 5f;
 
     public Dictionary<string, string> m_customData = new();
     public HashSet<string> m_knownMaterial = new();

@@ -25,11 +25,13 @@ public static class Actions
         switch (words.FirstOrDefault())
         {
             case "wait":
-                // The world runs frame by frame, ten frames a second.
+                // The world runs frame by frame, ten frames a second. Each step is measured from the start,
+                // so that Time.time (a float sum of the steps) keeps to the clock over long waits.
                 var seconds = words.Length > 1 && float.TryParse(words[1], out var s) ? s : 1;
-                for (var t = 0f; t < seconds - .001f; t += .1f) EngineLoop.Frame(.1f);
+                var start = (double)Time.time;
+                for (var frame = 1; frame <= Math.Ceiling(seconds * 10 - .01); frame++) EngineLoop.Frame((float)(start + frame * .1 - Time.time));
                 break;
-            case "give": Give(words.ElementAtOrDefault(1), Number(words, 2, 1)); break;
+            case "give": Give(words.ElementAtOrDefault(1), Number(words, 2, 1), words.Skip(2).Where(w => w.Contains('=')).Select(w => w.Split('=', 2))); break;
             case "inventory":
                 foreach (var item in Inventory.GetAllItems()) Say(item.m_dropPrefab.name + " x" + item.m_stack + " (" + item.m_shared.m_name + ")");
                 if (Inventory.GetAllItems().Count == 0) Say("The inventory is empty.");
@@ -45,14 +47,28 @@ public static class Actions
                 break;
             case "tooltip":
                 var tip = Inventory.GetAllItems().FirstOrDefault(i => i.m_dropPrefab.name == rest) ?? ObjectDB.instance.GetItemPrefab(rest)?.GetComponent<ItemDrop>().m_itemData;
-                if (tip == null) Say("No such item: " + rest);
-                else Say(tip.m_shared.m_name + "\n" + ItemDrop.ItemData.GetTooltip(tip, 1, false, 0, -1, false));
+                if (tip == null) { Say("No such item: " + rest); break; }
+                Say(tip.m_shared.m_name);
+                Say(ItemDrop.ItemData.GetTooltip(tip, 1, false, 0, -1, false));
+                // The pointer rests on the item's slot, which opens the tooltip window.
+                var slot = UnityEngine.Object.FindObjectsOfType<InventoryElement>().FirstOrDefault(e => e.m_item == tip);
+                if (slot) slot.GetComponent<UITooltip>()?.OnHoverStart(slot.gameObject);
+                break;
+            case "stamina": Stamina(words.ElementAtOrDefault(1)); break;
+            case "eitr": Eitr(rest); break;
+            case "language":
+                // The player picks a language in the settings: the game sets it up again.
+                Localization.SetLanguage(rest);
+                Say("Language: " + rest + ".");
                 break;
             case "build": Build(rest); break;
             case "look": Look(rest); break;
             case "hover":
                 if (!faced) { Say("Nothing faced."); break; }
                 foreach (var hoverable in faced.GetComponentsInChildren<Hoverable>()) Say(hoverable.GetHoverText());
+                // What the player sees of it: the models shown, by their place in the object.
+                var shown = faced.GetComponentsInChildren<Renderer>().Where(r => r.enabled).Select(r => Path(r.transform)).ToList();
+                if (shown.Count > 0) Say("It shows: " + string.Join(", ", shown) + ".");
                 break;
             case "interact":
                 if (!faced) { Say("Nothing faced."); break; }
@@ -75,15 +91,22 @@ public static class Actions
                 Say("The player is at " + Player.transform.position.x + ", " + Player.transform.position.z + ".");
                 break;
             case "screen": Screen(); break;
+            case "kill": Kill(rest); break;
             default: Say("Unknown action: /" + string.Join(" ", words)); break;
         }
     }
 
-    private static void Give(string name, int amount)
+    /// <summary>Gives the item; key=value words after the count go into the stack's custom data (as another mod writes it).</summary>
+    private static void Give(string name, int amount, IEnumerable<string[]> data)
     {
         var prefab = name == null ? null : ObjectDB.instance.GetItemPrefab(name);
         if (!prefab) { Say("No such prefab: " + name); return; }
-        Inventory.AddItem(prefab, amount);
+        var item = prefab.GetComponent<ItemDrop>().m_itemData.Clone();
+        item.m_dropPrefab = prefab;
+        item.m_stack = amount;
+        foreach (var pair in data) item.m_customData[pair[0]] = pair[1];
+        if (item.m_customData.Count == 0) Inventory.AddItem(prefab, amount);
+        else Inventory.AddItem(item);
         Say("Gave " + amount + " " + name + ".");
     }
 
@@ -103,6 +126,8 @@ public static class Actions
                 if (smelter.TryGetItems(Player, sw, out var names) && names.Contains(item.m_shared.m_name)) return sw.gameObject;
         return ((Component)faced.GetComponentsInChildren<Interactable>().FirstOrDefault())?.gameObject ?? faced;
     }
+
+    private static string Path(Transform part) => part.parent && part.parent.gameObject != faced ? Path(part.parent) + "/" + part.name : part.name;
 
     private static void Look(string prefab)
     {
@@ -124,6 +149,8 @@ public static class Actions
         var prefab = tables.SelectMany(t => t.m_pieces).FirstOrDefault(p => p.name == name);
         if (!prefab) { Say("No piece " + name + " on the hammer or the cultivator."); return; }
         var piece = prefab.GetComponent<Piece>();
+        // The build menu holds only the pieces the player knows.
+        if (!Player.HaveRequirements(piece, Player.RequirementMode.IsKnown)) { Say(piece.m_name + " is not in the build menu: not known yet."); return; }
         var position = Player.transform.position + Player.transform.forward * 2;
         if (!Player.HaveRequirements(piece, Player.RequirementMode.CanBuild)) { Say("$msg_missingrequirement " + piece.m_name); return; }
         if (piece.m_cultivatedGroundOnly && !Heightmap.IsCultivated(position)) { Say("$msg_needcultivated"); return; }
@@ -133,7 +160,8 @@ public static class Actions
             if (item != null) Inventory.RemoveItem(item, requirement.m_amount);
         }
         faced = UnityEngine.Object.Instantiate(prefab, position, Player.transform.rotation);
-        if (name == "cultivate") Heightmap.AddCultivated(position, 2);
+        // Cultivating changes the ground and leaves no object behind.
+        if (name == "cultivate") { Heightmap.AddCultivated(position, 2); UnityEngine.Object.Destroy(faced); }
         Say("Built " + piece.m_name + " at " + position.x.ToString("0.#") + ", " + position.z.ToString("0.#") + ".");
     }
 
@@ -142,6 +170,9 @@ public static class Actions
     {
         var recipes = ObjectDB.instance.m_recipes.Where(r => r.m_item && r.m_item.name == name).ToList();
         if (recipes.Count == 0) { Say("No recipe for " + name + "."); return; }
+        // The crafting window lists only the recipes the player knows.
+        recipes = recipes.Where(r => Player.HaveRequirements(r, true, 1, 1)).ToList();
+        if (recipes.Count == 0) { Say("No known recipe for " + name + ": not known yet."); return; }
         foreach (var recipe in recipes)
         {
             var station = recipe.m_craftingStation ? CraftingStation.HaveBuildStationInRange(recipe.m_craftingStation.m_name, Player.transform.position) : null;
@@ -168,11 +199,31 @@ public static class Actions
         {
             var button = text.GetComponentInParent<Button>();
             if (button) { button.onClick.Invoke(); return; }
-            var toggle = text.GetComponentInParent<Toggle>();
+            var toggle = ToggleOf(text);
             if (toggle) { toggle.isOn = !toggle.isOn; return; }
         }
         Say("No button shows " + label + ".");
     }
+
+    /// <summary>Kills the nearest such character (its health to 0), or destroys the nearest such object.</summary>
+    private static void Kill(string prefab)
+    {
+        var here = Player.transform.position;
+        var target = UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects()
+            .Where(go => go.activeInHierarchy && Utils.GetPrefabName(go) == prefab)
+            .OrderBy(go => Vector3.Distance(go.transform.position, here)).FirstOrDefault();
+        if (!target) { Say("No " + prefab + " in sight."); return; }
+        var character = target.GetComponent<Character>();
+        if (character) { character.SetHealth(0); Say(target.name + " died."); return; }
+        var view = target.GetComponent<ZNetView>();
+        if (view && view.IsValid()) view.Destroy();
+        else UnityEngine.Object.Destroy(target);
+        Say("Destroyed " + target.name + ".");
+    }
+
+    /// <summary>The toggle a text names: the one it sits in, or one beside it in the same row.</summary>
+    private static Toggle ToggleOf(Text text) => text.GetComponentInParent<Toggle>()
+        ?? text.transform.parent?.Cast<Transform>().Select(t => t.GetComponent<Toggle>()).FirstOrDefault(t => t);
 
     private static IEnumerable<T> Active<T>() where T : Component =>
         UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects().Where(go => go.activeInHierarchy).SelectMany(go => go.GetComponentsInChildren<T>());
@@ -182,24 +233,66 @@ public static class Actions
     {
         foreach (var text in Active<Text>().Where(t => t.text.Length > 0))
         {
-            var toggle = text.GetComponentInParent<Toggle>();
+            var toggle = ToggleOf(text);
             Say((toggle ? (toggle.isOn ? "[x] " : "[ ] ") : "") + text.text);
         }
         foreach (var text in Active<TMPro.TMP_Text>().Where(t => t.text.Length > 0)) Say(text.text);
+        // Pictures have no text: the marks put on slots and titles show by their name.
+        foreach (var image in Active<Image>().Where(i => i.name.EndsWith(" mark"))) Say("[badge " + image.name + "] on " + image.transform.parent.name);
         foreach (var message in MessageHud.instance.m_lastMessages) Say("[Message] " + message);
     }
 
-    /// <summary>Lists the world's objects within the radius, nearest first.</summary>
+    /// <summary>What one use of stamina costs now (running: per second), as the game works it out, or the regeneration per second.</summary>
+    private static void Stamina(string use)
+    {
+        var seman = Player.GetSEMan();
+        float value;
+        switch (use)
+        {
+            case "run": value = Player.m_runStaminaDrain; seman.ModifyRunStaminaDrain(value, ref value); break;
+            case "jump": value = Player.m_jumpStaminaUsage; seman.ModifyJumpStaminaUsage(value, ref value); break;
+            case "dodge": value = Player.m_dodgeStaminaUsage; seman.ModifyDodgeStaminaUsage(value, ref value); break;
+            case "block": value = Player.m_blockStaminaDrain; seman.ModifyBlockStaminaUsage(value, ref value); break;
+            case "attack": value = Player.GetCurrentWeapon().m_shared.m_attack.m_attackStamina; seman.ModifyAttackStaminaUsage(value, ref value); break;
+            case "regen":
+                var multiplier = 1f;
+                seman.ModifyStaminaRegen(ref multiplier);
+                value = Player.m_staminaRegen * multiplier;
+                break;
+            default: Say("/stamina run|jump|attack|block|dodge|regen"); return;
+        }
+        Say("Stamina " + use + ": " + value.ToString("0.###") + (use is "run" or "regen" ? " per second" : ""));
+    }
+
+    /// <summary>What a weapon costs in eitr now: an attack's cast cost, and the drain per second while it is drawn.</summary>
+    private static void Eitr(string name)
+    {
+        var item = Inventory.GetAllItems().FirstOrDefault(i => i.m_dropPrefab.name == name) ?? ObjectDB.instance.GetItemPrefab(name)?.GetComponent<ItemDrop>().m_itemData;
+        if (item == null) { Say("No such item: " + name); return; }
+        var cast = item.m_shared.m_attack.GetAttackEitr(Player, item);
+        var eitr = Player.GetEitr();
+        Player.UpdateAttackBowDraw(item, 1);
+        var draw = eitr - Player.GetEitr();
+        if (cast > 0) Say("Eitr cast: " + cast.ToString("0.###"));
+        if (draw > 0) Say("Eitr draw: " + draw.ToString("0.###") + " per second");
+        if (cast <= 0 && draw <= 0) Say("No eitr cost.");
+    }
+
+    /// <summary>Lists the world's objects within the radius, nearest first: roots with a ZNetView, and
+    /// the copies of networked prefabs that a root without one holds (a local preview).</summary>
     private static void Near(float radius)
     {
         var here = Player.transform.position;
         var found = UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects()
-            .Where(go => go.activeInHierarchy && go.GetComponent<ZNetView>() && Vector3.Distance(go.transform.position, here) <= radius)
+            .SelectMany(go => go.GetComponent<ZNetView>() ? new[] { go }
+                : go.transform.Cast<Transform>().Select(t => t.gameObject).Where(c => ZNetScene.instance.GetPrefab(Utils.GetPrefabName(c))))
+            .Where(go => go.activeInHierarchy && Vector3.Distance(go.transform.position, here) <= radius)
             .OrderBy(go => Vector3.Distance(go.transform.position, here)).ToList();
         foreach (var go in found)
         {
             var drop = go.GetComponent<ItemDrop>();
-            Say(go.name + (drop ? " x" + drop.m_itemData.m_stack : "") + " at " + Vector3.Distance(go.transform.position, here).ToString("0.0") + " m" + (go.GetComponent<ZNetView>().GetZDO() == null ? " (no ZDO)" : ""));
+            var data = drop ? string.Join(", ", drop.m_itemData.m_customData.Select(p => p.Key + "=" + p.Value)) : "";
+            Say(go.name + (drop ? " x" + drop.m_itemData.m_stack : "") + (data.Length > 0 ? " {" + data + "}" : "") + " at " + Vector3.Distance(go.transform.position, here).ToString("0.0") + " m" + (!go.GetComponent<ZNetView>() || go.GetComponent<ZNetView>().GetZDO() == null ? " (no ZDO)" : ""));
         }
         if (found.Count == 0) Say("Nothing within " + radius + " m.");
     }

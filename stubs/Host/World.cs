@@ -13,26 +13,34 @@ public static class World
     // The game's dishes that the catalog takes as sources.
     private const string Dishes = "BoarJerky MinceMeatSauce QueensJam CarrotSoup DeerStew ShocklateSmoothie TurnipStew Sausages BlackSoup SerpentStew WolfJerky WolfMeatSkewer Eyescream FishWraps LoxPie BloodPudding MeatPlatter HoneyGlazedChicken MisthareSupreme Salad MushroomOmelette FishAndBread MagicallyStuffedShroom YggdrasilPorridge SeekerAspic FierySvinstew MashedMeat PiquantPie SpicyMarmalade ScorchingMedley RoastedCrustPie SizzlingBerryBroth SparklingShroomshake MarinatedGreens CookedSealBlubber CookedMooseMeat KaleChips BakedPoteitr OatMilk Lingondricka SmokedMooseMeat SmokedFish MeatballsMashedPoteitr MooseKebab FishSoup SealSoup OatmealLingonberryJam Pancakes OvenPancake";
     private const string Materials = "Stone Wood FineWood RoundLog ElderBark YggdrasilWood Resin BronzeNails Needle Carrot CarrotSeeds RawMeat Raspberry Honey Fish1 Fish2 Fish3 Fish4_cave Fish5 Fish6 Fish7 Fish8 Fish9 Fish10 Fish11 Fish12 SerpentMeat BoneMawSerpentMeat";
-    // Each mead's status effect, named as the game names it.
+    // The fish under the game's names.
+    private static readonly (string Prefab, string Name)[] Fish =
+    {
+        ("Fish1", "Perch"), ("Fish2", "Pike"), ("Fish3", "Tuna"), ("Fish4_cave", "Tetra"), ("Fish5", "Trollfish"), ("Fish6", "Giant herring"),
+        ("Fish7", "Grouper"), ("Fish8", "Coral cod"), ("Fish9", "Anglerfish"), ("Fish10", "Northern salmon"), ("Fish11", "Magmafish"), ("Fish12", "Pufferfish"),
+    };
+    // Each mead's status effect, named as the game names it; a mead that restores health, stamina or eitr at once
+    // keeps its effect as long as its cooldown.
     private static readonly (string Mead, string Effect, float Ttl, float Cooldown)[] Meads =
     {
-        ("MeadHealthMinor", "Potion_health_minor", 0, 120), ("MeadStaminaMinor", "Potion_stamina_minor", 0, 120),
+        ("MeadHealthMinor", "Potion_health_minor", 120, 120), ("MeadStaminaMinor", "Potion_stamina_minor", 120, 120),
         ("MeadPoisonResist", "Potion_poisonresist", 600, 0), ("MeadTasty", "Potion_tasty", 600, 0),
         ("MeadSwimmer", "Potion_swimmer", 600, 0), ("MeadFrostResist", "Potion_frostresist", 600, 0),
         ("MeadTrollPheromones", "Potion_TrollPheromones", 600, 0), ("MeadStrength", "Potion_strength", 600, 0),
-        ("MeadHealthMedium", "Potion_health_medium", 0, 120), ("MeadHasty", "Potion_hasty", 600, 0),
+        ("MeadHealthMedium", "Potion_health_medium", 120, 120), ("MeadHasty", "Potion_hasty", 600, 0),
         ("MeadBzerker", "Potion_bzerker", 20, 120), ("MeadTamer", "Potion_tamer", 600, 0),
         ("MeadBugRepellent", "Potion_BugRepellent", 600, 0), ("BarleyWine", "Potion_barleywine", 600, 0),
-        ("MeadStaminaMedium", "Potion_stamina_medium", 0, 120), ("MeadLightfoot", "Potion_LightFoot", 600, 0),
-        ("MeadStaminaLingering", "Potion_stamina_lingering", 300, 120), ("MeadHealthMajor", "Potion_health_major", 0, 120),
-        ("MeadEitrMinor", "Potion_eitr_minor", 0, 120), ("MeadEitrLingering", "Potion_eitr_lingering", 300, 120),
+        ("MeadStaminaMedium", "Potion_stamina_medium", 120, 120), ("MeadLightfoot", "Potion_LightFoot", 600, 0),
+        ("MeadStaminaLingering", "Potion_stamina_lingering", 300, 120), ("MeadHealthMajor", "Potion_health_major", 120, 120),
+        ("MeadEitrMinor", "Potion_eitr_minor", 120, 120), ("MeadEitrLingering", "Potion_eitr_lingering", 300, 120),
         ("MeadHealthLingering", "Potion_health_lingering", 300, 120),
     };
 
     private static GameObject prefabs;
     private static readonly List<GameObject> items = new();
     private static readonly List<GameObject> scene = new();
-    public static readonly Dictionary<string, string> Words = new();
+    // The game's own words: its language file, read again each time a language is set up.
+    public static readonly Dictionary<string, string> Words = Localization.LanguageFile;
     public static Sprite Blank;
     public static Terminal Terminal;
 
@@ -47,6 +55,7 @@ public static class World
         foreach (var name in Dishes.Split(' ')) Food(name, name.Contains("Shroom") || name.Contains("Yggdrasil") || name.Contains("Seeker") || name.Contains("Eyescream") || name.Contains("Pancake") || name.Contains("Sizzling"));
         Food("CookedMeat", false);
         foreach (var name in Materials.Split(' ')) Item(name, ItemType.Material, 50);
+        foreach (var (fish, english) in Fish) Word("$item_" + fish.ToLowerInvariant(), english);
         foreach (var (mead, effect, ttl, cooldown) in Meads)
         {
             var se = ScriptableObject.CreateInstance<SE_Stats>();
@@ -61,6 +70,9 @@ public static class World
         staff.m_attack = new Attack { m_attackEitr = 30 };
         var bow = Item("BowAshlands", ItemType.Bow, 1);
         bow.m_attack = new Attack { m_drawEitrDrain = 10 };
+        Item("PlayerUnarmed", ItemType.None, 1);
+        // The game's refusal of a food that cannot be eaten again yet.
+        Word("$msg_nomore", "You can't eat more {0}");
 
         var hammer = Item("Hammer", ItemType.Tool, 1);
         hammer.m_buildPieces = Table("_HammerPieceTable");
@@ -98,8 +110,27 @@ public static class World
 
         var player = new GameObject("Player").AddComponent<Player>();
         player.transform.position = Vector3.zero;
+        player.m_unarmedWeapon = Drop("PlayerUnarmed");
+        Gui();
         // A house chest that the world held before any plug-in was loaded.
         UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab("TreasureChest_meadows"), new Vector3(20, 0, 20), Quaternion.identity);
+    }
+
+    /// <summary>The HUD's hotkey bar, and the inventory window whose slots open the tooltip window.</summary>
+    private static void Gui()
+    {
+        var tooltip = new GameObject("InventoryTooltip", typeof(RectTransform));
+        tooltip.transform.SetParent(prefabs.transform, false);
+        foreach (var part in new[] { "Topic", "Text" }) new GameObject(part, typeof(RectTransform), typeof(TMPro.TextMeshProUGUI)).transform.SetParent(tooltip.transform, false);
+        var element = new GameObject("Element", typeof(RectTransform), typeof(InventoryElement), typeof(UITooltip));
+        element.transform.SetParent(prefabs.transform, false);
+        element.GetComponent<UITooltip>().m_tooltipPrefab = tooltip;
+        var window = new GameObject("InventoryGui", typeof(RectTransform));
+        var grid = new GameObject("PlayerGrid", typeof(RectTransform)).AddComponent<InventoryGrid>();
+        grid.transform.SetParent(window.transform, false);
+        grid.m_elementPrefab = element;
+        window.AddComponent<InventoryGui>().m_playerGrid = grid;
+        new GameObject("HotKeyBar", typeof(RectTransform)).AddComponent<HotkeyBar>().transform.SetParent(new GameObject("Hud", typeof(RectTransform)).transform, false);
     }
 
     private static string Split(string prefab) => string.Concat(prefab.Select((c, i) => i > 0 && char.IsUpper(c) && !char.IsUpper(prefab[i - 1]) ? " " + c : c.ToString())).Replace("_", " ");
@@ -190,6 +221,10 @@ public static class World
         smelter.m_maxFuel = 10;
         smelter.m_fuelPerProduct = 1;
         smelter.m_secPerProduct = 60;
+        // What the game's machines say: the use key, the switch line and the messages.
+        foreach (var (key, english) in new[] { ("$KEY_Use", "E"), ("$piece_smelter_add", "Add"), ("$msg_added", "Added"), ("$msg_wrongitem", "Wrong item"),
+                     ("$msg_itsfull", "It's full"), ("$msg_donthaveany", "You don't have any"), ("$msg_noprocessableitems", "You don't have anything to process") })
+            Word(key, english);
     }
 
     private static void Hive()
@@ -241,6 +276,10 @@ public static class World
         plant.m_growTime = plant.m_growTimeMax = 3000;
         plant.m_grownPrefabs = new[] { pickable.gameObject };
         plant.m_needCultivatedGround = true;
+        // Tilling the ground: /build cultivate makes the ground around it cultivated.
+        Piece("cultivate", "Cultivate", cultivator);
+        Word("$msg_needcultivated", "Needs cultivated ground");
+        Word("$msg_missingrequirement", "Missing requirements:");
     }
 
     private static void Chest()

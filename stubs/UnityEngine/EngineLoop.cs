@@ -158,7 +158,7 @@ public static class EngineLoop
     {
         foreach (var c in go.m_components.ToArray())
         {
-            if (c.m_destroyed || c.m_gameObject != go) continue;
+            if (c.m_destroyed) continue;
             if (active) Wake(c);
             else if (c.m_awoken && c is Behaviour b && b.m_enabled) Send(c, Message.OnDisable);
             if (!active && c is MonoBehaviour mb) StopCoroutines(mb);

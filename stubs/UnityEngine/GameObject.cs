@@ -198,7 +198,6 @@ public class Component : Object
 
     public T GetComponent<T>() => m_gameObject.GetComponent<T>();
     public T[] GetComponents<T>() => m_gameObject.GetComponents<T>();
-    public T[] GetComponentsInChildren<T>() => m_gameObject.GetComponentsInChildren<T>(false);
     public T[] GetComponentsInChildren<T>(bool includeInactive) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
     public T GetComponentInParent<T>() => m_gameObject.GetComponentInParent<T>(false);
 

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine's base object (UnityEngine.Object: null semantics, Destroy, Instantiate, Find).
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 
 namespace UnityEngine;
 
@@ -82,9 +81,6 @@ public class Object
     public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         => (T)Cloner.Instantiate(original, null, false, position, rotation);
 
-    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        => (T)Cloner.Instantiate(original, parent, false, position, rotation);
-
     /// <summary>Field-for-field copy of a plain asset (ScriptableObject, Mesh, Material, Texture2D ...).</summary>
     internal Object CloneAsset()
     {
@@ -111,14 +107,6 @@ public class ScriptableObject : Object
     public static T CreateInstance<T>() where T : ScriptableObject
     {
         var so = (T)Activator.CreateInstance(typeof(T), true);
-        EngineLoop.InvokeAssetMessage(so, "Awake");
-        EngineLoop.InvokeAssetMessage(so, "OnEnable");
-        return so;
-    }
-
-    public static ScriptableObject CreateInstance(Type type)
-    {
-        var so = (ScriptableObject)Activator.CreateInstance(type, true);
         EngineLoop.InvokeAssetMessage(so, "Awake");
         EngineLoop.InvokeAssetMessage(so, "OnEnable");
         return so;

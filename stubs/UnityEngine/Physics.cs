@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's physics (rigidbodies, colliders, layers, raycasts that hit nothing).
+// Stand-in for the Unity engine's physics components and layer names (rigidbodies, colliders, LayerMask): storage only.
 using System.Collections.Generic;
 
 namespace UnityEngine;

@@ -14,11 +14,7 @@ public class Transform : Component, IEnumerable
 
     internal Transform() { }
 
-    public Transform parent
-    {
-        get => m_parent;
-        set => SetParent(value, true);
-    }
+    public Transform parent => m_parent;
 
     public int childCount => m_children.Count;
 
