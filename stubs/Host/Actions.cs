@@ -25,11 +25,9 @@ public static class Actions
         switch (words.FirstOrDefault())
         {
             case "wait":
-                // The world runs frame by frame, ten frames a second. Each step is measured from the start,
-                // so that Time.time (a float sum of the steps) keeps to the clock over long waits.
+                // The world runs frame by frame, ten frames a second.
                 var seconds = words.Length > 1 && float.TryParse(words[1], out var s) ? s : 1;
-                var start = (double)Time.time;
-                for (var frame = 1; frame <= Math.Ceiling(seconds * 10 - .01); frame++) EngineLoop.Frame((float)(start + frame * .1 - Time.time));
+                for (var frame = 1; frame <= Math.Ceiling(seconds * 10 - .01); frame++) EngineLoop.Frame(.1f);
                 break;
             case "give": Give(words.ElementAtOrDefault(1), Number(words, 2, 1), words.Skip(2).Where(w => w.Contains('=')).Select(w => w.Split('=', 2))); break;
             case "inventory":

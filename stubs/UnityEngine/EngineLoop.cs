@@ -42,12 +42,15 @@ public static class EngineLoop
     static readonly List<Coroutine> s_coroutines = new();
     static readonly List<(Object obj, float at)> s_destroyQueue = new();
     static bool s_inEndOfFrame;
+    // The clock is summed in a double: a float sum of many frame steps drifts.
+    static double s_clock;
 
     /// <summary>Runs one frame of the world: Start, Update, coroutines, LateUpdate, end of frame, deferred Destroy.</summary>
     public static void Frame(float deltaTime)
     {
         Time.deltaTime = deltaTime;
-        Time.time += deltaTime;
+        s_clock += deltaTime;
+        Time.time = (float)s_clock;
         Time.frameCount++;
         Input.BeginFrame();
 
