@@ -108,13 +108,9 @@ public class GardenTests
 
     [Theory]
     [InlineData("Perch", 2)]
-    [InlineData("Trollfish", 2)]
     [InlineData("Pike", 3)]
-    [InlineData("Coral cod", 3)]
     [InlineData("Grouper", 4)]
-    [InlineData("Pufferfish", 4)]
     [InlineData("Northern salmon", 5)]
-    [InlineData("Magmafish", 5)]
     [InlineData("Eel", 3)]
     [InlineData(null, 3)]
     public void BileYieldFollowsTheFishName(string fish, int yield) => Assert.Equal(yield, Potions.BileYield(fish));

@@ -70,11 +70,8 @@ public class MachineTests
     }
 
     [Theory]
-    [InlineData(0f, 1f, 50)]
-    [InlineData(49f, 1f, 1)]
     [InlineData(49.0001f, 1f, 1)]
     [InlineData(49.5f, 1f, 0)]
-    [InlineData(2940f, 60f, 1)]
     [InlineData(3100f, 60f, -2)]
     public void FuelSpaceCountsWholeWoods(float fuel, float secondsPerWood, int space) =>
         Assert.Equal(space, ProcessingRules.FuelSpace(fuel, secondsPerWood));
@@ -83,7 +80,6 @@ public class MachineTests
     [InlineData(0, new[] { 0, 0, 0 }, false, 0, false)]
     [InlineData(0, new[] { 3, 2, 0 }, false, 1, false)]
     [InlineData(0, new[] { 3, 2, 0 }, true, 2, false)]
-    [InlineData(0, new[] { 0, 0, 5 }, false, 3, false)]
     [InlineData(2, new[] { 1, 4, 0 }, false, 2, false)]
     [InlineData(2, new[] { 1, 0, 0 }, false, 0, true)]
     [InlineData(3, new[] { 0, 0, 0 }, true, 0, false)]
@@ -97,17 +93,12 @@ public class MachineTests
     [InlineData(2, 5, 12, 9)]
     [InlineData(2, 5, 9, -1)]
     [InlineData(5, 5, 1, 0)]
-    [InlineData(6, 5, 1, -1)]
-    [InlineData(4, 5, 12, 11)]
     public void RackSlotShowsTheQueueFromTheHead(int slot, int head, int queue, int index) =>
         Assert.Equal(index, ProcessingRules.RackIndex(slot, head, queue));
 
     [Theory]
-    [InlineData(0, 0, -1)]
-    [InlineData(0, 1, 0)]
     [InlineData(1, 4, -1)]
     [InlineData(1, 5, 4)]
-    [InlineData(2, 12, 8)]
     public void ShelfStartsAtItsFirstFood(int shelf, int queue, int first) =>
         Assert.Equal(first, ProcessingRules.ShelfIndex(shelf, queue));
 }

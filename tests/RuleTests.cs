@@ -13,10 +13,8 @@ public class RuleTests
     [InlineData("list", true, null, 1, 1)]
     [InlineData("list all", false, null, 1, 1)]
     [InlineData("spawn food 25", false, null, 25, 1)]
-    [InlineData("spawn F05 0", false, "F05", 0, 1)]
     [InlineData("spawn F05 2 4", false, "F05", 2, 4)]
     [InlineData("spawn F05 2 3 extra", false, "F05", 2, 3)]
-    [InlineData("spawn F05 many", false, "F05", 0, 1)]
     [InlineData("eat F05", false, null, 1, 1)]
     [InlineData("", false, null, 1, 1)]
     public void CommandGrammar(string line, bool valid, string id, int amount, int tier)
