@@ -40,7 +40,7 @@ public static class World
     private static readonly List<GameObject> items = new();
     private static readonly List<GameObject> scene = new();
     // The game's own words: its language file, read again each time a language is set up.
-    public static readonly Dictionary<string, string> Words = Localization.LanguageFile;
+    private static readonly Dictionary<string, string> Words = Localization.LanguageFile;
     public static Sprite Blank;
     public static Terminal Terminal;
 
@@ -105,7 +105,6 @@ public static class World
         Terminal = main.AddComponent<Terminal>();
         main.AddComponent<MessageHud>();
         main.SetActive(true);
-        foreach (var pair in Words) Localization.instance.AddWord(pair.Key, pair.Value);
         ObjectDB.instance.m_recipes.Add(Recipe("Recipe_Sausages", "Sausages", "piece_cauldron"));
 
         var player = new GameObject("Player").AddComponent<Player>();
