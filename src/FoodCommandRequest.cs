@@ -29,10 +29,11 @@ namespace RootsAndRemedies.Foods
             int i = 1;
             if (i < args.Length && args[i].Equals("food", StringComparison.OrdinalIgnoreCase)) i++;
             // The id is optional. A token not starting with F is read as the amount. An unknown
-            // F-id is left to the command, which reports it.
+            // F-id rejects the request.
             if (i < args.Length && args[i].StartsWith("F", StringComparison.OrdinalIgnoreCase))
             {
                 r.Id = args[i++].ToUpperInvariant();
+                if (!FoodCatalog.All.Any(d => d.Id == r.Id)) return r;
             }
             if (i < args.Length)
             {

@@ -239,7 +239,7 @@ internal static class FoodScan
         }
     }
 
-    private static void Take(string machine, IEnumerable<FoodDefinition> defs)
+    internal static void Take(string machine, IEnumerable<FoodDefinition> defs)
     {
         var prefab = PrefabManager.Instance.GetPrefab(machine);
         var smelter = prefab ? prefab.GetComponent<Smelter>() : null;

@@ -9,11 +9,11 @@ namespace RootsAndRemedies.Foods
     internal static class ItemSources
     {
         /// <summary>
-        /// Auto follows ImmersiveTrader: its quests give the items from version 1.1.0 on.
+        /// Auto follows ImmersiveTrader's presence: with a trader older than 1.1.0, Plugin.Start
+        /// tells the user to set World.
         /// </summary>
         private static bool TraderQuests =>
-            BepInEx.Bootstrap.Chainloader.PluginInfos.TryGetValue("welbevik.immersivetrader", out var other)
-            && other?.Metadata != null && other.Metadata.Version >= Plugin.TraderQuestsSince;
+            BepInEx.Bootstrap.Chainloader.PluginInfos.TryGetValue("welbevik.immersivetrader", out var other) && other?.Metadata != null;
 
         // The setting is null when the mod stayed off, and then nothing comes from anywhere.
         private static ItemSource? Setting => Plugin.Instance ? Plugin.Instance.ItemSourceSetting?.Value : null;

@@ -42,6 +42,13 @@ namespace RootsAndRemedies.Foods
         {
             smelter = GetComponent<Smelter>();
             nview = GetComponent<ZNetView>();
+            if (Valid) nview.Register<int>("RnR_SetTier", RPC_SetTier);
+        }
+
+        // Only the ZDO owner writes the tier, as it does the fuel.
+        private void RPC_SetTier(long sender, int tier)
+        {
+            if (nview.IsOwner()) nview.GetZDO().Set("rnr_tier", tier);
         }
 
         private bool Valid => nview && nview.IsValid();
@@ -91,7 +98,7 @@ namespace RootsAndRemedies.Foods
             user.Message(MessageHud.MessageType.Center, "$msg_added " + wood.m_shared.m_name);
             inv.RemoveItem(wood, 1);
             nview.InvokeRPC("RPC_AddFuel");
-            nview.GetZDO().Set("rnr_tier", tier);
+            nview.InvokeRPC("RnR_SetTier", tier);
             return true;
         }
 

@@ -18,7 +18,6 @@ namespace RootsAndRemedies.Foods;
 [NetworkCompatibility(CompatibilityLevel.EveryoneMustHaveMod, VersionStrictness.Minor)]
 [BepInDependency(Jotunn.Main.ModGuid)]
 [BepInDependency("welbevik.immersivetrader", BepInDependency.DependencyFlags.SoftDependency)]
-[BepInIncompatibility("welbevik.immersivetrader")]
 public sealed class Plugin : BaseUnityPlugin
 {
     internal static Plugin Instance;

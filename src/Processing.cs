@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Jotunn.Managers;
 using UnityEngine;
 
@@ -52,19 +53,7 @@ namespace RootsAndRemedies.Foods
             }
             // One food uses 4 wood, as the piece description says, however long it takes.
             smelter.m_fuelPerProduct = 4;
-            foreach (var food in FoodCatalog.All)
-            {
-                if (food.Smoked != smokehouse) continue;
-                var from = PrefabManager.Instance.GetPrefab(food.Source);
-                var to = PrefabManager.Instance.GetPrefab(food.Prefab);
-                // A food whose source or output is missing is left out, as in FoodScan.Take.
-                if (!from || !to || !from.GetComponent<ItemDrop>() || !to.GetComponent<ItemDrop>()) continue;
-                smelter.m_conversion.Add(new Smelter.ItemConversion
-                {
-                    m_from = from.GetComponent<ItemDrop>(),
-                    m_to = to.GetComponent<ItemDrop>()
-                });
-            }
+            FoodScan.Take(piece.name, FoodCatalog.All.Where(food => food.Smoked == smokehouse));
             piece.AddComponent<OvenMachine>().Smoke = smokehouse;
         }
 

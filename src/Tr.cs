@@ -117,6 +117,8 @@ namespace RootsAndRemedies.Foods
         /// </summary>
         private static void Merge(Dictionary<string, string> into, string json)
         {
+            // The entries are taken into the table only once the whole file has read.
+            var entries = new List<KeyValuePair<string, string>>();
             int i = 0;
             Skip(json, ref i);
             if (i >= json.Length || json[i] != '{') throw new FormatException("not a JSON object");
@@ -134,13 +136,14 @@ namespace RootsAndRemedies.Foods
                 Skip(json, ref i);
                 // A repeated key overwrites, so the later value wins, within a file and across
                 // files.
-                into[key] = ReadString(json, ref i);
+                entries.Add(new KeyValuePair<string, string>(key, ReadString(json, ref i)));
                 Skip(json, ref i);
                 if (i >= json.Length || json[i] != ',') break;
                 i++;
             }
             // Text after the closing brace is not examined.
             if (i >= json.Length || json[i] != '}') throw new FormatException("',' or '}' expected after \"" + key + "\"");
+            foreach (var entry in entries) into[entry.Key] = entry.Value;
         }
 
         private static void Skip(string s, ref int i)

@@ -77,9 +77,11 @@ public class FoodTests
         var german = HostRun.Run(lines, "--language German", Translation("{\"Smoked Deer Stew\": \"Geräucherter Hirscheintopf\", \"Fine\": \"Fein\", \"Hearty\": \"Herzhafter\", \"Clay\": \"Ton\"}"));
         Assert.Contains("(Herzhafter Deer Stew)", german);
         Assert.Contains("\nTon\n", german.Replace("\r", ""));
-        var broken = HostRun.Run(lines, "--language German", Translation("{\"Fine\": "));
+        // A file that breaks after some entries gives none of them.
+        var broken = HostRun.Run(lines, "--language German", Translation("{\"Hearty\": \"Herzhafter\", \"Clay\": \"Ton\", \"Fine\": "));
         Assert.Contains("Translations: the German file could not be read", broken);
         Assert.Contains("(Hearty Deer Stew)", broken);
+        Assert.Contains("\nClay\n", broken.Replace("\r", ""));
     }
 
     [Fact]

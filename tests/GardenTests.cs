@@ -122,11 +122,14 @@ public class GardenTests
         {
             "devcommands", "/give Wood 10", "/build piece_preptable", "/give MeadTasty 1", "/give RNR_LavenderFlowers 1", "/give RNR_SunflowerHead 2",
             "/give RNR_OysterMushroom 1", "/give RNR_Mugwort 1", "/craft RNR_MeadTasty", "/inventory", "/tooltip RNR_MeadTasty", "/tooltip RNR_MeadHealthMinor",
+            "/eat RNR_MeadTasty", "/give RNR_MeadBzerker 1", "/give MeadBzerker 1", "/eat RNR_MeadBzerker", "/eat MeadBzerker", "/foods",
         });
         Assert.Contains("R&R potion RNR_MeadBzerker: time 20 -> 20, cooldown 120 -> 96", output);
         InOrder(output, "Crafted 1 Improved Mead Tasty.", "RNR_MeadTasty x1", "duration and cooldown 20% longer",
             "$se_ttl: <color=yellow><s>600</s></color> <color=red>720</color>", "cooldown 20% shorter", "$se_ttl: <color=yellow><s>120</s></color> <color=red>96</color>");
         Assert.DoesNotContain("MeadTasty x1 (Mead Tasty)", output);
+        // Drunk, the improved meads run their own time; the berserker's cooldown, shared with the plain mead, is shorter.
+        InOrder(output, "You can't consume this yet", "Effect RNR_Potion_tasty: 720 s left", "Effect RNR_Potion_bzerker: 20 s left", "Cooldown rnr_Potion_bzerker: 96 s left");
     }
 
     [Fact]

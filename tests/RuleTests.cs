@@ -9,7 +9,7 @@ public class RuleTests
     [Theory]
     [InlineData("spawn food F05 3 2", true, "F05", 3, 2)]
     [InlineData("spawn 4", true, null, 4, 1)]
-    [InlineData("spawn f99", true, "F99", 1, 1)]
+    [InlineData("spawn f99", false, "F99", 1, 1)]
     [InlineData("list", true, null, 1, 1)]
     [InlineData("list all", false, null, 1, 1)]
     [InlineData("spawn food 25", false, null, 25, 1)]

@@ -46,8 +46,7 @@ public class StartTests
         var output = HostRun.Run(new[] { "devcommands", "rnr spawn food F05 3 2", "/near", "rnr spawn food F99", "rnr spawn food 25" });
         Assert.Contains("Spawned 1 kinds of food in front of the player.", output);
         Assert.Contains("RNR_F05_SmokedDeerStew_T2(Clone) x3", output);
-        Assert.Contains("Unknown food ID.", output);
-        Assert.Contains("rnr spawn food [Fxx] [1–20] [tier 1–3]", output);
+        Assert.Equal(2, output.Split('\n').Count(line => line.StartsWith("rnr spawn food [Fxx] [1–20] [tier 1–3]")));
     }
 
     [Fact]
@@ -61,11 +60,38 @@ public class StartTests
     [Fact]
     public void WorldRefreshFollowsTheItemSource()
     {
-        var world = HostRun.Run(new[] { "devcommands", "rnr world refresh", "rnr world refresh" });
-        Assert.Contains("World refresh: placed 1 seed stacks in 1 explored areas and 1 items in chests.", world);
-        Assert.Contains("World refresh: placed 0 seed stacks in 1 explored areas and 0 items in chests.", world);
+        var world = HostRun.Run(new[]
+        {
+            "devcommands", "/near 40", "rnr world refresh", "/near 40", "/kill RNR_SunflowerSeeds", "/kill RNR_MugwortSeeds",
+            "rnr world refresh", "rnr world refresh", "rnr world refresh",
+        });
+        var lines = world.Replace("\r", "").Split('\n');
+        // The chest the world held before gets one item; each area gets its chance once, even with its seeds gone.
+        Assert.Contains("TreasureChest_meadows(Clone) {Resin x4} at 28.3 m", lines);
+        Assert.Contains(lines, line => line.StartsWith("World refresh: placed 1 seed stacks in 1 explored areas and 1 items in chests."));
+        Assert.Contains(lines, line => line.StartsWith("TreasureChest_meadows(Clone) {Resin x4, RNR_"));
+        Assert.Equal(3, lines.Count(line => line == "World refresh: placed 0 seed stacks in 1 explored areas and 0 items in chests."));
         var quests = HostRun.Run(new[] { "devcommands", "rnr world refresh" }, prepare: HostRun.Config("[Items]\nItemSource = Quests\n"));
         Assert.Contains("nothing was placed", quests);
+    }
+
+    [Fact]
+    public void SeedsGrowInNewlyExploredAreasWithWorldItems()
+    {
+        var walk = new[] { "/goto 64 0", "/goto 128 0", "/goto 192 0", "/goto 256 0", "/goto 256 64", "/goto 192 64", "/goto 128 64", "/goto 64 64", "/near 400" };
+        var world = HostRun.Run(walk);
+        Assert.Contains("RNR_SunflowerSeeds(Clone) x1", world);
+        Assert.Contains("RNR_MugwortSeeds(Clone) x1", world);
+        Assert.DoesNotContain("Seeds(Clone)", HostRun.Run(walk, prepare: HostRun.Config("[Items]\nItemSource = Quests\n")));
+    }
+
+    [Fact]
+    public void OnlyTheServerOrAnAdminUsesRnr()
+    {
+        Assert.Contains("Only the server or an admin may use rnr.", HostRun.Run(new[] { "devcommands", "rnr status" }, "--client player"));
+        var admin = HostRun.Run(new[] { "devcommands", "rnr status" }, "--client admin");
+        Assert.DoesNotContain("Only the server", admin);
+        Assert.Contains("R&R foods: 147/147\n", admin.Replace("\r", ""));
     }
 
     [Fact]
@@ -76,13 +102,15 @@ public class StartTests
         Assert.DoesNotContain("R&R foods:", off);
         Assert.Contains("too old for Roots & Remedies", HostRun.Run(new string[0], "--mods ImmersiveTrader=1.0.0"));
         Assert.Contains("the items of this mod come from its quests", HostRun.Run(new string[0], "--mods ImmersiveTrader=1.2.0"));
+        // Auto follows the trader's presence, whatever its version.
+        Assert.Contains("nothing was placed", HostRun.Run(new[] { "devcommands", "rnr world refresh" }, "--mods ImmersiveTrader=1.0.0"));
     }
 
     [Fact]
     public void ScanPreservesTheWorldsOwnDishes()
     {
         var output = HostRun.Run(new[] { "/give RNR_X_CookedMeat_T2", "/inventory" });
-        Assert.Contains("1 dishes and 1 feasts", output);
+        Assert.Contains("3 dishes and 1 feasts. Dishes: Bread, CookedMeat, OnionSoup. Feasts: Raspberry.", output);
         Assert.Contains("RNR_X_CookedMeat_T2 x1", output);
         Assert.Contains("Foods: 147/147", output);
     }

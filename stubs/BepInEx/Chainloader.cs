@@ -15,7 +15,7 @@ public static class Chainloader
     public static Dictionary<string, PluginInfo> PluginInfos { get; } = new();
 
     // Lists every plug-in first (so each Awake sees the whole table), then gives each its own active
-    // GameObject; AddComponent runs Awake, the first frame runs Start. Incompatibilities are not enforced.
+    // GameObject; AddComponent runs Awake, the first frame runs Start.
     public static void Load(IEnumerable<(Type type, Version versionOverride)> plugins)
     {
         var loading = new List<(Type type, PluginInfo info)>();

@@ -38,15 +38,6 @@ public class BepInDependency : Attribute
     public DependencyFlags Flags { get; }
 }
 
-// Listed only: the loader does not enforce it.
-[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-public class BepInIncompatibility : Attribute
-{
-    public BepInIncompatibility(string IncompatibilityGUID) => this.IncompatibilityGUID = IncompatibilityGUID;
-
-    public string IncompatibilityGUID { get; }
-}
-
 public class PluginInfo
 {
     public BepInPlugin Metadata { get; set; }

@@ -18,7 +18,10 @@ public class ZNet : MonoBehaviour
         if (instance == this) instance = null;
     }
 
-    public bool IsServer() => true;
+    /// <summary>Host hook: false makes this process a client of a server elsewhere.</summary>
+    public static bool m_isServer = true;
+
+    public bool IsServer() => m_isServer;
 
     public bool IsDedicated() => false;
 }

@@ -131,7 +131,11 @@ public class Player : Humanoid
         if (m_localPlayer == this) m_localPlayer = null;
     }
 
-    private void Update() => UpdateFood(Time.deltaTime);
+    private void Update()
+    {
+        UpdateFood(Time.deltaTime);
+        m_seman.Update(Time.deltaTime);
+    }
 
     // Foods burn down and are gone when their time is out.
     private void UpdateFood(float dt)
@@ -237,6 +241,11 @@ public class Player : Humanoid
         bool food = shared.m_food > 0f || shared.m_foodStamina > 0f || shared.m_foodEitr > 0f;
         if (food && (!CanEat(item, true) || !EatFood(item))) return false;
         if (!food && !shared.m_consumeStatusEffect) return false;
+        if (shared.m_consumeStatusEffect && !m_seman.AddStatusEffect(shared.m_consumeStatusEffect))
+        {
+            Message(MessageHud.MessageType.Center, "$msg_cantconsume");
+            return false;
+        }
         inventory.RemoveOneItem(item);
         return true;
     }
@@ -313,10 +322,12 @@ public class Player : Humanoid
     }
 }
 
-/// <summary>The active status effects of a character, asked for each stamina/eitr modifier.</summary>
+/// <summary>The active status effects of a character, asked for each stamina/eitr modifier, and the
+/// cooldowns of the effects it had (by category, or by name without one).</summary>
 public class SEMan
 {
     private readonly List<StatusEffect> m_statusEffects = new();
+    private readonly Dictionary<string, float> m_cooldowns = new();
     private Character m_character;
     private ZNetView m_nview;
 
@@ -324,6 +335,31 @@ public class SEMan
     {
         m_character = character;
         m_nview = nview;
+    }
+
+    public List<StatusEffect> GetStatusEffects() => m_statusEffects;
+
+    public Dictionary<string, float> GetCooldowns() => m_cooldowns;
+
+    /// <summary>Starts a copy of the effect; false while the same effect, or one of its category, is
+    /// active or cooling down.</summary>
+    public bool AddStatusEffect(StatusEffect statusEffect)
+    {
+        var key = statusEffect.m_category.Length > 0 ? statusEffect.m_category : statusEffect.name;
+        if (m_cooldowns.ContainsKey(key) || m_statusEffects.Exists(se => (se.m_category.Length > 0 ? se.m_category : se.name) == key)) return false;
+        var copy = statusEffect.Clone();
+        copy.m_time = 0f;
+        m_statusEffects.Add(copy);
+        if (copy.m_cooldown > 0f) m_cooldowns[key] = copy.m_cooldown;
+        return true;
+    }
+
+    public void Update(float dt)
+    {
+        foreach (var se in m_statusEffects) se.m_time += dt;
+        m_statusEffects.RemoveAll(se => se.IsDone());
+        foreach (var key in new List<string>(m_cooldowns.Keys))
+            if ((m_cooldowns[key] -= dt) <= 0f) m_cooldowns.Remove(key);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -1,4 +1,4 @@
-// Stand-in for the game's status effects (StatusEffect, SE_Stats): names, timing and tooltip text.
+// Stand-in for the game's status effects (StatusEffect, SE_Stats): names, timing, cooldown and tooltip text.
 using System.Runtime.CompilerServices;
 using System.Text;
 using UnityEngine;
@@ -11,6 +11,20 @@ public class StatusEffect : ScriptableObject
     public Sprite m_icon;
     public float m_ttl;
     public float m_cooldown;
+    /// <summary>Seconds since the effect started.</summary>
+    public float m_time;
+
+    /// <summary>Each character gets its own copy of the effect.</summary>
+    public StatusEffect Clone()
+    {
+        var copy = Instantiate(this);
+        copy.name = name;
+        return copy;
+    }
+
+    public bool IsDone() => m_ttl > 0f && m_time > m_ttl;
+
+    public float GetRemaningTime() => m_ttl - m_time;
 
     public virtual string GetTooltipString() => m_tooltip;
 

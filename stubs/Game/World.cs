@@ -30,6 +30,13 @@ public class ZoneSystem : MonoBehaviour
     public List<ZoneVegetation> m_vegetation = new List<ZoneVegetation>();
     public HashSet<Vector2i> m_generatedZones = new HashSet<Vector2i>();
 
+    // The world's global keys, saved with the world.
+    private readonly HashSet<string> m_globalKeys = new HashSet<string>();
+
+    public void SetGlobalKey(string name) => m_globalKeys.Add(name.ToLowerInvariant());
+
+    public bool GetGlobalKey(string name) => m_globalKeys.Contains(name.ToLowerInvariant());
+
     private void Awake() => instance = this;
 
     private void OnDestroy()
@@ -58,6 +65,7 @@ public class ZoneSystem : MonoBehaviour
             for (int i = 0; i < count; i++)
             {
                 var at = centre + new Vector3(Random.Range(-ZoneSize / 2, ZoneSize / 2), 0f, Random.Range(-ZoneSize / 2, ZoneSize / 2));
+                if ((Heightmap.FindBiome(at) & vegetation.m_biome) == 0) continue;
                 at.y = GetGroundHeight(at) + vegetation.m_groundOffset;
                 Instantiate(vegetation.m_prefab, at, Quaternion.identity);
             }

@@ -42,6 +42,8 @@ public static class Actions
             case "foods":
                 foreach (var food in Player.GetFoods()) Say(food.m_item.m_shared.m_name + ": " + Math.Ceiling(food.m_time) + " s left");
                 if (Player.GetFoods().Count == 0) Say("No foods.");
+                foreach (var se in Player.GetSEMan().GetStatusEffects()) Say("Effect " + se.name + ": " + Math.Ceiling(se.GetRemaningTime()) + " s left");
+                foreach (var (effect, left) in Player.GetSEMan().GetCooldowns()) Say("Cooldown " + effect + ": " + Math.Ceiling(left) + " s left");
                 break;
             case "tooltip":
                 var tip = Inventory.GetAllItems().FirstOrDefault(i => i.m_dropPrefab.name == rest) ?? ObjectDB.instance.GetItemPrefab(rest)?.GetComponent<ItemDrop>().m_itemData;
@@ -290,6 +292,8 @@ public static class Actions
         {
             var drop = go.GetComponent<ItemDrop>();
             var data = drop ? string.Join(", ", drop.m_itemData.m_customData.Select(p => p.Key + "=" + p.Value)) : "";
+            // A chest shows what it holds.
+            if (go.GetComponent<Container>() is var chest && chest) data = string.Join(", ", chest.GetInventory().GetAllItems().Select(i => i.m_dropPrefab.name + " x" + i.m_stack));
             Say(go.name + (drop ? " x" + drop.m_itemData.m_stack : "") + (data.Length > 0 ? " {" + data + "}" : "") + " at " + Vector3.Distance(go.transform.position, here).ToString("0.0") + " m" + (!go.GetComponent<ZNetView>() || go.GetComponent<ZNetView>().GetZDO() == null ? " (no ZDO)" : ""));
         }
         if (found.Count == 0) Say("Nothing within " + radius + " m.");

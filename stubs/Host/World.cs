@@ -1,5 +1,5 @@
-// Stand-in for the game's world at start: the game's own prefabs that the plug-in names, the
-// ground and the local player. The host builds it before the plug-ins load.
+// Stand-in for the game at start: the game's own prefabs that the plug-in names and the main menu
+// (built before the plug-ins load), then the world: its managers, the ground and the local player.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,15 +37,17 @@ public static class World
     };
 
     private static GameObject prefabs;
+    private static GameObject menu;
     private static readonly List<GameObject> items = new();
     private static readonly List<GameObject> scene = new();
+    private static readonly List<Recipe> recipes = new();
     // The game's own words: its language file, read again each time a language is set up.
     private static readonly Dictionary<string, string> Words = Localization.LanguageFile;
     public static Sprite Blank;
     public static Terminal Terminal;
 
-    /// <summary>Builds the world: the game's managers, its prefabs, the ground and the local player.</summary>
-    public static void Build(string language)
+    /// <summary>The game's prefabs in memory and the main menu, with the menu's copy of ObjectDB.</summary>
+    public static void Menu(string language)
     {
         prefabs = new GameObject("Prefabs");
         prefabs.SetActive(false);
@@ -54,6 +56,10 @@ public static class World
 
         foreach (var name in Dishes.Split(' ')) Food(name, name.Contains("Shroom") || name.Contains("Yggdrasil") || name.Contains("Seeker") || name.Contains("Eyescream") || name.Contains("Pancake") || name.Contains("Sizzling"));
         Food("CookedMeat", false);
+        // Dishes that only the stone oven or only a recipe makes.
+        Food("Bread", false);
+        Food("OnionSoup", false);
+        Item("BreadDough", ItemType.Material, 20);
         foreach (var name in Materials.Split(' ')) Item(name, ItemType.Material, 50);
         foreach (var (fish, english) in Fish) Word("$item_" + fish.ToLowerInvariant(), english);
         foreach (var (mead, effect, ttl, cooldown) in Meads)
@@ -73,6 +79,7 @@ public static class World
         Item("PlayerUnarmed", ItemType.None, 1);
         // The game's refusal of a food that cannot be eaten again yet.
         Word("$msg_nomore", "You can't eat more {0}");
+        Word("$msg_cantconsume", "You can't consume this yet");
 
         var hammer = Item("Hammer", ItemType.Tool, 1);
         hammer.m_buildPieces = Table("_HammerPieceTable");
@@ -93,26 +100,48 @@ public static class World
         bush.AddComponent<Destructible>();
         Chest();
 
+        recipes.Add(Recipe("Recipe_Sausages", "Sausages", "piece_cauldron"));
+        recipes.Add(Recipe("Recipe_OnionSoup", "OnionSoup", "piece_cauldron"));
         Localization.SetLanguage(language);
+        menu = new GameObject("_Menu");
+        menu.SetActive(false);
+        Database(menu);
+        menu.SetActive(true);
+    }
+
+    private static void Database(GameObject owner)
+    {
+        var database = owner.AddComponent<ObjectDB>();
+        database.m_items.AddRange(items);
+        database.m_recipes.AddRange(recipes);
+    }
+
+    /// <summary>Enters the world: its managers wake (Jotunn registers into them), then the player and the HUD.
+    /// A client's world is served by another process, which says whether the player is an admin.</summary>
+    public static void Enter(string client)
+    {
+        UnityEngine.Object.DestroyImmediate(menu);
+        ZNet.m_isServer = client == null;
         var main = new GameObject("_GameMain");
         main.SetActive(false);
         main.AddComponent<ZNet>();
         main.AddComponent<ZDOMan>();
-        main.AddComponent<ObjectDB>().m_items.AddRange(items);
         main.AddComponent<ZNetScene>().m_prefabs.AddRange(items.Concat(scene));
+        Database(main);
         main.AddComponent<ZoneSystem>();
         main.AddComponent<EnvMan>();
         Terminal = main.AddComponent<Terminal>();
         main.AddComponent<MessageHud>();
         main.SetActive(true);
-        ObjectDB.instance.m_recipes.Add(Recipe("Recipe_Sausages", "Sausages", "piece_cauldron"));
+        // A house chest that the world held before any plug-in was loaded.
+        UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab("TreasureChest_meadows"), new Vector3(20, 0, 20), Quaternion.identity);
+        Jotunn.Main.RaiseGameEvents();
+        if (client != null) Jotunn.Managers.SynchronizationManager.Instance.ReceiveAdminStatus(client == "admin");
 
         var player = new GameObject("Player").AddComponent<Player>();
         player.transform.position = Vector3.zero;
         player.m_unarmedWeapon = Drop("PlayerUnarmed");
         Gui();
-        // A house chest that the world held before any plug-in was loaded.
-        UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab("TreasureChest_meadows"), new Vector3(20, 0, 20), Quaternion.identity);
     }
 
     /// <summary>The HUD's hotkey bar, and the inventory window whose slots open the tooltip window.</summary>
@@ -216,6 +245,8 @@ public static class World
         output.transform.localPosition = new Vector3(0, .5f, 1);
         smelter.m_outputPoint = output.transform;
         smelter.m_fuelItem = items.First(i => i.name == "Wood").GetComponent<ItemDrop>();
+        // The stone oven bakes bread from its dough.
+        smelter.m_conversion.Add(new Smelter.ItemConversion { m_from = Drop("BreadDough"), m_to = Drop("Bread") });
         smelter.m_maxOre = 9;
         smelter.m_maxFuel = 10;
         smelter.m_fuelPerProduct = 1;
@@ -258,6 +289,9 @@ public static class World
         var piece = go.AddComponent<Piece>();
         piece.m_name = shared.m_name;
         piece.m_resources = new[] { new Piece.Requirement { m_resItem = Drop("Raspberry"), m_amount = 5, m_recover = true } };
+        // The feast is set down from its own build table.
+        shared.m_buildPieces = Table("_FeastPieceTable");
+        shared.m_buildPieces.m_pieces.Add(go);
     }
 
     private static void Crops()
@@ -275,6 +309,15 @@ public static class World
         plant.m_growTime = plant.m_growTimeMax = 3000;
         plant.m_grownPrefabs = new[] { pickable.gameObject };
         plant.m_needCultivatedGround = true;
+        // The carrot's models carry the game's vegetation material.
+        var vegetation = new Material(Shader.Find("Custom/Vegetation")) { name = "carrot" };
+        vegetation.SetTexture("_MainTex", Blank.texture);
+        foreach (var crop in new[] { pickable.gameObject, sapling })
+        {
+            var model = new GameObject("model");
+            model.transform.SetParent(crop.transform, false);
+            model.AddComponent<MeshRenderer>().sharedMaterial = vegetation;
+        }
         // Tilling the ground: /build cultivate makes the ground around it cultivated.
         Piece("cultivate", "Cultivate", cultivator);
         Word("$msg_needcultivated", "Needs cultivated ground");
@@ -295,7 +338,7 @@ public static class World
         recipe.name = name;
         recipe.m_item = Drop(item);
         recipe.m_amount = 1;
-        recipe.m_craftingStation = ZNetScene.instance.GetPrefab(station).GetComponent<CraftingStation>();
+        recipe.m_craftingStation = scene.First(p => p.name == station).GetComponent<CraftingStation>();
         recipe.m_resources = new[] { new Piece.Requirement { m_resItem = Drop("RawMeat"), m_amount = 1 } };
         return recipe;
     }

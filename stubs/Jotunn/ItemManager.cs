@@ -11,7 +11,10 @@ namespace Jotunn.Managers;
 public class ItemManager
 {
     private static ItemManager instance;
-    private readonly HashSet<string> items = new();
+    // Kept for every ObjectDB: the menu's and each world's.
+    private readonly List<GameObject> items = new();
+    private readonly List<Recipe> recipes = new();
+    private readonly List<StatusEffect> effects = new();
 
     public static ItemManager Instance => instance ??= new ItemManager();
 
@@ -25,12 +28,19 @@ public class ItemManager
     {
         var prefab = customItem?.ItemPrefab;
         if (!prefab || !prefab.GetComponent<ItemDrop>()) { Main.Log.LogError("AddItem: the prefab is missing or has no ItemDrop"); return false; }
-        if (items.Contains(prefab.name)) { Main.Log.LogWarning($"AddItem: {prefab.name} was already added"); return false; }
-        if (!ObjectDB.instance) { Main.Log.LogWarning($"{prefab.name} not registered: ObjectDB is not there yet"); return false; }
+        if (items.Exists(item => item && item.name == prefab.name)) { Main.Log.LogWarning($"AddItem: {prefab.name} was already added"); return false; }
         if (!PrefabManager.Instance.Register(prefab)) { return false; }
         RegisterItemInObjectDB(prefab);
-        items.Add(prefab.name);
+        items.Add(prefab);
         return true;
+    }
+
+    // The game's ObjectDB woke: the kept items, recipes and status effects go into it.
+    internal void RegisterInObjectDB()
+    {
+        foreach (var item in items) { RegisterItemInObjectDB(item); }
+        ObjectDB.instance.m_recipes.AddRange(recipes.Where(recipe => !ObjectDB.instance.m_recipes.Contains(recipe)));
+        ObjectDB.instance.m_StatusEffects.AddRange(effects.Where(effect => !ObjectDB.instance.m_StatusEffects.Contains(effect)));
     }
 
     // Into ObjectDB's item list and its name index, so GetItemPrefab(name) finds it.
@@ -51,12 +61,11 @@ public class ItemManager
     public bool AddRecipe(CustomRecipe customRecipe)
     {
         var config = customRecipe?.Config;
-        var database = ObjectDB.instance;
-        if (config == null || !database) { Main.Log.LogWarning("AddRecipe: no recipe or no ObjectDB"); return false; }
+        if (config == null) { Main.Log.LogWarning("AddRecipe: no recipe"); return false; }
         var name = config.Name;
         var item = PrefabManager.Instance.Drop(config.Item);
         if (!item) { Main.Log.LogError($"Recipe {name}: no item {config.Item}"); return false; }
-        if (database.m_recipes.Any(r => r && r.name == name)) { Main.Log.LogWarning($"Recipe {name} was already added"); return false; }
+        if (recipes.Any(r => r && r.name == name)) { Main.Log.LogWarning($"Recipe {name} was already added"); return false; }
         if (!PrefabManager.Instance.Station(config.CraftingStation, out var station)) { Main.Log.LogError($"Recipe {name}: no crafting station {config.CraftingStation}"); return false; }
         var resources = Requirements(config.Requirements, "Recipe " + name);
         if (resources == null) { return false; }
@@ -68,17 +77,18 @@ public class ItemManager
         recipe.m_minStationLevel = config.MinStationLevel;
         recipe.m_requireOnlyOneIngredient = config.RequireOnlyOneIngredient;
         recipe.m_resources = resources;
-        database.m_recipes.Add(recipe);
+        recipes.Add(recipe);
+        if (ObjectDB.instance) { ObjectDB.instance.m_recipes.Add(recipe); }
         return true;
     }
 
     public bool AddStatusEffect(CustomStatusEffect customStatusEffect)
     {
         var effect = customStatusEffect?.StatusEffect;
-        var database = ObjectDB.instance;
-        if (!effect || !database) { Main.Log.LogWarning("AddStatusEffect: no effect or no ObjectDB"); return false; }
-        if (database.m_StatusEffects.Any(e => e && e.name == effect.name)) { Main.Log.LogWarning($"Status effect {effect.name} was already added"); return false; }
-        database.m_StatusEffects.Add(effect);
+        if (!effect) { Main.Log.LogWarning("AddStatusEffect: no effect"); return false; }
+        if (effects.Any(e => e && e.name == effect.name)) { Main.Log.LogWarning($"Status effect {effect.name} was already added"); return false; }
+        effects.Add(effect);
+        if (ObjectDB.instance) { ObjectDB.instance.m_StatusEffects.Add(effect); }
         return true;
     }
 

@@ -11,13 +11,21 @@ namespace Jotunn
 
         internal static readonly ManualLogSource Log = new("Jotunn");
 
-        // Host hook: the game's start-up order of the library's events.
-        public static void RaiseGameEvents()
+        // Host hook: the main menu is up (its ObjectDB, no ZNetScene or ZoneSystem yet).
+        public static void RaiseMenuEvents()
         {
             GUIManager.CreateFront();
             SafeInvoke(PrefabManager.VanillaPrefabsAvailable, nameof(PrefabManager.OnVanillaPrefabsAvailable));
             SafeInvoke(ItemManager.ItemsRegisteredFejd, nameof(ItemManager.OnItemsRegisteredFejd));
+        }
+
+        // Host hook: a world's ZNetScene, ObjectDB and ZoneSystem woke, in that order.
+        public static void RaiseGameEvents()
+        {
+            PrefabManager.Instance.RegisterInScene();
+            ItemManager.Instance.RegisterInObjectDB();
             SafeInvoke(ItemManager.ItemsRegistered, nameof(ItemManager.OnItemsRegistered));
+            SafeInvoke(ZoneManager.VanillaLocationsAvailable, nameof(ZoneManager.OnVanillaLocationsAvailable));
         }
 
         // Each handler runs on its own: one that throws is logged and the others still run.

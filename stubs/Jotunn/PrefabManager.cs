@@ -12,6 +12,8 @@ public class PrefabManager
     private static PrefabManager instance;
     // Prefabs made or added through this manager, by name.
     private readonly Dictionary<string, GameObject> prefabs = new();
+    // The prefabs to put into each world's ZNetScene, in the order they were added.
+    private readonly List<GameObject> networked = new();
     private GameObject container;
 
     public static PrefabManager Instance => instance ??= new PrefabManager();
@@ -40,8 +42,14 @@ public class PrefabManager
         if (prefabs.TryGetValue(name, out var own) && own) { return own; }
         var scene = ZNetScene.instance ? ZNetScene.instance.GetPrefab(name) : null;
         if (scene) { return scene; }
-        return ObjectDB.instance ? ObjectDB.instance.GetItemPrefab(name) : null;
+        var item = ObjectDB.instance ? ObjectDB.instance.GetItemPrefab(name) : null;
+        // In the main menu there is no ZNetScene: the game's loaded prefabs are asked.
+        return item ? item : Loaded().FirstOrDefault(prefab => prefab.name == name);
     }
+
+    // The game's prefabs in memory: the objects right under an inactive root.
+    private static IEnumerable<GameObject> Loaded() =>
+        Resources.FindObjectsOfTypeAll<GameObject>().Where(go => go.transform.parent && !go.transform.parent.parent && !go.transform.parent.gameObject.activeSelf);
 
     public GameObject CreateClonedPrefab(string name, string baseName)
     {
@@ -66,11 +74,24 @@ public class PrefabManager
         return Register(prefab);
     }
 
-    // Into ZNetScene by name hash, so the game can spawn it; false when another prefab has the name.
+    // Kept for every world's ZNetScene and put into the one there is now; false when another prefab has the name.
     internal bool Register(GameObject prefab)
     {
+        if (!networked.Contains(prefab)) { networked.Add(prefab); }
+        prefabs[prefab.name] = prefab;
+        return !ZNetScene.instance || AddToScene(prefab);
+    }
+
+    // The game's ZNetScene woke: the kept prefabs go into it.
+    internal void RegisterInScene()
+    {
+        foreach (var prefab in networked.Where(prefab => prefab)) { AddToScene(prefab); }
+    }
+
+    // Into ZNetScene by name hash, so the game can spawn it.
+    private bool AddToScene(GameObject prefab)
+    {
         var scene = ZNetScene.instance;
-        if (!scene) { Main.Log.LogWarning($"{prefab.name} not registered: ZNetScene is not there yet"); return false; }
         var hash = prefab.name.GetStableHashCode();
         if (scene.m_namedPrefabs.TryGetValue(hash, out var known) && known && known != prefab)
         {
@@ -79,7 +100,6 @@ public class PrefabManager
         }
         if (!scene.m_prefabs.Contains(prefab)) { scene.m_prefabs.Add(prefab); }
         scene.m_namedPrefabs[hash] = prefab;
-        prefabs[prefab.name] = prefab;
         return true;
     }
 
@@ -103,7 +123,7 @@ public class PrefabManager
     {
         var scene = ZNetScene.instance ? ZNetScene.instance.m_prefabs : null;
         var items = ObjectDB.instance ? ObjectDB.instance.m_items : null;
-        return (scene ?? new List<GameObject>()).Concat(items ?? new List<GameObject>()).Concat(prefabs.Values);
+        return (scene ?? new List<GameObject>()).Concat(items ?? new List<GameObject>()).Concat(prefabs.Values).Concat(Loaded());
     }
 
     public static class Cache

@@ -12,5 +12,12 @@ namespace Jotunn.Managers
         public bool PlayerIsAdmin { get; private set; }
 
         public static event Action OnAdminStatusChanged;
+
+        // Host hook: a client's server says, once connected, whether this player is an admin.
+        public void ReceiveAdminStatus(bool admin)
+        {
+            PlayerIsAdmin = admin;
+            OnAdminStatusChanged?.Invoke();
+        }
     }
 }
