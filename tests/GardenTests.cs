@@ -64,7 +64,7 @@ public class GardenTests
             "devcommands", "/give Wood 10", "/build piece_workbench", "/give Stone 3", "/give RNR_RosemaryRoot 1", "/give RNR_OysterMycelium 1",
             "/goto 3 0", "/build RNR_RosemaryPlanter", "/hover", "/wait 5400", "/hover", "/interact", "/hover", "/wait 5390", "/hover", "/wait 10", "/hover",
             "/goto 6 0", "/build RNR_OysterWall", "/wait 600", "/hover", "/interact", "/hover", "/inventory",
-        }, prepare: HostRun.Config("[Garden]\nOysterRegrowMinutes = 10\n"));
+        }, "--client admin", HostRun.Config("[Garden]\nOysterRegrowMinutes = 10\n", "server"));
         InOrder(output, "It shows: rosemary trimmed.", "] Pick", "It shows: rosemary grown.", "It shows: rosemary trimmed.", "It shows: rosemary trimmed.",
             "] Pick", "It shows: rosemary grown.", "It shows: oyster grown.", "It shows: oyster trimmed.", "RNR_RosemaryLeaves x3", "RNR_OysterMushroom x3");
     }
@@ -88,7 +88,7 @@ public class GardenTests
         {
             "devcommands", "/give RNR_FoxgloveFlowers 3", "/build cultivate", "/build RNR_Crop4", "/wait 4500", "/look RNR_Crop4_Mature", "/hover", "/interact",
             "/inventory", "/hover", "/wait 3590", "/hover", "/wait 10", "/hover",
-        }, prepare: HostRun.Config("[Plants]\nFlowersPerPick = 2\nFlowerRegrowMinutes = 60\n"));
+        }, "--client admin", HostRun.Config("[Plants]\nFlowersPerPick = 2\nFlowerRegrowMinutes = 60\n", "server"));
         InOrder(output, "Facing RNR_Crop4_Mature(Clone)", "] Pick", "/Flowers.", "RNR_FoxgloveFlowers x2", "It shows: RNR Visual 18/Foliage.\n",
             "It shows: RNR Visual 18/Foliage.\n", "] Pick", "RNR Visual 18/Flowers.");
     }

@@ -33,10 +33,10 @@ internal static class HostRun
         return output.Result + error.Result;
     }
 
-    /// <summary>Writes a config file of the plug-in before the host starts.</summary>
-    internal static Action<string> Config(string text) => folder =>
+    /// <summary>Writes a config file of the plug-in before the host starts (under "server", that of a client's server).</summary>
+    internal static Action<string> Config(string text, string under = "BepInEx/config") => folder =>
     {
-        Directory.CreateDirectory(Path.Combine(folder, "BepInEx", "config"));
-        File.WriteAllText(Path.Combine(folder, "BepInEx", "config", "pl.rootsandremedies.foods.cfg"), text);
+        Directory.CreateDirectory(Path.Combine(folder, under));
+        File.WriteAllText(Path.Combine(folder, under, "pl.rootsandremedies.foods.cfg"), text);
     };
 }

@@ -57,6 +57,7 @@ internal interface IConfigLine
     object Default { get; }
     object Boxed { get; }
     ConfigDescription Description { get; }
+    void Take(string text);
 }
 
 public sealed class ConfigEntry<T> : IConfigLine
@@ -96,6 +97,7 @@ public sealed class ConfigEntry<T> : IConfigLine
     object IConfigLine.Default => DefaultValue;
     object IConfigLine.Boxed => value;
     ConfigDescription IConfigLine.Description => Description;
+    void IConfigLine.Take(string text) => Load((T)ConfigFile.Read(text, typeof(T)));
 }
 
 public class ConfigFile
@@ -104,12 +106,18 @@ public class ConfigFile
     private readonly string path;
     private readonly Dictionary<(string section, string key), IConfigLine> entries = new();
     // Values read from the file whose settings are not bound (yet); they are written back unchanged.
-    private readonly Dictionary<(string section, string key), string> unbound = new();
+    private readonly Dictionary<(string section, string key), string> unbound;
 
     public ConfigFile(string configPath)
     {
         path = configPath;
-        if (!File.Exists(path)) { return; }
+        unbound = ReadFile(path);
+    }
+
+    private static Dictionary<(string section, string key), string> ReadFile(string path)
+    {
+        var values = new Dictionary<(string section, string key), string>();
+        if (!File.Exists(path)) { return values; }
         var section = "";
         foreach (var raw in File.ReadAllLines(path))
         {
@@ -118,7 +126,20 @@ public class ConfigFile
             if (line.StartsWith('[') && line.EndsWith(']')) { section = line[1..^1].Trim(); continue; }
             var equals = line.IndexOf('=');
             if (equals <= 0) { continue; }
-            unbound[(section, line[..equals].Trim())] = line[(equals + 1)..].Trim();
+            values[(section, line[..equals].Trim())] = line[(equals + 1)..].Trim();
+        }
+        return values;
+    }
+
+    /// <summary>Host hook for the Jotunn stand-in: the values of another process's file (a server's) for the bound
+    /// entries whose tags pass, in force from now on and not saved here.</summary>
+    public void Receive(string otherPath, Func<object[], bool> synced)
+    {
+        foreach (var (at, text) in ReadFile(otherPath))
+        {
+            if (!entries.TryGetValue(at, out var entry) || !synced(entry.Description?.Tags ?? Array.Empty<object>())) { continue; }
+            try { entry.Take(text); }
+            catch (Exception) { Log.LogWarning($"{Path.GetFileName(otherPath)}: [{at.section}] {at.key} = {text} is not a {entry.SettingType.Name}"); }
         }
     }
 
@@ -171,7 +192,7 @@ public class ConfigFile
         _ => value.ToString(),
     };
 
-    private static object Read(string text, Type type)
+    internal static object Read(string text, Type type)
     {
         if (type == typeof(string)) { return text; }
         if (type.IsEnum) { return Enum.Parse(type, text, true); }

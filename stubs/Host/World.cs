@@ -117,7 +117,8 @@ public static class World
     }
 
     /// <summary>Enters the world: its managers wake (Jotunn registers into them), then the player and the HUD.
-    /// A client's world is served by another process, which says whether the player is an admin.</summary>
+    /// A client's world is served by another process (its settings in the run folder's server/), which says whether the
+    /// player is an admin.</summary>
     public static void Enter(string client)
     {
         UnityEngine.Object.DestroyImmediate(menu);
@@ -136,7 +137,7 @@ public static class World
         // A house chest that the world held before any plug-in was loaded.
         UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab("TreasureChest_meadows"), new Vector3(20, 0, 20), Quaternion.identity);
         Jotunn.Main.RaiseGameEvents();
-        if (client != null) Jotunn.Managers.SynchronizationManager.Instance.ReceiveAdminStatus(client == "admin");
+        if (client != null) Jotunn.Managers.SynchronizationManager.Instance.Connect("server", client == "admin");
 
         var player = new GameObject("Player").AddComponent<Player>();
         player.transform.position = Vector3.zero;

@@ -1,5 +1,7 @@
 // Stand-in for Jotunn's SynchronizationManager: the admin state the server sends to a client.
 using System;
+using System.IO;
+using System.Linq;
 
 namespace Jotunn.Managers
 {
@@ -13,9 +15,13 @@ namespace Jotunn.Managers
 
         public static event Action OnAdminStatusChanged;
 
-        // Host hook: a client's server says, once connected, whether this player is an admin.
-        public void ReceiveAdminStatus(bool admin)
+        // Host hook: a client's server sends, once connected, its admin-only settings (its files in serverConfigPath)
+        // and whether this player is an admin.
+        public void Connect(string serverConfigPath, bool admin)
         {
+            foreach (var info in BepInEx.Bootstrap.Chainloader.PluginInfos.Values.Where(info => info.Instance))
+                info.Instance.Config.Receive(Path.Combine(serverConfigPath, info.Metadata.GUID + ".cfg"),
+                    tags => tags.OfType<ConfigurationManagerAttributes>().Any(tag => tag.IsAdminOnly));
             PlayerIsAdmin = admin;
             OnAdminStatusChanged?.Invoke();
         }
