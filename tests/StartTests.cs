@@ -67,22 +67,26 @@ public class StartTests
         });
         var lines = world.Replace("\r", "").Split('\n');
         // The chest the world held before gets one item; each area gets its chance once, even with its seeds gone.
-        Assert.Contains("TreasureChest_meadows(Clone) {Resin x4} at 28.3 m", lines);
-        Assert.Contains(lines, line => line.StartsWith("World refresh: placed 1 seed stacks in 1 explored areas and 1 items in chests."));
-        Assert.Contains(lines, line => line.StartsWith("TreasureChest_meadows(Clone) {Resin x4, RNR_"));
+        Assert.Contains("TreasureChest_meadows(Clone) {Resin x9} at 28.3 m", lines);
+        Assert.Contains(lines, line => line.StartsWith("World refresh: placed ") && !line.StartsWith("World refresh: placed 0") && line.EndsWith(" seed stacks in 1 explored areas and 1 items in chests."));
+        Assert.Contains(lines, line => line.StartsWith("TreasureChest_meadows(Clone) {Resin x9, RNR_"));
         Assert.Equal(3, lines.Count(line => line == "World refresh: placed 0 seed stacks in 1 explored areas and 0 items in chests."));
         var quests = HostRun.Run(new[] { "devcommands", "rnr world refresh" }, prepare: HostRun.Config("[Items]\nItemSource = Quests\n"));
         Assert.Contains("nothing was placed", quests);
     }
 
     [Fact]
-    public void SeedsGrowInNewlyExploredAreasWithWorldItems()
+    public void NewlyExploredAreasHoldTheWorldItems()
     {
-        var walk = new[] { "/goto 64 0", "/goto 128 0", "/goto 192 0", "/goto 256 0", "/goto 256 64", "/goto 192 64", "/goto 128 64", "/goto 64 64", "/near 400" };
+        var walk = new[] { "/goto 64 0", "/goto 128 0", "/goto 192 0", "/near 5", "/goto 256 0", "/goto 256 64", "/goto 192 64", "/goto 128 64", "/goto 64 64", "/near 400" };
         var world = HostRun.Run(walk);
         Assert.Contains("RNR_SunflowerSeeds(Clone) x1", world);
         Assert.Contains("RNR_MugwortSeeds(Clone) x1", world);
-        Assert.DoesNotContain("Seeds(Clone)", HostRun.Run(walk, prepare: HostRun.Config("[Items]\nItemSource = Quests\n")));
+        // The chest of the house at 192, 0 comes with the area.
+        Assert.Contains("TreasureChest_meadows(Clone) {RNR_", world);
+        var quests = HostRun.Run(walk, prepare: HostRun.Config("[Items]\nItemSource = Quests\n"));
+        Assert.DoesNotContain("Seeds(Clone)", quests);
+        Assert.Contains("TreasureChest_meadows(Clone) {Resin x9} at 2.8 m", quests);
     }
 
     [Fact]

@@ -1,5 +1,5 @@
-// Stand-in for the game's world: a flat, all-meadows ZoneSystem of 64 m zones (vegetation placed in the zones the
-// local player enters), biomes and cultivated ground (Heightmap), the day and the weather (EnvMan), and the
+// Stand-in for the game's world: a flat, all-meadows ZoneSystem of 64 m zones (locations and vegetation placed in the
+// zones the local player enters), biomes and cultivated ground (Heightmap), the day and the weather (EnvMan), and the
 // location/dungeon catalogue types (SoftReference<T> is in Utils.cs).
 using System.Collections.Generic;
 using UnityEngine;
@@ -19,7 +19,17 @@ public class ZoneSystem : MonoBehaviour
 
     public class ZoneLocation
     {
+        public string m_prefabName = "";
         public SoftReference<GameObject> m_prefab;
+        public Heightmap.Biome m_biome;
+    }
+
+    /// <summary>Where the world put a location; it is built when its zone is first generated.</summary>
+    public struct LocationInstance
+    {
+        public ZoneLocation m_location;
+        public Vector3 m_position;
+        public bool m_placed;
     }
 
     public const float ZoneSize = 64f;
@@ -29,6 +39,7 @@ public class ZoneSystem : MonoBehaviour
     public List<ZoneLocation> m_locations = new List<ZoneLocation>();
     public List<ZoneVegetation> m_vegetation = new List<ZoneVegetation>();
     public HashSet<Vector2i> m_generatedZones = new HashSet<Vector2i>();
+    public Dictionary<Vector2i, LocationInstance> m_locationInstances = new Dictionary<Vector2i, LocationInstance>();
 
     // The world's global keys, saved with the world.
     private readonly HashSet<string> m_globalKeys = new HashSet<string>();
@@ -50,7 +61,22 @@ public class ZoneSystem : MonoBehaviour
         var player = Player.m_localPlayer;
         if (!player) return;
         var zone = GetZone(player.transform.position);
-        if (m_generatedZones.Add(zone)) PlaceVegetation(zone);
+        if (!m_generatedZones.Add(zone)) return;
+        PlaceLocation(zone);
+        PlaceVegetation(zone);
+    }
+
+    // The location's networked parts are spawned from the scene's prefabs of their names.
+    private void PlaceLocation(Vector2i zone)
+    {
+        if (!m_locationInstances.TryGetValue(zone, out var location) || location.m_placed) return;
+        foreach (Transform part in location.m_location.m_prefab.Asset.transform)
+        {
+            var prefab = ZNetScene.instance.GetPrefab(part.name);
+            if (prefab) Instantiate(prefab, location.m_position + part.localPosition, part.localRotation);
+        }
+        location.m_placed = true;
+        m_locationInstances[zone] = location;
     }
 
     private void PlaceVegetation(Vector2i zone)

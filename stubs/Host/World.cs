@@ -38,6 +38,7 @@ public static class World
 
     private static GameObject prefabs;
     private static GameObject menu;
+    private static GameObject house;
     private static readonly List<GameObject> items = new();
     private static readonly List<GameObject> scene = new();
     private static readonly List<Recipe> recipes = new();
@@ -99,6 +100,11 @@ public static class World
         var bush = Prefab("Bush01");
         bush.AddComponent<Destructible>();
         Chest();
+        // A meadows house with a chest, built when its zone is first entered.
+        house = Prefab("WoodHouse");
+        house.AddComponent<Location>();
+        new GameObject("TreasureChest_meadows").transform.SetParent(house.transform, false);
+        house.transform.GetChild(0).localPosition = new Vector3(2, 0, 2);
 
         recipes.Add(Recipe("Recipe_Sausages", "Sausages", "piece_cauldron"));
         recipes.Add(Recipe("Recipe_OnionSoup", "OnionSoup", "piece_cauldron"));
@@ -129,7 +135,10 @@ public static class World
         main.AddComponent<ZDOMan>();
         main.AddComponent<ZNetScene>().m_prefabs.AddRange(items.Concat(scene));
         Database(main);
-        main.AddComponent<ZoneSystem>();
+        var zones = main.AddComponent<ZoneSystem>();
+        var location = new ZoneSystem.ZoneLocation { m_prefabName = house.name, m_prefab = new SoftReference<GameObject>(house), m_biome = Heightmap.Biome.Meadows };
+        zones.m_locations.Add(location);
+        zones.m_locationInstances[new Vector2i(3, 0)] = new ZoneSystem.LocationInstance { m_location = location, m_position = new Vector3(192, 0, 0) };
         main.AddComponent<EnvMan>();
         Terminal = main.AddComponent<Terminal>();
         main.AddComponent<MessageHud>();
@@ -330,7 +339,7 @@ public static class World
         var go = Prefab("TreasureChest_meadows");
         var chest = go.AddComponent<Container>();
         chest.m_name = Word("$piece_chest", "Chest");
-        chest.m_defaultItems = new DropTable { m_dropMin = 1, m_dropMax = 2, m_dropChance = 1, m_drops = new List<DropTable.DropData> { new() { m_item = items.First(i => i.name == "Resin"), m_stackMin = 2, m_stackMax = 5, m_weight = 1 } } };
+        chest.m_defaultItems = new DropTable { m_dropMin = 2, m_dropMax = 3, m_dropChance = 1, m_drops = new List<DropTable.DropData> { new() { m_item = items.First(i => i.name == "Resin"), m_stackMin = 2, m_stackMax = 5, m_weight = 1 } } };
     }
 
     private static Recipe Recipe(string name, string item, string station)
