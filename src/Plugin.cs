@@ -38,6 +38,11 @@ public sealed class Plugin : BaseUnityPlugin
     internal ConfigEntry<ItemSource> ItemSourceSetting = null!;
     internal ConfigEntry<float> SmokehouseMinutes = null!;
     internal ConfigEntry<float> DryingRackMinutes = null!;
+    internal ConfigEntry<float> ShoalSize = null!;
+    internal ConfigEntry<float> WyrmHealth = null!;
+    internal ConfigEntry<float> WyrmWaterScale = null!;
+    internal ConfigEntry<float> WyrmAirScale = null!;
+    internal ConfigEntry<float> WyrmSpitInterval = null!;
     /// <summary>
     /// The range 5–120 bounds the time. The wood per food is not part of this setting.
     /// </summary>
@@ -93,6 +98,11 @@ public sealed class Plugin : BaseUnityPlugin
             "Minimum spacing in metres between flytrap planters. Use the same value on server and clients.");
         SmokehouseMinutes = MachineMinutes("SmokehouseMinutes", "the smokehouse");
         DryingRackMinutes = MachineMinutes("DryingRackMinutes", "the drying rack");
+        ShoalSize = Config.Bind("Quests", "ShoalSize", 30f, "Fish in the shoal of the sea encounter (at least 30).");
+        WyrmHealth = Synced("Brinewyrm", "WyrmHealth", 1000f, "Health of the Brinewyrm; at half of it the water form dives and the air form rises.");
+        WyrmWaterScale = Synced("Brinewyrm", "WyrmWaterScale", 0.6f, "Size of the Brinewyrm's water form.");
+        WyrmAirScale = Synced("Brinewyrm", "WyrmAirScale", 2.2f, "Size of the Brinewyrm's air form.");
+        WyrmSpitInterval = Synced("Brinewyrm", "WyrmSpitInterval", 2f, "Seconds between the spits of the Brinewyrm's air form.");
         harmony = new Harmony("pl.rootsandremedies.foods");
         harmony.PatchAll();
         PrefabManager.OnVanillaPrefabsAvailable += Register;

@@ -16,8 +16,8 @@ namespace RootsAndRemedies.Foods
 
         internal static readonly Color EdgeGold = new Color(0.9f, 0.7f, 0.3f, 1f);
 
-        private static Sprite panelSprite;
-        private static Sprite buttonSprite;
+        protected static Sprite panelSprite;
+        protected static Sprite buttonSprite;
 
         // Looks the game's UI sprites up by name; the ones not found stay null.
         internal static void Discover()
@@ -99,6 +99,51 @@ namespace RootsAndRemedies.Foods
             image.sprite = sprite;
             image.type = Image.Type.Sliced;
             image.color = Color.white;
+        }
+    }
+
+    // The quest window's skin: the same panel and buttons, with reward slots and a dump of its parts.
+    internal sealed class QuestSkin : WindowSkin
+    {
+        private QuestSkin()
+        {
+        }
+
+        // The colour of an enabled button's label, as Button writes it.
+        internal static readonly Color ButtonColor = QuestUi.Orange;
+
+        // A reward slot from the parent's top-left corner: the item's icon in a dark square, the
+        // amount in its corner and the name under it.
+        internal static void Slot(RectTransform parent, Vector2 pos, Sprite icon, string label, int amount, out Vector2 size)
+        {
+            size = new Vector2(72f, 70f);
+            Vector2 topLeft = new Vector2(0f, 1f);
+            RectTransform slot = QuestUi.Rect("Slot", parent, topLeft, topLeft, pos, size);
+            Image square = Inset("Square", slot, new Vector2(12f, 0f), new Vector2(48f, 48f), 0.5f);
+            Edge(square.rectTransform, EdgeGold);
+            if (icon)
+            {
+                Image image = QuestUi.Box("Icon", square.transform, new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.5f),
+                    Vector2.zero, new Vector2(40f, 40f), Color.white);
+                image.sprite = icon;
+                image.raycastTarget = false;
+            }
+            Text count = QuestUi.Label("Amount", square.transform, new Vector2(1f, 0f), new Vector2(1f, 0f),
+                new Vector2(-2f, 1f), new Vector2(44f, 18f), 14, Color.white, TextAnchor.MiddleRight, true);
+            count.text = amount.ToString();
+            Text name = QuestUi.Label("Name", slot, topLeft, topLeft, new Vector2(0f, -50f), new Vector2(72f, 20f),
+                12, QuestUi.Body, TextAnchor.MiddleCenter, false, false);
+            name.text = label;
+        }
+
+        // Prints which of the game's sprites the skin found and the colours it uses.
+        internal static void Dump(Terminal terminal)
+        {
+            Discover();
+            terminal.AddString("Quest window skin:");
+            terminal.AddString("  panel: " + (panelSprite ? panelSprite.name : "not found, plain colour"));
+            terminal.AddString("  button: " + (buttonSprite ? buttonSprite.name : "not found, plain colour"));
+            terminal.AddString("  button label #" + QuestUi.Hex(ButtonColor) + ", disabled #" + QuestUi.Hex(QuestUi.Grey) + ", edge #" + QuestUi.Hex(EdgeGold));
         }
     }
 }

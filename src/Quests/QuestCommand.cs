@@ -53,7 +53,7 @@ namespace RootsAndRemedies.Foods.Quests
                     // With no trader given this opens midka's window, passing the same id for both
                     // parameters.
                     string tid = args.Length > 1 ? args[1] : "midka";
-                    QuestWindow.Open(tid, tid);
+                    QuestWindow.Open(tid, tid, null);
                     return;
 
                 case "step":

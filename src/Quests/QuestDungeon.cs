@@ -12,7 +12,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using RootsAndRemedies.Shared;
 using UnityEngine;
 
 namespace RootsAndRemedies.Foods.Quests

@@ -11,7 +11,6 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using RootsAndRemedies.Foods.Core;
 using UnityEngine;
 
 namespace RootsAndRemedies.Foods.Quests;

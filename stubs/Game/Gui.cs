@@ -10,12 +10,18 @@ public class InventoryElement : MonoBehaviour
     public ItemDrop.ItemData m_item;
 }
 
-/// <summary>The inventory window, open all the time here: its grid shows the player's inventory every frame.</summary>
+/// <summary>The inventory window: its grid shows the player's inventory every frame; Tab opens and closes it.</summary>
 public class InventoryGui : MonoBehaviour
 {
     public static InventoryGui instance;
 
     public InventoryGrid m_playerGrid;
+
+    private bool m_visible;
+
+    public static bool IsVisible() => instance && instance.m_visible;
+
+    public void Hide() => m_visible = false;
 
     private void Awake() => instance = this;
 
@@ -26,6 +32,7 @@ public class InventoryGui : MonoBehaviour
 
     private void Update()
     {
+        if (Input.GetKeyDown(KeyCode.Tab)) m_visible = !m_visible;
         var player = Player.m_localPlayer;
         if (player && m_playerGrid) m_playerGrid.UpdateInventory(player.GetInventory(), player, null);
     }

@@ -200,6 +200,9 @@ public class ItemDrop : MonoBehaviour
             public GameObject m_appendToolTip;
             public PieceTable m_buildPieces;
             public Attack m_attack = new Attack();
+            public HitData.DamageTypes m_damages;
+            public HitData.DamageTypes m_damagesPerLevel;
+            public float m_aiAttackInterval = 2f;
         }
     }
 }
@@ -298,6 +301,34 @@ public class Inventory
 
     public bool RemoveOneItem(ItemDrop.ItemData item) => RemoveItem(item, 1);
 
+    /// <summary>Adds a stack of the named prefab's item; null when the prefab is unknown or there is no room.</summary>
+    public ItemDrop.ItemData AddItem(string name, int stack, int quality, int variant, long crafterID, string crafterName, bool pickedUp = false, bool isDamaged = false)
+    {
+        var prefab = ObjectDB.instance ? ObjectDB.instance.GetItemPrefab(name) : null;
+        if (!prefab) return null;
+        var item = prefab.GetComponent<ItemDrop>().m_itemData.Clone();
+        item.m_dropPrefab = prefab;
+        item.m_stack = Math.Min(stack, Math.Max(1, item.m_shared.m_maxStackSize));
+        item.m_quality = quality;
+        return AddItem(item) ? item : null;
+    }
+
+    /// <summary>Removes amount of the items with this shared name, from the smallest stacks up.</summary>
+    public void RemoveItem(string name, int amount, int itemQuality = -1, bool worldLevelBased = true)
+    {
+        var stacks = m_inventory.FindAll(i => i.m_shared.m_name == name && (itemQuality < 0 || i.m_quality == itemQuality));
+        stacks.Sort((a, b) => a.m_stack.CompareTo(b.m_stack));
+        foreach (var item in stacks)
+        {
+            if (amount <= 0) break;
+            int take = Math.Min(item.m_stack, amount);
+            item.m_stack -= take;
+            amount -= take;
+            if (item.m_stack <= 0) m_inventory.Remove(item);
+        }
+        Changed();
+    }
+
     /// <summary>The count of items with this shared name (and quality, unless -1).</summary>
     public int CountItems(string name, int quality = -1)
     {
@@ -346,6 +377,9 @@ public class Attack
     public float m_attackStamina = 20f;
     public float m_attackEitr;
     public float m_drawEitrDrain;
+    public GameObject m_attackProjectile;
+
+    public Attack Clone() => (Attack)MemberwiseClone();
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public float GetAttackEitr(Character character, ItemDrop.ItemData weapon) => m_attackEitr;
@@ -355,6 +389,15 @@ public class Attack
 [Serializable]
 public class EffectList
 {
-    public GameObject[] Create(Vector3 basePos, Quaternion baseRot, Transform baseParent = null, float scale = 1f, int variant = -1)
+    public class EffectData
+    {
+        public GameObject m_prefab;
+        public bool m_enabled = true;
+        public int m_variant = -1;
+    }
+
+    public EffectData[] m_effectPrefabs = Array.Empty<EffectData>();
+
+    public GameObject[] Create(Vector3 basePos, Quaternion baseRot, Transform baseParent = null, float scale = 1f, int variant = -1, object unknownSixth = null)
         => Array.Empty<GameObject>();
 }

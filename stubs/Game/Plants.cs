@@ -289,6 +289,17 @@ public class Destructible : MonoBehaviour
     public int m_minToolTier;
     public EffectList m_hitEffect = new EffectList();
     public EffectList m_destroyedEffect = new EffectList();
+
+    /// <summary>Broken: its drops fall where it stood and it is gone.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void Destroy(HitData hit = null)
+    {
+        var drops = GetComponent<DropOnDestroyed>();
+        if (drops) foreach (var drop in drops.m_dropWhenDestroyed.GetDropList()) Instantiate(drop, transform.position + Vector3.up * 0.5f, Quaternion.identity);
+        var view = GetComponent<ZNetView>();
+        if (view && view.IsValid()) view.Destroy();
+        else Object.Destroy(gameObject);
+    }
 }
 
 public class DropOnDestroyed : MonoBehaviour

@@ -16,7 +16,7 @@ public interface Interactable
     bool UseItem(Humanoid user, ItemDrop.ItemData item);
 }
 
-public class Character : MonoBehaviour
+public partial class Character : MonoBehaviour
 {
     public float m_jumpStaminaUsage = 10f;
 
@@ -43,7 +43,7 @@ public class Character : MonoBehaviour
     public virtual void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null) { }
 }
 
-public class Humanoid : Character
+public partial class Humanoid : Character
 {
     public float m_blockStaminaDrain = 10f;
     public ItemDrop m_unarmedWeapon;
@@ -82,7 +82,7 @@ public class Humanoid : Character
     }
 }
 
-public class Player : Humanoid
+public partial class Player : Humanoid
 {
     public static Player m_localPlayer;
 
@@ -231,6 +231,7 @@ public class Player : Humanoid
     }
 
     /// <summary>Eats (or drinks) one item of a stack in the inventory.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public bool ConsumeItem(Inventory inventory, ItemDrop.ItemData item)
     {
         var shared = item.m_shared;

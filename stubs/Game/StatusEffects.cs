@@ -12,6 +12,10 @@ public class StatusEffect : ScriptableObject
     public float m_ttl;
     public float m_cooldown;
 
+    protected Character m_character;
+
+    public virtual void Setup(Character character) => m_character = character;
+
     public virtual string GetTooltipString() => m_tooltip;
 
     public virtual void ModifyRunStaminaDrain(float baseDrain, ref float drain) { }

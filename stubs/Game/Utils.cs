@@ -4,6 +4,9 @@ using UnityEngine;
 
 public static class Utils
 {
+    /// <summary>The camera the game renders with; the host has none.</summary>
+    public static Camera GetMainCamera() => null;
+
     /// <summary>The object's name up to its first "(Clone)".</summary>
     public static string GetPrefabName(GameObject gameObject) => GetPrefabName(gameObject.name);
 

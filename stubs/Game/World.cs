@@ -4,7 +4,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class ZoneSystem : MonoBehaviour
+public partial class ZoneSystem : MonoBehaviour
 {
     public class ZoneVegetation
     {
@@ -17,7 +17,7 @@ public class ZoneSystem : MonoBehaviour
         public Heightmap.Biome m_biome;
     }
 
-    public class ZoneLocation
+    public partial class ZoneLocation
     {
         public SoftReference<GameObject> m_prefab;
     }
@@ -134,8 +134,10 @@ public class Heightmap : MonoBehaviour
     {
         None = 0,
         Meadows = 1,
+        Swamp = 2,
         BlackForest = 8,
         Plains = 16,
+        Ocean = 256,
     }
 
     private static readonly List<(Vector3 centre, float radius)> s_cultivated = new List<(Vector3, float)>();

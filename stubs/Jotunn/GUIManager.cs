@@ -1,4 +1,5 @@
 // Stand-in for the Jotunn library's GUI helper (Jotunn.Managers.GUIManager).
+using TMPro;
 using UnityEngine;
 
 namespace Jotunn.Managers;
@@ -14,6 +15,8 @@ public class GUIManager
 
     public Font AveriaSerif { get; }
     public Font AveriaSerifBold { get; }
+    public Font NorseBold { get; }
+    public TMP_FontAsset TMP_AveriaSansLibre { get; }
 
     // The host plays a client with a player and a screen, so windows open.
     public static bool IsHeadless() => false;

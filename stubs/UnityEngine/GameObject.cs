@@ -6,6 +6,8 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine;
 
+public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Quad = 5 }
+
 public sealed class GameObject : Object
 {
     /// <summary>Live root objects (no parent), in creation order.</summary>
@@ -47,6 +49,16 @@ public sealed class GameObject : Object
     }
 
     public GameObject gameObject => this;
+
+    /// <summary>A primitive shape: a mesh renderer and a collider (the mesh itself is not built here).</summary>
+    public static GameObject CreatePrimitive(PrimitiveType type)
+    {
+        var go = new GameObject(type.ToString(), typeof(MeshFilter), typeof(MeshRenderer));
+        if (type == PrimitiveType.Cube) go.AddComponent<BoxCollider>();
+        else if (type is PrimitiveType.Capsule or PrimitiveType.Cylinder) go.AddComponent<CapsuleCollider>();
+        else go.AddComponent<Collider>();
+        return go;
+    }
     public Transform transform => m_transform;
     public Scene scene => new Scene(!m_destroyed);
 
@@ -199,6 +211,9 @@ public class Component : Object
     public T GetComponent<T>() => m_gameObject.GetComponent<T>();
     public T[] GetComponents<T>() => m_gameObject.GetComponents<T>();
     public T[] GetComponentsInChildren<T>(bool includeInactive) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
+    public T[] GetComponentsInChildren<T>() => m_gameObject.GetComponentsInChildren<T>(false);
+    public T GetComponentInChildren<T>(bool includeInactive) => m_gameObject.GetComponentInChildren<T>(includeInactive);
+    public T GetComponentInChildren<T>() => m_gameObject.GetComponentInChildren<T>(false);
     public T GetComponentInParent<T>() => m_gameObject.GetComponentInParent<T>(false);
 
     internal override void DestroyNow() => EngineLoop.DestroyComponent(this);

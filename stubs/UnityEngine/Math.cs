@@ -12,12 +12,20 @@ public struct Vector2
 
     public static Vector2 zero => new(0f, 0f);
     public static Vector2 one => new(1f, 1f);
+    public static Vector2 right => new(1f, 0f);
 
     public float magnitude => MathF.Sqrt(x * x + y * y);
 
     public static float Distance(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y).magnitude;
 
     public static Vector2 operator *(Vector2 a, float d) => new(a.x * d, a.y * d);
+    public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
+
+    public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
+    {
+        t = Mathf.Clamp01(t);
+        return new(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
+    }
 
     public override string ToString() => ToString("F2");
     public string ToString(string format) => $"({F(x, format)}, {F(y, format)})";
@@ -33,7 +41,8 @@ public struct Vector3
     public static Vector3 zero => new(0f, 0f, 0f);
     public static Vector3 one => new(1f, 1f, 1f);
     public static Vector3 up => new(0f, 1f, 0f);
-    internal static Vector3 forward => new(0f, 0f, 1f);
+    public static Vector3 forward => new(0f, 0f, 1f);
+    public static Vector3 down => new(0f, -1f, 0f);
     public static Vector3 back => new(0f, 0f, -1f);
     public static Vector3 right => new(1f, 0f, 0f);
 
@@ -130,7 +139,7 @@ public struct Quaternion
         return d >= 359.9999f ? 0f : d + 0f;
     }
 
-    internal static Quaternion Inverse(Quaternion q)
+    public static Quaternion Inverse(Quaternion q)
     {
         float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
         if (n <= 0f) return identity;
@@ -186,8 +195,8 @@ public struct Quaternion
 
 public static class Mathf
 {
-    internal const float Deg2Rad = MathF.PI / 180f;
-    internal const float Rad2Deg = 180f / MathF.PI;
+    public const float Deg2Rad = MathF.PI / 180f;
+    public const float Rad2Deg = 180f / MathF.PI;
 
     public static float Abs(float f) => MathF.Abs(f);
     public static int Abs(int i) => Math.Abs(i);
@@ -199,7 +208,34 @@ public static class Mathf
     public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
     public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
     public static float Clamp01(float v) => v < 0f ? 0f : v > 1f ? 1f : v;
+    public const float PI = MathF.PI;
+
     public static float Sin(float f) => MathF.Sin(f);
+    public static float Cos(float f) => MathF.Cos(f);
+    public static float Atan(float f) => MathF.Atan(f);
+    public static float Sqrt(float f) => MathF.Sqrt(f);
+    public static float Pow(float f, float p) => MathF.Pow(f, p);
+    public static float Sign(float f) => f >= 0f ? 1f : -1f;
+    public static float Max(params float[] values) { var m = values[0]; foreach (var v in values) m = v > m ? v : m; return m; }
+    public static float MoveTowards(float current, float target, float maxDelta) =>
+        MathF.Abs(target - current) <= maxDelta ? target : current + MathF.Sign(target - current) * maxDelta;
+
+    /// <summary>Smooth noise in 0..1 over the plane (value noise with smoothed cells).</summary>
+    public static float PerlinNoise(float x, float y)
+    {
+        int xi = (int)MathF.Floor(x), yi = (int)MathF.Floor(y);
+        float xf = x - xi, yf = y - yi;
+        float u = xf * xf * (3f - 2f * xf), v = yf * yf * (3f - 2f * yf);
+        float a = Lerp(Cell(xi, yi), Cell(xi + 1, yi), u), b = Lerp(Cell(xi, yi + 1), Cell(xi + 1, yi + 1), u);
+        return Lerp(a, b, v);
+    }
+
+    static float Cell(int x, int y)
+    {
+        uint h = (uint)(x * 374761393 + y * 668265263);
+        h = (h ^ (h >> 13)) * 1274126177u;
+        return (h ^ (h >> 16)) / (float)uint.MaxValue;
+    }
     public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
     public static float Max(float a, float b) => a > b ? a : b;
     public static int Max(int a, int b) => a > b ? a : b;
@@ -220,6 +256,17 @@ public static class Random
 
     /// <summary>min inclusive, max exclusive.</summary>
     public static int Range(int min, int max) => max <= min ? min : s_random.Next(min, max);
+
+    /// <summary>A random point inside the circle of radius 1.</summary>
+    public static Vector2 insideUnitCircle
+    {
+        get
+        {
+            var angle = value * MathF.PI * 2f;
+            var radius = MathF.Sqrt(value);
+            return new Vector2(MathF.Cos(angle) * radius, MathF.Sin(angle) * radius);
+        }
+    }
 }
 
 public struct Color
@@ -324,4 +371,48 @@ public struct Bounds
     }
 
     public override string ToString() => $"Center: {m_center}, Extents: {m_extents}";
+}
+
+/// <summary>A 4x4 matrix, column vectors (as the engine): m[row, column].</summary>
+public struct Matrix4x4
+{
+    float[] m;
+
+    float this[int row, int col] { get => m is null ? (row == col ? 1f : 0f) : m[row * 4 + col]; set { m ??= Identity(); m[row * 4 + col] = value; } }
+
+    static float[] Identity() => new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
+
+    public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
+    {
+        var r = new Matrix4x4 { m = new float[16] };
+        for (int i = 0; i < 4; i++)
+            for (int j = 0; j < 4; j++)
+            {
+                float sum = 0f;
+                for (int k = 0; k < 4; k++) sum += a[i, k] * b[k, j];
+                r[i, j] = sum;
+            }
+        return r;
+    }
+
+    /// <summary>Translation, then rotation, then scale applied to a point: T * R * S.</summary>
+    internal static Matrix4x4 TRS(Vector3 position, Quaternion rotation, Vector3 scale)
+    {
+        var r = new Matrix4x4 { m = Identity() };
+        var x = rotation * new Vector3(scale.x, 0f, 0f);
+        var y = rotation * new Vector3(0f, scale.y, 0f);
+        var z = rotation * new Vector3(0f, 0f, scale.z);
+        r[0, 0] = x.x; r[1, 0] = x.y; r[2, 0] = x.z;
+        r[0, 1] = y.x; r[1, 1] = y.y; r[2, 1] = y.z;
+        r[0, 2] = z.x; r[1, 2] = z.y; r[2, 2] = z.z;
+        r[0, 3] = position.x; r[1, 3] = position.y; r[2, 3] = position.z;
+        return r;
+    }
+
+    /// <summary>The inverse of TRS(position, rotation, scale): S^-1 * R^-1 * T^-1.</summary>
+    internal static Matrix4x4 InverseTRS(Vector3 position, Quaternion rotation, Vector3 scale)
+    {
+        var inverse = new Vector3(1f / scale.x, 1f / scale.y, 1f / scale.z);
+        return TRS(Vector3.zero, Quaternion.identity, inverse) * TRS(Vector3.zero, Quaternion.Inverse(rotation), Vector3.one) * TRS(-position, Quaternion.identity, Vector3.one);
+    }
 }

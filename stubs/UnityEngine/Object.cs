@@ -4,6 +4,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine;
 
+public enum HideFlags { None = 0, HideAndDontSave = 61 }
+
+public enum FindObjectsSortMode { None = 0 }
+
 public class Object
 {
     static int s_nextId;
@@ -58,6 +62,13 @@ public class Object
     // ---- finding ----
 
     public static T[] FindObjectsOfType<T>() where T : Object => FindLive<T>();
+
+    public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindLive<T>();
+
+    /// <summary>There is one scene here, never unloaded.</summary>
+    public static void DontDestroyOnLoad(Object target) { }
+
+    public HideFlags hideFlags { get; set; }
 
     internal static T[] FindLive<T>(bool includeInactive = false) where T : Object
     {

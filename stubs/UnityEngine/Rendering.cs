@@ -10,6 +10,11 @@ public class Renderer : Component
     Material[] m_materials = Array.Empty<Material>();
 
     public bool enabled { get; set; } = true;
+    public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
+    public bool receiveShadows { get; set; } = true;
+    public int sortingOrder { get; set; }
+
+    public Material material { get => sharedMaterial; set => sharedMaterial = value; }
 
     public Material sharedMaterial
     {
@@ -46,6 +51,20 @@ public class MeshRenderer : Renderer { }
 public class SkinnedMeshRenderer : Renderer
 {
     public Mesh sharedMesh { get; set; }
+    public Transform[] bones { get; set; } = Array.Empty<Transform>();
+    public Transform rootBone { get; set; }
+    public bool updateWhenOffscreen { get; set; }
+
+    /// <summary>The mesh as posed now; bones are not applied here, so the shared mesh as it is.</summary>
+    public void BakeMesh(Mesh mesh)
+    {
+        if (sharedMesh is null) return;
+        mesh.vertices = sharedMesh.vertices;
+        mesh.normals = sharedMesh.normals;
+        mesh.uv = sharedMesh.uv;
+        mesh.triangles = sharedMesh.triangles;
+        mesh.RecalculateBounds();
+    }
 }
 
 public class MeshFilter : Component
@@ -67,6 +86,13 @@ public class Mesh : Object
     public int[] triangles { get; set; } = Array.Empty<int>();
     public Bounds bounds { get; set; }
     public int vertexCount => m_vertices.Length;
+    public BoneWeight[] boneWeights { get; set; }
+    public Matrix4x4[] bindposes { get; set; }
+
+    public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
+    public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); }
+    public void SetTriangles(List<int> triangles, int submesh) => this.triangles = triangles.ToArray();
+    public void RecalculateNormals() { }
 
     public void RecalculateBounds()
     {
@@ -122,7 +148,11 @@ public class Material : Object
 
     public Shader shader { get; set; }
 
-    public Color color { get => m_values.TryGetValue("_Color", out var v) && v is Color c ? c : Color.white; set => SetColor("_Color", value); }
+    public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+    public Texture mainTexture { get => m_values.TryGetValue("_MainTex", out var v) ? v as Texture : null; set => SetTexture("_MainTex", value); }
+    public int renderQueue { get; set; } = 2000;
+
+    public Color GetColor(string n) => m_values.TryGetValue(n, out var v) && v is Color c ? c : Color.white;
 
     public bool HasProperty(string n) => m_values.ContainsKey(n) || (shader is not null && shader.m_properties.Contains(n));
 
@@ -150,7 +180,9 @@ public class Camera : Behaviour
     public void Render() { }
 }
 
-public enum LightType { Directional = 1 }
+public enum LightType { Point = 2, Directional = 1 }
+
+public enum LightShadows { None = 0 }
 
 public class Light : Behaviour
 {
@@ -158,6 +190,27 @@ public class Light : Behaviour
     public int cullingMask { get; set; } = -1;
     public float intensity { get; set; } = 1f;
     public LightType type { get; set; }
+    public float range { get; set; } = 10f;
+    public LightShadows shadows { get; set; }
+}
+
+public enum AnimatorCullingMode { AlwaysAnimate = 0 }
+
+public class Animator : Behaviour
+{
+    public AnimatorCullingMode cullingMode { get; set; }
+}
+
+public struct BoneWeight
+{
+    public int boneIndex0 { get; set; }
+    public int boneIndex1 { get; set; }
+    public int boneIndex2 { get; set; }
+    public int boneIndex3 { get; set; }
+    public float weight0 { get; set; }
+    public float weight1 { get; set; }
+    public float weight2 { get; set; }
+    public float weight3 { get; set; }
 }
 
 public struct LOD

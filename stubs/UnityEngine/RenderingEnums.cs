@@ -3,4 +3,6 @@ namespace UnityEngine.Rendering;
 
 public enum GraphicsDeviceType { Null = 4 }
 
-public enum IndexFormat { UInt32 = 1 }
+public enum IndexFormat { UInt16 = 0, UInt32 = 1 }
+
+public enum ShadowCastingMode { Off = 0, On = 1 }

@@ -10,7 +10,7 @@ public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
 
 public enum FilterMode { Point = 0, Bilinear = 1 }
 
-public enum TextureWrapMode { Clamp = 1 }
+public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
 
 public enum RenderTextureFormat { ARGB32 = 0 }
 
@@ -30,6 +30,8 @@ public class Texture : Object
 public class Texture2D : Texture
 {
     internal Color32[] m_pixels;
+
+    public int anisoLevel { get; set; } = 1;
 
     public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
     {
@@ -52,7 +54,7 @@ public class Texture2D : Texture
         return result;
     }
 
-    internal void SetPixel(int x, int y, Color color)
+    public void SetPixel(int x, int y, Color color)
     {
         if (x < 0 || y < 0 || x >= m_width || y >= m_height) return;
         m_pixels[y * m_width + x] = Color32.From(color);

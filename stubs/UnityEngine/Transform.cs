@@ -102,6 +102,12 @@ public class Transform : Component, IEnumerable
 
     public Vector3 forward => rotation * Vector3.forward;
 
+    public Vector3 localEulerAngles { get => m_localRotation.eulerAngles; set => m_localRotation = Quaternion.Euler(value); }
+
+    public Matrix4x4 localToWorldMatrix => Matrix4x4.TRS(position, rotation, lossyScale);
+
+    public Matrix4x4 worldToLocalMatrix => Matrix4x4.InverseTRS(position, rotation, lossyScale);
+
     public Vector3 right => rotation * Vector3.right;
 
     public Vector3 TransformPoint(Vector3 p)
@@ -110,7 +116,7 @@ public class Transform : Component, IEnumerable
         return m_parent is null ? local : m_parent.TransformPoint(local);
     }
 
-    internal Vector3 InverseTransformPoint(Vector3 p)
+    public Vector3 InverseTransformPoint(Vector3 p)
     {
         var local = m_parent is null ? p : m_parent.InverseTransformPoint(p);
         var v = Quaternion.Inverse(m_localRotation) * (local - m_localPosition);

@@ -39,6 +39,30 @@ public class Selectable : UIBehaviour
 
     public Graphic targetGraphic { get; set; }
     public Transition transition { get; set; }
+    public bool interactable { get; set; } = true;
+    public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
+}
+
+public struct ColorBlock
+{
+    public Color normalColor { get; set; }
+    public Color highlightedColor { get; set; }
+    public Color pressedColor { get; set; }
+    public Color selectedColor { get; set; }
+    public Color disabledColor { get; set; }
+    public float colorMultiplier { get; set; }
+
+    public static ColorBlock defaultColorBlock => new ColorBlock
+    {
+        normalColor = Color.white, highlightedColor = Color.white, pressedColor = Color.white,
+        selectedColor = Color.white, disabledColor = Color.white, colorMultiplier = 1f,
+    };
+}
+
+/// <summary>Layouts are not computed here: a rebuild changes nothing.</summary>
+public static class LayoutRebuilder
+{
+    public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
 }
 
 public class Button : Selectable
@@ -86,6 +110,7 @@ public class ScrollRect : UIBehaviour
     public enum ScrollbarVisibility { Permanent = 0 }
 
     public RectTransform content { get; set; }
+    public float verticalNormalizedPosition { get; set; } = 1f;
     public RectTransform viewport { get; set; }
     public bool horizontal { get; set; } = true;
     public bool vertical { get; set; } = true;

@@ -12,8 +12,8 @@ public class Canvas : Behaviour
 
 public class Font : Object { }
 
-public enum TextAnchor { MiddleLeft = 3, MiddleCenter = 4 }
+public enum TextAnchor { UpperLeft = 0, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5 }
 
 public enum HorizontalWrapMode { Wrap = 0, Overflow = 1 }
 
-public enum VerticalWrapMode { Truncate = 0 }
+public enum VerticalWrapMode { Truncate = 0, Overflow = 1 }

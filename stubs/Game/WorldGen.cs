@@ -1,0 +1,77 @@
+// Stand-in for the game's world generator and the world's fixed parts that quests look for: the location
+// instances the zone system placed, the sea level, runestones and vegvisirs, pathfinding, and the peers of the
+// network (none: the host is a server alone).
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>The terrain the world is generated from: the flat ground and its biomes.</summary>
+public class WorldGenerator
+{
+    public static WorldGenerator instance = new WorldGenerator();
+
+    public float GetHeight(float wx, float wy) => ZoneSystem.instance ? ZoneSystem.instance.GetGroundHeight(new Vector3(wx, 0f, wy)) : 0f;
+
+    public Heightmap.Biome GetBiome(Vector3 point) => Heightmap.FindBiome(point);
+
+    public Heightmap.Biome GetBiome(float wx, float wy, float oceanLevel = 0.02f, bool waterAlwaysOcean = false) =>
+        Heightmap.FindBiome(new Vector3(wx, 0f, wy));
+}
+
+public partial class ZoneSystem
+{
+    public struct LocationInstance
+    {
+        public ZoneLocation m_location;
+        public Vector3 m_position;
+        public bool m_placed;
+    }
+
+    public partial class ZoneLocation
+    {
+        public string m_prefabName = "";
+        public Heightmap.Biome m_biome;
+    }
+
+    /// <summary>The sea lies below the flat ground.</summary>
+    public float m_waterLevel = -30f;
+
+    /// <summary>Where the world's locations stand, one a zone.</summary>
+    public Dictionary<Vector2i, LocationInstance> m_locationInstances = new Dictionary<Vector2i, LocationInstance>();
+}
+
+public class RuneStone : MonoBehaviour { }
+
+public class Vegvisir : MonoBehaviour { }
+
+/// <summary>The navigation of creatures: the flat ground has a path between any two points on it.</summary>
+public class Pathfinding : MonoBehaviour
+{
+    public enum AgentType
+    {
+        Humanoid = 1,
+    }
+
+    public static Pathfinding instance;
+
+    private void Awake() => instance = this;
+
+    public bool HavePath(Vector3 from, Vector3 to, AgentType agentType) => from.y >= 0f && to.y >= 0f;
+}
+
+public class ZNetPeer
+{
+    public long m_uid;
+    public ZDOID m_characterID;
+}
+
+public partial class ZNet
+{
+    private readonly List<ZNetPeer> m_peers = new List<ZNetPeer>();
+
+    public List<ZNetPeer> GetPeers() => m_peers;
+
+    public ZNetPeer GetPeer(long uid) => m_peers.Find(p => p.m_uid == uid);
+
+    /// <summary>The server has no server peer.</summary>
+    public ZNetPeer GetServerPeer() => IsServer() ? null : m_peers.Count > 0 ? m_peers[0] : null;
+}
