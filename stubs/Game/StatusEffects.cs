@@ -26,6 +26,10 @@ public class StatusEffect : ScriptableObject
 
     public float GetRemaningTime() => m_ttl - m_time;
 
+    protected Character m_character;
+
+    public virtual void Setup(Character character) => m_character = character;
+
     public virtual string GetTooltipString() => m_tooltip;
 
     public virtual void ModifyRunStaminaDrain(float baseDrain, ref float drain) { }
