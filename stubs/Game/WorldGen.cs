@@ -19,24 +19,8 @@ public class WorldGenerator
 
 public partial class ZoneSystem
 {
-    public struct LocationInstance
-    {
-        public ZoneLocation m_location;
-        public Vector3 m_position;
-        public bool m_placed;
-    }
-
-    public partial class ZoneLocation
-    {
-        public string m_prefabName = "";
-        public Heightmap.Biome m_biome;
-    }
-
     /// <summary>The sea lies below the flat ground.</summary>
     public float m_waterLevel = -30f;
-
-    /// <summary>Where the world's locations stand, one a zone.</summary>
-    public Dictionary<Vector2i, LocationInstance> m_locationInstances = new Dictionary<Vector2i, LocationInstance>();
 }
 
 public class RuneStone : MonoBehaviour { }
