@@ -22,7 +22,7 @@ public sealed class Plugin : BaseUnityPlugin
 {
     internal static Plugin Instance;
     private static readonly Version TraderHasItSince = new("1.4.7");
-    internal static readonly Version TraderQuestsSince = new("1.1.0");
+    private static readonly Version TraderQuestsSince = new("1.1.0");
     internal static readonly Dictionary<string, FoodDefinition> Registered = new();
     internal static readonly Dictionary<string, FoodDefinition[]> Tiers = new();
     private static readonly AccessTools.FieldRef<ObjectDB, Dictionary<int, GameObject>> ItemIndex =
