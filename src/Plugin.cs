@@ -108,6 +108,12 @@ public sealed class Plugin : BaseUnityPlugin
         PrefabManager.OnVanillaPrefabsAvailable += Register;
         CommandManager.Instance.AddConsoleCommand(new FoodsCommand());
         AdminGate.Init();
+        // The quests give this mod's items only when the [Items] ItemSource setting says so.
+        if (QuestRewardsEnabled())
+        {
+            Quests.QuestModule.Init(this);
+            Quests.QuestBossNet.Init();
+        }
         ObriNia.HubMod.Register(this, "Roots & Remedies", Logger, CountContent);
     }
 
@@ -280,12 +286,14 @@ public sealed class Plugin : BaseUnityPlugin
 internal sealed class FoodsCommand : ConsoleCommand
 {
     public override string Name => "rnr";
-    public override string Help => "rnr spawn food [Fxx] [1–20] [tier 1–3] | rnr spawn raw [1–20] | rnr spawn seeds|harvest|plants [1–50] | rnr plants | rnr garden [nearby] | rnr spawn garden [1–50] | rnr list | rnr status | rnr world refresh | rnr paste <name>|clear | rnr copyarea <name> <x> <y> <z> [radius] [filter] | rnr dumpnear [radius] [filter] | rnr dumploc <location> | rnr dumpsprites ui | status | items [filter] | sprites <filter> | questitems | screen [seconds]";
+    public override string Help => "rnr spawn food [Fxx] [1–20] [tier 1–3] | rnr spawn raw [1–20] | rnr spawn seeds|harvest|plants [1–50] | rnr plants | rnr garden [nearby] | rnr spawn garden [1–50] | rnr list | rnr status | rnr world refresh | " + Quests.QuestCommand.Help + " | rnr paste <name>|clear | rnr copyarea <name> <x> <y> <z> [radius] [filter] | rnr dumpnear [radius] [filter] | rnr dumploc <location> | rnr dumpsprites ui | status | items [filter] | sprites <filter> | questitems | screen [seconds]";
     public override void Run(string[] args, Terminal context)
     {
         // Both devcommands and the admin gate are required before anything runs.
         if (!Terminal.m_cheat) { context.AddString("Type devcommands first."); return; }
         if (!AdminGate.Allowed(context)) { return; }
+        // The quest commands get the words after "quest".
+        if (args.Length > 0 && args[0] == "quest") { Quests.QuestCommand.Run(args.Skip(1).ToArray(), context); return; }
         // These subsystems get the first claim on the arguments. The first that handles them ends
         // the command.
         if (WorldRefresh.Command(args, context) || GardenObjects.Command(args, context) || Plants.Command(args, context) || DumpTools.Command(args, context)) { return; }

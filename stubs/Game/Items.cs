@@ -179,6 +179,7 @@ public class ItemDrop : MonoBehaviour
             Bow = 3,
             TwoHandedWeapon = 4,
             Tool = 5,
+            Trophy = 13,
         }
 
         /// <summary>What every item of a kind shares. Plain fields only (the code copies them one by one).</summary>

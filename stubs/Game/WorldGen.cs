@@ -4,17 +4,22 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>The terrain the world is generated from: the flat ground and its biomes.</summary>
+/// <summary>The terrain the world is generated from: the flat ground, and biomes in rings around the centre as in
+/// the game (meadows in the middle, then black forest, then swamps, then plains).</summary>
 public class WorldGenerator
 {
     public static WorldGenerator instance = new WorldGenerator();
 
     public float GetHeight(float wx, float wy) => ZoneSystem.instance ? ZoneSystem.instance.GetGroundHeight(new Vector3(wx, 0f, wy)) : 0f;
 
-    public Heightmap.Biome GetBiome(Vector3 point) => Heightmap.FindBiome(point);
+    public Heightmap.Biome GetBiome(Vector3 point) => GetBiome(point.x, point.z);
 
-    public Heightmap.Biome GetBiome(float wx, float wy, float oceanLevel = 0.02f, bool waterAlwaysOcean = false) =>
-        Heightmap.FindBiome(new Vector3(wx, 0f, wy));
+    public Heightmap.Biome GetBiome(float wx, float wy, float oceanLevel = 0.02f, bool waterAlwaysOcean = false)
+    {
+        float distance = new Vector2(wx, wy).magnitude;
+        return distance < 400f ? Heightmap.Biome.Meadows : distance < 1200f ? Heightmap.Biome.BlackForest
+            : distance < 2500f ? Heightmap.Biome.Swamp : Heightmap.Biome.Plains;
+    }
 }
 
 public partial class ZoneSystem

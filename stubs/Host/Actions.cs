@@ -133,6 +133,7 @@ public static class Actions
         faced = UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects()
             .Where(go => go.activeInHierarchy && go != Player.gameObject && Utils.GetPrefabName(go) == prefab)
             .OrderBy(go => Vector3.Distance(go.transform.position, here)).FirstOrDefault();
+        Player.m_hovering = faced;
         if (!faced) { Say("No " + prefab + " in sight."); return; }
         var direction = faced.transform.position - here;
         direction.y = 0;
@@ -196,6 +197,7 @@ public static class Actions
         foreach (var text in Active<Text>().Where(t => t.text.Trim().Equals(label, StringComparison.OrdinalIgnoreCase)))
         {
             var button = text.GetComponentInParent<Button>();
+            if (button && !button.interactable) { Say("The button " + label + " is disabled."); return; }
             if (button) { button.onClick.Invoke(); return; }
             var toggle = ToggleOf(text);
             if (toggle) { toggle.isOn = !toggle.isOn; return; }
@@ -238,6 +240,8 @@ public static class Actions
         // Pictures have no text: the marks put on slots and titles show by their name.
         foreach (var image in Active<Image>().Where(i => i.name.EndsWith(" mark"))) Say("[badge " + image.name + "] on " + image.transform.parent.name);
         foreach (var message in MessageHud.instance.m_lastMessages) Say("[Message] " + message);
+        // The map's pins: an area pin draws a circle of its size.
+        foreach (var pin in Minimap.instance.m_pins) Say("[Map] " + pin.m_type + " pin " + pin.m_name + " at " + pin.m_pos.x.ToString("0") + ", " + pin.m_pos.z.ToString("0") + (pin.m_worldSize > 0 ? ", circle " + pin.m_worldSize.ToString("0") + " m across" : ""));
     }
 
     /// <summary>What one use of stamina costs now (running: per second), as the game works it out, or the regeneration per second.</summary>

@@ -8,7 +8,7 @@ using static ItemDrop.ItemData;
 
 namespace Host;
 
-public static class World
+public static partial class World
 {
     // The game's dishes that the catalog takes as sources.
     private const string Dishes = "BoarJerky MinceMeatSauce QueensJam CarrotSoup DeerStew ShocklateSmoothie TurnipStew Sausages BlackSoup SerpentStew WolfJerky WolfMeatSkewer Eyescream FishWraps LoxPie BloodPudding MeatPlatter HoneyGlazedChicken MisthareSupreme Salad MushroomOmelette FishAndBread MagicallyStuffedShroom YggdrasilPorridge SeekerAspic FierySvinstew MashedMeat PiquantPie SpicyMarmalade ScorchingMedley RoastedCrustPie SizzlingBerryBroth SparklingShroomshake MarinatedGreens CookedSealBlubber CookedMooseMeat KaleChips BakedPoteitr OatMilk Lingondricka SmokedMooseMeat SmokedFish MeatballsMashedPoteitr MooseKebab FishSoup SealSoup OatmealLingonberryJam Pancakes OvenPancake";
@@ -92,6 +92,7 @@ public static class World
         var bush = Prefab("Bush01");
         bush.AddComponent<Destructible>();
         Chest();
+        QuestItems();
 
         Localization.SetLanguage(language);
         var main = new GameObject("_GameMain");
@@ -111,6 +112,7 @@ public static class World
         player.transform.position = Vector3.zero;
         player.m_unarmedWeapon = Drop("PlayerUnarmed");
         Gui();
+        QuestParts();
         // A house chest that the world held before any plug-in was loaded.
         UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab("TreasureChest_meadows"), new Vector3(20, 0, 20), Quaternion.identity);
     }
