@@ -10,7 +10,7 @@ namespace RootsAndRemedies.Tests;
 /// </summary>
 internal static class HostRun
 {
-    internal static string Run(string[] lines, string arguments = "", Action<string> prepare = null)
+    internal static string Run(string[] lines, string arguments = "", Action<string> prepare = null, Action<string> inspect = null)
     {
         var folder = Path.Combine(Path.GetTempPath(), "rnr-host-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
@@ -29,6 +29,7 @@ internal static class HostRun
         host.StandardInput.WriteLine("/quit");
         host.StandardInput.Close();
         if (!host.WaitForExit(120_000)) { host.Kill(); throw new TimeoutException("The host did not end."); }
+        inspect?.Invoke(folder);
         Directory.Delete(folder, true);
         return output.Result + error.Result;
     }

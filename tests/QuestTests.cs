@@ -1,0 +1,132 @@
+using System.IO;
+using System.Linq;
+using RootsAndRemedies.Foods.Quests;
+using Xunit;
+
+namespace RootsAndRemedies.Tests;
+
+/// <summary>The quests: the module's start, the trader's quest window, progress and rewards, the HUD and map, and rnr quest.</summary>
+public class QuestTests
+{
+    private const string Trader = "--mods ImmersiveTrader=1.2.0";
+
+    private static int Count(string text, string line) => text.Replace("\r", "").Split('\n').Count(l => l == line);
+
+    [Fact]
+    public void MidkasWindowAcceptsTracksAndAborts()
+    {
+        var output = HostRun.Run(new[]
+        {
+            "devcommands", "/look midka", "/screen",
+            "/look midka", "/interact shift", "/screen", "/click Track", "/click Accept", "/screen", "/key Escape", "/wait 1", "/screen",
+            "/look midka", "/interact shift", "/click Untrack", "/key Escape", "/wait 1", "/screen",
+            "/look midka", "/interact shift", "/click Track", "/click Abort", "rnr quest list", "/goto 0 14", "/wait 1", "/screen",
+        }, Trader);
+        var parts = output.Split("Facing midka").Skip(1).ToArray();
+        // Before the window opens the crosshair names her; while it is open only its title does.
+        Assert.Equal(1, Count(parts[0], "Midka"));
+        var window = parts[1];
+        Assert.Equal(1, Count(window.Split("The button Track is disabled.")[0], "Midka"));
+        foreach (var shown in new[] { "For a Darker Day", "• Find the ruined stone house", "100", "Coins", "Leather Scraps", "Mead Health Minor", "Abort", "Track", "Accept" })
+            Assert.Contains(shown, window);
+        // Locked quests are not listed; Abort and Track wait for an accepted quest.
+        Assert.DoesNotContain("Ninety to One", window);
+        Assert.Contains("The button Track is disabled.", window);
+        Assert.Contains("Quest accepted: For a Darker Day", window);
+        Assert.Contains("Accepted", window);
+        // Escape closes the window; the HUD tracks the quest and the map circles the found stone house.
+        var hud = window.Split("Accepted").Last();
+        Assert.Contains("<color=#FFD140>For a Darker Day</color>", hud);
+        Assert.Contains("- Search for Midka's old hiding place", hud);
+        Assert.Contains("[Map] EventArea pin  at ", hud);
+        Assert.Contains("circle 100 m across", hud);
+        Assert.DoesNotContain("Accept\n", hud.Replace("\r", ""));
+        Assert.DoesNotContain("<color=#FFD140>For a Darker Day</color>", parts[2]);
+        Assert.Contains("Quest aborted: For a Darker Day", parts[3]);
+        Assert.Contains("midka_q1_supplies [midka] Available", parts[3]);
+        // 10 m away from her the window closes.
+        Assert.DoesNotContain("Abort", parts[3].Split("The player is at 0, 14.")[1]);
+    }
+
+    [Fact]
+    public void TurnInAtTheTraderAndDeliveryLine()
+    {
+        var output = HostRun.Run(new[]
+        {
+            "devcommands", "/look midka", "/interact shift", "/click Accept", "/key Escape", "rnr quest step", "rnr quest step",
+            "/look midka", "/interact shift", "/screen", "/key Escape", "rnr quest step", "/give RNR_MidkaSupplies", "/look midka", "/interact shift", "/screen", "/inventory",
+            "rnr quest complete midka_q2_miki", "rnr quest open midka", "/click Accept", "/key Escape", "rnr quest step", "rnr quest step",
+            "/give RNR_MidkaSupplies", "/give Raspberry 10", "/give Mushroom 10", "/give Thistle 2", "/goto -60 47", "/look rudy_warg", "/interact shift", "/screen", "/inventory",
+        }, Trader);
+        var parts = output.Split("Facing ");
+        // Without the crate nothing is handed in: the window shows the quest still in progress.
+        Assert.Contains("In progress", parts[2]);
+        Assert.DoesNotContain("Quest completed", parts[2]);
+        // With it the quest completes, the window opens on it, the rewards are paid and the kept crate stays.
+        Assert.Contains("Quest completed: For a Darker Day", parts[3]);
+        Assert.Contains("Completed", parts[3]);
+        Assert.Contains("RNR_MidkaSupplies x1 (Midka's Medical Supplies)", parts[3]);
+        Assert.Contains("Coins x100 (Coins)", parts[3]);
+        // At Rudy the delivery shows his line in the text viewer and takes the goods; no quest window opens.
+        Assert.Contains("Rudy Warg\nMidka sent this?", parts[4].Replace("\r", ""));
+        Assert.DoesNotContain("Accept", parts[4]);
+        Assert.DoesNotContain("Raspberry", parts[4].Split("Midka sent this?")[1]);
+        // Of the two crates (the kept one of the first quest and the given one) one is left.
+        Assert.Equal(1, Count(parts[4].Split("Midka sent this?")[1], "RNR_MidkaSupplies x1 (Midka's Medical Supplies)"));
+    }
+
+    [Fact]
+    public void QuestCommands()
+    {
+        var output = HostRun.Run(new[]
+        {
+            "devcommands", "rnr quest", "rnr quest complete nosuch", "rnr quest frob", "rnr quest goto midka_q1_supplies",
+            "rnr quest step", "rnr quest complete midka_q1_supplies", "/inventory", "rnr quest list", "rnr quest reset midka_q1_supplies",
+            "rnr quest reset", "rnr quest list", "rnr quest open troldad", "/screen", "rnr quest dumpui", "rnr quest dumpprefabs Troll",
+            "rnr quest open midka", "/click Accept", "/wait 1", "rnr quest goto midka_q1_supplies",
+        }, Trader);
+        var list = output.Replace("\r", "").Split("No quest matches")[0].Split('\n');
+        Assert.Equal(30, list.Count(l => l.EndsWith("] Available") || l.EndsWith("] Locked")));
+        Assert.Contains("midka_q1_supplies [midka] Available", output);
+        Assert.Contains("midka_q2_miki [midka] Locked", output);
+        Assert.Contains("No quest matches 'nosuch'.", output);
+        Assert.Contains(QuestCommand.Help, output);
+        Assert.Contains("This quest has no target yet", output);
+        Assert.Contains("No tracked quest.", output);
+        Assert.Contains("Coins x100 (Coins)", output);
+        Assert.Contains("midka_q2_miki [midka] Available", output);
+        Assert.Contains("Reset midka_q1_supplies.", output);
+        Assert.Contains("All quest progress reset.", output);
+        Assert.Contains("Jackie's Supper", output);
+        Assert.Contains("Quest window skin:", output);
+        Assert.Contains("rnr_prefabs.txt", output);
+        Assert.Contains("Teleporting to the target of midka_q1_supplies (600, 200).", output);
+    }
+
+    [Fact]
+    public void StartFollowsTheItemSource()
+    {
+        string settings = null;
+        var quests = HostRun.Run(new[] { "devcommands", "rnr quest list" }, "", HostRun.Config("[Items]\nItemSource = Quests\n"),
+            folder => settings = File.ReadAllText(Path.Combine(folder, "BepInEx", "config", "pl.rootsandremedies.foods.cfg")));
+        Assert.Contains("ImmersiveTrader not found: trader quest panel (Shift+E) is unavailable.", quests);
+        Assert.Contains("R&R quest items: 16/16", quests);
+        foreach (var entry in new[] { "[Quests]", "HudOffsetX = -30", "HudOffsetY = -290", "ShoalSize = 30", "WyrmHealth = 1000", "WyrmWaterScale = 0.6", "WyrmAirScale = 2.2", "WyrmSpitInterval = 2" })
+            Assert.Contains(entry, settings);
+        var world = HostRun.Run(new[] { "devcommands", "/look midka", "/interact shift", "/screen" }, Trader, HostRun.Config("[Items]\nItemSource = World\n"));
+        Assert.DoesNotContain("R&R quest items", world);
+        Assert.DoesNotContain("For a Darker Day", world);
+    }
+
+    [Fact]
+    public void ObjectiveDefaultsAsTheCodeReadsThem()
+    {
+        // A marker has its map circle unless told otherwise; a tracked kill is judged indoors, so it has none.
+        Assert.True(QuestObjectives.HasCircle(new ObjectiveDef { Kind = ObjectiveKind.Marker }));
+        Assert.False(QuestObjectives.HasCircle(new ObjectiveDef { Kind = ObjectiveKind.KillTracked }));
+        // A single item without a count is one, handed in.
+        var need = QuestObjectives.ItemsOf(new ObjectiveDef { Kind = ObjectiveKind.Pickup, Item = "RNR_MidkaSupplies" }).Single();
+        Assert.Equal(1, need.Amount);
+        Assert.False(need.Keep);
+    }
+}
