@@ -119,6 +119,24 @@ public class QuestTests
     }
 
     [Fact]
+    public void ReadingMikisLetterMovesItsQuestOn()
+    {
+        var output = HostRun.Run(new[]
+        {
+            "devcommands", "rnr quest complete midka_q1_supplies", "rnr quest open midka", "/click Accept", "/key Escape",
+            "/give RNR_MikiLetter", "/eat RNR_MikiLetter", "/wait 1", "rnr quest list",
+            "rnr quest step", "rnr quest step", "rnr quest step", "/wait 1", "rnr quest list", "/eat RNR_MikiLetter", "/wait 1", "/screen", "/inventory", "rnr quest list",
+        }, Trader);
+        var lists = output.Split("midka_q2_miki [midka] Active");
+        // Read before its step it changes nothing; at its step the letter shows and the quest moves on; the letter is kept.
+        Assert.StartsWith(" step 0", lists[1]);
+        Assert.StartsWith(" step 4", lists[2]);
+        Assert.Contains("Miki Ninety's Letter\nA letter in Miki Ninety's crooked hand.", lists[2].Replace("\r", ""));
+        Assert.Contains("RNR_MikiLetter x1", lists[2]);
+        Assert.StartsWith(" step 5", lists[3]);
+    }
+
+    [Fact]
     public void ObjectiveDefaultsAsTheCodeReadsThem()
     {
         // A marker has its map circle unless told otherwise; a tracked kill is judged indoors, so it has none.
