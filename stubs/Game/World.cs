@@ -69,7 +69,7 @@ public partial class ZoneSystem : MonoBehaviour
     // The location's networked parts are spawned from the scene's prefabs of their names.
     private void PlaceLocation(Vector2i zone)
     {
-        if (!m_locationInstances.TryGetValue(zone, out var location) || location.m_placed) return;
+        if (!m_locationInstances.TryGetValue(zone, out var location) || location.m_placed || !location.m_location.m_prefab.IsValid) return;
         foreach (Transform part in location.m_location.m_prefab.Asset.transform)
         {
             var prefab = ZNetScene.instance.GetPrefab(part.name);

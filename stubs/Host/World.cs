@@ -8,7 +8,7 @@ using static ItemDrop.ItemData;
 
 namespace Host;
 
-public static class World
+public static partial class World
 {
     // The game's dishes that the catalog takes as sources.
     private const string Dishes = "BoarJerky MinceMeatSauce QueensJam CarrotSoup DeerStew ShocklateSmoothie TurnipStew Sausages BlackSoup SerpentStew WolfJerky WolfMeatSkewer Eyescream FishWraps LoxPie BloodPudding MeatPlatter HoneyGlazedChicken MisthareSupreme Salad MushroomOmelette FishAndBread MagicallyStuffedShroom YggdrasilPorridge SeekerAspic FierySvinstew MashedMeat PiquantPie SpicyMarmalade ScorchingMedley RoastedCrustPie SizzlingBerryBroth SparklingShroomshake MarinatedGreens CookedSealBlubber CookedMooseMeat KaleChips BakedPoteitr OatMilk Lingondricka SmokedMooseMeat SmokedFish MeatballsMashedPoteitr MooseKebab FishSoup SealSoup OatmealLingonberryJam Pancakes OvenPancake";
@@ -105,6 +105,7 @@ public static class World
         house.AddComponent<Location>();
         new GameObject("TreasureChest_meadows").transform.SetParent(house.transform, false);
         house.transform.GetChild(0).localPosition = new Vector3(2, 0, 2);
+        QuestItems();
 
         recipes.Add(Recipe("Recipe_Sausages", "Sausages", "piece_cauldron"));
         recipes.Add(Recipe("Recipe_OnionSoup", "OnionSoup", "piece_cauldron"));
@@ -152,6 +153,7 @@ public static class World
         player.transform.position = Vector3.zero;
         player.m_unarmedWeapon = Drop("PlayerUnarmed");
         Gui();
+        QuestParts();
     }
 
     /// <summary>The HUD's hotkey bar, and the inventory window whose slots open the tooltip window.</summary>
