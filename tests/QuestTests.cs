@@ -20,7 +20,8 @@ public class QuestTests
             "devcommands", "/look midka", "/screen",
             "/look midka", "/interact shift", "/screen", "/click Track", "/click Accept", "/screen", "/key Escape", "/wait 1", "/screen",
             "/look midka", "/interact shift", "/click Untrack", "/key Escape", "/wait 1", "/screen",
-            "/look midka", "/interact shift", "/click Track", "/click Abort", "rnr quest list", "/goto 0 14", "/wait 1", "/screen",
+            "/look midka", "/interact shift", "/click Track", "/key Escape", "/wait 1", "/screen",
+            "/look midka", "/interact shift", "/click Abort", "rnr quest list", "/goto 0 14", "/wait 1", "/screen",
         }, Trader);
         var parts = output.Split("Facing midka").Skip(1).ToArray();
         // Before the window opens the crosshair names her; while it is open only its title does.
@@ -41,11 +42,13 @@ public class QuestTests
         Assert.Contains("[Map] EventArea pin  at ", hud);
         Assert.Contains("circle 100 m across", hud);
         Assert.DoesNotContain("Accept\n", hud.Replace("\r", ""));
+        // Untrack takes it off the HUD, Track puts it back.
         Assert.DoesNotContain("<color=#FFD140>For a Darker Day</color>", parts[2]);
-        Assert.Contains("Quest aborted: For a Darker Day", parts[3]);
-        Assert.Contains("midka_q1_supplies [midka] Available", parts[3]);
+        Assert.Contains("<color=#FFD140>For a Darker Day</color>", parts[3]);
+        Assert.Contains("Quest aborted: For a Darker Day", parts[4]);
+        Assert.Contains("midka_q1_supplies [midka] Available", parts[4]);
         // 10 m away from her the window closes.
-        Assert.DoesNotContain("Abort", parts[3].Split("The player is at 0, 14.")[1]);
+        Assert.DoesNotContain("Abort", parts[4].Split("The player is at 0, 14.")[1]);
     }
 
     [Fact]

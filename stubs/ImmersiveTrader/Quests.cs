@@ -37,7 +37,7 @@ public static class TraderQuestApi
         QuestPanelRequested?.Invoke(new TraderQuestContext { Trader = trader.Info, Transform = trader.transform });
 }
 
-/// <summary>A trader standing in the world; E trades (not part of this stand-in), Shift+E asks for quests.</summary>
+/// <summary>A trader standing in the world; Shift+E asks for quests (its trade is not part of this stand-in).</summary>
 public class Trader : MonoBehaviour, Hoverable, Interactable
 {
     public TraderInfo Info;
@@ -64,7 +64,7 @@ public class Trader : MonoBehaviour, Hoverable, Interactable
 
     public string GetHoverName() => Info.Name;
 
-    public string GetHoverText() => Info.Name + "\n[E] Trade\n[Shift+E] Quests";
+    public string GetHoverText() => Info.Name + "\n[Shift+E] Quests";
 
     public bool Interact(Humanoid user, bool hold, bool alt)
     {
