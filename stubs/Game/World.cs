@@ -1,4 +1,4 @@
-// Stand-in for the game's world: a flat, all-meadows ZoneSystem of 64 m zones (locations and vegetation placed in the
+// Stand-in for the game's world: a flat ZoneSystem of 64 m zones (locations and vegetation placed in the
 // zones the local player enters), biomes and cultivated ground (Heightmap), the day and the weather (EnvMan), and the
 // location/dungeon catalogue types (SoftReference<T> is in Utils.cs).
 using System.Collections.Generic;
@@ -176,8 +176,8 @@ public class Heightmap : MonoBehaviour
 
     private static readonly List<(Vector3 centre, float radius)> s_cultivated = new List<(Vector3, float)>();
 
-    /// <summary>The whole world is meadows.</summary>
-    public static Biome FindBiome(Vector3 point) => Biome.Meadows;
+    /// <summary>The biome the world generator gives the point.</summary>
+    public static Biome FindBiome(Vector3 point) => WorldGenerator.instance.GetBiome(point);
 
     /// <summary>Host hook: the ground within radius of the centre becomes cultivated (as the cultivator does).</summary>
     public static void AddCultivated(Vector3 centre, float radius) => s_cultivated.Add((centre, radius));
