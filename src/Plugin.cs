@@ -160,6 +160,7 @@ public sealed class Plugin : BaseUnityPlugin
         Logger.LogInfo($"R&R crops: {Plants.Pieces}/6; items {Plants.Items.Count}/6");
         GardenObjects.Register(message => Logger.LogError(message));
         WorldSpawn.Register(message => Logger.LogError(message));
+        Wyrm.WyrmCreatures.Register(message => Logger.LogError(message));
         FoodScan.Start();
     }
 
@@ -279,7 +280,7 @@ public sealed class Plugin : BaseUnityPlugin
 internal sealed class FoodsCommand : ConsoleCommand
 {
     public override string Name => "rnr";
-    public override string Help => "rnr spawn food [Fxx] [1–20] [tier 1–3] | rnr spawn raw [1–20] | rnr spawn seeds|harvest|plants [1–50] | rnr plants | rnr garden [nearby] | rnr spawn garden [1–50] | rnr list | rnr status | rnr world refresh | rnr paste <name>|clear | rnr copyarea <name> <x> <y> <z> [radius] [filter] | rnr dumpnear [radius] [filter] | rnr dumploc <location> | rnr dumpsprites ui | status | items [filter] | sprites <filter> | questitems | screen [seconds]";
+    public override string Help => "rnr spawn food [Fxx] [1–20] [tier 1–3] | rnr spawn raw [1–20] | rnr spawn seeds|harvest|plants [1–50] | rnr plants | rnr garden [nearby] | rnr spawn garden [1–50] | rnr list | rnr status | rnr world refresh | rnr spawn wyrm [air] | rnr encounter | rnr paste <name>|clear | rnr copyarea <name> <x> <y> <z> [radius] [filter] | rnr dumpnear [radius] [filter] | rnr dumploc <location> | rnr dumpsprites ui | status | items [filter] | sprites <filter> | questitems | screen [seconds]";
     public override void Run(string[] args, Terminal context)
     {
         // Both devcommands and the admin gate are required before anything runs.
@@ -287,7 +288,7 @@ internal sealed class FoodsCommand : ConsoleCommand
         if (!AdminGate.Allowed(context)) { return; }
         // These subsystems get the first claim on the arguments. The first that handles them ends
         // the command.
-        if (WorldRefresh.Command(args, context) || GardenObjects.Command(args, context) || Plants.Command(args, context) || DumpTools.Command(args, context)) { return; }
+        if (WorldRefresh.Command(args, context) || GardenObjects.Command(args, context) || Plants.Command(args, context) || DumpTools.Command(args, context) || Wyrm.WyrmCreatures.Command(args, context)) { return; }
         if (args.Length >= 2 && args[0] == "spawn" && args[1] == "raw")
         {
             var player = Player.m_localPlayer;

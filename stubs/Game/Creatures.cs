@@ -1,5 +1,7 @@
 // Stand-in for the game's creatures as the quests and the sea encounter meet them: death, damage and levels of
-// characters, hits, the monster AI's settings, drops, projectiles, floating on water, and the poison effect.
+// characters, hits, the monster AI (targets and attacks; creatures do not move here), drops, projectiles,
+// floating on water, and the poison effect.
+using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -13,7 +15,10 @@ public partial class Character
 
     private int m_level = 1;
 
-    public float GetMaxHealth() => m_health;
+    /// <summary>Run when the character dies (its drops listen to it).</summary>
+    public Action m_onDeath;
+
+    public virtual float GetMaxHealth() => m_health;
 
     public bool IsBoss() => m_boss;
 
@@ -21,12 +26,35 @@ public partial class Character
 
     public void SetLevel(int level) => m_level = level;
 
-    /// <summary>The character dies: gone from the world.</summary>
+    public float m_acceleration = 10f;
+
+    /// <summary>The character moves with its body's velocity, which slows by its acceleration when nothing drives
+    /// it, and stays above the ground.</summary>
+    private void Update()
+    {
+        var body = GetComponent<Rigidbody>();
+        if (!body || body.isKinematic || IsDead()) return;
+        var p = transform.position + body.velocity * Time.deltaTime;
+        p.y = Mathf.Max(p.y, ZoneSystem.instance.GetGroundHeight(p));
+        transform.position = p;
+        var speed = body.velocity.magnitude;
+        body.velocity = speed > 0f ? body.velocity * (Mathf.Max(0f, speed - m_acceleration * Time.deltaTime) / speed) : body.velocity;
+    }
+
+    /// <summary>A hit on the character: its owner takes it.</summary>
+    public void Damage(HitData hit)
+    {
+        if (m_nview && m_nview.IsValid()) m_nview.InvokeRPC("RPC_Damage", hit);
+        else RPC_Damage(0L, hit);
+    }
+
+    /// <summary>The character dies: its drops fall, and it is gone from the world.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual void OnDeath()
     {
+        m_onDeath?.Invoke();
         if (m_nview && m_nview.IsValid()) m_nview.Destroy();
-        else Object.Destroy(gameObject);
+        else UnityEngine.Object.Destroy(gameObject);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -34,6 +62,7 @@ public partial class Character
     {
         if (IsDead()) return;
         SetHealth(GetHealth() - hit.GetTotalDamage());
+        if (IsDead()) OnDeath();
     }
 }
 
@@ -46,6 +75,9 @@ public class HitData
         public float m_pierce;
         public float m_fire;
         public float m_poison;
+        public float m_frost;
+
+        public float GetTotalDamage() => m_blunt + m_slash + m_pierce + m_fire + m_poison + m_frost;
     }
 
     public float m_damage;
@@ -68,9 +100,29 @@ public partial class Humanoid
     public GameObject[] m_randomArmor = new GameObject[0];
     public GameObject[] m_randomShield = new GameObject[0];
 
-    /// <summary>Starts an attack with the weapon in hand; false without one.</summary>
+    private ItemDrop.ItemData m_rightItem;
+
+    /// <summary>A creature is given its default items; the first is in its hand.</summary>
+    private void Start()
+    {
+        foreach (var prefab in m_defaultItems)
+        {
+            var item = prefab.GetComponent<ItemDrop>().m_itemData.Clone();
+            item.m_dropPrefab = prefab;
+            m_inventory.AddItem(item);
+            m_rightItem ??= item;
+        }
+    }
+
+    /// <summary>Starts an attack with the weapon in hand at the target; false without one.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public bool StartAttack(Character target, bool secondaryAttack) => GetCurrentWeapon() != null;
+    public bool StartAttack(Character target, bool secondaryAttack)
+    {
+        var weapon = GetCurrentWeapon();
+        if (weapon == null || IsDead()) return false;
+        weapon.m_shared.m_attack.Start(this, target, weapon);
+        return true;
+    }
 }
 
 public partial class Player
@@ -102,9 +154,10 @@ public partial class Player
     }
 }
 
-/// <summary>A creature's AI: the settings the code tunes; creatures stand still here.</summary>
+/// <summary>A creature's AI: the settings the code tunes and the enemy it sees; creatures stand still here.</summary>
 public class BaseAI : MonoBehaviour
 {
+    public float m_viewRange = 50f;
     public float m_airDuration;
     public float m_groundDuration;
     public float m_chanceToLand;
@@ -116,10 +169,41 @@ public class BaseAI : MonoBehaviour
     public bool IsAlerted() => m_alerted;
 
     public void Alert() => m_alerted = true;
+
+    /// <summary>The nearest living character of another faction within view.</summary>
+    protected Character FindEnemy()
+    {
+        var self = GetComponent<Character>();
+        Character best = null;
+        foreach (var other in FindObjectsOfType<Character>())
+        {
+            var distance = Vector3.Distance(other.transform.position, transform.position);
+            if (other.IsDead() || other.m_faction == self.m_faction || distance > m_viewRange) continue;
+            if (!best || distance < Vector3.Distance(best.transform.position, transform.position)) best = other;
+        }
+        return best;
+    }
 }
 
+/// <summary>A monster attacks its enemy with the weapon in hand when the enemy is in the weapon's reach, once
+/// each of the weapon's attack intervals.</summary>
 public class MonsterAI : BaseAI
 {
+    private float m_lastAttack = float.MinValue;
+
+    private void Update()
+    {
+        var self = GetComponent<Humanoid>();
+        var view = GetComponent<ZNetView>();
+        if (!self || self.IsDead() || view && !view.IsOwner()) return;
+        var target = FindEnemy();
+        var weapon = self.GetCurrentWeapon();
+        if (!target || weapon == null) return;
+        Alert();
+        if (Time.time - m_lastAttack < weapon.m_shared.m_aiAttackInterval) return;
+        if (Vector3.Distance(target.transform.position, transform.position) > weapon.m_shared.m_aiAttackRange) return;
+        if (self.StartAttack(target, false)) m_lastAttack = Time.time;
+    }
 }
 
 /// <summary>Poison: damage over a time that grows with the damage taken.</summary>
@@ -132,8 +216,29 @@ public class SE_Poison : StatusEffect
     public float m_TTLPower = 0.5f;
 
     private float m_damageLeft;
+    private float m_damagePerHit;
+    private float m_timer;
 
-    public void AddDamage(float damage) => m_damageLeft += damage;
+    /// <summary>A stronger poison starts over: its damage is spread over its time, one hit each interval.</summary>
+    public void AddDamage(float damage)
+    {
+        if (damage < m_damageLeft) return;
+        m_damageLeft = damage;
+        m_ttl = m_baseTTL + Mathf.Pow(damage * (m_character is Player ? m_TTLPerDamagePlayer : m_TTLPerDamage), m_TTLPower);
+        m_damagePerHit = damage / Math.Max(1, (int)(m_ttl / m_damageInterval));
+        m_time = 0f;
+        m_timer = m_damageInterval;
+    }
+
+    public override void UpdateStatusEffect(float dt)
+    {
+        base.UpdateStatusEffect(dt);
+        if ((m_timer -= dt) > 0f || m_damageLeft <= 0f) return;
+        m_timer = m_damageInterval;
+        var damage = Mathf.Min(m_damagePerHit, m_damageLeft);
+        m_damageLeft -= damage;
+        m_character.Damage(new HitData { m_damage = damage });
+    }
 }
 
 /// <summary>What a creature drops when it dies.</summary>
@@ -149,6 +254,20 @@ public class CharacterDrop : MonoBehaviour
     }
 
     public List<Drop> m_drops = new List<Drop>();
+
+    private void Start() => GetComponent<Character>().m_onDeath += OnDeath;
+
+    /// <summary>Each drop by its chance, its amount (times the level where it says so), at the creature.</summary>
+    private void OnDeath()
+    {
+        var character = GetComponent<Character>();
+        foreach (var drop in m_drops)
+        {
+            if (!drop.m_prefab || UnityEngine.Random.value > drop.m_chance) continue;
+            var amount = UnityEngine.Random.Range(drop.m_amountMin, drop.m_amountMax + 1) * (drop.m_levelMultiplier ? character.GetLevel() : 1);
+            for (var i = 0; i < amount; i++) Instantiate(drop.m_prefab, transform.position + Vector3.up * 0.5f, Quaternion.identity);
+        }
+    }
 }
 
 public class Tameable : MonoBehaviour { }
@@ -157,10 +276,45 @@ public class Procreation : MonoBehaviour { }
 
 public class LevelEffects : MonoBehaviour { }
 
+/// <summary>A flying shot: it hits the first character other than its owner that it comes within reach of, with
+/// its damage and status effect, and is gone when it hits the ground or the water or its time is out.</summary>
 public class Projectile : MonoBehaviour
 {
     public EffectList m_hitEffects = new EffectList();
     public string m_statusEffect = "";
+    public float m_ttl = 4f;
+
+    private Character m_owner;
+    private Vector3 m_vel;
+    private HitData m_damage;
+    private float m_time;
+
+    public void Setup(Character owner, Vector3 velocity, HitData hitData)
+    {
+        m_owner = owner;
+        m_vel = velocity;
+        m_damage = hitData;
+    }
+
+    private void Update()
+    {
+        var from = transform.position;
+        var p = transform.position = from + m_vel * Time.deltaTime;
+        foreach (var character in FindObjectsOfType<Character>())
+        {
+            // The point of this frame's flight nearest to the character's middle.
+            var middle = character.transform.position + Vector3.up;
+            Vector3 toMiddle = middle - from, flight = p - from;
+            var along = Mathf.Clamp01((toMiddle.x * flight.x + toMiddle.y * flight.y + toMiddle.z * flight.z) / Mathf.Max(flight.sqrMagnitude, 1e-6f));
+            if (character == m_owner || character.IsDead() || Vector3.Distance(from + (p - from) * along, middle) > 1f) continue;
+            character.Damage(m_damage);
+            if (m_statusEffect.Length > 0) character.GetSEMan().AddStatusEffect(m_statusEffect);
+            m_hitEffects.Create(p, Quaternion.identity);
+            ZNetScene.instance.Destroy(gameObject);
+            return;
+        }
+        if ((m_time += Time.deltaTime) > m_ttl || p.y < ZoneSystem.instance.GetGroundHeight(p) || p.y < Floating.GetLiquidLevel(p)) ZNetScene.instance.Destroy(gameObject);
+    }
 }
 
 public enum LiquidType { Water = 0, Tar = 1, All = 10 }

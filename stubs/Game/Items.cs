@@ -179,6 +179,7 @@ public class ItemDrop : MonoBehaviour
             Bow = 3,
             TwoHandedWeapon = 4,
             Tool = 5,
+            Trophy = 13,
         }
 
         /// <summary>What every item of a kind shares. Plain fields only (the code copies them one by one).</summary>
@@ -203,6 +204,7 @@ public class ItemDrop : MonoBehaviour
             public HitData.DamageTypes m_damages;
             public HitData.DamageTypes m_damagesPerLevel;
             public float m_aiAttackInterval = 2f;
+            public float m_aiAttackRange = 2f;
         }
     }
 }
@@ -378,8 +380,25 @@ public class Attack
     public float m_attackEitr;
     public float m_drawEitrDrain;
     public GameObject m_attackProjectile;
+    public float m_projectileVel = 10f;
 
     public Attack Clone() => (Attack)MemberwiseClone();
+
+    /// <summary>The attacker's hit with the weapon's damages: a projectile shot at the target when the attack has
+    /// one, else a blow to the target within the weapon's reach.</summary>
+    public void Start(Humanoid character, Character target, ItemDrop.ItemData weapon)
+    {
+        var view = character.GetComponent<ZNetView>();
+        var hit = new HitData { m_damage = weapon.m_shared.m_damages.GetTotalDamage(), m_attacker = view && view.IsValid() ? view.GetZDO().m_uid : default };
+        if (m_attackProjectile)
+        {
+            var from = character.transform.position + Vector3.up;
+            var direction = (target.transform.position + Vector3.up - from).normalized;
+            var shot = UnityEngine.Object.Instantiate(m_attackProjectile, from, Quaternion.LookRotation(direction));
+            shot.GetComponent<Projectile>().Setup(character, direction * m_projectileVel, hit);
+        }
+        else if (target && Vector3.Distance(target.transform.position, character.transform.position) <= weapon.m_shared.m_aiAttackRange) target.Damage(hit);
+    }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public float GetAttackEitr(Character character, ItemDrop.ItemData weapon) => m_attackEitr;
@@ -398,6 +417,7 @@ public class EffectList
 
     public EffectData[] m_effectPrefabs = Array.Empty<EffectData>();
 
+    /// <summary>Each enabled effect's prefab is made at the point.</summary>
     public GameObject[] Create(Vector3 basePos, Quaternion baseRot, Transform baseParent = null, float scale = 1f, int variant = -1, object unknownSixth = null)
-        => Array.Empty<GameObject>();
+        => Array.ConvertAll(Array.FindAll(m_effectPrefabs, e => e.m_enabled && e.m_prefab), e => UnityEngine.Object.Instantiate(e.m_prefab, basePos, baseRot));
 }

@@ -27,6 +27,9 @@ public partial class Character : MonoBehaviour
     {
         m_nview = GetComponent<ZNetView>();
         m_seman = new SEMan(this, m_nview);
+        // A new character starts at full health.
+        m_healthNow = GetMaxHealth();
+        if (m_nview) m_nview.Register<HitData>("RPC_Damage", RPC_Damage);
     }
 
     public SEMan GetSEMan() => m_seman;
@@ -58,8 +61,8 @@ public partial class Humanoid : Character
 
     public Inventory GetInventory() => m_inventory;
 
-    /// <summary>The weapon in hand; nothing is equipped here, so the bare hands.</summary>
-    public ItemDrop.ItemData GetCurrentWeapon() => m_unarmedWeapon ? m_unarmedWeapon.m_itemData : null;
+    /// <summary>The weapon in hand, else the bare hands.</summary>
+    public ItemDrop.ItemData GetCurrentWeapon() => m_rightItem ?? (m_unarmedWeapon ? m_unarmedWeapon.m_itemData : null);
 
     /// <summary>Takes a lying item into the inventory and removes it from the world.</summary>
     public bool Pickup(GameObject go)
@@ -137,7 +140,7 @@ public partial class Player : Humanoid
         m_seman.Update(Time.deltaTime);
     }
 
-    // Foods burn down and are gone when their time is out.
+    // Foods burn down and are gone when their time is out; every ten seconds they heal by their regeneration.
     private void UpdateFood(float dt)
     {
         for (int i = m_foods.Count - 1; i >= 0; i--)
@@ -145,6 +148,21 @@ public partial class Player : Humanoid
             m_foods[i].m_time -= dt;
             if (m_foods[i].m_time <= 0f) m_foods.RemoveAt(i);
         }
+        if ((m_foodRegenTimer += dt) < 10f) return;
+        m_foodRegenTimer = 0f;
+        float regen = 0f;
+        foreach (var food in m_foods) regen += food.m_item.m_shared.m_foodRegen;
+        if (!IsDead()) SetHealth(Math.Min(GetMaxHealth(), GetHealth() + regen));
+    }
+
+    private float m_foodRegenTimer;
+
+    /// <summary>The base health and the health of the foods eaten.</summary>
+    public override float GetMaxHealth()
+    {
+        float health = m_health;
+        foreach (var food in m_foods) health += food.m_health;
+        return health;
     }
 
     // Whatever the player has held once is a known material.
@@ -350,14 +368,22 @@ public class SEMan
         if (m_cooldowns.ContainsKey(key) || m_statusEffects.Exists(se => (se.m_category.Length > 0 ? se.m_category : se.name) == key)) return false;
         var copy = statusEffect.Clone();
         copy.m_time = 0f;
+        copy.Setup(m_character);
         m_statusEffects.Add(copy);
         if (copy.m_cooldown > 0f) m_cooldowns[key] = copy.m_cooldown;
         return true;
     }
 
+    /// <summary>Starts the status effect of that name from ObjectDB.</summary>
+    public bool AddStatusEffect(string name)
+    {
+        var effect = ObjectDB.instance.m_StatusEffects.Find(se => se.name == name);
+        return effect && AddStatusEffect(effect);
+    }
+
     public void Update(float dt)
     {
-        foreach (var se in m_statusEffects) se.m_time += dt;
+        foreach (var se in m_statusEffects.ToArray()) se.UpdateStatusEffect(dt);
         m_statusEffects.RemoveAll(se => se.IsDone());
         foreach (var key in new List<string>(m_cooldowns.Keys))
             if ((m_cooldowns[key] -= dt) <= 0f) m_cooldowns.Remove(key);

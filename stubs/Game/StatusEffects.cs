@@ -30,6 +30,8 @@ public class StatusEffect : ScriptableObject
 
     public virtual void Setup(Character character) => m_character = character;
 
+    public virtual void UpdateStatusEffect(float dt) => m_time += dt;
+
     public virtual string GetTooltipString() => m_tooltip;
 
     public virtual void ModifyRunStaminaDrain(float baseDrain, ref float drain) { }

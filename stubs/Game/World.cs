@@ -1,4 +1,4 @@
-// Stand-in for the game's world: a flat, all-meadows ZoneSystem of 64 m zones (locations and vegetation placed in the
+// Stand-in for the game's world: a flat meadows ZoneSystem of 64 m zones with a sea to the north (Sea.cs; locations and vegetation placed in the
 // zones the local player enters), biomes and cultivated ground (Heightmap), the day and the weather (EnvMan), and the
 // location/dungeon catalogue types (SoftReference<T> is in Utils.cs).
 using System.Collections.Generic;
@@ -98,8 +98,8 @@ public partial class ZoneSystem : MonoBehaviour
         }
     }
 
-    /// <summary>The ground is flat at height 0.</summary>
-    public float GetGroundHeight(Vector3 p) => 0f;
+    /// <summary>The ground is flat at height 0 up to the coast (Sea.cs).</summary>
+    public float GetGroundHeight(Vector3 p) => LandHeight(p);
 
     /// <summary>Zone (0, 0) is centred on the origin.</summary>
     public static Vector2i GetZone(Vector3 point) =>
@@ -161,7 +161,7 @@ public class TreeLog : MonoBehaviour
 {
 }
 
-public class Heightmap : MonoBehaviour
+public partial class Heightmap : MonoBehaviour
 {
     [System.Flags]
     public enum Biome
@@ -176,8 +176,8 @@ public class Heightmap : MonoBehaviour
 
     private static readonly List<(Vector3 centre, float radius)> s_cultivated = new List<(Vector3, float)>();
 
-    /// <summary>The whole world is meadows.</summary>
-    public static Biome FindBiome(Vector3 point) => Biome.Meadows;
+    /// <summary>The land is meadows, the water beyond the coast ocean.</summary>
+    public static Biome FindBiome(Vector3 point) => UnderWater(point) ? Biome.Ocean : Biome.Meadows;
 
     /// <summary>Host hook: the ground within radius of the centre becomes cultivated (as the cultivator does).</summary>
     public static void AddCultivated(Vector3 centre, float radius) => s_cultivated.Add((centre, radius));

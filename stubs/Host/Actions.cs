@@ -22,6 +22,7 @@ public static class Actions
     public static void Run(string[] words)
     {
         var rest = string.Join(" ", words.Skip(1));
+        if (!Player) { Say("The player is dead."); return; }
         switch (words.FirstOrDefault())
         {
             case "wait":
@@ -40,6 +41,7 @@ public static class Actions
             case "near": Near(words.Length > 1 && float.TryParse(words[1], out var r) ? r : 10); break;
             case "eat": Use(rest, item => Player.ConsumeItem(Inventory, item)); break;
             case "foods":
+                Say("Health: " + Player.GetHealth().ToString("0") + "/" + Player.GetMaxHealth().ToString("0"));
                 foreach (var food in Player.GetFoods()) Say(food.m_item.m_shared.m_name + ": " + Math.Ceiling(food.m_time) + " s left");
                 if (Player.GetFoods().Count == 0) Say("No foods.");
                 foreach (var se in Player.GetSEMan().GetStatusEffects()) Say("Effect " + se.name + ": " + Math.Ceiling(se.GetRemaningTime()) + " s left");
@@ -87,11 +89,15 @@ public static class Actions
                 Input.Hold(KeyCode.LeftShift, false);
                 break;
             case "goto":
-                Player.transform.position = new Vector3(Number(words, 1, 0), 0, Number(words, 2, 0));
+                // On the ground, or swimming on the water.
+                var to = new Vector3(Number(words, 1, 0), 0, Number(words, 2, 0));
+                Player.transform.position = new Vector3(to.x, Math.Max(ZoneSystem.instance.GetGroundHeight(to), Floating.GetLiquidLevel(to)), to.z);
                 Say("The player is at " + Player.transform.position.x + ", " + Player.transform.position.z + ".");
                 break;
             case "screen": Screen(); break;
             case "kill": Kill(rest); break;
+            case "hit": Hit(words.ElementAtOrDefault(1), Number(words, 2, 10)); break;
+            case "effects": Effects(words.Length > 1 && float.TryParse(words[1], out var e) ? e : 50); break;
             default: Say("Unknown action: /" + string.Join(" ", words)); break;
         }
     }
@@ -221,6 +227,38 @@ public static class Actions
         Say("Destroyed " + target.name + ".");
     }
 
+    /// <summary>The player hits the nearest such creature with that much damage.</summary>
+    private static void Hit(string prefab, int damage)
+    {
+        var here = Player.transform.position;
+        var target = UnityEngine.Object.FindObjectsOfType<Character>().Where(c => c != Player && Utils.GetPrefabName(c.gameObject) == prefab && !c.IsDead())
+            .OrderBy(c => Vector3.Distance(c.transform.position, here)).FirstOrDefault();
+        if (!target) { Say("No " + prefab + " in sight."); return; }
+        target.Damage(new HitData { m_damage = damage });
+        Say(target.name + " takes " + damage + " damage: health " + target.GetHealth().ToString("0") + "/" + target.GetMaxHealth().ToString("0") + (target.IsDead() ? ", dead." : "."));
+    }
+
+    /// <summary>The effects around the player that are no network objects (shoals, boils), watched for a tenth of a
+    /// second: the models they show and how fast those move, and their particle systems that emit.</summary>
+    private static void Effects(float radius)
+    {
+        var here = Player.transform.position;
+        var found = UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects()
+            .Where(go => go.activeInHierarchy && !go.GetComponent<ZNetView>() && Vector3.Distance(go.transform.position, here) <= radius)
+            .Select(go => (go, Models: go.GetComponentsInChildren<Renderer>().Where(r => r.enabled && r is not ParticleSystemRenderer).ToList(), Systems: go.GetComponentsInChildren<ParticleSystem>()))
+            .Where(f => f.Models.Count + f.Systems.Length > 0).ToList();
+        var before = found.Select(f => f.Models.Select(r => r.transform.position).ToList()).ToList();
+        EngineLoop.Frame(.1f);
+        for (var i = 0; i < found.Count; i++)
+        {
+            var (go, models, systems) = found[i];
+            var speed = models.Count > 0 ? models.Select((r, m) => r ? Vector3.Distance(r.transform.position, before[i][m]) : 0).Average() / .1f : 0;
+            Say(go.name + " at " + Vector3.Distance(go.transform.position, here).ToString("0.0") + " m: " + models.Count + " models moving " + speed.ToString("0.0") + " m/s, "
+                + systems.Count(p => p.emission.enabled) + " of " + systems.Length + " particle systems emitting");
+        }
+        if (found.Count == 0) Say("No effects within " + radius + " m.");
+    }
+
     /// <summary>The toggle a text names: the one it sits in, or one beside it in the same row.</summary>
     private static Toggle ToggleOf(Text text) => text.GetComponentInParent<Toggle>()
         ?? text.transform.parent?.Cast<Transform>().Select(t => t.GetComponent<Toggle>()).FirstOrDefault(t => t);
@@ -294,6 +332,10 @@ public static class Actions
             var data = drop ? string.Join(", ", drop.m_itemData.m_customData.Select(p => p.Key + "=" + p.Value)) : "";
             // A chest shows what it holds.
             if (go.GetComponent<Container>() is var chest && chest) data = string.Join(", ", chest.GetInventory().GetAllItems().Select(i => i.m_dropPrefab.name + " x" + i.m_stack));
+            // A creature shows its health, its size and its height over the water.
+            if (go.GetComponent<Character>() is var creature && creature)
+                data = "health " + creature.GetHealth().ToString("0") + "/" + creature.GetMaxHealth().ToString("0") + ", size " + go.transform.localScale.x.ToString("0.0#")
+                    + ", " + (go.transform.position.y - Floating.GetLiquidLevel(go.transform.position)).ToString("0.0") + " m over the water";
             Say(go.name + (drop ? " x" + drop.m_itemData.m_stack : "") + (data.Length > 0 ? " {" + data + "}" : "") + " at " + Vector3.Distance(go.transform.position, here).ToString("0.0") + " m" + (!go.GetComponent<ZNetView>() || go.GetComponent<ZNetView>().GetZDO() == null ? " (no ZDO)" : ""));
         }
         if (found.Count == 0) Say("Nothing within " + radius + " m.");
