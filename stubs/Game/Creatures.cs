@@ -141,10 +141,19 @@ public partial class Player
 
     public bool IsCrouching() => m_crouchToggled;
 
-    /// <summary>There are no ships here.</summary>
-    public object GetControlledShip() => null;
+    /// <summary>Nobody holds a rudder here: a boat sails with the player on its deck (the host's /sail).</summary>
+    public Ship GetControlledShip() => null;
 
-    public object GetStandingOnShip() => null;
+    /// <summary>The boat whose deck the player stands on.</summary>
+    public Ship GetStandingOnShip()
+    {
+        foreach (var ship in FindObjectsOfType<Ship>())
+        {
+            var offset = ship.transform.position - transform.position;
+            if (Mathf.Abs(offset.y) < 1f && new Vector2(offset.x, offset.z).magnitude <= ship.m_deckRadius) return ship;
+        }
+        return null;
+    }
 
     public bool TeleportTo(Vector3 pos, Quaternion rot, bool distantTeleport)
     {

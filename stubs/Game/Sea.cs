@@ -1,5 +1,5 @@
 // Stand-in for the game's sea: north of the coast the ground slopes down under the water level to the sea bed,
-// and that open water is the ocean biome.
+// and that open water is the ocean biome; the boats on it.
 using UnityEngine;
 
 public partial class ZoneSystem
@@ -15,4 +15,10 @@ public partial class Heightmap
 {
     private static bool UnderWater(Vector3 point) =>
         ZoneSystem.instance && ZoneSystem.instance.GetGroundHeight(point) < ZoneSystem.instance.m_waterLevel;
+}
+
+/// <summary>A boat floating on the water; who stands on its deck is on board.</summary>
+public class Ship : MonoBehaviour
+{
+    public float m_deckRadius = 2f;
 }

@@ -96,6 +96,7 @@ public static class Actions
                 break;
             case "screen": Screen(); break;
             case "kill": Kill(rest); break;
+            case "sail": Sail(rest); break;
             case "hit": Hit(words.ElementAtOrDefault(1), Number(words, 2, 10)); break;
             case "effects": Effects(words.Length > 1 && float.TryParse(words[1], out var e) ? e : 50); break;
             default: Say("Unknown action: /" + string.Join(" ", words)); break;
@@ -141,6 +142,7 @@ public static class Actions
         faced = UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects()
             .Where(go => go.activeInHierarchy && go != Player.gameObject && Utils.GetPrefabName(go) == prefab)
             .OrderBy(go => Vector3.Distance(go.transform.position, here)).FirstOrDefault();
+        Player.m_hovering = faced;
         if (!faced) { Say("No " + prefab + " in sight."); return; }
         var direction = faced.transform.position - here;
         direction.y = 0;
@@ -204,6 +206,7 @@ public static class Actions
         foreach (var text in Active<Text>().Where(t => t.text.Trim().Equals(label, StringComparison.OrdinalIgnoreCase)))
         {
             var button = text.GetComponentInParent<Button>();
+            if (button && !button.interactable) { Say("The button " + label + " is disabled."); return; }
             if (button) { button.onClick.Invoke(); return; }
             var toggle = ToggleOf(text);
             if (toggle) { toggle.isOn = !toggle.isOn; return; }
@@ -227,6 +230,32 @@ public static class Actions
         Say("Destroyed " + target.name + ".");
     }
 
+    /// <summary>The boat the player stands on sails with the player, 10 m a second, to the point, to the nearest object or
+    /// effect of that name, or to the first pin on the map; it stops where the sea ends.</summary>
+    private static void Sail(string where)
+    {
+        var ship = Player.GetStandingOnShip();
+        if (!ship) { Say("The player is on no boat."); return; }
+        var words = where.Split(' ');
+        var here = Player.transform.position;
+        Vector3? goal = words.Length == 2 && float.TryParse(words[0], out var x) && float.TryParse(words[1], out var z) ? new Vector3(x, 0, z)
+            : where == "pin" ? Minimap.instance.m_pins.FirstOrDefault()?.m_pos
+            : UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects().Where(go => go.activeInHierarchy && (go.name == where || Utils.GetPrefabName(go) == where))
+                .OrderBy(go => Vector3.Distance(go.transform.position, here)).FirstOrDefault()?.transform.position;
+        if (goal == null) { Say("No " + where + " in sight."); return; }
+        var flat = new Vector3(goal.Value.x, 0, goal.Value.z);
+        while (Vector3.Distance(new Vector3(here.x, 0, here.z), flat) > .01f)
+        {
+            var course = flat - new Vector3(here.x, 0, here.z);
+            var next = new Vector3(here.x, 0, here.z) + course * Math.Min(1, 1 / course.magnitude);
+            next.y = Floating.GetLiquidLevel(next);
+            if (ZoneSystem.instance.GetGroundHeight(next) >= next.y) { Say("The boat runs aground."); break; }
+            ship.transform.position = Player.transform.position = here = next;
+            EngineLoop.Frame(.1f);
+        }
+        Say("Sailed to " + here.x.ToString("0") + ", " + here.z.ToString("0") + ".");
+    }
+
     /// <summary>The player hits the nearest such creature with that much damage.</summary>
     private static void Hit(string prefab, int damage)
     {
@@ -238,8 +267,8 @@ public static class Actions
         Say(target.name + " takes " + damage + " damage: health " + target.GetHealth().ToString("0") + "/" + target.GetMaxHealth().ToString("0") + (target.IsDead() ? ", dead." : "."));
     }
 
-    /// <summary>The effects around the player that are no network objects (shoals, boils), watched for a tenth of a
-    /// second: the models they show and how fast those move, and their particle systems that emit.</summary>
+    /// <summary>The effects around the player that are no network objects (shoals, boils), watched for two tenths of a
+    /// second: the models they show and how fast those move in the second tenth, and their particle systems that emit.</summary>
     private static void Effects(float radius)
     {
         var here = Player.transform.position;
@@ -247,6 +276,7 @@ public static class Actions
             .Where(go => go.activeInHierarchy && !go.GetComponent<ZNetView>() && Vector3.Distance(go.transform.position, here) <= radius)
             .Select(go => (go, Models: go.GetComponentsInChildren<Renderer>().Where(r => r.enabled && r is not ParticleSystemRenderer).ToList(), Systems: go.GetComponentsInChildren<ParticleSystem>()))
             .Where(f => f.Models.Count + f.Systems.Length > 0).ToList();
+        EngineLoop.Frame(.1f);
         var before = found.Select(f => f.Models.Select(r => r.transform.position).ToList()).ToList();
         EngineLoop.Frame(.1f);
         for (var i = 0; i < found.Count; i++)
@@ -278,6 +308,8 @@ public static class Actions
         // Pictures have no text: the marks put on slots and titles show by their name.
         foreach (var image in Active<Image>().Where(i => i.name.EndsWith(" mark"))) Say("[badge " + image.name + "] on " + image.transform.parent.name);
         foreach (var message in MessageHud.instance.m_lastMessages) Say("[Message] " + message);
+        // The map's pins: an area pin draws a circle of its size.
+        foreach (var pin in Minimap.instance.m_pins) Say("[Map] " + pin.m_type + " pin " + pin.m_name + " at " + pin.m_pos.x.ToString("0") + ", " + pin.m_pos.z.ToString("0") + (pin.m_worldSize > 0 ? ", circle " + pin.m_worldSize.ToString("0") + " m across" : ""));
     }
 
     /// <summary>What one use of stamina costs now (running: per second), as the game works it out, or the regeneration per second.</summary>

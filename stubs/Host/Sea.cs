@@ -1,5 +1,5 @@
 // Stand-in for the game's sea life: the Serpent and the Hatchling with their attacks, the serpent's drops and roar,
-// the splash of the water, and the models of the fish that a shoal is made of.
+// the splash of the water, the models of the fish that a shoal is made of, and the boat (Karve) on the hammer.
 using System.Linq;
 using UnityEngine;
 using static ItemDrop.ItemData;
@@ -20,13 +20,13 @@ public static partial class World
         spit.m_attack.m_attackProjectile.AddComponent<Projectile>();
         spit.m_attack.m_projectileVel = 25;
         Item("SerpentScale", ItemType.Material, 50);
-        Item("TrophySerpent", ItemType.Trophy, 20);
 
         var serpent = Creature("Serpent", "Serpent", 800, "SeaMonsters", "Serpent_attack");
         serpent.AddComponent<CharacterDrop>().m_drops.AddRange(new[] { "SerpentMeat", "SerpentScale", "TrophySerpent" }.Select(drop => new CharacterDrop.Drop { m_prefab = items.First(i => i.name == drop) }));
         serpent.GetComponent<MonsterAI>().m_alertedEffects.m_effectPrefabs = new[] { new EffectList.EffectData { m_prefab = Prefab("sfx_serpent_alerted") } };
         Creature("Hatchling", "Drake", 100, "MountainMonsters", "hatchling_spit_cold");
         Prefab("sfx_water_splash");
+        Piece("Karve", "Karve", ObjectDBTable("Hammer"), ("FineWood", 30), ("Resin", 20)).AddComponent<Ship>();
 
         var mesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.forward * .6f, Vector3.right * .2f }, triangles = new[] { 0, 1, 2 } };
         mesh.RecalculateBounds();

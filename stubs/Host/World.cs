@@ -96,7 +96,6 @@ public static partial class World
         Cooking();
         Feast();
         Crops();
-        Sea();
         foreach (var name in new[] { "stone_wall_1x1", "wood_beam" }) Piece(name, Split(name), hammer.m_buildPieces).AddComponent<WearNTear>();
         var bush = Prefab("Bush01");
         bush.AddComponent<Destructible>();
@@ -106,6 +105,8 @@ public static partial class World
         house.AddComponent<Location>();
         new GameObject("TreasureChest_meadows").transform.SetParent(house.transform, false);
         house.transform.GetChild(0).localPosition = new Vector3(2, 0, 2);
+        QuestItems();
+        Sea();
 
         recipes.Add(Recipe("Recipe_Sausages", "Sausages", "piece_cauldron"));
         recipes.Add(Recipe("Recipe_OnionSoup", "OnionSoup", "piece_cauldron"));
@@ -153,6 +154,7 @@ public static partial class World
         player.transform.position = Vector3.zero;
         player.m_unarmedWeapon = Drop("PlayerUnarmed");
         Gui();
+        QuestParts();
     }
 
     /// <summary>The HUD's hotkey bar, and the inventory window whose slots open the tooltip window.</summary>
