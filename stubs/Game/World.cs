@@ -1,5 +1,5 @@
-// Stand-in for the game's world: a flat ZoneSystem of 64 m zones (locations and vegetation placed in the
-// zones the local player enters), biomes and cultivated ground (Heightmap), the day and the weather (EnvMan), and the
+// Stand-in for the game's world: a ZoneSystem of 64 m zones, flat land with a sea to the north (Sea.cs), locations and
+// vegetation placed in the zones the local player enters, biomes and cultivated ground (Heightmap), the day and the weather (EnvMan), and the
 // location/dungeon catalogue types (SoftReference<T> is in Utils.cs).
 using System.Collections.Generic;
 using UnityEngine;
@@ -98,8 +98,8 @@ public partial class ZoneSystem : MonoBehaviour
         }
     }
 
-    /// <summary>The ground is flat at height 0.</summary>
-    public float GetGroundHeight(Vector3 p) => 0f;
+    /// <summary>The ground is flat at height 0 up to the coast (Sea.cs).</summary>
+    public float GetGroundHeight(Vector3 p) => LandHeight(p);
 
     /// <summary>Zone (0, 0) is centred on the origin.</summary>
     public static Vector2i GetZone(Vector3 point) =>
@@ -161,7 +161,7 @@ public class TreeLog : MonoBehaviour
 {
 }
 
-public class Heightmap : MonoBehaviour
+public partial class Heightmap : MonoBehaviour
 {
     [System.Flags]
     public enum Biome

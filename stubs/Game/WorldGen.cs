@@ -5,7 +5,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>The terrain the world is generated from: the flat ground, and biomes in rings around the centre as in
-/// the game (meadows in the middle, then black forest, then swamps, then plains).</summary>
+/// the game (meadows in the middle, then black forest, then swamps, then plains), the ocean where the ground lies
+/// under the water.</summary>
 public class WorldGenerator
 {
     public static WorldGenerator instance = new WorldGenerator();
@@ -16,6 +17,7 @@ public class WorldGenerator
 
     public Heightmap.Biome GetBiome(float wx, float wy, float oceanLevel = 0.02f, bool waterAlwaysOcean = false)
     {
+        if (ZoneSystem.instance && GetHeight(wx, wy) < ZoneSystem.instance.m_waterLevel) return Heightmap.Biome.Ocean;
         float distance = new Vector2(wx, wy).magnitude;
         return distance < 400f ? Heightmap.Biome.Meadows : distance < 1200f ? Heightmap.Biome.BlackForest
             : distance < 2500f ? Heightmap.Biome.Swamp : Heightmap.Biome.Plains;
@@ -24,7 +26,7 @@ public class WorldGenerator
 
 public partial class ZoneSystem
 {
-    /// <summary>The sea lies below the flat ground.</summary>
+    /// <summary>The sea's surface, below the flat land (the coast is in Sea.cs).</summary>
     public float m_waterLevel = -30f;
 }
 

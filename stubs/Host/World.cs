@@ -106,6 +106,7 @@ public static partial class World
         new GameObject("TreasureChest_meadows").transform.SetParent(house.transform, false);
         house.transform.GetChild(0).localPosition = new Vector3(2, 0, 2);
         QuestItems();
+        Sea();
 
         recipes.Add(Recipe("Recipe_Sausages", "Sausages", "piece_cauldron"));
         recipes.Add(Recipe("Recipe_OnionSoup", "OnionSoup", "piece_cauldron"));
