@@ -102,6 +102,7 @@ public sealed class Plugin : BaseUnityPlugin
         WyrmWaterScale = Synced("Brinewyrm", "WyrmWaterScale", 0.6f, "Size of the Brinewyrm's water form.");
         WyrmAirScale = Synced("Brinewyrm", "WyrmAirScale", 2.2f, "Size of the Brinewyrm's air form.");
         WyrmSpitInterval = Synced("Brinewyrm", "WyrmSpitInterval", 2f, "Seconds between the spits of the Brinewyrm's air form.");
+        StoneBeasts.StoneKit.Log = Logger;
         harmony = new Harmony("pl.rootsandremedies.foods");
         harmony.PatchAll();
         PrefabManager.OnVanillaPrefabsAvailable += Register;
@@ -279,7 +280,7 @@ public sealed class Plugin : BaseUnityPlugin
 internal sealed class FoodsCommand : ConsoleCommand
 {
     public override string Name => "rnr";
-    public override string Help => "rnr spawn food [Fxx] [1–20] [tier 1–3] | rnr spawn raw [1–20] | rnr spawn seeds|harvest|plants [1–50] | rnr plants | rnr garden [nearby] | rnr spawn garden [1–50] | rnr list | rnr status | rnr world refresh | rnr paste <name>|clear | rnr copyarea <name> <x> <y> <z> [radius] [filter] | rnr dumpnear [radius] [filter] | rnr dumploc <location> | rnr dumpsprites ui | status | items [filter] | sprites <filter> | questitems | screen [seconds]";
+    public override string Help => "rnr spawn food [Fxx] [1–20] [tier 1–3] | rnr spawn raw [1–20] | rnr spawn seeds|harvest|plants [1–50] | rnr plants | rnr garden [nearby] | rnr spawn garden [1–50] | rnr spawn stag|greyling [1-10] | rnr list | rnr status | rnr world refresh | rnr paste <name>|clear | rnr copyarea <name> <x> <y> <z> [radius] [filter] | rnr dumpnear [radius] [filter] | rnr dumploc <location> | rnr dumpsprites ui | status | items [filter] | sprites <filter> | questitems | screen [seconds]";
     public override void Run(string[] args, Terminal context)
     {
         // Both devcommands and the admin gate are required before anything runs.
@@ -317,6 +318,7 @@ internal sealed class FoodsCommand : ConsoleCommand
             context.AddString("Spawned " + index + " raw foods.");
             return;
         }
+        if (StoneBeasts.StoneCommand.Run(args, context)) { return; }
         var request = FoodCommandRequest.Parse(args);
         if (!request.Valid) { context.AddString(Help); return; }
         if (request.Action == "status")

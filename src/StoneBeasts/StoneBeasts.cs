@@ -369,3 +369,31 @@ internal static class StoneGreyling
         StoneKit.Log.LogInfo(report);
     }
 }
+
+/// <summary>
+/// The Stone Stag: the game's Deer in stone, its spine, neck and head set to StagPose's sculpted
+/// rotations and its rig scaled by StagPose.RigScale; spawned with `rnr spawn stag [1-10]`.
+/// </summary>
+internal static class StoneStag
+{
+    internal const string PrefabName = "RNR_StoneStag";
+
+    internal static void Register(ZNetScene scene)
+    {
+        GameObject deer = StoneKit.Need(scene, "Deer");
+        GameObject go = UnityEngine.Object.Instantiate(deer, StoneKit.storage.transform, false);
+        go.name = PrefabName;
+        Transform visual = (go.GetComponentInChildren<Animator>(true) ?? throw new InvalidOperationException("Deer Animator missing.")).transform;
+        visual.localScale *= StagPose.RigScale;
+        var map = StoneKit.Bones(go.transform);
+        foreach (var bone in StagPose.Bones)
+        {
+            if (!map.TryGetValue(bone.Name, out var t)) throw new InvalidOperationException("Deer bone missing: " + bone.Name);
+            t.localRotation = bone.Sculpt;
+        }
+        Material skin = StoneKit.CreateMaterial(scene.GetPrefab("StoneGolem"), StoneKit.Need(scene, "JotunWarrior"), "greyling5.jpg", "greyling5_n.png", true);
+        foreach (var renderer in go.GetComponentsInChildren<SkinnedMeshRenderer>(true)) renderer.sharedMaterial = skin;
+        StoneKit.RegisterScene(scene, go);
+        StoneKit.Log.LogInfo("Stone Stag (base Deer x" + StagPose.RigScale + ")");
+    }
+}

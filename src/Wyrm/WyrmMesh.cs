@@ -1,6 +1,6 @@
 /*
- * Loads the wyrm's skinned mesh and bone list from an embedded binary resource. It builds a Unity
- * Mesh once and caches the result for every later call.
+ * Loads a skinned mesh and bone list from an embedded binary resource in the RNB1 layout: the
+ * wyrm's, built once and cached for every later call, and the stone beasts' (StoneKit.MeshData).
  */
 using System;
 using System.IO;
@@ -10,7 +10,7 @@ using UnityEngine.Rendering;
 
 namespace RootsAndRemedies.Foods.Wyrm;
 
-internal sealed class WyrmMesh
+internal class WyrmMesh
 {
     internal Mesh Mesh;
     internal string[] BoneNames;
@@ -26,10 +26,20 @@ internal sealed class WyrmMesh
         {
             return cached;
         }
-        using Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("RNR.GardenGeometry.B0.skin");
+        cached = Read<WyrmMesh>("RNR.GardenGeometry.B0.skin");
+        cached.Mesh.name = "Brinewyrm";
+        return cached;
+    }
+
+    /// <summary>
+    /// Reads a skinned body and its bones in the RNB1 layout from an embedded resource.
+    /// </summary>
+    internal static T Read<T>(string resource) where T : WyrmMesh, new()
+    {
+        using Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resource);
         if (stream is null)
         {
-            throw new FileNotFoundException("B0.skin is not embedded");
+            throw new FileNotFoundException(resource + " is not embedded");
         }
         using BinaryReader reader = new BinaryReader(stream);
         string magic = System.Text.Encoding.ASCII.GetString(reader.ReadBytes(4));
@@ -37,12 +47,12 @@ internal sealed class WyrmMesh
         // integers.
         if (magic != "RNB1")
         {
-            throw new InvalidDataException("B0.skin header");
+            throw new InvalidDataException(resource + " header");
         }
         int vertexCount = reader.ReadInt32();
         int faceCount = reader.ReadInt32();
         int boneCount = reader.ReadInt32();
-        WyrmMesh result = new WyrmMesh
+        T result = new T
         {
             BoneNames = new string[boneCount],
             Parents = new int[boneCount],
@@ -110,14 +120,13 @@ internal sealed class WyrmMesh
             triangles[i + 2] = temp;
         }
         // Uses 32-bit indices above 65000 vertices, since 16-bit indices cannot exceed 65535.
-        Mesh mesh = new Mesh { name = "Brinewyrm", indexFormat = vertexCount > 65000 ? IndexFormat.UInt32 : IndexFormat.UInt16 };
+        Mesh mesh = new Mesh { name = resource, indexFormat = vertexCount > 65000 ? IndexFormat.UInt32 : IndexFormat.UInt16 };
         mesh.vertices = vertices;
         mesh.normals = normals;
         mesh.uv = uv;
         mesh.triangles = triangles;
         mesh.boneWeights = boneWeights;
         result.Mesh = mesh;
-        cached = result;
         return result;
     }
 }

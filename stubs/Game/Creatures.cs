@@ -1,8 +1,11 @@
 // Stand-in for the game's creatures as the quests and the sea encounter meet them: death, damage and levels of
-// characters, hits, the monster AI's settings, drops, projectiles, floating on water, and the poison effect.
+// characters, hits, the monster AI's settings, drops, ragdolls, projectiles, floating on water, and the poison effect.
+using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
+using Object = UnityEngine.Object;
+using Random = UnityEngine.Random;
 
 public partial class Character
 {
@@ -10,6 +13,12 @@ public partial class Character
     public string m_faction = "";
     public bool m_boss;
     public float m_health = 25f;
+    public float m_staggerDamageFactor;
+    public bool m_tolerateFire;
+    public HitData.DamageModifiers m_damageModifiers;
+    public EffectList m_hitEffects = new EffectList();
+    public EffectList m_deathEffects = new EffectList();
+    public Action m_onDeath;
 
     private int m_level = 1;
 
@@ -21,10 +30,19 @@ public partial class Character
 
     public void SetLevel(int level) => m_level = level;
 
-    /// <summary>The character dies: gone from the world.</summary>
+    /// <summary>A hit, sent to the character's owner (here at once).</summary>
+    public void Damage(HitData hit)
+    {
+        if (m_nview && m_nview.IsValid()) m_nview.InvokeRPC("RPC_Damage", hit);
+    }
+
+    /// <summary>The character dies: its death effects (a ragdoll among them) are made where it stands, those
+    /// listening hear of it (its drops fall), and it is gone from the world.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual void OnDeath()
     {
+        m_deathEffects.Create(transform.position, transform.rotation, transform);
+        m_onDeath?.Invoke();
         if (m_nview && m_nview.IsValid()) m_nview.Destroy();
         else Object.Destroy(gameObject);
     }
@@ -34,6 +52,8 @@ public partial class Character
     {
         if (IsDead()) return;
         SetHealth(GetHealth() - hit.GetTotalDamage());
+        m_hitEffects.Create(transform.position, transform.rotation, transform);
+        if (IsDead()) OnDeath();
     }
 }
 
@@ -45,8 +65,14 @@ public class HitData
         public float m_slash;
         public float m_pierce;
         public float m_fire;
+        public float m_frost;
+        public float m_lightning;
         public float m_poison;
+        public float m_spirit;
     }
+
+    /// <summary>How a character takes each kind of damage; passed along whole here.</summary>
+    public struct DamageModifiers { }
 
     public float m_damage;
     public ZDOID m_attacker;
@@ -67,6 +93,29 @@ public partial class Humanoid
     public GameObject[] m_randomWeapon = new GameObject[0];
     public GameObject[] m_randomArmor = new GameObject[0];
     public GameObject[] m_randomShield = new GameObject[0];
+    public ItemSet[] m_randomSets = new ItemSet[0];
+
+    /// <summary>A set of gear given together.</summary>
+    [System.Serializable]
+    public class ItemSet
+    {
+        public string m_name = "";
+        public GameObject[] m_items = new GameObject[0];
+    }
+
+    /// <summary>A new creature carries its default items.</summary>
+    protected virtual void Start()
+    {
+        foreach (var item in m_defaultItems)
+            if (item) m_inventory.AddItem(item, 1);
+    }
+
+    /// <summary>Takes the item in hand.</summary>
+    public bool EquipItem(ItemDrop.ItemData item, bool triggerEquipEffects = true)
+    {
+        m_rightItem = item;
+        return true;
+    }
 
     /// <summary>Starts an attack with the weapon in hand; false without one.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -102,7 +151,7 @@ public partial class Player
     }
 }
 
-/// <summary>A creature's AI: the settings the code tunes; creatures stand still here.</summary>
+/// <summary>A creature's AI: the settings the code tunes and its target; creatures stand still here.</summary>
 public class BaseAI : MonoBehaviour
 {
     public float m_airDuration;
@@ -110,6 +159,8 @@ public class BaseAI : MonoBehaviour
     public float m_chanceToLand;
     public float m_chanceToTakeoff;
     public EffectList m_alertedEffects = new EffectList();
+    public bool m_avoidFire;
+    public bool m_afraidOfFire;
 
     private bool m_alerted;
 
@@ -120,6 +171,20 @@ public class BaseAI : MonoBehaviour
 
 public class MonsterAI : BaseAI
 {
+    public float m_fleeIfLowHealth;
+    public float m_fleeTimeSinceHurt = 20f;
+    public float m_viewRange = 30f;
+
+    private Character m_targetCreature;
+
+    public Character GetTargetCreature() => m_targetCreature;
+
+    /// <summary>The enemy it goes for: the local player, while alive and in view.</summary>
+    private void Update()
+    {
+        var player = Player.m_localPlayer;
+        m_targetCreature = player && !player.IsDead() && Vector3.Distance(player.transform.position, transform.position) <= m_viewRange ? player : null;
+    }
 }
 
 /// <summary>Poison: damage over a time that grows with the damage taken.</summary>
@@ -149,7 +214,46 @@ public class CharacterDrop : MonoBehaviour
     }
 
     public List<Drop> m_drops = new List<Drop>();
+
+    private Character m_character;
+
+    private void Start()
+    {
+        m_character = GetComponent<Character>();
+        if (m_character) m_character.m_onDeath += OnDeath;
+    }
+
+    private void OnDeath() => DropItems(GenerateDropList(), m_character.transform.position + Vector3.up * 0.75f);
+
+    /// <summary>Each drop by its chance, in an amount between its least and most (times the level where it says so).</summary>
+    public List<KeyValuePair<GameObject, int>> GenerateDropList()
+    {
+        var list = new List<KeyValuePair<GameObject, int>>();
+        int level = m_character ? m_character.GetLevel() : 1;
+        foreach (var drop in m_drops)
+        {
+            if (!drop.m_prefab || Random.value > drop.m_chance) continue;
+            int amount = Random.Range(drop.m_amountMin, drop.m_amountMax + 1);
+            if (drop.m_levelMultiplier) amount *= level;
+            if (amount > 0) list.Add(new KeyValuePair<GameObject, int>(drop.m_prefab, amount));
+        }
+        return list;
+    }
+
+    /// <summary>Each item falls on its own around the point.</summary>
+    public static void DropItems(List<KeyValuePair<GameObject, int>> drops, Vector3 centerPos)
+    {
+        foreach (var drop in drops)
+            for (int i = 0; i < drop.Value; i++)
+            {
+                var spot = Random.insideUnitCircle * 0.5f;
+                Object.Instantiate(drop.Key, centerPos + new Vector3(spot.x, 0f, spot.y), Quaternion.identity);
+            }
+    }
 }
+
+/// <summary>The body a creature leaves when it dies (a death effect); it lies where it fell here.</summary>
+public class Ragdoll : MonoBehaviour { }
 
 public class Tameable : MonoBehaviour { }
 

@@ -17,6 +17,7 @@ public class ObjectDB : MonoBehaviour
 
     private Dictionary<int, GameObject> m_itemByHash = new();
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
     private void Awake()
     {
         instance = this;
@@ -203,6 +204,10 @@ public class ItemDrop : MonoBehaviour
             public HitData.DamageTypes m_damages;
             public HitData.DamageTypes m_damagesPerLevel;
             public float m_aiAttackInterval = 2f;
+            public float m_aiAttackRange = 2f;
+            public float m_aiAttackRangeMin;
+            public float m_aiAttackMaxAngle = 5f;
+            public float m_attackForce = 30f;
         }
     }
 }
@@ -370,7 +375,7 @@ public class Inventory
     private void Changed() => m_onChanged?.Invoke();
 }
 
-/// <summary>How a weapon attacks; here only its stamina and eitr costs.</summary>
+/// <summary>How a weapon attacks: its costs, reach and stagger.</summary>
 [Serializable]
 public class Attack
 {
@@ -378,6 +383,9 @@ public class Attack
     public float m_attackEitr;
     public float m_drawEitrDrain;
     public GameObject m_attackProjectile;
+    public float m_attackRange = 1.5f;
+    public float m_attackAngle = 90f;
+    public float m_staggerMultiplier = 1f;
 
     public Attack Clone() => (Attack)MemberwiseClone();
 
@@ -385,7 +393,7 @@ public class Attack
     public float GetAttackEitr(Character character, ItemDrop.ItemData weapon) => m_attackEitr;
 }
 
-/// <summary>Visual/sound effects made at a point; nothing is drawn here.</summary>
+/// <summary>Visual/sound effects made at a point: each enabled prefab is placed there (nothing is drawn here).</summary>
 [Serializable]
 public class EffectList
 {
@@ -399,5 +407,11 @@ public class EffectList
     public EffectData[] m_effectPrefabs = Array.Empty<EffectData>();
 
     public GameObject[] Create(Vector3 basePos, Quaternion baseRot, Transform baseParent = null, float scale = 1f, int variant = -1, object unknownSixth = null)
-        => Array.Empty<GameObject>();
+    {
+        var made = new List<GameObject>();
+        foreach (var effect in m_effectPrefabs)
+            if (effect.m_enabled && effect.m_prefab && (effect.m_variant < 0 || effect.m_variant == variant))
+                made.Add(UnityEngine.Object.Instantiate(effect.m_prefab, basePos, baseRot));
+        return made.ToArray();
+    }
 }

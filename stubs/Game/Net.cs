@@ -306,6 +306,7 @@ public class ZNetScene : MonoBehaviour
 
     private readonly Dictionary<ZDO, ZNetView> m_instances = new();
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
     private void Awake()
     {
         instance = this;

@@ -27,18 +27,19 @@ public partial class Character : MonoBehaviour
     {
         m_nview = GetComponent<ZNetView>();
         m_seman = new SEMan(this, m_nview);
+        if (m_nview) m_nview.Register<HitData>("RPC_Damage", RPC_Damage);
     }
 
     public SEMan GetSEMan() => m_seman;
 
-    private float m_healthNow = 25f;
+    // Unset until first set: a new character has its full health.
+    private float? m_healthNow;
 
-    public float GetHealth() => m_healthNow;
+    public float GetHealth() => m_healthNow ?? GetMaxHealth();
 
-    /// <summary>Health down to 0 is death (the host's /kill).</summary>
     public void SetHealth(float health) => m_healthNow = Math.Max(0f, health);
 
-    public virtual bool IsDead() => m_healthNow <= 0f;
+    public virtual bool IsDead() => GetHealth() <= 0f;
 
     public virtual void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null) { }
 }
@@ -58,8 +59,10 @@ public partial class Humanoid : Character
 
     public Inventory GetInventory() => m_inventory;
 
-    /// <summary>The weapon in hand; nothing is equipped here, so the bare hands.</summary>
-    public ItemDrop.ItemData GetCurrentWeapon() => m_unarmedWeapon ? m_unarmedWeapon.m_itemData : null;
+    protected ItemDrop.ItemData m_rightItem;
+
+    /// <summary>The weapon in hand, or the bare hands.</summary>
+    public ItemDrop.ItemData GetCurrentWeapon() => m_rightItem ?? (m_unarmedWeapon ? m_unarmedWeapon.m_itemData : null);
 
     /// <summary>Takes a lying item into the inventory and removes it from the world.</summary>
     public bool Pickup(GameObject go)

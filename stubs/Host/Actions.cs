@@ -92,6 +92,7 @@ public static class Actions
                 break;
             case "screen": Screen(); break;
             case "kill": Kill(rest); break;
+            case "hit": Hit(words.ElementAtOrDefault(1), words.Length > 2 && float.TryParse(words[2], out var damage) ? damage : 10); break;
             default: Say("Unknown action: /" + string.Join(" ", words)); break;
         }
     }
@@ -205,16 +206,37 @@ public static class Actions
         Say("No button shows " + label + ".");
     }
 
-    /// <summary>Kills the nearest such character (its health to 0), or destroys the nearest such object.</summary>
-    private static void Kill(string prefab)
+    private static GameObject Nearest(string prefab)
     {
         var here = Player.transform.position;
-        var target = UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects()
+        return UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects()
             .Where(go => go.activeInHierarchy && Utils.GetPrefabName(go) == prefab)
             .OrderBy(go => Vector3.Distance(go.transform.position, here)).FirstOrDefault();
+    }
+
+    /// <summary>The player hits the nearest such character with that much damage.</summary>
+    private static void Hit(string prefab, float damage)
+    {
+        var character = Nearest(prefab)?.GetComponent<Character>();
+        if (!character) { Say("No " + prefab + " in sight."); return; }
+        character.Damage(new HitData { m_damage = damage });
+        Say(character.name + (character.IsDead() ? " died." : ": health " + character.GetHealth().ToString("0") + "/" + character.GetMaxHealth().ToString("0") + "."));
+    }
+
+    /// <summary>Kills the nearest such character (a creature by a hit far above its health), or destroys the nearest such object.</summary>
+    private static void Kill(string prefab)
+    {
+        var target = Nearest(prefab);
         if (!target) { Say("No " + prefab + " in sight."); return; }
         var character = target.GetComponent<Character>();
-        if (character) { character.SetHealth(0); Say(target.name + " died."); return; }
+        if (character)
+        {
+            // The player, with no networked view here, takes no hits: it just loses all health.
+            if (target.GetComponent<ZNetView>()) character.Damage(new HitData { m_damage = 1e10f });
+            else character.SetHealth(0);
+            Say(target.name + " died.");
+            return;
+        }
         var view = target.GetComponent<ZNetView>();
         if (view && view.IsValid()) view.Destroy();
         else UnityEngine.Object.Destroy(target);
@@ -294,6 +316,15 @@ public static class Actions
             var data = drop ? string.Join(", ", drop.m_itemData.m_customData.Select(p => p.Key + "=" + p.Value)) : "";
             // A chest shows what it holds.
             if (go.GetComponent<Container>() is var chest && chest) data = string.Join(", ", chest.GetInventory().GetAllItems().Select(i => i.m_dropPrefab.name + " x" + i.m_stack));
+            // A creature shows its health, the weapon in its hand and whether it faces the player.
+            if (go.GetComponent<Character>() is var character && character)
+            {
+                var toPlayer = here - go.transform.position;
+                toPlayer.y = 0;
+                data = "health " + character.GetHealth().ToString("0") + "/" + character.GetMaxHealth().ToString("0")
+                    + (go.GetComponent<Humanoid>()?.GetCurrentWeapon() is { m_dropPrefab: var weapon } && weapon ? ", holds " + weapon.name : "")
+                    + (Vector3.Dot(go.transform.forward, toPlayer.normalized) > .7f ? ", faces the player" : "");
+            }
             Say(go.name + (drop ? " x" + drop.m_itemData.m_stack : "") + (data.Length > 0 ? " {" + data + "}" : "") + " at " + Vector3.Distance(go.transform.position, here).ToString("0.0") + " m" + (!go.GetComponent<ZNetView>() || go.GetComponent<ZNetView>().GetZDO() == null ? " (no ZDO)" : ""));
         }
         if (found.Count == 0) Say("Nothing within " + radius + " m.");

@@ -8,7 +8,7 @@ using static ItemDrop.ItemData;
 
 namespace Host;
 
-public static class World
+public static partial class World
 {
     // The game's dishes that the catalog takes as sources.
     private const string Dishes = "BoarJerky MinceMeatSauce QueensJam CarrotSoup DeerStew ShocklateSmoothie TurnipStew Sausages BlackSoup SerpentStew WolfJerky WolfMeatSkewer Eyescream FishWraps LoxPie BloodPudding MeatPlatter HoneyGlazedChicken MisthareSupreme Salad MushroomOmelette FishAndBread MagicallyStuffedShroom YggdrasilPorridge SeekerAspic FierySvinstew MashedMeat PiquantPie SpicyMarmalade ScorchingMedley RoastedCrustPie SizzlingBerryBroth SparklingShroomshake MarinatedGreens CookedSealBlubber CookedMooseMeat KaleChips BakedPoteitr OatMilk Lingondricka SmokedMooseMeat SmokedFish MeatballsMashedPoteitr MooseKebab FishSoup SealSoup OatmealLingonberryJam Pancakes OvenPancake";
@@ -100,6 +100,7 @@ public static class World
         var bush = Prefab("Bush01");
         bush.AddComponent<Destructible>();
         Chest();
+        Creatures();
         // A meadows house with a chest, built when its zone is first entered.
         house = Prefab("WoodHouse");
         house.AddComponent<Location>();

@@ -54,6 +54,7 @@ public struct Vector3
     public void Normalize() => this = normalized;
 
     public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
+    public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
     public static Vector3 Cross(Vector3 a, Vector3 b) => new(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
     public static Vector3 Scale(Vector3 a, Vector3 b) => new(a.x * b.x, a.y * b.y, a.z * b.z);
     internal static Vector3 Min(Vector3 a, Vector3 b) => new(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y), MathF.Min(a.z, b.z));
@@ -144,6 +145,24 @@ public struct Quaternion
         float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
         if (n <= 0f) return identity;
         return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
+    }
+
+    /// <summary>The rotation t of the way from a to b along the shorter arc (t clamped to 0..1).</summary>
+    public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
+    {
+        t = Mathf.Clamp01(t);
+        float dot = a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+        if (dot < 0f) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); dot = -dot; }
+        float wa = 1f - t, wb = t;
+        if (dot < 0.9995f)
+        {
+            float angle = MathF.Acos(dot), sin = MathF.Sin(angle);
+            wa = MathF.Sin((1f - t) * angle) / sin;
+            wb = MathF.Sin(t * angle) / sin;
+        }
+        var q = new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
+        float n = MathF.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
+        return new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
     }
 
     public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);

@@ -162,6 +162,7 @@ public class Material : Object
     public void SetTextureOffset(string n, Vector2 value) => m_values[n + "_ST_offset"] = value;
     public void SetTextureScale(string n, Vector2 value) => m_values[n + "_ST_scale"] = value;
     public void DisableKeyword(string keyword) { }
+    public void EnableKeyword(string keyword) { }
 }
 
 public enum CameraClearFlags { SolidColor = 2 }
