@@ -1,0 +1,59 @@
+using System.Linq;
+using Xunit;
+
+namespace RootsAndRemedies.Tests;
+
+/// <summary>The stone beasts: built as each scene loads, spawned with rnr spawn stag|greyling, the stone turn and the attack pick.</summary>
+public class StoneTests
+{
+    private static string[] Lines(string output, string start) => output.Replace("\r", "").Split('\n').Where(l => l.StartsWith(start)).ToArray();
+
+    [Fact]
+    public void SpawnsGreylingsAndStagsInRowsFacingThePlayer()
+    {
+        var output = HostRun.Run(new[] { "devcommands", "rnr spawn greyling 4", "/near", "rnr spawn greyling 11", "rnr spawn greyling x", "rnr spawn stag 2", "/near 20" });
+        Assert.Contains("HP 400 (80% of 500), below 20% HP turns to stone", output);
+        Assert.Contains("Faction MountainMonsters (Fenring Cultist)", output);
+        Assert.Contains("RNR_StoneGreyling_quick: blunt 82.0 (seeker_pincers), ai range 0-1.8", output);
+        Assert.Contains("RNR_StoneGreyling_strike: blunt 90.0 (seeker_groundslam)", output);
+        Assert.Contains("RNR_StoneGreyling_rush: blunt 105.0 (seeker_claw_left), ai range 3-7", output);
+        Assert.Contains("Spawned 4 x RNR_StoneGreyling.", output);
+        // Three 6 m ahead (centre and 2.5 m either side), the fourth 9 m ahead in the centre.
+        var first = output.Split("rnr spawn greyling [1-10]")[0];
+        var greylings = Lines(first, "RNR_StoneGreyling(Clone)");
+        Assert.Equal(new[] { "6.0", "6.5", "6.5", "9.3" }, greylings.Select(l => l.Split(" at ")[1].Split(' ')[0]));
+        Assert.All(greylings, l => Assert.Contains("health 400/400", l));
+        Assert.All(greylings, l => Assert.Contains("faces the player", l));
+        Assert.Equal(2, Lines(output, "rnr spawn greyling [1-10]").Length);
+        Assert.Contains("Spawned 2 x RNR_StoneStag.", output);
+        Assert.Equal(2, Lines(output, "RNR_StoneStag(Clone)").Length);
+    }
+
+    [Fact]
+    public void TurnsToStoneBelowAFifthAtMostOnceIn30SecondsAndDiesToStone()
+    {
+        var output = HostRun.Run(new[]
+        {
+            "devcommands", "rnr spawn greyling 1", "/hit RNR_StoneGreyling 330", "/wait 7", "/near",
+            "/hit RNR_StoneGreyling 250", "/wait 8", "/near", "/wait 15", "/wait 7", "/near",
+            "/hit RNR_StoneGreyling 80", "/kill RNR_StoneGreyling", "/near",
+        });
+        var health = Lines(output, "RNR_StoneGreyling(Clone) {").Select(l => l.Split("health ")[1].Split(',')[0]).ToArray();
+        Assert.Contains("RNR_StoneGreyling(Clone): health 70/400.", output);
+        // 75% 7 s after the turn; hit low again 15 s after it, it stays low until 30 s have passed, then turns again.
+        Assert.Equal(new[] { "300/400", "50/400", "300/400" }, health);
+        Assert.Contains("RNR_StoneGreyling(Clone): health 220/400.", output);
+        Assert.Contains("RNR_StoneGreyling_Ragdoll(Clone) at", output);
+        Assert.DoesNotContain("Greyling_ragdoll", output);
+        Assert.InRange(Lines(output, "Stone(Clone) x1").Length, 2, 4);
+    }
+
+    [Fact]
+    public void HoldsTheRushFromRangeAndTheQuickAttackUpClose()
+    {
+        var output = HostRun.Run(new[] { "devcommands", "rnr spawn greyling 1", "/near", "/goto 0 5", "/near 3" });
+        var near = Lines(output, "RNR_StoneGreyling(Clone)");
+        Assert.Contains("holds RNR_StoneGreyling_rush", near[0]);
+        Assert.Contains("holds RNR_StoneGreyling_quick", near[1]);
+    }
+}
