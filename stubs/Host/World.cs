@@ -101,6 +101,7 @@ public static partial class World
         bush.AddComponent<Destructible>();
         Chest();
         Creatures();
+        QuestItems();
         // A meadows house with a chest, built when its zone is first entered.
         house = Prefab("WoodHouse");
         house.AddComponent<Location>();
@@ -153,6 +154,7 @@ public static partial class World
         player.transform.position = Vector3.zero;
         player.m_unarmedWeapon = Drop("PlayerUnarmed");
         Gui();
+        QuestParts();
     }
 
     /// <summary>The HUD's hotkey bar, and the inventory window whose slots open the tooltip window.</summary>
