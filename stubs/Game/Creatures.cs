@@ -1,10 +1,12 @@
 // Stand-in for the game's creatures as the quests and the sea encounter meet them: death, damage and levels of
-// characters, hits, the monster AI (targets and attacks; creatures do not move here), drops, projectiles,
+// characters, hits, the monster AI (targets and attacks; creatures do not move here), drops, ragdolls, projectiles,
 // floating on water, and the poison effect.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
+using Object = UnityEngine.Object;
+using Random = UnityEngine.Random;
 
 public partial class Character
 {
@@ -12,6 +14,11 @@ public partial class Character
     public string m_faction = "";
     public bool m_boss;
     public float m_health = 25f;
+    public float m_staggerDamageFactor;
+    public bool m_tolerateFire;
+    public HitData.DamageModifiers m_damageModifiers;
+    public EffectList m_hitEffects = new EffectList();
+    public EffectList m_deathEffects = new EffectList();
 
     private int m_level = 1;
 
@@ -48,10 +55,12 @@ public partial class Character
         else RPC_Damage(0L, hit);
     }
 
-    /// <summary>The character dies: its drops fall, and it is gone from the world.</summary>
+    /// <summary>The character dies: its death effects (a ragdoll among them) are made where it stands, those
+    /// listening hear of it (its drops fall), and it is gone from the world.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual void OnDeath()
     {
+        m_deathEffects.Create(transform.position, transform.rotation, transform);
         m_onDeath?.Invoke();
         if (m_nview && m_nview.IsValid()) m_nview.Destroy();
         else UnityEngine.Object.Destroy(gameObject);
@@ -60,8 +69,9 @@ public partial class Character
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void RPC_Damage(long sender, HitData hit)
     {
-        if (IsDead()) return;
+        if (IsDead() || this is Player player && player.InGodMode()) return;
         SetHealth(GetHealth() - hit.GetTotalDamage());
+        m_hitEffects.Create(transform.position, transform.rotation, transform);
         if (IsDead()) OnDeath();
     }
 }
@@ -74,11 +84,16 @@ public class HitData
         public float m_slash;
         public float m_pierce;
         public float m_fire;
-        public float m_poison;
         public float m_frost;
+        public float m_lightning;
+        public float m_poison;
+        public float m_spirit;
 
-        public float GetTotalDamage() => m_blunt + m_slash + m_pierce + m_fire + m_poison + m_frost;
+        public float GetTotalDamage() => m_blunt + m_slash + m_pierce + m_fire + m_frost + m_lightning + m_poison + m_spirit;
     }
+
+    /// <summary>How a character takes each kind of damage; passed along whole here.</summary>
+    public struct DamageModifiers { }
 
     public float m_damage;
     public ZDOID m_attacker;
@@ -99,8 +114,22 @@ public partial class Humanoid
     public GameObject[] m_randomWeapon = new GameObject[0];
     public GameObject[] m_randomArmor = new GameObject[0];
     public GameObject[] m_randomShield = new GameObject[0];
+    public ItemSet[] m_randomSets = new ItemSet[0];
 
-    private ItemDrop.ItemData m_rightItem;
+    /// <summary>A set of gear given together.</summary>
+    [System.Serializable]
+    public class ItemSet
+    {
+        public string m_name = "";
+        public GameObject[] m_items = new GameObject[0];
+    }
+
+    /// <summary>Takes the item in hand.</summary>
+    public bool EquipItem(ItemDrop.ItemData item, bool triggerEquipEffects = true)
+    {
+        m_rightItem = item;
+        return true;
+    }
 
     /// <summary>A creature is given its default items; the first is in its hand.</summary>
     private void Start()
@@ -131,6 +160,12 @@ public partial class Player
     public GameObject m_hovering;
 
     public bool m_crouchToggled;
+
+    private bool m_godMode;
+
+    public void SetGodMode(bool godMode) => m_godMode = godMode;
+
+    public bool InGodMode() => m_godMode;
 
     public GameObject GetHoverObject() => m_hovering;
 
@@ -172,6 +207,8 @@ public class BaseAI : MonoBehaviour
     public float m_chanceToLand;
     public float m_chanceToTakeoff;
     public EffectList m_alertedEffects = new EffectList();
+    public bool m_avoidFire;
+    public bool m_afraidOfFire;
 
     private bool m_alerted;
 
@@ -179,18 +216,13 @@ public class BaseAI : MonoBehaviour
 
     public void Alert() => m_alerted = true;
 
-    /// <summary>The nearest living character of another faction within view.</summary>
+    /// <summary>The enemy of a monster here is the local player, while alive and within view; creatures leave each
+    /// other alone.</summary>
     protected Character FindEnemy()
     {
-        var self = GetComponent<Character>();
-        Character best = null;
-        foreach (var other in FindObjectsOfType<Character>())
-        {
-            var distance = Vector3.Distance(other.transform.position, transform.position);
-            if (other.IsDead() || other.m_faction == self.m_faction || distance > m_viewRange) continue;
-            if (!best || distance < Vector3.Distance(best.transform.position, transform.position)) best = other;
-        }
-        return best;
+        var player = Player.m_localPlayer;
+        return player && !player.IsDead() && player.m_faction != GetComponent<Character>().m_faction
+            && Vector3.Distance(player.transform.position, transform.position) <= m_viewRange ? player : null;
     }
 }
 
@@ -198,14 +230,20 @@ public class BaseAI : MonoBehaviour
 /// each of the weapon's attack intervals.</summary>
 public class MonsterAI : BaseAI
 {
+    public float m_fleeIfLowHealth;
+    public float m_fleeTimeSinceHurt = 20f;
+
     private float m_lastAttack = float.MinValue;
+    private Character m_targetCreature;
+
+    public Character GetTargetCreature() => m_targetCreature;
 
     private void Update()
     {
         var self = GetComponent<Humanoid>();
         var view = GetComponent<ZNetView>();
         if (!self || self.IsDead() || view && !view.IsOwner()) return;
-        var target = FindEnemy();
+        var target = m_targetCreature = FindEnemy();
         var weapon = self.GetCurrentWeapon();
         if (!target || weapon == null) return;
         Alert();
@@ -278,6 +316,9 @@ public class CharacterDrop : MonoBehaviour
         }
     }
 }
+
+/// <summary>The body a creature leaves when it dies (a death effect); it lies where it fell here.</summary>
+public class Ragdoll : MonoBehaviour { }
 
 public class Tameable : MonoBehaviour { }
 

@@ -100,6 +100,7 @@ public static partial class World
         var bush = Prefab("Bush01");
         bush.AddComponent<Destructible>();
         Chest();
+        Creatures();
         // A meadows house with a chest, built when its zone is first entered.
         house = Prefab("WoodHouse");
         house.AddComponent<Location>();
