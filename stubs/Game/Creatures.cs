@@ -1,6 +1,6 @@
 // Stand-in for the game's creatures as the quests and the sea encounter meet them: death, damage and levels of
-// characters, hits, the monster AI (targets and attacks; creatures do not move here), drops, projectiles,
-// floating on water, and the poison effect.
+// characters, hits, the monster AI (targets and attacks; a creature moves only by its body's velocity), drops,
+// projectiles, floating on water, the player's boat, and the poison effect.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -163,7 +163,7 @@ public partial class Player
     }
 }
 
-/// <summary>A creature's AI: the settings the code tunes and the enemy it sees; creatures stand still here.</summary>
+/// <summary>A creature's AI: the settings the code tunes and the enemy it sees; it does not walk or fly here.</summary>
 public class BaseAI : MonoBehaviour
 {
     public float m_viewRange = 50f;
