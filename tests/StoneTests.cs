@@ -56,4 +56,24 @@ public class StoneTests
         Assert.Contains("holds RNR_StoneGreyling_rush", near[0]);
         Assert.Contains("holds RNR_StoneGreyling_quick", near[1]);
     }
+
+    [Fact]
+    public void RudysHuntedGroupIsTheStoneBeastsAndKillingThemMovesItOn()
+    {
+        var output = HostRun.Run(new[]
+        {
+            "devcommands", "rnr quest complete rudy_01_hunters_stock", "rnr quest complete rudy_02_broken_trail", "rnr quest complete rudy_03_bait",
+            "rnr quest complete rudy_04_no_arrow_wasted", "rnr quest open rudy_warg", "/click Accept", "/key Escape",
+            "rnr quest step", "rnr quest step", "rnr quest step", "rnr quest step", "/wait 1", "/near 40",
+            "/kill RNR_StoneStag", "/wait 1", "rnr quest list", "/kill RNR_StoneGreyling", "/wait 1", "rnr quest list",
+        }, "--mods ImmersiveTrader=1.2.0");
+        Assert.Contains("Quest rudy_05_hunted: group kg5 spawned (2 creatures)", output);
+        Assert.Single(Lines(output, "RNR_StoneStag(Clone) {"));
+        Assert.Single(Lines(output, "RNR_StoneGreyling(Clone) {"));
+        Assert.DoesNotContain("Deer(Clone)", output);
+        // One of the two killed leaves the step as it is; both move the quest on to telling Rudy.
+        var lists = output.Split("rudy_05_hunted [rudy_warg] Active");
+        Assert.StartsWith(" step 5", lists[1]);
+        Assert.StartsWith(" step 6", lists[2]);
+    }
 }
