@@ -11,7 +11,7 @@ public class StoneTests
     [Fact]
     public void SpawnsGreylingsAndStagsInRowsFacingThePlayer()
     {
-        var output = HostRun.Run(new[] { "devcommands", "rnr spawn greyling 4", "/near", "rnr spawn greyling 11", "rnr spawn greyling x", "rnr spawn stag 2", "/near 20" });
+        var output = HostRun.Run(new[] { "devcommands", "rnr spawn greyling 4", "/near", "rnr spawn greyling 11", "rnr spawn greyling x", "rnr spawn stag 2", "/near 20", "rnr spawn wolf" });
         Assert.Contains("HP 400 (80% of 500), below 20% HP turns to stone", output);
         Assert.Contains("Faction MountainMonsters (Fenring Cultist)", output);
         Assert.Contains("RNR_StoneGreyling_quick: blunt 82.0 (seeker_pincers), ai range 0-1.8", output);
@@ -27,6 +27,8 @@ public class StoneTests
         Assert.Equal(2, Lines(output, "rnr spawn greyling [1-10]").Length);
         Assert.Contains("Spawned 2 x RNR_StoneStag.", output);
         Assert.Equal(2, Lines(output, "RNR_StoneStag(Clone)").Length);
+        // Any other spawn goes on to the food commands, whose help names the stone beasts.
+        Assert.Contains("| rnr spawn stag|greyling [1-10] |", Lines(output, "rnr spawn food [Fxx]").Single());
     }
 
     [Fact]

@@ -7,6 +7,7 @@
  * RnrGreylingBehaviour's pose arrays, and reskins it. It then scales the collider, builds a
  * ragdoll and registers everything. Register must have run in the current scene before the command
  * can find RNR_StoneGreyling; otherwise the command reports that the prefab is not registered.
+ * StoneStag.Register copies the Deer the same way, in StagPose's pose and the stone skin.
  */
 using System;
 using System.Linq;
