@@ -76,10 +76,9 @@ internal static class StoneKit
     internal static string CultistFaction(ZNetScene scene) => Need(scene, "Fenring_Cultist").GetComponent<Character>().m_faction;
 
     /// <summary>
-    /// What the damages do to a character: all but the chop and pickaxe kinds, which hit trees and rocks.
+    /// What the damages do to a character: their total.
     /// </summary>
-    internal static float CharacterDamage(HitData.DamageTypes d) =>
-        d.m_blunt + d.m_slash + d.m_pierce + d.m_fire + d.m_frost + d.m_lightning + d.m_poison + d.m_spirit;
+    internal static float CharacterDamage(HitData.DamageTypes damages) => damages.GetTotalDamage();
 
     /// <summary>
     /// A copy of the Stone Golem's skinned material (the Jotun warrior's if the golem has none) with the

@@ -1,11 +1,10 @@
 // Stand-in for the game's creatures as the quests and the sea encounter meet them: death, damage and levels of
-// characters, hits, the monster AI's settings, drops, ragdolls, projectiles, floating on water, and the poison effect.
+// characters, hits, the monster AI (targets and attacks; a creature moves only by its body's velocity), drops,
+// ragdolls, projectiles, floating on water, the player's boat, and the poison effect.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
-using Object = UnityEngine.Object;
-using Random = UnityEngine.Random;
 
 public partial class Character
 {
@@ -18,11 +17,13 @@ public partial class Character
     public HitData.DamageModifiers m_damageModifiers;
     public EffectList m_hitEffects = new EffectList();
     public EffectList m_deathEffects = new EffectList();
-    public Action m_onDeath;
 
     private int m_level = 1;
 
-    public float GetMaxHealth() => m_health;
+    /// <summary>Run when the character dies (its drops listen to it).</summary>
+    public Action m_onDeath;
+
+    public virtual float GetMaxHealth() => m_health;
 
     public bool IsBoss() => m_boss;
 
@@ -30,21 +31,37 @@ public partial class Character
 
     public void SetLevel(int level) => m_level = level;
 
-    /// <summary>A hit, sent to the character's owner (here at once).</summary>
+    public float m_acceleration = 10f;
+
+    /// <summary>The character moves with its body's velocity, which slows by its acceleration when nothing drives
+    /// it, and stays above the ground.</summary>
+    private void Update()
+    {
+        var body = GetComponent<Rigidbody>();
+        if (!body || body.isKinematic || IsDead()) return;
+        var p = transform.position + body.velocity * Time.deltaTime;
+        p.y = Mathf.Max(p.y, ZoneSystem.instance.GetGroundHeight(p));
+        transform.position = p;
+        var speed = body.velocity.magnitude;
+        body.velocity = speed > 0f ? body.velocity * (Mathf.Max(0f, speed - m_acceleration * Time.deltaTime) / speed) : body.velocity;
+    }
+
+    /// <summary>A hit on the character: its owner takes it.</summary>
     public void Damage(HitData hit)
     {
         if (m_nview && m_nview.IsValid()) m_nview.InvokeRPC("RPC_Damage", hit);
+        else RPC_Damage(0L, hit);
     }
 
-    /// <summary>The character dies: its death effects (a ragdoll among them) are made where it stands, those
-    /// listening hear of it (its drops fall), and it is gone from the world.</summary>
+    /// <summary>The character dies: its death effects (a ragdoll among them) are made where it stands, its drops fall,
+    /// and it is gone from the world.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual void OnDeath()
     {
         m_deathEffects.Create(transform.position, transform.rotation, transform);
         m_onDeath?.Invoke();
         if (m_nview && m_nview.IsValid()) m_nview.Destroy();
-        else Object.Destroy(gameObject);
+        else UnityEngine.Object.Destroy(gameObject);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -69,6 +86,8 @@ public class HitData
         public float m_lightning;
         public float m_poison;
         public float m_spirit;
+
+        public float GetTotalDamage() => m_blunt + m_slash + m_pierce + m_fire + m_frost + m_lightning + m_poison + m_spirit;
     }
 
     /// <summary>How a character takes each kind of damage; passed along whole here.</summary>
@@ -103,13 +122,6 @@ public partial class Humanoid
         public GameObject[] m_items = new GameObject[0];
     }
 
-    /// <summary>A new creature carries its default items.</summary>
-    protected virtual void Start()
-    {
-        foreach (var item in m_defaultItems)
-            if (item) m_inventory.AddItem(item, 1);
-    }
-
     /// <summary>Takes the item in hand.</summary>
     public bool EquipItem(ItemDrop.ItemData item, bool triggerEquipEffects = true)
     {
@@ -117,9 +129,29 @@ public partial class Humanoid
         return true;
     }
 
-    /// <summary>Starts an attack with the weapon in hand; false without one.</summary>
+    private ItemDrop.ItemData m_rightItem;
+
+    /// <summary>A creature is given its default items; the first is in its hand.</summary>
+    private void Start()
+    {
+        foreach (var prefab in m_defaultItems)
+        {
+            var item = prefab.GetComponent<ItemDrop>().m_itemData.Clone();
+            item.m_dropPrefab = prefab;
+            m_inventory.AddItem(item);
+            m_rightItem ??= item;
+        }
+    }
+
+    /// <summary>Starts an attack with the weapon in hand at the target; false without one.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public bool StartAttack(Character target, bool secondaryAttack) => GetCurrentWeapon() != null;
+    public bool StartAttack(Character target, bool secondaryAttack)
+    {
+        var weapon = GetCurrentWeapon();
+        if (weapon == null || IsDead()) return false;
+        weapon.m_shared.m_attack.Start(this, target, weapon);
+        return true;
+    }
 }
 
 public partial class Player
@@ -138,10 +170,19 @@ public partial class Player
 
     public bool IsCrouching() => m_crouchToggled;
 
-    /// <summary>There are no ships here.</summary>
-    public object GetControlledShip() => null;
+    /// <summary>Nobody holds a rudder here: a boat sails with the player on its deck (the host's /sail).</summary>
+    public Ship GetControlledShip() => null;
 
-    public object GetStandingOnShip() => null;
+    /// <summary>The boat whose deck the player stands on.</summary>
+    public Ship GetStandingOnShip()
+    {
+        foreach (var ship in FindObjectsOfType<Ship>())
+        {
+            var offset = ship.transform.position - transform.position;
+            if (Mathf.Abs(offset.y) < 1f && new Vector2(offset.x, offset.z).magnitude <= ship.m_deckRadius) return ship;
+        }
+        return null;
+    }
 
     public bool TeleportTo(Vector3 pos, Quaternion rot, bool distantTeleport)
     {
@@ -151,9 +192,10 @@ public partial class Player
     }
 }
 
-/// <summary>A creature's AI: the settings the code tunes and its target; creatures stand still here.</summary>
+/// <summary>A creature's AI: the settings the code tunes and the enemy it sees; it does not walk or fly here.</summary>
 public class BaseAI : MonoBehaviour
 {
+    public float m_viewRange = 50f;
     public float m_airDuration;
     public float m_groundDuration;
     public float m_chanceToLand;
@@ -167,23 +209,46 @@ public class BaseAI : MonoBehaviour
     public bool IsAlerted() => m_alerted;
 
     public void Alert() => m_alerted = true;
+
+    /// <summary>The nearest living character of another faction within view.</summary>
+    protected Character FindEnemy()
+    {
+        var self = GetComponent<Character>();
+        Character best = null;
+        foreach (var other in FindObjectsOfType<Character>())
+        {
+            var distance = Vector3.Distance(other.transform.position, transform.position);
+            if (other.IsDead() || other.m_faction == self.m_faction || distance > m_viewRange) continue;
+            if (!best || distance < Vector3.Distance(best.transform.position, transform.position)) best = other;
+        }
+        return best;
+    }
 }
 
+/// <summary>A monster attacks its enemy with the weapon in hand when the enemy is in the weapon's reach, once
+/// each of the weapon's attack intervals.</summary>
 public class MonsterAI : BaseAI
 {
     public float m_fleeIfLowHealth;
     public float m_fleeTimeSinceHurt = 20f;
-    public float m_viewRange = 30f;
 
+    private float m_lastAttack = float.MinValue;
     private Character m_targetCreature;
 
     public Character GetTargetCreature() => m_targetCreature;
 
-    /// <summary>The enemy it goes for: the local player, while alive and in view.</summary>
     private void Update()
     {
-        var player = Player.m_localPlayer;
-        m_targetCreature = player && !player.IsDead() && Vector3.Distance(player.transform.position, transform.position) <= m_viewRange ? player : null;
+        var self = GetComponent<Humanoid>();
+        var view = GetComponent<ZNetView>();
+        if (!self || self.IsDead() || view && !view.IsOwner()) return;
+        var target = m_targetCreature = FindEnemy();
+        var weapon = self.GetCurrentWeapon();
+        if (!target || weapon == null) return;
+        Alert();
+        if (Time.time - m_lastAttack < weapon.m_shared.m_aiAttackInterval) return;
+        if (Vector3.Distance(target.transform.position, transform.position) > weapon.m_shared.m_aiAttackRange) return;
+        if (self.StartAttack(target, false)) m_lastAttack = Time.time;
     }
 }
 
@@ -197,8 +262,29 @@ public class SE_Poison : StatusEffect
     public float m_TTLPower = 0.5f;
 
     private float m_damageLeft;
+    private float m_damagePerHit;
+    private float m_timer;
 
-    public void AddDamage(float damage) => m_damageLeft += damage;
+    /// <summary>A stronger poison starts over: its damage is spread over its time, one hit each interval.</summary>
+    public void AddDamage(float damage)
+    {
+        if (damage < m_damageLeft) return;
+        m_damageLeft = damage;
+        m_ttl = m_baseTTL + Mathf.Pow(damage * (m_character is Player ? m_TTLPerDamagePlayer : m_TTLPerDamage), m_TTLPower);
+        m_damagePerHit = damage / Math.Max(1, (int)(m_ttl / m_damageInterval));
+        m_time = 0f;
+        m_timer = m_damageInterval;
+    }
+
+    public override void UpdateStatusEffect(float dt)
+    {
+        base.UpdateStatusEffect(dt);
+        if ((m_timer -= dt) > 0f || m_damageLeft <= 0f) return;
+        m_timer = m_damageInterval;
+        var damage = Mathf.Min(m_damagePerHit, m_damageLeft);
+        m_damageLeft -= damage;
+        m_character.Damage(new HitData { m_damage = damage });
+    }
 }
 
 /// <summary>What a creature drops when it dies.</summary>
@@ -215,40 +301,18 @@ public class CharacterDrop : MonoBehaviour
 
     public List<Drop> m_drops = new List<Drop>();
 
-    private Character m_character;
+    private void Start() => GetComponent<Character>().m_onDeath += OnDeath;
 
-    private void Start()
+    /// <summary>Each drop by its chance, its amount (times the level where it says so), at the creature.</summary>
+    private void OnDeath()
     {
-        m_character = GetComponent<Character>();
-        if (m_character) m_character.m_onDeath += OnDeath;
-    }
-
-    private void OnDeath() => DropItems(GenerateDropList(), m_character.transform.position + Vector3.up * 0.75f);
-
-    /// <summary>Each drop by its chance, in an amount between its least and most (times the level where it says so).</summary>
-    public List<KeyValuePair<GameObject, int>> GenerateDropList()
-    {
-        var list = new List<KeyValuePair<GameObject, int>>();
-        int level = m_character ? m_character.GetLevel() : 1;
+        var character = GetComponent<Character>();
         foreach (var drop in m_drops)
         {
-            if (!drop.m_prefab || Random.value > drop.m_chance) continue;
-            int amount = Random.Range(drop.m_amountMin, drop.m_amountMax + 1);
-            if (drop.m_levelMultiplier) amount *= level;
-            if (amount > 0) list.Add(new KeyValuePair<GameObject, int>(drop.m_prefab, amount));
+            if (!drop.m_prefab || UnityEngine.Random.value > drop.m_chance) continue;
+            var amount = UnityEngine.Random.Range(drop.m_amountMin, drop.m_amountMax + 1) * (drop.m_levelMultiplier ? character.GetLevel() : 1);
+            for (var i = 0; i < amount; i++) Instantiate(drop.m_prefab, transform.position + Vector3.up * 0.5f, Quaternion.identity);
         }
-        return list;
-    }
-
-    /// <summary>Each item falls on its own around the point.</summary>
-    public static void DropItems(List<KeyValuePair<GameObject, int>> drops, Vector3 centerPos)
-    {
-        foreach (var drop in drops)
-            for (int i = 0; i < drop.Value; i++)
-            {
-                var spot = Random.insideUnitCircle * 0.5f;
-                Object.Instantiate(drop.Key, centerPos + new Vector3(spot.x, 0f, spot.y), Quaternion.identity);
-            }
     }
 }
 
@@ -261,10 +325,45 @@ public class Procreation : MonoBehaviour { }
 
 public class LevelEffects : MonoBehaviour { }
 
+/// <summary>A flying shot: it hits the first character other than its owner that it comes within reach of, with
+/// its damage and status effect, and is gone when it hits the ground or the water or its time is out.</summary>
 public class Projectile : MonoBehaviour
 {
     public EffectList m_hitEffects = new EffectList();
     public string m_statusEffect = "";
+    public float m_ttl = 4f;
+
+    private Character m_owner;
+    private Vector3 m_vel;
+    private HitData m_damage;
+    private float m_time;
+
+    public void Setup(Character owner, Vector3 velocity, HitData hitData)
+    {
+        m_owner = owner;
+        m_vel = velocity;
+        m_damage = hitData;
+    }
+
+    private void Update()
+    {
+        var from = transform.position;
+        var p = transform.position = from + m_vel * Time.deltaTime;
+        foreach (var character in FindObjectsOfType<Character>())
+        {
+            // The point of this frame's flight nearest to the character's middle.
+            var middle = character.transform.position + Vector3.up;
+            Vector3 toMiddle = middle - from, flight = p - from;
+            var along = Mathf.Clamp01((toMiddle.x * flight.x + toMiddle.y * flight.y + toMiddle.z * flight.z) / Mathf.Max(flight.sqrMagnitude, 1e-6f));
+            if (character == m_owner || character.IsDead() || Vector3.Distance(from + (p - from) * along, middle) > 1f) continue;
+            character.Damage(m_damage);
+            if (m_statusEffect.Length > 0) character.GetSEMan().AddStatusEffect(m_statusEffect);
+            m_hitEffects.Create(p, Quaternion.identity);
+            ZNetScene.instance.Destroy(gameObject);
+            return;
+        }
+        if ((m_time += Time.deltaTime) > m_ttl || p.y < ZoneSystem.instance.GetGroundHeight(p) || p.y < Floating.GetLiquidLevel(p)) ZNetScene.instance.Destroy(gameObject);
+    }
 }
 
 public enum LiquidType { Water = 0, Tar = 1, All = 10 }

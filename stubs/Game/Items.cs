@@ -387,8 +387,25 @@ public class Attack
     public float m_attackRange = 1.5f;
     public float m_attackAngle = 90f;
     public float m_staggerMultiplier = 1f;
+    public float m_projectileVel = 10f;
 
     public Attack Clone() => (Attack)MemberwiseClone();
+
+    /// <summary>The attacker's hit with the weapon's damages: a projectile shot at the target when the attack has
+    /// one, else a blow to the target within the weapon's reach.</summary>
+    public void Start(Humanoid character, Character target, ItemDrop.ItemData weapon)
+    {
+        var view = character.GetComponent<ZNetView>();
+        var hit = new HitData { m_damage = weapon.m_shared.m_damages.GetTotalDamage(), m_attacker = view && view.IsValid() ? view.GetZDO().m_uid : default };
+        if (m_attackProjectile)
+        {
+            var from = character.transform.position + Vector3.up;
+            var direction = (target.transform.position + Vector3.up - from).normalized;
+            var shot = UnityEngine.Object.Instantiate(m_attackProjectile, from, Quaternion.LookRotation(direction));
+            shot.GetComponent<Projectile>().Setup(character, direction * m_projectileVel, hit);
+        }
+        else if (target && Vector3.Distance(target.transform.position, character.transform.position) <= weapon.m_shared.m_aiAttackRange) target.Damage(hit);
+    }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public float GetAttackEitr(Character character, ItemDrop.ItemData weapon) => m_attackEitr;
@@ -407,12 +424,7 @@ public class EffectList
 
     public EffectData[] m_effectPrefabs = Array.Empty<EffectData>();
 
+    /// <summary>Each enabled effect's prefab is made at the point.</summary>
     public GameObject[] Create(Vector3 basePos, Quaternion baseRot, Transform baseParent = null, float scale = 1f, int variant = -1, object unknownSixth = null)
-    {
-        var made = new List<GameObject>();
-        foreach (var effect in m_effectPrefabs)
-            if (effect.m_enabled && effect.m_prefab && (effect.m_variant < 0 || effect.m_variant == variant))
-                made.Add(UnityEngine.Object.Instantiate(effect.m_prefab, basePos, baseRot));
-        return made.ToArray();
-    }
+        => Array.ConvertAll(Array.FindAll(m_effectPrefabs, e => e.m_enabled && e.m_prefab), e => UnityEngine.Object.Instantiate(e.m_prefab, basePos, baseRot));
 }

@@ -100,13 +100,14 @@ public static partial class World
         var bush = Prefab("Bush01");
         bush.AddComponent<Destructible>();
         Chest();
-        Creatures();
-        QuestItems();
         // A meadows house with a chest, built when its zone is first entered.
         house = Prefab("WoodHouse");
         house.AddComponent<Location>();
         new GameObject("TreasureChest_meadows").transform.SetParent(house.transform, false);
         house.transform.GetChild(0).localPosition = new Vector3(2, 0, 2);
+        Creatures();
+        QuestItems();
+        Sea();
 
         recipes.Add(Recipe("Recipe_Sausages", "Sausages", "piece_cauldron"));
         recipes.Add(Recipe("Recipe_OnionSoup", "OnionSoup", "piece_cauldron"));

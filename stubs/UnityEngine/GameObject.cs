@@ -100,6 +100,8 @@ public sealed class GameObject : Object
         c.m_gameObject = this;
         m_components.Add(c);
         if (activeInHierarchy) EngineLoop.Wake(c);
+        // A particle system comes with its renderer.
+        if (c is ParticleSystem && !GetComponent<ParticleSystemRenderer>()) AddComponent(typeof(ParticleSystemRenderer));
         return c;
     }
 
