@@ -1,7 +1,7 @@
 /*
  * What the stone beasts are built with. Each time a scene's ZNetScene wakes, Start makes a fresh
  * inactive storage object and has StoneGreyling and StoneStag build their copies into it; the
- * meshes, materials and textures made for the last scene are freed first. The kit copies a
+ * body meshes made for the last scene are freed first. The kit copies a
  * creature's material with the stone textures swapped in, binds the stone body (an RNB1 body, read
  * the way the wyrm's is) to a creature's bones, builds the stone ragdoll and the death effects
  * that leave it, and registers the copies in the scene and their weapons in the ObjectDB.
@@ -35,7 +35,7 @@ internal static class StoneKit
     internal static GameObject storage;
 
     /// <summary>
-    /// Meshes, materials and textures made for the copies; freed when the next scene builds its own.
+    /// The bodies' meshes made for the copies; freed when the next scene builds its own.
     /// </summary>
     internal static readonly List<Object> owned = new();
 
@@ -91,7 +91,6 @@ internal static class StoneKit
             .Select(p => p.GetComponentInChildren<SkinnedMeshRenderer>(true)).FirstOrDefault(r => r && r.sharedMaterial)
             ?? throw new InvalidOperationException("No creature material to copy.");
         var material = new Material(source.sharedMaterial) { name = "RNR " + Path.GetFileNameWithoutExtension(albedo) };
-        owned.Add(material);
         material.SetTexture("_MainTex", Texture(albedo, mipChain));
         material.SetTextureScale("_MainTex", Vector2.one);
         material.SetTextureOffset("_MainTex", Vector2.zero);
@@ -121,7 +120,6 @@ internal static class StoneKit
         // LoadImage resizes the 2×2 texture to the embedded image.
         var texture = new Texture2D(2, 2, TextureFormat.RGBA32, mipChain) { name = resource, wrapMode = TextureWrapMode.Clamp, anisoLevel = 4 };
         if (!texture.LoadImage(bytes)) throw new InvalidDataException(resource + " is not an image");
-        owned.Add(texture);
         return texture;
     }
 
