@@ -52,12 +52,15 @@ public class StoneTests
     }
 
     [Fact]
-    public void RushesThePlayerFromRange()
+    public void RushesFromRangeAndTakesTheQuickAttackUpClose()
     {
-        // 6 m away it takes its rush in hand and rushes the player, whom one blow kills.
-        var output = HostRun.Run(new[] { "devcommands", "rnr spawn greyling 1", "/near", "/foods" });
-        Assert.Contains("holds RNR_StoneGreyling_rush", Lines(output, "RNR_StoneGreyling(Clone)").Single());
-        Assert.Contains("The player is dead.", output);
+        // The player steps back out of reach (8.4 m); a stag set down 2 m from the greyling is rushed and killed at once,
+        // and for the stag so close it takes the quick attack in hand; then the player is the nearest again.
+        var output = HostRun.Run(new[] { "devcommands", "rnr spawn greyling 1", "/goto 0 -2", "/near 20", "rnr spawn stag 1", "/near 20", "/wait 1", "/near 20" });
+        var held = Lines(output, "RNR_StoneGreyling(Clone)").Select(l => l.Split("holds ")[1].Split(',')[0]);
+        Assert.Equal(new[] { "RNR_StoneGreyling_rush", "RNR_StoneGreyling_quick", "RNR_StoneGreyling_rush" }, held);
+        Assert.DoesNotContain("RNR_StoneStag(Clone) {", output);
+        Assert.Contains("RawMeat(Clone) x1", output);
     }
 
     [Fact]
