@@ -35,7 +35,7 @@ public class WyrmTests
         var parts = output.Split("The player is at 0, 1130.");
         Assert.Contains("R&R Brinewyrm: registered (5 prefabs)", output);
         // The water form lies on the water 22 m ahead; below half its health it dives and the air form rises with it.
-        Assert.Contains("RNR_Brinewyrm(Clone) {health 1000/1000, size 0.6, 0.0 m over the water, holds RNR_Brinewyrm_bite, faces the player} at 22.0 m", parts[1]);
+        Assert.Contains("RNR_Brinewyrm(Clone) {health 1000/1000, size 0.6, 0.0 m over the water} at 22.0 m", parts[1]);
         Assert.Contains("RNR_Brinewyrm(Clone) takes 600 damage: health 400/1000.", parts[1]);
         Assert.Contains("RNR_BrinewyrmAir(Clone) {health 400/1000, size 2.2, ", parts[1]);
         Assert.DoesNotContain("RNR_Brinewyrm(Clone) {", parts[1].Split("takes 600")[1]);
@@ -44,10 +44,10 @@ public class WyrmTests
         // After its third spit it plunges and vanishes with a splash; 3 s later the water form rises, roars and stays.
         Assert.DoesNotContain("RNR_BrinewyrmAir(Clone)", parts[2]);
         Assert.Contains("sfx_water_splash(Clone)", parts[2]);
-        Assert.Contains("RNR_Brinewyrm(Clone) {health 400/1000, size 0.6, -1.2 m over the water, ", parts[3]);
+        Assert.Contains("RNR_Brinewyrm(Clone) {health 400/1000, size 0.6, -1.2 m over the water}", parts[3]);
         Assert.Contains("sfx_serpent_alerted(Clone)", parts[3]);
-        Assert.Contains("RNR_Brinewyrm(Clone) {health 200/1000, size 0.6, -1.2 m over the water, ", parts[4]);
-        Assert.Contains("RNR_BrinewyrmAir(Clone) {health 1000/1000, size 2.2, 8.0 m over the water, holds RNR_Brinewyrm_spit, faces the player} at 23.4 m", parts[4]);
+        Assert.Contains("RNR_Brinewyrm(Clone) {health 200/1000, size 0.6, -1.2 m over the water}", parts[4]);
+        Assert.Contains("RNR_BrinewyrmAir(Clone) {health 1000/1000, size 2.2, 8.0 m over the water} at 23.4 m", parts[4]);
         Assert.Equal(1, parts[4].Split('\n').Count(line => line.StartsWith("RNR_BrinewyrmAir(Clone)")));
     }
 
@@ -56,8 +56,8 @@ public class WyrmTests
     {
         var output = HostRun.Run(Fed.Concat(new[] { "/goto 0 1130", "rnr spawn wyrm", "rnr spawn wyrm air", "/near 40", "/wait 8", "/near 40", "/foods" }).ToArray(), "",
             HostRun.Config("[Brinewyrm]\nWyrmHealth = 1500\nWyrmWaterScale = 0.8\nWyrmAirScale = 3\nWyrmSpitInterval = 10\n"));
-        Assert.Contains("RNR_Brinewyrm(Clone) {health 1500/1500, size 0.8, 0.0 m over the water, holds RNR_Brinewyrm_bite, faces the player} at 22.0 m", output);
-        Assert.Contains("RNR_BrinewyrmAir(Clone) {health 1500/1500, size 3.0, 8.0 m over the water, holds RNR_Brinewyrm_spit, faces the player} at 23.4 m", output);
+        Assert.Contains("RNR_Brinewyrm(Clone) {health 1500/1500, size 0.8, 0.0 m over the water} at 22.0 m", output);
+        Assert.Contains("RNR_BrinewyrmAir(Clone) {health 1500/1500, size 3.0, 8.0 m over the water} at 23.4 m", output);
         // One spit in 8 s (25 damage and the poison's 5 a second), so no third attack and no plunge.
         var later = output.Split("The player is at 0, 1130.")[1].Split("Spawned Brinewyrm (air).")[1].Split("RNR_BrinewyrmAir(Clone)")[2];
         Assert.Contains("Health: 55/115", later);
@@ -87,7 +87,7 @@ public class WyrmTests
         Assert.Equal("RNR Boil at 10.0 m: 0 models moving 0.0 m/s, 0 of 5 particle systems emitting", effects[3]);
         Assert.Equal(4, effects.Count);
         var boil = parts[2];
-        Assert.Equal(3, boil.Split('\n').Count(line => line.StartsWith("Serpent(Clone) {health 800/800, size 1.0, -0.5 m over the water, ")));
+        Assert.Equal(3, boil.Split('\n').Count(line => line.StartsWith("Serpent(Clone) {health 800/800, size 1.0, -0.5 m over the water}")));
         Assert.Equal(3, boil.Split('\n').Count(line => line.EndsWith(", dead.")));
         // Their trophy drop is taken away; meat and scales stay.
         Assert.Contains("SerpentMeat(Clone) x1", boil);

@@ -5,8 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
-using Object = UnityEngine.Object;
-using Random = UnityEngine.Random;
 
 public partial class Character
 {
@@ -69,7 +67,7 @@ public partial class Character
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void RPC_Damage(long sender, HitData hit)
     {
-        if (IsDead() || this is Player player && player.InGodMode()) return;
+        if (IsDead()) return;
         SetHealth(GetHealth() - hit.GetTotalDamage());
         m_hitEffects.Create(transform.position, transform.rotation, transform);
         if (IsDead()) OnDeath();
@@ -161,12 +159,6 @@ public partial class Player
 
     public bool m_crouchToggled;
 
-    private bool m_godMode;
-
-    public void SetGodMode(bool godMode) => m_godMode = godMode;
-
-    public bool InGodMode() => m_godMode;
-
     public GameObject GetHoverObject() => m_hovering;
 
     public long GetPlayerID() => ZDOMan.GetSessionID();
@@ -216,13 +208,18 @@ public class BaseAI : MonoBehaviour
 
     public void Alert() => m_alerted = true;
 
-    /// <summary>The enemy of a monster here is the local player, while alive and within view; creatures leave each
-    /// other alone.</summary>
+    /// <summary>The nearest living character of another faction within view.</summary>
     protected Character FindEnemy()
     {
-        var player = Player.m_localPlayer;
-        return player && !player.IsDead() && player.m_faction != GetComponent<Character>().m_faction
-            && Vector3.Distance(player.transform.position, transform.position) <= m_viewRange ? player : null;
+        var self = GetComponent<Character>();
+        Character best = null;
+        foreach (var other in FindObjectsOfType<Character>())
+        {
+            var distance = Vector3.Distance(other.transform.position, transform.position);
+            if (other.IsDead() || other.m_faction == self.m_faction || distance > m_viewRange) continue;
+            if (!best || distance < Vector3.Distance(best.transform.position, transform.position)) best = other;
+        }
+        return best;
     }
 }
 

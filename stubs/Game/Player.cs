@@ -27,19 +27,21 @@ public partial class Character : MonoBehaviour
     {
         m_nview = GetComponent<ZNetView>();
         m_seman = new SEMan(this, m_nview);
+        // A new character starts at full health.
+        m_healthNow = GetMaxHealth();
         if (m_nview) m_nview.Register<HitData>("RPC_Damage", RPC_Damage);
     }
 
     public SEMan GetSEMan() => m_seman;
 
-    // Unset until first set: a new character has its full health.
-    private float? m_healthNow;
+    private float m_healthNow = 25f;
 
-    public float GetHealth() => m_healthNow ?? GetMaxHealth();
+    public float GetHealth() => m_healthNow;
 
+    /// <summary>Health down to 0 is death (the host's /kill).</summary>
     public void SetHealth(float health) => m_healthNow = Math.Max(0f, health);
 
-    public virtual bool IsDead() => GetHealth() <= 0f;
+    public virtual bool IsDead() => m_healthNow <= 0f;
 
     public virtual void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null) { }
 }

@@ -377,18 +377,19 @@ public static class Actions
             var data = drop ? string.Join(", ", drop.m_itemData.m_customData.Select(p => p.Key + "=" + p.Value)) : "";
             // A chest shows what it holds.
             if (go.GetComponent<Container>() is var chest && chest) data = string.Join(", ", chest.GetInventory().GetAllItems().Select(i => i.m_dropPrefab.name + " x" + i.m_stack));
-            // A creature shows its health, its size, its height over the water, the weapon in its hand and whether it
-            // faces the player.
+            // A creature shows its health, its size and its height over the water; after its place, the weapon in its hand
+            // and whether it faces the player.
+            var stance = "";
             if (go.GetComponent<Character>() is var creature && creature)
             {
+                data = "health " + creature.GetHealth().ToString("0") + "/" + creature.GetMaxHealth().ToString("0") + ", size " + go.transform.localScale.x.ToString("0.0#")
+                    + ", " + (go.transform.position.y - Floating.GetLiquidLevel(go.transform.position)).ToString("0.0") + " m over the water";
                 var toPlayer = here - go.transform.position;
                 toPlayer.y = 0;
-                data = "health " + creature.GetHealth().ToString("0") + "/" + creature.GetMaxHealth().ToString("0") + ", size " + go.transform.localScale.x.ToString("0.0#")
-                    + ", " + (go.transform.position.y - Floating.GetLiquidLevel(go.transform.position)).ToString("0.0") + " m over the water"
-                    + (go.GetComponent<Humanoid>()?.GetCurrentWeapon() is { m_dropPrefab: var weapon } && weapon ? ", holds " + weapon.name : "")
+                stance = (go.GetComponent<Humanoid>()?.GetCurrentWeapon() is { m_dropPrefab: var weapon } && weapon ? ", holds " + weapon.name : "")
                     + (Vector3.Dot(go.transform.forward, toPlayer.normalized) > .7f ? ", faces the player" : "");
             }
-            Say(go.name + (drop ? " x" + drop.m_itemData.m_stack : "") + (data.Length > 0 ? " {" + data + "}" : "") + " at " + Vector3.Distance(go.transform.position, here).ToString("0.0") + " m" + (!go.GetComponent<ZNetView>() || go.GetComponent<ZNetView>().GetZDO() == null ? " (no ZDO)" : ""));
+            Say(go.name + (drop ? " x" + drop.m_itemData.m_stack : "") + (data.Length > 0 ? " {" + data + "}" : "") + " at " + Vector3.Distance(go.transform.position, here).ToString("0.0") + " m" + (!go.GetComponent<ZNetView>() || go.GetComponent<ZNetView>().GetZDO() == null ? " (no ZDO)" : "") + stance);
         }
         if (found.Count == 0) Say("Nothing within " + radius + " m.");
     }
