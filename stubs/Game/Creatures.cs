@@ -67,7 +67,7 @@ public partial class Character
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void RPC_Damage(long sender, HitData hit)
     {
-        if (IsDead()) return;
+        if (IsDead() || this is Player player && player.InGodMode()) return;
         SetHealth(GetHealth() - hit.GetTotalDamage());
         m_hitEffects.Create(transform.position, transform.rotation, transform);
         if (IsDead()) OnDeath();
@@ -158,6 +158,12 @@ public partial class Player
     public GameObject m_hovering;
 
     public bool m_crouchToggled;
+
+    private bool m_godMode;
+
+    public void SetGodMode(bool godMode) => m_godMode = godMode;
+
+    public bool InGodMode() => m_godMode;
 
     public GameObject GetHoverObject() => m_hovering;
 

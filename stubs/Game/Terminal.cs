@@ -1,4 +1,4 @@
-// Stand-in for the game's console: registered commands, devcommands, printed lines.
+// Stand-in for the game's console: registered commands, devcommands and god, printed lines.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -18,6 +18,13 @@ public class Terminal : MonoBehaviour
         {
             m_cheat = !m_cheat;
             terminal.AddString("Devcommands: " + m_cheat);
+        });
+        new ConsoleCommand("god", "no damage taken", (args, terminal) =>
+        {
+            var player = Player.m_localPlayer;
+            if (!m_cheat || !player) return;
+            player.SetGodMode(!player.InGodMode());
+            terminal.AddString("God mode: " + player.InGodMode());
         });
 
     }
