@@ -290,6 +290,13 @@ public class Destructible : MonoBehaviour
     public EffectList m_hitEffect = new EffectList();
     public EffectList m_destroyedEffect = new EffectList();
 
+    /// <summary>A hit: what it takes off the health, and broken when none is left.</summary>
+    public void Damage(HitData hit)
+    {
+        m_health -= hit.GetTotalDamage();
+        if (m_health <= 0f) Destroy(hit);
+    }
+
     /// <summary>Broken: its drops fall where it stood and it is gone.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Destroy(HitData hit = null)

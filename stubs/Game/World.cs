@@ -66,14 +66,15 @@ public partial class ZoneSystem : MonoBehaviour
         PlaceVegetation(zone);
     }
 
-    // The location's networked parts are spawned from the scene's prefabs of their names.
+    // The location's networked parts are spawned from the scene's prefabs of their names; its other parts (walls, doors,
+    // dungeon rooms) are copied as they are.
     private void PlaceLocation(Vector2i zone)
     {
         if (!m_locationInstances.TryGetValue(zone, out var location) || location.m_placed || !location.m_location.m_prefab.IsValid) return;
         foreach (Transform part in location.m_location.m_prefab.Asset.transform)
         {
             var prefab = ZNetScene.instance.GetPrefab(part.name);
-            if (prefab) Instantiate(prefab, location.m_position + part.localPosition, part.localRotation);
+            Instantiate(prefab ? prefab : part.gameObject, location.m_position + part.localPosition, part.localRotation);
         }
         location.m_placed = true;
         m_locationInstances[zone] = location;

@@ -89,9 +89,11 @@ public static class Actions
                 Input.Hold(KeyCode.LeftShift, false);
                 break;
             case "goto":
-                // On the ground, or swimming on the water.
-                var to = new Vector3(Number(words, 1, 0), 0, Number(words, 2, 0));
-                Player.transform.position = new Vector3(to.x, Math.Max(ZoneSystem.instance.GetGroundHeight(to), Floating.GetLiquidLevel(to)), to.z);
+                // On the ground, or swimming on the water; in a dungeon, on the floor of its rooms there.
+                var to = words.Length == 2 && Nearest(words[1]) is var seen && seen ? seen.transform.position : new Vector3(Number(words, 1, 0), 0, Number(words, 2, 0));
+                if (Player.InInterior() && Physics.Raycast(new Vector3(to.x, Player.transform.position.y + 3, to.z), Vector3.down, out var floor, 12, 0)) Player.transform.position = floor.point;
+                else if (Player.InInterior()) { Say("No floor there."); break; }
+                else Player.transform.position = new Vector3(to.x, Math.Max(ZoneSystem.instance.GetGroundHeight(to), Floating.GetLiquidLevel(to)), to.z);
                 Say("The player is at " + Player.transform.position.x + ", " + Player.transform.position.z + ".");
                 break;
             case "screen": Screen(); break;
@@ -238,7 +240,8 @@ public static class Actions
             return;
         }
         var view = target.GetComponent<ZNetView>();
-        if (view && view.IsValid()) view.Destroy();
+        if (target.GetComponent<Destructible>()) target.GetComponent<Destructible>().Destroy();
+        else if (view && view.IsValid()) view.Destroy();
         else UnityEngine.Object.Destroy(target);
         Say("Destroyed " + target.name + ".");
     }
@@ -275,8 +278,11 @@ public static class Actions
         var here = Player.transform.position;
         var target = UnityEngine.Object.FindObjectsOfType<Character>().Where(c => c != Player && Utils.GetPrefabName(c.gameObject) == prefab && !c.IsDead())
             .OrderBy(c => Vector3.Distance(c.transform.position, here)).FirstOrDefault();
+        var hit = new HitData { m_damage = damage, m_attacker = Player.GetComponent<ZNetView>().GetZDO().m_uid };
+        var thing = Nearest(prefab)?.GetComponent<Destructible>();
+        if (!target && thing) { thing.Damage(hit); Say(thing.name + " takes " + damage + " damage" + (thing.m_health > 0 ? "." : ": destroyed.")); return; }
         if (!target) { Say("No " + prefab + " in sight."); return; }
-        target.Damage(new HitData { m_damage = damage });
+        target.Damage(hit);
         Say(target.name + " takes " + damage + " damage: health " + target.GetHealth().ToString("0") + "/" + target.GetMaxHealth().ToString("0") + (target.IsDead() ? ", dead." : "."));
     }
 
@@ -369,7 +375,7 @@ public static class Actions
         var found = UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects()
             .SelectMany(go => go.GetComponent<ZNetView>() ? new[] { go }
                 : go.transform.Cast<Transform>().Select(t => t.gameObject).Where(c => ZNetScene.instance.GetPrefab(Utils.GetPrefabName(c))))
-            .Where(go => go.activeInHierarchy && Vector3.Distance(go.transform.position, here) <= radius)
+            .Where(go => go.activeInHierarchy && go != Player.gameObject && Vector3.Distance(go.transform.position, here) <= radius)
             .OrderBy(go => Vector3.Distance(go.transform.position, here)).ToList();
         foreach (var go in found)
         {

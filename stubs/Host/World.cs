@@ -107,6 +107,7 @@ public static partial class World
         new GameObject("TreasureChest_meadows").transform.SetParent(house.transform, false);
         house.transform.GetChild(0).localPosition = new Vector3(2, 0, 2);
         QuestItems();
+        QuestWorld();
         Sea();
 
         recipes.Add(Recipe("Recipe_Sausages", "Sausages", "piece_cauldron"));
@@ -151,11 +152,13 @@ public static partial class World
         Jotunn.Main.RaiseGameEvents();
         if (client != null) Jotunn.Managers.SynchronizationManager.Instance.Connect("server", client == "admin");
 
-        var player = new GameObject("Player").AddComponent<Player>();
+        // The player is a networked object, as in the game: its hits name it as the attacker.
+        var player = new GameObject("Player", typeof(ZNetView)).AddComponent<Player>();
         player.transform.position = Vector3.zero;
         player.m_unarmedWeapon = Drop("PlayerUnarmed");
         Gui();
         QuestParts();
+        QuestWorldParts();
     }
 
     /// <summary>The HUD's hotkey bar, and the inventory window whose slots open the tooltip window.</summary>

@@ -38,6 +38,12 @@ public struct Vector3
 
     public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
 
+    public float this[int index]
+    {
+        get => index == 0 ? x : index == 1 ? y : z;
+        set { if (index == 0) x = value; else if (index == 1) y = value; else z = value; }
+    }
+
     public static Vector3 zero => new(0f, 0f, 0f);
     public static Vector3 one => new(1f, 1f, 1f);
     public static Vector3 up => new(0f, 1f, 0f);
