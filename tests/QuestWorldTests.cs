@@ -66,4 +66,54 @@ public class QuestWorldTests
         Assert.Contains("<color=#59D959>- Read Miki Ninety's letter</color>", parts[3]);
         Assert.Contains("Quest completed: Ninety to One", parts[4]);
     }
+
+    [Fact]
+    public void TrailLeadsToTheInspectSpot()
+    {
+        var output = HostRun.Run(Lines(new[] { "rnr quest complete troldad_01_jackies_supper", "/goto troldad", "/look troldad", "/interact shift", "/click Accept", "/key Escape", "/wait 1" },
+            new[] { "/goto pin", "/wait 1", "/goto pin", "/wait 1", "/goto pin", "/wait 1", "/screen", "/goto pin", "/wait 1", "/goto pin", "/wait 1", "/goto pin", "/wait 1",
+                "/look RNR quest scenery satchel", "/hover", "/interact", "/wait 1", "/screen", "/inventory" }), Trader);
+        var parts = output.Replace("\r", "").Split("Facing RNR quest scenery satchel");
+        // Each track reached counts on the HUD, the next one's circle on the map.
+        Assert.Contains("- Follow the scent Jackie picked up 2/5  <color=#999999>", parts[0]);
+        // At the end the satchel shows its prompt; digging it up gives it and moves the quest on.
+        Assert.Contains("Buried satchel\n[<color=yellow><b>E</b></color>] Dig up the satchel", parts[1]);
+        Assert.Contains("<color=#59D959>- Dig up Troldad's old satchel</color>", parts[1]);
+        Assert.Contains("RNR_Satchel x1 (Hunter's Satchel)", parts[1]);
+    }
+
+    [Fact]
+    public void KillGroupSpawnsAtTheSiteAndEndsWhenAllAreDead()
+    {
+        var lines = Lines(new[] { "rnr quest complete troldad_01_jackies_supper", "rnr quest complete troldad_02_dog_knows", "/goto troldad", "/look troldad", "/interact shift", "/click Accept", "/key Escape", "/wait 1" },
+            new[] { "/goto 600 290", "/wait 1", "/near 60", "/goto 600 200", "/wait 1", "/screen" },
+            Enumerable.Repeat("/kill Greydwarf", 6).Concat(Enumerable.Repeat("/kill Greydwarf_Shaman", 3)).Concat(Enumerable.Repeat("/kill Greydwarf_Elite", 2)).ToArray(),
+            new[] { "/wait 1", "/screen", "/kill Greydwarf_Elite", "/wait 1", "/screen" });
+        var parts = HostRun.Run(lines, Trader).Replace("\r", "").Split("The player is at ");
+        // Away from the site nothing; at it the twelve of the group stand 8-18 m around it.
+        Assert.Contains("Nothing within 60 m.", parts[2]);
+        Assert.Contains("group kg1 spawned (12 creatures)", parts[3]);
+        Assert.Contains("- Drive the Greydwarfs out of the ruins 0/12", parts[3]);
+        var kills = parts[3].Split("Greydwarf_Elite(Clone) died.");
+        Assert.Contains("- Drive the Greydwarfs out of the ruins 11/12", kills[2]);
+        Assert.Contains("<color=#59D959>- Drive the Greydwarfs out of the ruins</color>", kills[3]);
+    }
+
+    [Fact]
+    public void BaitPlacedAndHidingBringsTheGroup()
+    {
+        var output = HostRun.Run(Lines(new[] { "rnr quest complete rudy_01_hunters_stock", "rnr quest complete rudy_02_broken_trail", "/goto rudy_warg", "/look rudy_warg", "/interact shift", "/click Accept", "/key Escape", "/wait 1" },
+            new[] { "/goto pin", "/wait 1", "/goto RNR quest scenery bait spot", "/look RNR quest scenery bait spot", "/hover", "/interact", "/wait 1", "/inventory",
+                "/wait 10", "/near 40", "/key LeftControl", "/wait 4", "/near 22", "/wait 2", "/near 40", "/screen" }), Trader);
+        var parts = output.Replace("\r", "").Split("Facing RNR quest scenery bait spot");
+        Assert.Contains("[<color=yellow><b>E</b></color>] Hang the bait", parts[1]);
+        Assert.DoesNotContain("RNR_BaitFly", parts[1]);
+        // Standing does not count; five seconds crouched at the bait bring the group 24-32 m away.
+        var waits = parts[1].Split("group bait spawned (16 creatures)");
+        Assert.Equal(2, waits.Length);
+        Assert.DoesNotContain("Greydwarf", waits[0]);
+        Assert.Contains("Nothing within 22 m.", waits[0]);
+        Assert.Contains("Greydwarf_Elite(Clone)", waits[1]);
+        Assert.Contains("- Bring down the Brute and its pack 0/16", waits[1]);
+    }
 }

@@ -136,6 +136,8 @@ public partial class Player : Humanoid
 
     private void Update()
     {
+        // The crouch key crouches or stands up again, as in the game.
+        if (this == m_localPlayer && Input.GetKeyDown(KeyCode.LeftControl)) m_crouchToggled = !m_crouchToggled;
         UpdateFood(Time.deltaTime);
         m_seman.Update(Time.deltaTime);
     }

@@ -90,7 +90,8 @@ public static class Actions
                 break;
             case "goto":
                 // On the ground, or swimming on the water; in a dungeon, on the floor of its rooms there.
-                var to = words.Length == 2 && Nearest(words[1]) is var seen && seen ? seen.transform.position : new Vector3(Number(words, 1, 0), 0, Number(words, 2, 0));
+                var to = (rest == "pin" ? Minimap.instance.m_pins.FirstOrDefault()?.m_pos : float.TryParse(words.ElementAtOrDefault(1), out _) ? null : Nearest(rest)?.transform.position)
+                    ?? new Vector3(Number(words, 1, 0), 0, Number(words, 2, 0));
                 if (Player.InInterior() && Physics.Raycast(new Vector3(to.x, Player.transform.position.y + 3, to.z), Vector3.down, out var floor, 12, 0)) Player.transform.position = floor.point;
                 else if (Player.InInterior()) { Say("No floor there."); break; }
                 else Player.transform.position = new Vector3(to.x, Math.Max(ZoneSystem.instance.GetGroundHeight(to), Floating.GetLiquidLevel(to)), to.z);

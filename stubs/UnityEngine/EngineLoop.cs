@@ -301,7 +301,7 @@ public static class Time
     internal static int frameCount { get; set; }
 }
 
-public enum KeyCode { Tab = 9, Escape = 27, RightShift = 303, LeftShift = 304 }
+public enum KeyCode { Tab = 9, Escape = 27, RightShift = 303, LeftShift = 304, LeftControl = 306 }
 
 public static class Input
 {
