@@ -116,4 +116,67 @@ public class QuestWorldTests
         Assert.Contains("Greydwarf_Elite(Clone)", waits[1]);
         Assert.Contains("- Bring down the Brute and its pack 0/16", waits[1]);
     }
+
+    [Fact]
+    public void BirdsAndNestsAreCounted()
+    {
+        var birds = HostRun.Run(Lines(new[] { "rnr quest complete rudy_01_hunters_stock", "rnr quest complete rudy_02_broken_trail", "rnr quest complete rudy_03_bait" },
+            new[] { "/goto rudy_warg", "/look rudy_warg", "/interact shift", "/click Accept", "/key Escape", "/wait 1", "/goto 0 -100", "/hit Crow", "/wait 1", "/screen",
+                "/goto 240 -240", "/hit Crow", "/hit Crow", "/wait 1", "/screen", "/goto -600 -300", "/hit Crow", "/wait 1", "/screen" }), Trader).Replace("\r", "");
+        // A bird shot more than 120 m away does not count; near ones count for the step of the biome they fell in.
+        var parts = birds.Split("The player is at ");
+        Assert.Contains("Crow(Clone) takes 10 damage: destroyed.", parts[2]);
+        Assert.Contains("- Bring down birds over the open Meadows 0/3", parts[2]);
+        Assert.Contains("- Bring down birds over the open Meadows 2/3", parts[3]);
+        Assert.DoesNotContain("bird killed in BlackForest", birds);
+        Assert.Contains("- Bring down birds over the open Meadows 2/3", parts[4]);
+        var nests = HostRun.Run(Lines(new[] { "/goto rudy_warg", "/look rudy_warg", "/interact shift", "/click Accept", "/key Escape", "/wait 1", "/goto -450 -350",
+            "/kill Spawner_GreydwarfNest", "/wait 1", "/screen", "/hit Spawner_GreydwarfNest 60", "/wait 1", "/screen", "/hit Spawner_GreydwarfNest 60", "/wait 1", "/screen" }), Trader);
+        // A nest that falls to something else does not count; one the player breaks counts once it is broken.
+        var screens = nests.Replace("\r", "").Split("<color=#FFD140>Cutting the Nests</color>");
+        Assert.Contains("- Tear down the greydwarf nests in the Black Forest 0/3", screens[^3]);
+        Assert.Contains("Spawner_GreydwarfNest(Clone) takes 60 damage.", screens[^3]);
+        Assert.Contains("- Tear down the greydwarf nests in the Black Forest 0/3", screens[^2]);
+        Assert.Contains("- Tear down the greydwarf nests in the Black Forest 1/3", screens[^1]);
+    }
+
+    [Fact]
+    public void GhostsInTheCryptDropEctoplasmAndAreReplenished()
+    {
+        var output = HostRun.Run(Lines(new[] { "rnr quest complete midka_q1_supplies", "rnr quest complete midka_q2_miki", "rnr quest complete midka_q3_rudy", "rnr quest complete midka_q4_matcha" },
+            Accept, new[] { "/wait 1", "/goto 700 -550", "/wait 1", "/look dungeon_entrance", "/interact", "/wait 7", "/near 40", "/kill Ghost", "/kill Ghost", "/wait 1", "/near 40",
+                "/goto 700 -548", "/wait 5", "/near 40", "/kill Ghost", "/kill Ghost", "/kill Ghost", "/kill Ghost", "/wait 1", "/screen",
+                "/goto Ectoplasm", "/pickup", "/goto Ectoplasm", "/pickup", "/goto Ectoplasm", "/pickup", "/wait 1", "/screen" }), Trader).Replace("\r", "");
+        // Inside the crypt three one-star ghosts and a two-star one, each dropping Ectoplasm.
+        Assert.Equal(3, output.Split(" (1 star, drops Ectoplasm) spawned at ").Length - 1);
+        Assert.Single(output.Split(" (2 stars, drops Ectoplasm) spawned at ").Skip(1));
+        var near = output.Split("Ghost(Clone) died.");
+        Assert.Equal(4, near[0].Split("Ghost(Clone) {health 60/60").Length - 1);
+        // Two killed: two drops lie there, and a ghost comes back while fewer than three are up or in hand.
+        var killed = near[2].Split("The player is at ");
+        Assert.Equal(2, killed[0].Split("Ectoplasm(Clone) x1").Length - 1);
+        Assert.Equal(2, killed[0].Split("Ghost(Clone) {health").Length - 1);
+        Assert.Equal(3, killed[1].Split("Ghost(Clone) {health").Length - 1);
+        Assert.Contains("<color=#59D959>- Kill the paranormal entities</color>", near[^1]);
+        Assert.Contains("<color=#59D959>- Collect ectoplasm</color>", near[^1]);
+    }
+
+    [Fact]
+    public void BossKilledByThePlayerCreditsItsTrophy()
+    {
+        string[] Quest(params string[] then) => Lines(new[] { "rnr quest complete encek_01_man_who_came_back", "rnr quest complete encek_02_stolen_standard",
+            "rnr quest complete encek_03_arm_the_living", "rnr quest complete encek_04_name_on_stone", "/goto encek", "/look encek", "/interact shift", "/click Accept",
+            "/key Escape", "/wait 1", "/goto 2000 1000", "/wait 1" }, then);
+        // Hit by the player within 100 m: it falls, the trophy is given and the kill step and the trophy step are done.
+        var output = HostRun.Run(Quest("/hit Bonemass 100", "/hit Bonemass 5000", "/wait 1", "/screen", "/inventory"), Trader).Replace("\r", "");
+        Assert.Contains("[Message] The Bonemass falls.", output);
+        Assert.Contains("<color=#59D959>- Take the Bonemass Trophy</color>", output);
+        Assert.Contains("TrophyBonemass x1", output);
+        // Killed without the player's hit it gives nothing; the trophy it drops, once taken, still does the kill step.
+        var other = HostRun.Run(Quest("/kill Bonemass", "/wait 1", "/screen", "/goto 2000 1012", "/pickup", "/wait 1", "/screen"), Trader).Replace("\r", "");
+        Assert.DoesNotContain("The Bonemass falls.", other);
+        var screens = other.Split("<color=#FFD140>Proof of Worth</color>");
+        Assert.Contains("- Bring Bonemass down  <color=#999999>", screens[^2]);
+        Assert.Contains("<color=#59D959>- Bring Bonemass down</color>", screens[^1]);
+    }
 }

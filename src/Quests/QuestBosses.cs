@@ -10,11 +10,12 @@ using System.Linq;
 
 namespace RootsAndRemedies.Foods.Quests
 {
-    // When a boss dies, report its prefab, position and the players recorded as having damaged it.
+    // When a boss dies, report its prefab, position and the players recorded as having damaged it (read before its
+    // death takes the boss's ZDO with it).
     [HarmonyPatch(typeof(Character), nameof(Character.OnDeath))]
     internal static class QuestBossDeathPatch
     {
-        private static void Postfix(Character __instance)
+        private static void Prefix(Character __instance)
         {
             try
             {

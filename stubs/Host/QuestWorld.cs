@@ -17,7 +17,7 @@ public static partial class World
     private static readonly (string Prefab, float X, float Z)[] Wildlife =
     {
         ("Crow", 240, -240), ("Crow", 246, -236), ("Crow", 236, -246), ("Crow", -600, -300), ("Crow", -606, -296), ("Crow", -596, -306),
-        ("Seagull", 300, 1090), ("Spawner_GreydwarfNest", -450, -350), ("Spawner_GreydwarfNest", -470, -330), ("Spawner_GreydwarfNest", -430, -370),
+        ("Seagull", 300, 1090), ("Spawner_GreydwarfNest", -450, -350), ("Spawner_GreydwarfNest", -470, -330), ("Spawner_GreydwarfNest", -430, -370), ("Spawner_GreydwarfNest", -460, -380),
     };
 
     /// <summary>The quest creatures, items, birds and nests, and the locations' prefabs.</summary>
