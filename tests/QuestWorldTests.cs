@@ -179,4 +179,25 @@ public class QuestWorldTests
         Assert.Contains("- Bring Bonemass down  <color=#999999>", screens[^2]);
         Assert.Contains("<color=#59D959>- Bring Bonemass down</color>", screens[^1]);
     }
+
+    [Fact]
+    public void FishermansBookAtNightAndBarrelsByBoat()
+    {
+        var book = HostRun.Run(Lines(new[] { "/goto grimvald", "/look grimvald", "/interact shift", "/click Accept", "/key Escape", "/wait 1",
+            "/goto 600 200", "/wait 1", "/near 5", "/screen", "/wait 820", "/near 5", "/goto RNR_FishermanBook", "/pickup", "/wait 1", "/screen" }), Trader).Replace("\r", "");
+        // By day the house is empty and the HUD says to wait; at night the book lies there and taking it moves the quest on.
+        var night = book.Substring(book.IndexOf("The player is at 600, 200.")).Split("RNR_FishermanBook(Clone) x1");
+        Assert.DoesNotContain("RNR_FishermanBook", night[0]);
+        Assert.Contains("- Find the Old Fisherman's house at night (wait for nightfall)", night[0]);
+        Assert.Contains("<color=#59D959>- Go inside and search for the recipe book</color>", night[1]);
+        var barrels = HostRun.Run(Lines(new[] { "rnr quest complete grimvald_q1_recipe", "/goto grimvald", "/look grimvald", "/interact shift", "/click Accept", "/key Escape",
+            "/wait 1", "/goto 0 1134", "/give FineWood 30", "/give Resin 20", "/build Karve", "/goto Karve", "/sail pin", "/wait 1", "/near 100", "/sail RNR_KelpBarrel", "/pickup",
+            "/wait 1", "/near 300", "/screen" }), Trader).Replace("\r", "");
+        // Sailing to the place, one barrel floats there; taken from the boat, the next one is circled elsewhere.
+        var sailed = barrels.Split("Sailed to ");
+        Assert.Single(sailed[1].Split("RNR_KelpBarrel(Clone) x1").Skip(1));
+        Assert.Contains("Added Kelp Barrel", sailed[2]);
+        Assert.DoesNotContain("RNR_KelpBarrel(Clone)", sailed[2]);
+        Assert.Contains("- Find the barrels: 1/3", sailed[2]);
+    }
 }

@@ -19,8 +19,8 @@ public class WyrmTests
     private static string[] Quest(string done, params string[] then) => new[]
     {
         "devcommands", "rnr quest complete grimvald_q1_recipe", "rnr quest complete grimvald_q2_barrels", done,
-        "/goto 150 -136", "/look grimvald", "/interact shift", "/click Track", "/click Accept", "/key Escape",
-        "/goto 0 1134", "/give FineWood 30", "/give Resin 20", "/build Karve", "/goto 0 1132",
+        "/goto grimvald", "/look grimvald", "/interact shift", "/click Track", "/click Accept", "/key Escape",
+        "/goto 0 1134", "/give FineWood 30", "/give Resin 20", "/build Karve", "/goto Karve",
     }.Concat(then).ToArray();
 
     [Fact]
@@ -99,7 +99,7 @@ public class WyrmTests
     {
         var output = HostRun.Run(Quest("rnr quest list",
             "/sail pin", "rnr quest list", "/sail RNR Shoal", "rnr quest list", "/wait 6", "/sail 0 1140", "rnr quest list", "/screen",
-            "/goto 150 -136", "/look grimvald", "/interact shift", "/screen"), Trader);
+            "/goto grimvald", "/look grimvald", "/interact shift", "/screen"), Trader);
         // Near the shoal's circle the Near step is done; at the shoal by boat the EnterByBoat step.
         Assert.Contains("grimvald_q3_shoal [grimvald] Active step 1", output);
         Assert.Contains("grimvald_q3_shoal [grimvald] Active step 2", output);
@@ -116,7 +116,7 @@ public class WyrmTests
         var output = HostRun.Run(Quest("rnr quest complete grimvald_q3_shoal",
             "/sail pin", "/sail RNR Shoal", "/wait 6", "/sail 0 1140", "rnr quest list",
             "/sail pin", "/sail RNR Shoal", "rnr quest list", "/wait 10.5", "rnr quest list", "/hit Serpent 900", "/hit Serpent 900", "/hit Serpent 900", "/wait 3", "rnr quest list",
-            "/near 3", "/pickup", "/sail 0 1140", "/goto 150 -136", "/look grimvald", "/interact shift", "/screen", "rnr quest list"), Trader);
+            "/near 3", "/pickup", "/sail 0 1140", "/goto grimvald", "/look grimvald", "/interact shift", "/screen", "rnr quest list"), Trader);
         Assert.Contains("[Message] Quest accepted: A Tale Come True", output);
         // Sailing off while the water boils sends the quest back to its first step (FleeResetsTo 0).
         var fled = output.Split("Sailed to 0, 1140.")[1].Split('\n').First(line => line.StartsWith("grimvald_q4"));

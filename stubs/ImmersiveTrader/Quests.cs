@@ -47,7 +47,7 @@ public class Trader : MonoBehaviour, Hoverable, Interactable
     {
         ("midka", "Midka", new Vector3(0, 0, 4)), ("troldad", "Troldad", new Vector3(40, 0, -30)),
         ("rudy_warg", "Rudy Warg", new Vector3(-60, 0, 50)), ("encek", "Encek", new Vector3(90, 0, 80)),
-        ("mokra_dzika", "Mokra Dzika", new Vector3(-120, 0, -90)), ("grimvald", "Grimvald", new Vector3(150, 0, -140)),
+        ("mokra_dzika", "Mokra Dzika", new Vector3(-120, 0, -90)), ("grimvald", "Grimvald", new Vector3(150, 0, 1060)),
     };
 
     internal static void PlaceAll()
