@@ -72,7 +72,8 @@ public class QuestWorldTests
     {
         var output = HostRun.Run(Lines(new[] { "rnr quest complete troldad_01_jackies_supper", "/goto troldad", "/look troldad", "/interact shift", "/click Accept", "/key Escape", "/wait 1" },
             new[] { "/goto pin", "/wait 1", "/goto pin", "/wait 1", "/goto pin", "/wait 1", "/screen", "/goto pin", "/wait 1", "/goto pin", "/wait 1", "/goto pin", "/wait 1",
-                "/look RNR quest scenery satchel", "/hover", "/interact", "/wait 1", "/screen", "/inventory" }), Trader);
+                "/look RNR quest scenery satchel", "/hover", "/interact", "/wait 1", "/screen", "/inventory",
+                "/goto troldad", "/effects 400", "/look troldad", "/interact shift", "/key Escape", "/wait 1", "/effects 400" }), Trader);
         var parts = output.Replace("\r", "").Split("Facing RNR quest scenery satchel");
         // Each track reached counts on the HUD, the next one's circle on the map.
         Assert.Contains("- Follow the scent Jackie picked up 2/5  <color=#999999>", parts[0]);
@@ -80,6 +81,10 @@ public class QuestWorldTests
         Assert.Contains("Buried satchel\n[<color=yellow><b>E</b></color>] Dig up the satchel", parts[1]);
         Assert.Contains("<color=#59D959>- Dig up Troldad's old satchel</color>", parts[1]);
         Assert.Contains("RNR_Satchel x1 (Hunter's Satchel)", parts[1]);
+        // The tracks stay while the quest lasts; the finished quest's props are cleared.
+        var done = parts[1].Split("Quest completed: The Dog Knows");
+        Assert.Contains("RNR quest scenery dug at ", done[0]);
+        Assert.DoesNotContain("RNR quest scenery", done[1]);
     }
 
     [Fact]
@@ -103,11 +108,16 @@ public class QuestWorldTests
     public void BaitPlacedAndHidingBringsTheGroup()
     {
         var output = HostRun.Run(Lines(new[] { "rnr quest complete rudy_01_hunters_stock", "rnr quest complete rudy_02_broken_trail", "/goto rudy_warg", "/look rudy_warg", "/interact shift", "/click Accept", "/key Escape", "/wait 1" },
-            new[] { "/goto pin", "/wait 1", "/goto RNR quest scenery bait spot", "/look RNR quest scenery bait spot", "/hover", "/interact", "/wait 1", "/inventory",
+            new[] { "/goto pin", "/wait 1", "/goto RNR quest scenery bait spot", "/drop RNR_BaitFly", "/look RNR quest scenery bait spot", "/interact", "/wait 1", "rnr quest list",
+                "/pickup", "/look RNR quest scenery bait spot", "/hover", "/interact", "/wait 1", "/inventory",
                 "/wait 10", "/near 40", "/key LeftControl", "/wait 4", "/near 22", "/wait 2", "/near 40", "/screen" }), Trader);
         var parts = output.Replace("\r", "").Split("Facing RNR quest scenery bait spot");
-        Assert.Contains("[<color=yellow><b>E</b></color>] Hang the bait", parts[1]);
-        Assert.DoesNotContain("RNR_BaitFly", parts[1]);
+        // Without the bait the stake says so and the step stays; with it the bait is hung.
+        Assert.Contains("[Message] You have nothing to leave here.", parts[1]);
+        Assert.Contains("rudy_03_bait [rudy_warg] Active step 1", parts[1]);
+        Assert.Contains("[<color=yellow><b>E</b></color>] Hang the bait", parts[2]);
+        Assert.DoesNotContain("RNR_BaitFly", parts[2]);
+        parts = new[] { parts[0], parts[2] };
         // Standing does not count; five seconds crouched at the bait bring the group 24-32 m away.
         var waits = parts[1].Split("group bait spawned (16 creatures)");
         Assert.Equal(2, waits.Length);

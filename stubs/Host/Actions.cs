@@ -40,6 +40,7 @@ public static class Actions
                 break;
             case "near": Near(words.Length > 1 && float.TryParse(words[1], out var r) ? r : 10); break;
             case "eat": Use(rest, item => Player.ConsumeItem(Inventory, item)); break;
+            case "drop": Use(rest, item => Inventory.RemoveOneItem(item) && UnityEngine.Object.Instantiate(item.m_dropPrefab, Player.transform.position + Player.transform.forward, Quaternion.identity)); break;
             case "foods":
                 Say("Health: " + Player.GetHealth().ToString("0") + "/" + Player.GetMaxHealth().ToString("0"));
                 foreach (var food in Player.GetFoods()) Say(food.m_item.m_shared.m_name + ": " + Math.Ceiling(food.m_time) + " s left");
