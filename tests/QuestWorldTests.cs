@@ -210,4 +210,17 @@ public class QuestWorldTests
         Assert.DoesNotContain("RNR_KelpBarrel(Clone)", sailed[2]);
         Assert.Contains("- Find the barrels: 1/3", sailed[2]);
     }
+
+    [Fact]
+    public void CryptRunestoneReadsAndPinsTheAltar()
+    {
+        var output = HostRun.Run(Lines(new[] { "rnr quest complete encek_01_man_who_came_back", "rnr quest complete encek_02_stolen_standard",
+            "rnr quest complete encek_03_arm_the_living", "/goto encek", "/look encek", "/interact shift", "/click Accept", "/key Escape", "/wait 1", "/goto 1600 300", "/wait 1",
+            "/look dungeon_entrance", "/interact", "/wait 8", "/goto Runestone", "/wait 1", "/look RNR quest spot", "/hover", "/interact", "/wait 1", "/screen" }), Trader).Replace("\r", "");
+        // Inside the sunken crypt its own runestone is the tablet; reading it marks the boss's altar on the map.
+        Assert.Contains("using the runestone that is already in the dungeon.", output);
+        Assert.Contains("The Stone Tablet\n[<color=yellow><b>E</b></color>] Read the inscription", output);
+        Assert.Contains("The Stone Tablet\nHere sleeps the Mass of Bones.", output);
+        Assert.Contains("[Map] Boss pin Bonemass at 2000, 1000", output);
+    }
 }

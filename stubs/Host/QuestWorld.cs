@@ -1,7 +1,7 @@
 // Stand-in for the game's world as the quest objectives meet it: the prefabs of the locations the quests look for (a
-// ruined stone house, dungeons whose entrance leads into rooms far above the world, swamp ruins, huts and graves, the
-// Bonemass altar with its boss), the creatures the quests spawn or kill (Troll, Ghost, the Greydwarfs, Wraith, Blobs,
-// Bonemass) with their drops, and the birds and Greydwarf nests that stand in the world.
+// ruined stone house, dungeons whose entrance leads into rooms far above the world, the sunken crypt's with a runestone,
+// swamp ruins, huts and graves, the Bonemass altar with its boss), the creatures the quests spawn or kill (Troll, Ghost,
+// the Greydwarfs, Wraith, Blobs, Bonemass) with their drops, and the birds and Greydwarf nests that stand in the world.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -47,6 +47,8 @@ public static partial class World
         var stoneHouse = Location("StoneHouse3");
         foreach (var (x, z) in new[] { (-4, 0), (4, 0), (0, -4), (0, 4) }) Part(stoneHouse, "stone_wall_1x1", x, 0, z);
         foreach (var name in new[] { "TrollCave02", "Crypt2", "SunkenCrypt4" }) Dungeon(Location(name));
+        // The sunken crypt's runestone stands in one of its rooms.
+        Part(locationPrefabs["SunkenCrypt4"], "Runestone", 12, 5000, 36).AddComponent<RuneStone>();
         Part(Location("SwampRuin1"), "stone_wall_1x1", 3, 0, 0);
         Part(Location("SwampHut1"), "wood_beam", 2, 0, 2);
         Location("Grave1");
