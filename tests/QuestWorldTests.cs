@@ -1,0 +1,226 @@
+using System.Linq;
+using Xunit;
+
+namespace RootsAndRemedies.Tests;
+
+/// <summary>The quests' objectives in the world: targets found and marked, steps advanced by what the player does,
+/// the props, creatures and items the quests place, the dungeon stage and the counters.</summary>
+public class QuestWorldTests
+{
+    private const string Trader = "--mods ImmersiveTrader=1.2.0";
+
+    private static readonly string[] Accept = { "/look midka", "/interact shift", "/click Accept", "/key Escape" };
+
+    private static string[] Lines(params string[][] parts) => new[] { "devcommands", "god" }.Concat(parts.SelectMany(p => p)).ToArray();
+
+    [Fact]
+    public void BuildingQuestFromAcceptToTurnIn()
+    {
+        var output = HostRun.Run(Lines(Accept, new[]
+        {
+            "/wait 1", "/screen", "/goto 598 280", "/wait 1", "/near 10", "/goto 600 240", "/wait 1", "/screen", "/goto 600 200", "/wait 1", "/near 6", "/pickup", "/wait 1", "/screen",
+            "/goto 0 2", "/look midka", "/interact shift", "/inventory",
+        }), Trader);
+        // The stone house in the black forest is found and circled on the map.
+        Assert.Contains("Quest midka_q1_supplies: 1 matching locations in the world (StoneHouse), 1 usable.", output);
+        var parts = output.Split("The player is at ");
+        Assert.Contains("[Map] EventArea pin  at ", parts[0]);
+        // Far from it nothing is there; near it the marker step is done, at it the house stands and the crate lies in it.
+        Assert.Contains("Nothing within 10 m.", parts[1]);
+        Assert.Contains("<color=#59D959>- Search for Midka's old hiding place</color>", parts[2]);
+        Assert.Contains("- Find the ruined stone house  <color=#999999>", parts[2]);
+        Assert.Contains("RNR_MidkaSupplies(Clone) x1", parts[3]);
+        Assert.Equal(4, parts[3].Split("stone_wall_1x1(Clone) at 4.0 m").Length - 1);
+        Assert.Contains("<color=#59D959>- Search the building for Midka's medical supplies</color>", parts[3]);
+        Assert.Contains("- Return to Midka with the crate", parts[3]);
+        // Shift+E at Midka with the crate completes the quest and pays; the crate is kept for the next one.
+        Assert.Contains("Quest completed: For a Darker Day", parts[4]);
+        Assert.Contains("Coins x100 (Coins)", parts[4]);
+        Assert.Contains("RNR_MidkaSupplies x1", parts[4]);
+    }
+
+    [Fact]
+    public void TrollAtTheCaveAndMikisLetterInside()
+    {
+        var output = HostRun.Run(Lines(new[] { "rnr quest complete midka_q1_supplies" }, Accept, new[]
+        {
+            "/goto -500 560", "/wait 1", "/near 100", "/goto -500 630", "/wait 1", "/near 50", "/screen", "/kill Troll", "/wait 1", "/screen",
+            "/look dungeon_entrance", "/hover", "/interact", "/wait 7", "/screen", "/goto RNR_MikiLetter", "/pickup", "/wait 1", "/screen",
+            "/eat RNR_MikiLetter", "/wait 1", "/screen", "/look dungeon_exit", "/interact", "/goto 0 2", "/look midka", "/interact shift",
+        }), Trader);
+        var parts = output.Replace("\r", "").Split("The player is at ");
+        // No troll far from the cave; near its mouth a two-star troll stands, and its death advances the kill step.
+        Assert.Contains("Nothing within 100 m.", parts[1]);
+        Assert.Contains("quest troll (2 stars) spawned at the cave entrance", parts[2]);
+        Assert.Contains("Troll(Clone) {health 600/600", parts[2]);
+        var killed = parts[2].Split("Troll(Clone) died.");
+        Assert.Contains("- Kill the Troll at the cave entrance  <color=#999999>", killed[0]);
+        Assert.Contains("<color=#59D959>- Kill the Troll at the cave entrance</color>", killed[1]);
+        // Through the entrance into the cave: after a while Miki's remains and letter lie on a floor of its rooms.
+        Assert.Contains("[<color=yellow><b>E</b></color>] Enter", killed[1]);
+        Assert.Contains("Miki's remains and letter placed inside at", killed[1]);
+        Assert.Contains("Added Miki Ninety's Letter", parts[3]);
+        // Reading it advances the step; with the letter and the crate the quest is turned in.
+        Assert.Contains("- Read Miki Ninety's letter\n", parts[3]);
+        Assert.Contains("Miki Ninety's Letter\nA letter in Miki Ninety's crooked hand.", parts[3]);
+        Assert.Contains("<color=#59D959>- Read Miki Ninety's letter</color>", parts[3]);
+        Assert.Contains("Quest completed: Ninety to One", parts[4]);
+    }
+
+    [Fact]
+    public void TrailLeadsToTheInspectSpot()
+    {
+        var output = HostRun.Run(Lines(new[] { "rnr quest complete troldad_01_jackies_supper", "/goto troldad", "/look troldad", "/interact shift", "/click Accept", "/key Escape", "/wait 1" },
+            new[] { "/goto pin", "/wait 1", "/goto pin", "/wait 1", "/goto pin", "/wait 1", "/screen", "/goto pin", "/wait 1", "/goto pin", "/wait 1", "/goto pin", "/wait 1",
+                "/look RNR quest scenery satchel", "/hover", "/interact", "/wait 1", "/screen", "/inventory",
+                "/goto troldad", "/effects 400", "/look troldad", "/interact shift", "/key Escape", "/wait 1", "/effects 400" }), Trader);
+        var parts = output.Replace("\r", "").Split("Facing RNR quest scenery satchel");
+        // Each track reached counts on the HUD, the next one's circle on the map.
+        Assert.Contains("- Follow the scent Jackie picked up 2/5  <color=#999999>", parts[0]);
+        // At the end the satchel shows its prompt; digging it up gives it and moves the quest on.
+        Assert.Contains("Buried satchel\n[<color=yellow><b>E</b></color>] Dig up the satchel", parts[1]);
+        Assert.Contains("<color=#59D959>- Dig up Troldad's old satchel</color>", parts[1]);
+        Assert.Contains("RNR_Satchel x1 (Hunter's Satchel)", parts[1]);
+        // The tracks stay while the quest lasts; the finished quest's props are cleared.
+        var done = parts[1].Split("Quest completed: The Dog Knows");
+        Assert.Contains("RNR quest scenery dug at ", done[0]);
+        Assert.DoesNotContain("RNR quest scenery", done[1]);
+    }
+
+    [Fact]
+    public void KillGroupSpawnsAtTheSiteAndEndsWhenAllAreDead()
+    {
+        var lines = Lines(new[] { "rnr quest complete troldad_01_jackies_supper", "rnr quest complete troldad_02_dog_knows", "/goto troldad", "/look troldad", "/interact shift", "/click Accept", "/key Escape", "/wait 1" },
+            new[] { "/goto 600 290", "/wait 1", "/near 60", "/goto 600 200", "/wait 1", "/screen" },
+            Enumerable.Repeat("/kill Greydwarf", 6).Concat(Enumerable.Repeat("/kill Greydwarf_Shaman", 3)).Concat(Enumerable.Repeat("/kill Greydwarf_Elite", 2)).ToArray(),
+            new[] { "/wait 1", "/screen", "/kill Greydwarf_Elite", "/wait 1", "/screen" });
+        var parts = HostRun.Run(lines, Trader).Replace("\r", "").Split("The player is at ");
+        // Away from the site nothing; at it the twelve of the group stand 8-18 m around it.
+        Assert.Contains("Nothing within 60 m.", parts[2]);
+        Assert.Contains("group kg1 spawned (12 creatures)", parts[3]);
+        Assert.Contains("- Drive the Greydwarfs out of the ruins 0/12", parts[3]);
+        var kills = parts[3].Split("Greydwarf_Elite(Clone) died.");
+        Assert.Contains("- Drive the Greydwarfs out of the ruins 11/12", kills[2]);
+        Assert.Contains("<color=#59D959>- Drive the Greydwarfs out of the ruins</color>", kills[3]);
+    }
+
+    [Fact]
+    public void BaitPlacedAndHidingBringsTheGroup()
+    {
+        var output = HostRun.Run(Lines(new[] { "rnr quest complete rudy_01_hunters_stock", "rnr quest complete rudy_02_broken_trail", "/goto rudy_warg", "/look rudy_warg", "/interact shift", "/click Accept", "/key Escape", "/wait 1" },
+            new[] { "/goto pin", "/wait 1", "/goto RNR quest scenery bait spot", "/drop RNR_BaitFly", "/look RNR quest scenery bait spot", "/interact", "/wait 1", "rnr quest list",
+                "/pickup", "/look RNR quest scenery bait spot", "/hover", "/interact", "/wait 1", "/inventory",
+                "/wait 10", "/near 40", "/key LeftControl", "/wait 4", "/near 22", "/wait 2", "/near 40", "/screen" }), Trader);
+        var parts = output.Replace("\r", "").Split("Facing RNR quest scenery bait spot");
+        // Without the bait the stake says so and the step stays; with it the bait is hung.
+        Assert.Contains("[Message] You have nothing to leave here.", parts[1]);
+        Assert.Contains("rudy_03_bait [rudy_warg] Active step 1", parts[1]);
+        Assert.Contains("[<color=yellow><b>E</b></color>] Hang the bait", parts[2]);
+        Assert.DoesNotContain("RNR_BaitFly", parts[2]);
+        parts = new[] { parts[0], parts[2] };
+        // Standing does not count; five seconds crouched at the bait bring the group 24-32 m away.
+        var waits = parts[1].Split("group bait spawned (16 creatures)");
+        Assert.Equal(2, waits.Length);
+        Assert.DoesNotContain("Greydwarf", waits[0]);
+        Assert.Contains("Nothing within 22 m.", waits[0]);
+        Assert.Contains("Greydwarf_Elite(Clone)", waits[1]);
+        Assert.Contains("- Bring down the Brute and its pack 0/16", waits[1]);
+    }
+
+    [Fact]
+    public void BirdsAndNestsAreCounted()
+    {
+        var birds = HostRun.Run(Lines(new[] { "rnr quest complete rudy_01_hunters_stock", "rnr quest complete rudy_02_broken_trail", "rnr quest complete rudy_03_bait" },
+            new[] { "/goto rudy_warg", "/look rudy_warg", "/interact shift", "/click Accept", "/key Escape", "/wait 1", "/goto 0 -100", "/hit Crow", "/wait 1", "/screen",
+                "/goto 240 -240", "/hit Crow", "/hit Crow", "/wait 1", "/screen", "/goto -600 -300", "/hit Crow", "/wait 1", "/screen" }), Trader).Replace("\r", "");
+        // A bird shot more than 120 m away does not count; near ones count for the step of the biome they fell in.
+        var parts = birds.Split("The player is at ");
+        Assert.Contains("Crow(Clone) takes 10 damage: destroyed.", parts[2]);
+        Assert.Contains("- Bring down birds over the open Meadows 0/3", parts[2]);
+        Assert.Contains("- Bring down birds over the open Meadows 2/3", parts[3]);
+        Assert.DoesNotContain("bird killed in BlackForest", birds);
+        Assert.Contains("- Bring down birds over the open Meadows 2/3", parts[4]);
+        var nests = HostRun.Run(Lines(new[] { "/goto rudy_warg", "/look rudy_warg", "/interact shift", "/click Accept", "/key Escape", "/wait 1", "/goto -450 -350",
+            "/kill Spawner_GreydwarfNest", "/wait 1", "/screen", "/hit Spawner_GreydwarfNest 60", "/wait 1", "/screen", "/hit Spawner_GreydwarfNest 60", "/wait 1", "/screen" }), Trader);
+        // A nest that falls to something else does not count; one the player breaks counts once it is broken.
+        var screens = nests.Replace("\r", "").Split("<color=#FFD140>Cutting the Nests</color>");
+        Assert.Contains("- Tear down the greydwarf nests in the Black Forest 0/3", screens[^3]);
+        Assert.Contains("Spawner_GreydwarfNest(Clone) takes 60 damage.", screens[^3]);
+        Assert.Contains("- Tear down the greydwarf nests in the Black Forest 0/3", screens[^2]);
+        Assert.Contains("- Tear down the greydwarf nests in the Black Forest 1/3", screens[^1]);
+    }
+
+    [Fact]
+    public void GhostsInTheCryptDropEctoplasmAndAreReplenished()
+    {
+        var output = HostRun.Run(Lines(new[] { "rnr quest complete midka_q1_supplies", "rnr quest complete midka_q2_miki", "rnr quest complete midka_q3_rudy", "rnr quest complete midka_q4_matcha" },
+            Accept, new[] { "/wait 1", "/goto 700 -550", "/wait 1", "/look dungeon_entrance", "/interact", "/wait 7", "/near 40", "/kill Ghost", "/kill Ghost", "/wait 1", "/near 40",
+                "/goto 700 -548", "/wait 5", "/near 40", "/kill Ghost", "/kill Ghost", "/kill Ghost", "/kill Ghost", "/wait 1", "/screen",
+                "/goto Ectoplasm", "/pickup", "/goto Ectoplasm", "/pickup", "/goto Ectoplasm", "/pickup", "/wait 1", "/screen" }), Trader).Replace("\r", "");
+        // Inside the crypt three one-star ghosts and a two-star one, each dropping Ectoplasm.
+        Assert.Equal(3, output.Split(" (1 star, drops Ectoplasm) spawned at ").Length - 1);
+        Assert.Single(output.Split(" (2 stars, drops Ectoplasm) spawned at ").Skip(1));
+        var near = output.Split("Ghost(Clone) died.");
+        Assert.Equal(4, near[0].Split("Ghost(Clone) {health 60/60").Length - 1);
+        // Two killed: two drops lie there, and a ghost comes back while fewer than three are up or in hand.
+        var killed = near[2].Split("The player is at ");
+        Assert.Equal(2, killed[0].Split("Ectoplasm(Clone) x1").Length - 1);
+        Assert.Equal(2, killed[0].Split("Ghost(Clone) {health").Length - 1);
+        Assert.Equal(3, killed[1].Split("Ghost(Clone) {health").Length - 1);
+        Assert.Contains("<color=#59D959>- Kill the paranormal entities</color>", near[^1]);
+        Assert.Contains("<color=#59D959>- Collect ectoplasm</color>", near[^1]);
+    }
+
+    [Fact]
+    public void BossKilledByThePlayerCreditsItsTrophy()
+    {
+        string[] Quest(params string[] then) => Lines(new[] { "rnr quest complete encek_01_man_who_came_back", "rnr quest complete encek_02_stolen_standard",
+            "rnr quest complete encek_03_arm_the_living", "rnr quest complete encek_04_name_on_stone", "/goto encek", "/look encek", "/interact shift", "/click Accept",
+            "/key Escape", "/wait 1", "/goto 2000 1000", "/wait 1" }, then);
+        // Hit by the player within 100 m: it falls, the trophy is given and the kill step and the trophy step are done.
+        var output = HostRun.Run(Quest("/hit Bonemass 100", "/hit Bonemass 5000", "/wait 1", "/screen", "/inventory"), Trader).Replace("\r", "");
+        Assert.Contains("[Message] The Bonemass falls.", output);
+        Assert.Contains("<color=#59D959>- Take the Bonemass Trophy</color>", output);
+        Assert.Contains("TrophyBonemass x1", output);
+        // Killed without the player's hit it gives nothing; the trophy it drops, once taken, still does the kill step.
+        var other = HostRun.Run(Quest("/kill Bonemass", "/wait 1", "/screen", "/goto 2000 1012", "/pickup", "/wait 1", "/screen"), Trader).Replace("\r", "");
+        Assert.DoesNotContain("The Bonemass falls.", other);
+        var screens = other.Split("<color=#FFD140>Proof of Worth</color>");
+        Assert.Contains("- Bring Bonemass down  <color=#999999>", screens[^2]);
+        Assert.Contains("<color=#59D959>- Bring Bonemass down</color>", screens[^1]);
+    }
+
+    [Fact]
+    public void FishermansBookAtNightAndBarrelsByBoat()
+    {
+        var book = HostRun.Run(Lines(new[] { "/goto grimvald", "/look grimvald", "/interact shift", "/click Accept", "/key Escape", "/wait 1",
+            "/goto 600 200", "/wait 1", "/near 5", "/screen", "/wait 820", "/near 5", "/goto RNR_FishermanBook", "/pickup", "/wait 1", "/screen" }), Trader).Replace("\r", "");
+        // By day the house is empty and the HUD says to wait; at night the book lies there and taking it moves the quest on.
+        var night = book.Substring(book.IndexOf("The player is at 600, 200.")).Split("RNR_FishermanBook(Clone) x1");
+        Assert.DoesNotContain("RNR_FishermanBook", night[0]);
+        Assert.Contains("- Find the Old Fisherman's house at night (wait for nightfall)", night[0]);
+        Assert.Contains("<color=#59D959>- Go inside and search for the recipe book</color>", night[1]);
+        var barrels = HostRun.Run(Lines(new[] { "rnr quest complete grimvald_q1_recipe", "/goto grimvald", "/look grimvald", "/interact shift", "/click Accept", "/key Escape",
+            "/wait 1", "/goto 0 1134", "/give FineWood 30", "/give Resin 20", "/build Karve", "/goto Karve", "/sail pin", "/wait 1", "/near 100", "/sail RNR_KelpBarrel", "/pickup",
+            "/wait 1", "/near 300", "/screen" }), Trader).Replace("\r", "");
+        // Sailing to the place, one barrel floats there; taken from the boat, the next one is circled elsewhere.
+        var sailed = barrels.Split("Sailed to ");
+        Assert.Single(sailed[1].Split("RNR_KelpBarrel(Clone) x1").Skip(1));
+        Assert.Contains("Added Kelp Barrel", sailed[2]);
+        Assert.DoesNotContain("RNR_KelpBarrel(Clone)", sailed[2]);
+        Assert.Contains("- Find the barrels: 1/3", sailed[2]);
+    }
+
+    [Fact]
+    public void CryptRunestoneReadsAndPinsTheAltar()
+    {
+        var output = HostRun.Run(Lines(new[] { "rnr quest complete encek_01_man_who_came_back", "rnr quest complete encek_02_stolen_standard",
+            "rnr quest complete encek_03_arm_the_living", "/goto encek", "/look encek", "/interact shift", "/click Accept", "/key Escape", "/wait 1", "/goto 1600 300", "/wait 1",
+            "/look dungeon_entrance", "/interact", "/wait 8", "/goto Runestone", "/wait 1", "/look RNR quest spot", "/hover", "/interact", "/wait 1", "/screen" }), Trader).Replace("\r", "");
+        // Inside the sunken crypt its own runestone is the tablet; reading it marks the boss's altar on the map.
+        Assert.Contains("using the runestone that is already in the dungeon.", output);
+        Assert.Contains("The Stone Tablet\n[<color=yellow><b>E</b></color>] Read the inscription", output);
+        Assert.Contains("The Stone Tablet\nHere sleeps the Mass of Bones.", output);
+        Assert.Contains("[Map] Boss pin Bonemass at 2000, 1000", output);
+    }
+}
