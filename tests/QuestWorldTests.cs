@@ -9,14 +9,16 @@ public class QuestWorldTests
 {
     private const string Trader = "--mods ImmersiveTrader=1.2.0";
 
-    private static readonly string[] Accept = { "/look midka", "/interact shift", "/click Accept", "/key Escape" };
+    /// <summary>Finishes the quests named (to unlock a chain's later one) and accepts the next one at the trader.</summary>
+    private static string[] AcceptAt(string trader, params string[] done) => done.Select(q => "rnr quest complete " + q)
+        .Concat(new[] { "/goto " + trader, "/look " + trader, "/interact shift", "/click Accept", "/key Escape", "/wait 1" }).ToArray();
 
     private static string[] Lines(params string[][] parts) => new[] { "devcommands", "god" }.Concat(parts.SelectMany(p => p)).ToArray();
 
     [Fact]
     public void BuildingQuestFromAcceptToTurnIn()
     {
-        var output = HostRun.Run(Lines(Accept, new[]
+        var output = HostRun.Run(Lines(AcceptAt("midka"), new[]
         {
             "/wait 1", "/screen", "/goto 598 280", "/wait 1", "/near 10", "/goto 600 240", "/wait 1", "/screen", "/goto 600 200", "/wait 1", "/near 6", "/pickup", "/wait 1", "/screen",
             "/goto 0 2", "/look midka", "/interact shift", "/inventory",
@@ -24,25 +26,25 @@ public class QuestWorldTests
         // The stone house in the black forest is found and circled on the map.
         Assert.Contains("Quest midka_q1_supplies: 1 matching locations in the world (StoneHouse), 1 usable.", output);
         var parts = output.Split("The player is at ");
-        Assert.Contains("[Map] EventArea pin  at ", parts[0]);
+        Assert.Contains("[Map] EventArea pin  at ", parts[1]);
         // Far from it nothing is there; near it the marker step is done, at it the house stands and the crate lies in it.
-        Assert.Contains("Nothing within 10 m.", parts[1]);
-        Assert.Contains("<color=#59D959>- Search for Midka's old hiding place</color>", parts[2]);
-        Assert.Contains("- Find the ruined stone house  <color=#999999>", parts[2]);
-        Assert.Contains("RNR_MidkaSupplies(Clone) x1", parts[3]);
-        Assert.Equal(4, parts[3].Split("stone_wall_1x1(Clone) at 4.0 m").Length - 1);
-        Assert.Contains("<color=#59D959>- Search the building for Midka's medical supplies</color>", parts[3]);
-        Assert.Contains("- Return to Midka with the crate", parts[3]);
+        Assert.Contains("Nothing within 10 m.", parts[2]);
+        Assert.Contains("<color=#59D959>- Search for Midka's old hiding place</color>", parts[3]);
+        Assert.Contains("- Find the ruined stone house  <color=#999999>", parts[3]);
+        Assert.Contains("RNR_MidkaSupplies(Clone) x1", parts[4]);
+        Assert.Equal(4, parts[4].Split("stone_wall_1x1(Clone) at 4.0 m").Length - 1);
+        Assert.Contains("<color=#59D959>- Search the building for Midka's medical supplies</color>", parts[4]);
+        Assert.Contains("- Return to Midka with the crate", parts[4]);
         // Shift+E at Midka with the crate completes the quest and pays; the crate is kept for the next one.
-        Assert.Contains("Quest completed: For a Darker Day", parts[4]);
-        Assert.Contains("Coins x100 (Coins)", parts[4]);
-        Assert.Contains("RNR_MidkaSupplies x1", parts[4]);
+        Assert.Contains("Quest completed: For a Darker Day", parts[5]);
+        Assert.Contains("Coins x100 (Coins)", parts[5]);
+        Assert.Contains("RNR_MidkaSupplies x1", parts[5]);
     }
 
     [Fact]
     public void TrollAtTheCaveAndMikisLetterInside()
     {
-        var output = HostRun.Run(Lines(new[] { "rnr quest complete midka_q1_supplies" }, Accept, new[]
+        var output = HostRun.Run(Lines(AcceptAt("midka", "midka_q1_supplies"), new[]
         {
             "/goto -500 560", "/wait 1", "/near 100", "/goto -500 630", "/wait 1", "/near 50", "/screen", "/kill Troll", "/wait 1", "/screen",
             "/look dungeon_entrance", "/hover", "/interact", "/wait 7", "/screen", "/goto RNR_MikiLetter", "/pickup", "/wait 1", "/screen",
@@ -50,27 +52,27 @@ public class QuestWorldTests
         }), Trader);
         var parts = output.Replace("\r", "").Split("The player is at ");
         // No troll far from the cave; near its mouth a two-star troll stands, and its death advances the kill step.
-        Assert.Contains("Nothing within 100 m.", parts[1]);
-        Assert.Contains("quest troll (2 stars) spawned at the cave entrance", parts[2]);
-        Assert.Contains("Troll(Clone) {health 600/600", parts[2]);
-        var killed = parts[2].Split("Troll(Clone) died.");
+        Assert.Contains("Nothing within 100 m.", parts[2]);
+        Assert.Contains("quest troll (2 stars) spawned at the cave entrance", parts[3]);
+        Assert.Contains("Troll(Clone) {health 600/600", parts[3]);
+        var killed = parts[3].Split("Troll(Clone) died.");
         Assert.Contains("- Kill the Troll at the cave entrance  <color=#999999>", killed[0]);
         Assert.Contains("<color=#59D959>- Kill the Troll at the cave entrance</color>", killed[1]);
         // Through the entrance into the cave: after a while Miki's remains and letter lie on a floor of its rooms.
         Assert.Contains("[<color=yellow><b>E</b></color>] Enter", killed[1]);
         Assert.Contains("Miki's remains and letter placed inside at", killed[1]);
-        Assert.Contains("Added Miki Ninety's Letter", parts[3]);
+        Assert.Contains("Added Miki Ninety's Letter", parts[4]);
         // Reading it advances the step; with the letter and the crate the quest is turned in.
-        Assert.Contains("- Read Miki Ninety's letter\n", parts[3]);
-        Assert.Contains("Miki Ninety's Letter\nA letter in Miki Ninety's crooked hand.", parts[3]);
-        Assert.Contains("<color=#59D959>- Read Miki Ninety's letter</color>", parts[3]);
-        Assert.Contains("Quest completed: Ninety to One", parts[4]);
+        Assert.Contains("- Read Miki Ninety's letter\n", parts[4]);
+        Assert.Contains("Miki Ninety's Letter\nA letter in Miki Ninety's crooked hand.", parts[4]);
+        Assert.Contains("<color=#59D959>- Read Miki Ninety's letter</color>", parts[4]);
+        Assert.Contains("Quest completed: Ninety to One", parts[5]);
     }
 
     [Fact]
     public void TrailLeadsToTheInspectSpot()
     {
-        var output = HostRun.Run(Lines(new[] { "rnr quest complete troldad_01_jackies_supper", "/goto troldad", "/look troldad", "/interact shift", "/click Accept", "/key Escape", "/wait 1" },
+        var output = HostRun.Run(Lines(AcceptAt("troldad", "troldad_01_jackies_supper"),
             new[] { "/goto pin", "/wait 1", "/goto pin", "/wait 1", "/goto pin", "/wait 1", "/screen", "/goto pin", "/wait 1", "/goto pin", "/wait 1", "/goto pin", "/wait 1",
                 "/look RNR quest scenery satchel", "/hover", "/interact", "/wait 1", "/screen", "/inventory",
                 "/goto troldad", "/effects 400", "/look troldad", "/interact shift", "/key Escape", "/wait 1", "/effects 400" }), Trader);
@@ -90,7 +92,7 @@ public class QuestWorldTests
     [Fact]
     public void KillGroupSpawnsAtTheSiteAndEndsWhenAllAreDead()
     {
-        var lines = Lines(new[] { "rnr quest complete troldad_01_jackies_supper", "rnr quest complete troldad_02_dog_knows", "/goto troldad", "/look troldad", "/interact shift", "/click Accept", "/key Escape", "/wait 1" },
+        var lines = Lines(AcceptAt("troldad", "troldad_01_jackies_supper", "troldad_02_dog_knows"),
             new[] { "/goto 600 290", "/wait 1", "/near 60", "/goto 600 200", "/wait 1", "/screen" },
             Enumerable.Repeat("/kill Greydwarf", 6).Concat(Enumerable.Repeat("/kill Greydwarf_Shaman", 3)).Concat(Enumerable.Repeat("/kill Greydwarf_Elite", 2)).ToArray(),
             new[] { "/wait 1", "/screen", "/kill Greydwarf_Elite", "/wait 1", "/screen" });
@@ -107,7 +109,7 @@ public class QuestWorldTests
     [Fact]
     public void BaitPlacedAndHidingBringsTheGroup()
     {
-        var output = HostRun.Run(Lines(new[] { "rnr quest complete rudy_01_hunters_stock", "rnr quest complete rudy_02_broken_trail", "/goto rudy_warg", "/look rudy_warg", "/interact shift", "/click Accept", "/key Escape", "/wait 1" },
+        var output = HostRun.Run(Lines(AcceptAt("rudy_warg", "rudy_01_hunters_stock", "rudy_02_broken_trail"),
             new[] { "/goto pin", "/wait 1", "/goto RNR quest scenery bait spot", "/drop RNR_BaitFly", "/look RNR quest scenery bait spot", "/interact", "/wait 1", "rnr quest list",
                 "/pickup", "/look RNR quest scenery bait spot", "/hover", "/interact", "/wait 1", "/inventory",
                 "/wait 10", "/near 40", "/key LeftControl", "/wait 4", "/near 22", "/wait 2", "/near 40", "/screen" }), Trader);
@@ -130,8 +132,7 @@ public class QuestWorldTests
     [Fact]
     public void BirdsAndNestsAreCounted()
     {
-        var birds = HostRun.Run(Lines(new[] { "rnr quest complete rudy_01_hunters_stock", "rnr quest complete rudy_02_broken_trail", "rnr quest complete rudy_03_bait" },
-            new[] { "/goto rudy_warg", "/look rudy_warg", "/interact shift", "/click Accept", "/key Escape", "/wait 1", "/goto 0 -100", "/hit Crow", "/wait 1", "/screen",
+        var birds = HostRun.Run(Lines(AcceptAt("rudy_warg", "rudy_01_hunters_stock", "rudy_02_broken_trail", "rudy_03_bait"), new[] { "/goto 0 -100", "/hit Crow", "/wait 1", "/screen",
                 "/goto 240 -240", "/hit Crow", "/hit Crow", "/wait 1", "/screen", "/goto -600 -300", "/hit Crow", "/wait 1", "/screen" }), Trader).Replace("\r", "");
         // A bird shot more than 120 m away does not count; near ones count for the step of the biome they fell in.
         var parts = birds.Split("The player is at ");
@@ -140,7 +141,7 @@ public class QuestWorldTests
         Assert.Contains("- Bring down birds over the open Meadows 2/3", parts[3]);
         Assert.DoesNotContain("bird killed in BlackForest", birds);
         Assert.Contains("- Bring down birds over the open Meadows 2/3", parts[4]);
-        var nests = HostRun.Run(Lines(new[] { "/goto rudy_warg", "/look rudy_warg", "/interact shift", "/click Accept", "/key Escape", "/wait 1", "/goto -450 -350",
+        var nests = HostRun.Run(Lines(AcceptAt("rudy_warg"), new[] { "/goto -450 -350",
             "/kill Spawner_GreydwarfNest", "/wait 1", "/screen", "/hit Spawner_GreydwarfNest 60", "/wait 1", "/screen", "/hit Spawner_GreydwarfNest 60", "/wait 1", "/screen" }), Trader);
         // A nest that falls to something else does not count; one the player breaks counts once it is broken.
         var screens = nests.Replace("\r", "").Split("<color=#FFD140>Cutting the Nests</color>");
@@ -153,8 +154,7 @@ public class QuestWorldTests
     [Fact]
     public void GhostsInTheCryptDropEctoplasmAndAreReplenished()
     {
-        var output = HostRun.Run(Lines(new[] { "rnr quest complete midka_q1_supplies", "rnr quest complete midka_q2_miki", "rnr quest complete midka_q3_rudy", "rnr quest complete midka_q4_matcha" },
-            Accept, new[] { "/wait 1", "/goto 700 -550", "/wait 1", "/look dungeon_entrance", "/interact", "/wait 7", "/near 40", "/kill Ghost", "/kill Ghost", "/wait 1", "/near 40",
+        var output = HostRun.Run(Lines(AcceptAt("midka", "midka_q1_supplies", "midka_q2_miki", "midka_q3_rudy", "midka_q4_matcha"), new[] { "/wait 1", "/goto 700 -550", "/wait 1", "/look dungeon_entrance", "/interact", "/wait 7", "/near 40", "/kill Ghost", "/kill Ghost", "/wait 1", "/near 40",
                 "/goto 700 -548", "/wait 5", "/near 40", "/kill Ghost", "/kill Ghost", "/kill Ghost", "/kill Ghost", "/wait 1", "/screen",
                 "/goto Ectoplasm", "/pickup", "/goto Ectoplasm", "/pickup", "/goto Ectoplasm", "/pickup", "/wait 1", "/screen" }), Trader).Replace("\r", "");
         // Inside the crypt three one-star ghosts and a two-star one, each dropping Ectoplasm.
@@ -174,9 +174,8 @@ public class QuestWorldTests
     [Fact]
     public void BossKilledByThePlayerCreditsItsTrophy()
     {
-        string[] Quest(params string[] then) => Lines(new[] { "rnr quest complete encek_01_man_who_came_back", "rnr quest complete encek_02_stolen_standard",
-            "rnr quest complete encek_03_arm_the_living", "rnr quest complete encek_04_name_on_stone", "/goto encek", "/look encek", "/interact shift", "/click Accept",
-            "/key Escape", "/wait 1", "/goto 2000 1000", "/wait 1" }, then);
+        string[] Quest(params string[] then) => Lines(AcceptAt("encek", "encek_01_man_who_came_back", "encek_02_stolen_standard", "encek_03_arm_the_living",
+            "encek_04_name_on_stone"), new[] { "/goto 2000 1000", "/wait 1" }, then);
         // Hit by the player within 100 m: it falls, the trophy is given and the kill step and the trophy step are done.
         var output = HostRun.Run(Quest("/hit Bonemass 100", "/hit Bonemass 5000", "/wait 1", "/screen", "/inventory"), Trader).Replace("\r", "");
         Assert.Contains("[Message] The Bonemass falls.", output);
@@ -193,14 +192,14 @@ public class QuestWorldTests
     [Fact]
     public void FishermansBookAtNightAndBarrelsByBoat()
     {
-        var book = HostRun.Run(Lines(new[] { "/goto grimvald", "/look grimvald", "/interact shift", "/click Accept", "/key Escape", "/wait 1",
+        var book = HostRun.Run(Lines(AcceptAt("grimvald"), new[] {
             "/goto 600 200", "/wait 1", "/near 5", "/screen", "/wait 820", "/near 5", "/goto RNR_FishermanBook", "/pickup", "/wait 1", "/screen" }), Trader).Replace("\r", "");
         // By day the house is empty and the HUD says to wait; at night the book lies there and taking it moves the quest on.
         var night = book.Substring(book.IndexOf("The player is at 600, 200.")).Split("RNR_FishermanBook(Clone) x1");
         Assert.DoesNotContain("RNR_FishermanBook", night[0]);
         Assert.Contains("- Find the Old Fisherman's house at night (wait for nightfall)", night[0]);
         Assert.Contains("<color=#59D959>- Go inside and search for the recipe book</color>", night[1]);
-        var barrels = HostRun.Run(Lines(new[] { "rnr quest complete grimvald_q1_recipe", "/goto grimvald", "/look grimvald", "/interact shift", "/click Accept", "/key Escape",
+        var barrels = HostRun.Run(Lines(AcceptAt("grimvald", "grimvald_q1_recipe"), new[] {
             "/wait 1", "/goto 0 1134", "/give FineWood 30", "/give Resin 20", "/build Karve", "/goto Karve", "/sail pin", "/wait 1", "/near 100", "/sail RNR_KelpBarrel", "/pickup",
             "/wait 1", "/near 300", "/screen" }), Trader).Replace("\r", "");
         // Sailing to the place, one barrel floats there; taken from the boat, the next one is circled elsewhere.
@@ -214,8 +213,7 @@ public class QuestWorldTests
     [Fact]
     public void CryptRunestoneReadsAndPinsTheAltar()
     {
-        var output = HostRun.Run(Lines(new[] { "rnr quest complete encek_01_man_who_came_back", "rnr quest complete encek_02_stolen_standard",
-            "rnr quest complete encek_03_arm_the_living", "/goto encek", "/look encek", "/interact shift", "/click Accept", "/key Escape", "/wait 1", "/goto 1600 300", "/wait 1",
+        var output = HostRun.Run(Lines(AcceptAt("encek", "encek_01_man_who_came_back", "encek_02_stolen_standard", "encek_03_arm_the_living"), new[] { "/goto 1600 300", "/wait 1",
             "/look dungeon_entrance", "/interact", "/wait 8", "/goto Runestone", "/wait 1", "/look RNR quest spot", "/hover", "/interact", "/wait 1", "/screen" }), Trader).Replace("\r", "");
         // Inside the sunken crypt its own runestone is the tablet; reading it marks the boss's altar on the map.
         Assert.Contains("using the runestone that is already in the dungeon.", output);
