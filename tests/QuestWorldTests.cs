@@ -187,6 +187,10 @@ public class QuestWorldTests
         var screens = other.Split("<color=#FFD140>Proof of Worth</color>");
         Assert.Contains("- Bring Bonemass down  <color=#999999>", screens[^2]);
         Assert.Contains("<color=#59D959>- Bring Bonemass down</color>", screens[^1]);
+        // Hit by the player, but killed while the player is more than 100 m away: no credit either.
+        var far = HostRun.Run(Quest("/hit Bonemass 100", "/goto 2000 880", "/hit Bonemass 5000", "/wait 1", "/screen"), Trader).Replace("\r", "");
+        Assert.Contains("Bonemass(Clone) takes 5000 damage: health 0/5000, dead.", far);
+        Assert.DoesNotContain("The Bonemass falls.", far);
     }
 
     [Fact]
