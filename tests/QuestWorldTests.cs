@@ -42,6 +42,16 @@ public class QuestWorldTests
     }
 
     [Fact]
+    public void ClientAsksItsServerForTheBuilding()
+    {
+        // On a client the search runs on the server over the RPC, and its reply marks the stone house.
+        var output = HostRun.Run(Lines(AcceptAt("midka"), new[] { "/screen" }), Trader + " --client player");
+        Assert.Contains("Quest midka_q1_supplies: 1 matching locations in the world (StoneHouse), 1 usable.", output);
+        Assert.Contains("- Search for Midka's old hiding place  <color=#999999>", output);
+        Assert.Contains("[Map] EventArea pin  at ", output);
+    }
+
+    [Fact]
     public void TrollAtTheCaveAndMikisLetterInside()
     {
         var output = HostRun.Run(Lines(AcceptAt("midka", "midka_q1_supplies"), new[]

@@ -147,6 +147,8 @@ public static partial class World
         Terminal = main.AddComponent<Terminal>();
         main.AddComponent<MessageHud>();
         main.SetActive(true);
+        // A client is connected to its server.
+        if (client != null) ZNet.instance.GetPeers().Add(new ZNetPeer { m_uid = ZDOMan.GetSessionID() + 1 });
         // A house chest that the world held before any plug-in was loaded.
         UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab("TreasureChest_meadows"), new Vector3(20, 0, 20), Quaternion.identity);
         Jotunn.Main.RaiseGameEvents();

@@ -1,5 +1,5 @@
-// Stand-in for the Jotunn library's RPCs (NetworkManager, CustomRPC): the handlers are kept; the world is one
-// server with no peers.
+// Stand-in for the Jotunn library's RPCs (NetworkManager, CustomRPC): the handlers are kept, and a package sent reaches
+// its target's handler in this same process, which is the server and also its one client.
 using System.Collections;
 using System.Collections.Generic;
 using Jotunn.Entities;
@@ -16,7 +16,7 @@ namespace Jotunn.Managers
 
         public CustomRPC AddRPC(string name, CustomRPC.CoroutineHandler serverReceive, CustomRPC.CoroutineHandler clientReceive)
         {
-            if (!rpcs.TryGetValue(name, out var rpc)) rpcs[name] = rpc = new CustomRPC(name);
+            if (!rpcs.TryGetValue(name, out var rpc)) rpcs[name] = rpc = new CustomRPC(name, serverReceive, clientReceive);
             return rpc;
         }
     }
@@ -30,10 +30,24 @@ namespace Jotunn.Entities
 
         public string Name { get; }
 
-        internal CustomRPC(string name) => Name = name;
+        private readonly CoroutineHandler serverReceive;
+        private readonly CoroutineHandler clientReceive;
 
-        /// <summary>The server handles its own requests without a package (the code checks IsServer first),
-        /// and the world has no other peers, so a package sent here reaches nobody.</summary>
-        public void SendPackage(long target, ZPackage package) { }
+        internal CustomRPC(string name, CoroutineHandler serverReceive, CoroutineHandler clientReceive)
+        {
+            Name = name;
+            this.serverReceive = serverReceive;
+            this.clientReceive = clientReceive;
+        }
+
+        /// <summary>Sent to the server peer, the server's handler runs with this client as the sender; sent to anyone
+        /// else, that is this client, the client's handler runs with the server as the sender.</summary>
+        public void SendPackage(long target, ZPackage package)
+        {
+            var server = ZNet.instance ? ZNet.instance.GetServerPeer() : null;
+            var toServer = server != null && target == server.m_uid;
+            var run = (toServer ? serverReceive : clientReceive)?.Invoke(toServer ? ZDOMan.GetSessionID() : server?.m_uid ?? 0L, package);
+            while (run != null && run.MoveNext()) { }
+        }
     }
 }
