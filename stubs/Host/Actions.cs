@@ -274,7 +274,7 @@ public static class Actions
         Say("Sailed to " + here.x.ToString("0") + ", " + here.z.ToString("0") + ".");
     }
 
-    /// <summary>The player hits the nearest such creature with that much damage.</summary>
+    /// <summary>The player hits the nearest such creature, or else the nearest such destructible, with that much damage.</summary>
     private static void Hit(string prefab, int damage)
     {
         var here = Player.transform.position;
