@@ -57,7 +57,8 @@ public class QuestWorldTests
         var output = HostRun.Run(Lines(AcceptAt("midka", "midka_q1_supplies"), new[]
         {
             "/goto -500 560", "/wait 1", "/near 100", "/goto -500 630", "/wait 1", "/near 50", "/screen", "/kill Troll", "/wait 1", "/screen",
-            "/look dungeon_entrance", "/hover", "/interact", "/wait 7", "/screen", "/goto RNR_MikiLetter", "/pickup", "/wait 1", "/screen",
+            "/look dungeon_entrance", "/hover", "/interact", "/wait 7", "/screen",
+            "/kill RNR_MikiLetter", "/look dungeon_exit", "/interact", "/wait 1", "/look dungeon_entrance", "/interact", "/wait 6", "/near 40", "/goto RNR_MikiLetter", "/pickup", "/wait 1", "/screen",
             "/eat RNR_MikiLetter", "/wait 1", "/screen", "/look dungeon_exit", "/interact", "/goto 0 2", "/look midka", "/interact shift",
         }), Trader);
         var parts = output.Replace("\r", "").Split("The player is at ");
@@ -71,6 +72,8 @@ public class QuestWorldTests
         // Through the entrance into the cave: after a while Miki's remains and letter lie on a floor of its rooms.
         Assert.Contains("[<color=yellow><b>E</b></color>] Enter", killed[1]);
         Assert.Contains("Miki's remains and letter placed inside at", killed[1]);
+        // Once gone, the unread letter is put back by its remains when the player is in the cave again.
+        Assert.Contains("RNR_MikiLetter(Clone) x1", killed[1].Split("Destroyed RNR_MikiLetter(Clone).")[1]);
         Assert.Contains("Added Miki Ninety's Letter", parts[4]);
         // Reading it advances the step; with the letter and the crate the quest is turned in.
         Assert.Contains("- Read Miki Ninety's letter\n", parts[4]);
