@@ -23,7 +23,7 @@ public static partial class World
     /// <summary>The quest creatures, items, birds and nests, and the locations' prefabs.</summary>
     private static void QuestWorld()
     {
-        foreach (var name in new[] { "Ectoplasm", "Feathers", "TrophyBonemass", "TrophyTroll", "TrophyGreydwarf", "WitheredBone" })
+        foreach (var name in new[] { "Ectoplasm", "Feathers", "TrophyBonemass", "TrophyTroll", "TrophyGreydwarf" })
             Item(name, name.StartsWith("Trophy") ? ItemType.Trophy : ItemType.Material, name.StartsWith("Trophy") ? 20 : 50);
         Creature("Troll", "$enemy_troll", "Troll", 600, "ForestMonsters", "TrophyTroll");
         Creature("Ghost", "$enemy_ghost", "Ghost", 60, "Undead", "Ectoplasm");
