@@ -26,7 +26,6 @@ internal static class QuestModule
         plugin.gameObject.AddComponent<RootsAndRemedies.Foods.Wyrm.SeaEncounterRunner>();
         PrefabManager.OnVanillaPrefabsAvailable += QuestItems.Register;
         QuestFind.Init();
-        QuestBossNet.Init();
         // Without the trader plugin no handler is attached, so the panel never opens and only this
         // log line reports it.
         if (Chainloader.PluginInfos.ContainsKey(ItBridge.Guid)) ItBridge.Connect();
