@@ -78,11 +78,11 @@ public class StartTests
     [Fact]
     public void NewlyExploredAreasHoldTheWorldItems()
     {
-        var walk = new[] { "/goto 64 0", "/goto 128 0", "/goto 192 0", "/near 5", "/goto 256 0", "/goto 256 64", "/goto 192 64", "/goto 128 64", "/goto 64 64", "/near 400" };
+        var walk = new[] { "/goto 64 0", "/goto 128 0", "/goto 150 100", "/near 5", "/goto 192 0", "/goto 256 0", "/goto 256 64", "/goto 192 64", "/goto 128 64", "/goto 64 64", "/near 400" };
         var world = HostRun.Run(walk);
         Assert.Contains("RNR_SunflowerSeeds(Clone) x1", world);
         Assert.Contains("RNR_MugwortSeeds(Clone) x1", world);
-        // The chest of the house at 192, 0 comes with the area.
+        // The chest of the wood house at 150, 100 comes with the area.
         Assert.Contains("TreasureChest_meadows(Clone) {RNR_", world);
         var quests = HostRun.Run(walk, prepare: HostRun.Config("[Items]\nItemSource = Quests\n"));
         Assert.DoesNotContain("Seeds(Clone)", quests);

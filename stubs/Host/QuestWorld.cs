@@ -53,7 +53,8 @@ public static partial class World
         Part(Location("SwampHut1"), "wood_beam", 2, 0, 2);
         Location("Grave1");
         Part(Location("Bonemass"), "Bonemass", 0, 0, 12);
-        locationPrefabs["WoodHouse1"] = house;
+        // The meadows house holds a chest.
+        Part(Location("WoodHouse1"), "TreasureChest_meadows", 2, 0, 2);
     }
 
     /// <summary>A creature of the quests: it drops its item when it dies, if it has one.</summary>

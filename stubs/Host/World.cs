@@ -38,7 +38,6 @@ public static partial class World
 
     private static GameObject prefabs;
     private static GameObject menu;
-    private static GameObject house;
     private static readonly List<GameObject> items = new();
     private static readonly List<GameObject> scene = new();
     private static readonly List<Recipe> recipes = new();
@@ -101,11 +100,6 @@ public static partial class World
         bush.AddComponent<Destructible>();
         Chest();
         Creatures();
-        // A meadows house with a chest, built when its zone is first entered.
-        house = Prefab("WoodHouse");
-        house.AddComponent<Location>();
-        new GameObject("TreasureChest_meadows").transform.SetParent(house.transform, false);
-        house.transform.GetChild(0).localPosition = new Vector3(2, 0, 2);
         QuestItems();
         QuestWorld();
         Sea();
@@ -139,10 +133,7 @@ public static partial class World
         main.AddComponent<ZDOMan>();
         main.AddComponent<ZNetScene>().m_prefabs.AddRange(items.Concat(scene));
         Database(main);
-        var zones = main.AddComponent<ZoneSystem>();
-        var location = new ZoneSystem.ZoneLocation { m_prefabName = house.name, m_prefab = new SoftReference<GameObject>(house), m_biome = Heightmap.Biome.Meadows };
-        zones.m_locations.Add(location);
-        zones.m_locationInstances[new Vector2i(3, 0)] = new ZoneSystem.LocationInstance { m_location = location, m_position = new Vector3(192, 0, 0) };
+        main.AddComponent<ZoneSystem>();
         main.AddComponent<EnvMan>();
         Terminal = main.AddComponent<Terminal>();
         main.AddComponent<MessageHud>();
