@@ -17,6 +17,7 @@ public partial class Character
     public HitData.DamageModifiers m_damageModifiers;
     public EffectList m_hitEffects = new EffectList();
     public EffectList m_deathEffects = new EffectList();
+    public float m_acceleration = 10f;
 
     private int m_level = 1;
 
@@ -30,8 +31,6 @@ public partial class Character
     public int GetLevel() => m_level;
 
     public void SetLevel(int level) => m_level = level;
-
-    public float m_acceleration = 10f;
 
     /// <summary>The character moves with its body's velocity, which slows by its acceleration when nothing drives
     /// it, and stays above the ground.</summary>

@@ -102,6 +102,7 @@ public partial class Player : Humanoid
 
     private Dictionary<string, int> m_knownStations = new();
     private readonly List<Food> m_foods = new();
+    private float m_foodRegenTimer;
     private float m_eitr;
 
     public enum RequirementMode
@@ -158,8 +159,6 @@ public partial class Player : Humanoid
         foreach (var food in m_foods) regen += food.m_item.m_shared.m_foodRegen;
         if (!IsDead()) SetHealth(Math.Min(GetMaxHealth(), GetHealth() + regen));
     }
-
-    private float m_foodRegenTimer;
 
     /// <summary>The base health and the health of the foods eaten.</summary>
     public override float GetMaxHealth()
@@ -360,6 +359,9 @@ public class SEMan
         m_nview = nview;
     }
 
+    // Effects of one category share their time and cooldown; one without a category stands alone.
+    private static string Group(StatusEffect se) => se.m_category.Length > 0 ? se.m_category : se.name;
+
     public List<StatusEffect> GetStatusEffects() => m_statusEffects;
 
     public Dictionary<string, float> GetCooldowns() => m_cooldowns;
@@ -368,8 +370,8 @@ public class SEMan
     /// active or cooling down.</summary>
     public bool AddStatusEffect(StatusEffect statusEffect)
     {
-        var key = statusEffect.m_category.Length > 0 ? statusEffect.m_category : statusEffect.name;
-        if (m_cooldowns.ContainsKey(key) || m_statusEffects.Exists(se => (se.m_category.Length > 0 ? se.m_category : se.name) == key)) return false;
+        var key = Group(statusEffect);
+        if (m_cooldowns.ContainsKey(key) || m_statusEffects.Exists(se => Group(se) == key)) return false;
         var copy = statusEffect.Clone();
         copy.m_time = 0f;
         copy.Setup(m_character);

@@ -226,7 +226,6 @@ public static class Actions
             .OrderBy(go => Vector3.Distance(go.transform.position, here)).FirstOrDefault();
     }
 
-    /// <summary>The player hits the nearest such character with that much damage.</summary>
     /// <summary>Kills the nearest such character (a creature by a hit far above its health), or destroys the nearest such object.</summary>
     private static void Kill(string prefab)
     {
