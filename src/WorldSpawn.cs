@@ -59,7 +59,7 @@ namespace RootsAndRemedies.Foods
             if (ZoneSystem.instance.GetGlobalKey(key)) return 0;
             ZoneSystem.instance.SetGlobalKey(key);
             var placed = 0;
-            foreach (var vegetation in ZoneSystem.instance.m_vegetation.Where(vegetation => Vegetation.Contains(vegetation)))
+            foreach (var vegetation in Vegetation)
             {
                 if (UnityEngine.Random.value >= UnityEngine.Random.Range(vegetation.m_min, vegetation.m_max)) continue;
                 var position = ZoneSystem.GetZonePos(zone) + new Vector3(UnityEngine.Random.Range(-ZoneSystem.ZoneSize / 2, ZoneSystem.ZoneSize / 2), 0, UnityEngine.Random.Range(-ZoneSystem.ZoneSize / 2, ZoneSystem.ZoneSize / 2));

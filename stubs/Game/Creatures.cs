@@ -357,8 +357,8 @@ public class Projectile : MonoBehaviour
             // The point of this frame's flight nearest to the character's middle.
             var middle = character.transform.position + Vector3.up;
             Vector3 toMiddle = middle - from, flight = p - from;
-            var along = Mathf.Clamp01((toMiddle.x * flight.x + toMiddle.y * flight.y + toMiddle.z * flight.z) / Mathf.Max(flight.sqrMagnitude, 1e-6f));
-            if (character == m_owner || character.IsDead() || Vector3.Distance(from + (p - from) * along, middle) > 1f) continue;
+            var along = Mathf.Clamp01(Vector3.Dot(toMiddle, flight) / Mathf.Max(flight.sqrMagnitude, 1e-6f));
+            if (character == m_owner || character.IsDead() || Vector3.Distance(from + flight * along, middle) > 1f) continue;
             character.Damage(m_damage);
             if (m_statusEffect.Length > 0) character.GetSEMan().AddStatusEffect(m_statusEffect);
             m_hitEffects.Create(p, Quaternion.identity);

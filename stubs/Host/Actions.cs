@@ -257,8 +257,7 @@ public static class Actions
         var here = Player.transform.position;
         Vector3? goal = words.Length == 2 && float.TryParse(words[0], out var x) && float.TryParse(words[1], out var z) ? new Vector3(x, 0, z)
             : where == "pin" ? Minimap.instance.m_pins.FirstOrDefault()?.m_pos
-            : UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects().Where(go => go.activeInHierarchy && (go.name == where || Utils.GetPrefabName(go) == where))
-                .OrderBy(go => Vector3.Distance(go.transform.position, here)).FirstOrDefault()?.transform.position;
+            : Nearest(where)?.transform.position;
         if (goal == null) { Say("No " + where + " in sight."); return; }
         var flat = new Vector3(goal.Value.x, 0, goal.Value.z);
         while (Vector3.Distance(new Vector3(here.x, 0, here.z), flat) > .01f)
