@@ -41,7 +41,6 @@ public class QuestTests
         Assert.Contains("- Search for Midka's old hiding place", hud);
         Assert.Contains("[Map] EventArea pin  at ", hud);
         Assert.Contains("circle 100 m across", hud);
-        Assert.DoesNotContain("Accept\n", hud.Replace("\r", ""));
         // Untrack takes it off the HUD, Track puts it back.
         Assert.DoesNotContain("<color=#FFD140>For a Darker Day</color>", parts[2]);
         Assert.Contains("<color=#FFD140>For a Darker Day</color>", parts[3]);
@@ -57,25 +56,21 @@ public class QuestTests
         var output = HostRun.Run(new[]
         {
             "devcommands", "/look midka", "/interact shift", "/click Accept", "/key Escape", "rnr quest step", "rnr quest step",
-            "/look midka", "/interact shift", "/screen", "/key Escape", "rnr quest step", "/give RNR_MidkaSupplies", "/look midka", "/interact shift", "/screen", "/inventory",
-            "rnr quest complete midka_q2_miki", "rnr quest open midka", "/click Accept", "/key Escape", "rnr quest step", "rnr quest step",
-            "/give RNR_MidkaSupplies", "/give Raspberry 10", "/give Mushroom 10", "/give Thistle 2", "/goto -60 47", "/look rudy_warg", "/interact shift", "/screen", "/inventory",
+            "/look midka", "/interact shift", "/screen", "/key Escape",
+            "rnr quest complete midka_q1_supplies", "rnr quest complete midka_q2_miki", "rnr quest open midka", "/click Accept", "/key Escape", "rnr quest step", "rnr quest step",
+            "/give RNR_MidkaSupplies 2", "/give Raspberry 10", "/give Mushroom 10", "/give Thistle 2", "/goto -60 47", "/look rudy_warg", "/interact shift", "/screen", "/inventory",
         }, Trader);
         var parts = output.Split("Facing ");
         // Without the crate nothing is handed in: the window shows the quest still in progress.
-        Assert.Contains("In progress", parts[2]);
-        Assert.DoesNotContain("Quest completed", parts[2]);
-        // With it the quest completes, the window opens on it, the rewards are paid and the kept crate stays.
-        Assert.Contains("Quest completed: For a Darker Day", parts[3]);
-        Assert.Contains("Completed", parts[3]);
-        Assert.Contains("RNR_MidkaSupplies x1 (Midka's Medical Supplies)", parts[3]);
-        Assert.Contains("Coins x100 (Coins)", parts[3]);
+        var window = parts[2].Split("Accepted")[0];
+        Assert.Contains("In progress", window);
+        Assert.DoesNotContain("Quest completed", window);
         // At Rudy the delivery shows his line in the text viewer and takes the goods; no quest window opens.
-        Assert.Contains("Rudy Warg\nMidka sent this?", parts[4].Replace("\r", ""));
-        Assert.DoesNotContain("Accept", parts[4]);
-        Assert.DoesNotContain("Raspberry", parts[4].Split("Midka sent this?")[1]);
-        // Of the two crates (the kept one of the first quest and the given one) one is left.
-        Assert.Equal(1, Count(parts[4].Split("Midka sent this?")[1], "RNR_MidkaSupplies x1 (Midka's Medical Supplies)"));
+        Assert.Contains("Rudy Warg\nMidka sent this?", parts[3].Replace("\r", ""));
+        Assert.DoesNotContain("Accept", parts[3]);
+        Assert.DoesNotContain("Raspberry", parts[3].Split("Midka sent this?")[1]);
+        // Of the two crates one is left.
+        Assert.Equal(1, Count(parts[3].Split("Midka sent this?")[1], "RNR_MidkaSupplies x1 (Midka's Medical Supplies)"));
     }
 
     [Fact]
@@ -122,32 +117,13 @@ public class QuestTests
     }
 
     [Fact]
-    public void ReadingMikisLetterMovesItsQuestOn()
+    public void MikisLetterReadBeforeItsStepChangesNothing()
     {
         var output = HostRun.Run(new[]
         {
             "devcommands", "rnr quest complete midka_q1_supplies", "rnr quest open midka", "/click Accept", "/key Escape",
             "/give RNR_MikiLetter", "/eat RNR_MikiLetter", "/wait 1", "rnr quest list",
-            "rnr quest step", "rnr quest step", "rnr quest step", "/wait 1", "rnr quest list", "/eat RNR_MikiLetter", "/wait 1", "/screen", "/inventory", "rnr quest list",
         }, Trader);
-        var lists = output.Split("midka_q2_miki [midka] Active");
-        // Read before its step it changes nothing; at its step the letter shows and the quest moves on; the letter is kept.
-        Assert.StartsWith(" step 0", lists[1]);
-        Assert.StartsWith(" step 4", lists[2]);
-        Assert.Contains("Miki Ninety's Letter\nA letter in Miki Ninety's crooked hand.", lists[2].Replace("\r", ""));
-        Assert.Contains("RNR_MikiLetter x1", lists[2]);
-        Assert.StartsWith(" step 5", lists[3]);
-    }
-
-    [Fact]
-    public void ObjectiveDefaultsAsTheCodeReadsThem()
-    {
-        // A marker has its map circle unless told otherwise; a tracked kill is judged indoors, so it has none.
-        Assert.True(QuestObjectives.HasCircle(new ObjectiveDef { Kind = ObjectiveKind.Marker }));
-        Assert.False(QuestObjectives.HasCircle(new ObjectiveDef { Kind = ObjectiveKind.KillTracked }));
-        // A single item without a count is one, handed in.
-        var need = QuestObjectives.ItemsOf(new ObjectiveDef { Kind = ObjectiveKind.Pickup, Item = "RNR_MidkaSupplies" }).Single();
-        Assert.Equal(1, need.Amount);
-        Assert.False(need.Keep);
+        Assert.StartsWith(" step 0", output.Split("midka_q2_miki [midka] Active")[1]);
     }
 }

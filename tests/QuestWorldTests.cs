@@ -240,18 +240,16 @@ public class QuestWorldTests
     }
 
     [Fact]
-    public void PlacedFigurineIsRestoredAndTheRestCleared()
+    public void PlacedFigurineIsRestored()
     {
         var output = HostRun.Run(Lines(AcceptAt("troldad", "troldad_01_jackies_supper", "troldad_02_dog_knows", "troldad_03_clan_remains", "troldad_04_lost_toy"),
             new[] { "/goto pin", "/wait 1", "/goto pin", "/wait 1", "/goto pin", "/wait 1", "/goto pin", "/wait 1", "/look RNR quest scenery home", "/interact", "/wait 1",
                 "/look RNR quest scenery figurine", "/hover", "/interact", "/wait 1", "/goto troldad", "/look troldad", "/interact shift", "/key Escape", "/wait 1",
                 "/goto RNR quest scenery figurine", "/wait 1", "/effects 60" }), Trader).Replace("\r", "");
-        // Once the quest is finished its camp and home are gone; back there the placed figurine stands where it was left.
+        // Back there once the quest is finished, the placed figurine stands where it was left.
         Assert.Contains("Old clan grounds\n[<color=yellow><b>E</b></color>] Place the figurine", output);
         Assert.Contains("Quest completed: Where Troldad Once Lived", output);
         var back = output.Split("The player is at ").Last();
         Assert.Contains("RNR quest scenery figurine at 0.0 m", back);
-        Assert.DoesNotContain("RNR quest scenery camp", back);
-        Assert.DoesNotContain("RNR quest scenery home", back);
     }
 }

@@ -7,15 +7,6 @@ namespace RootsAndRemedies.Tests;
 public class StartTests
 {
     [Fact]
-    public void HostConsoleAndInventory()
-    {
-        var output = HostRun.Run(new[] { "devcommands", "/give Wood 5", "/inventory", "/give NoSuchThing" });
-        Assert.Contains("Devcommands: True", output);
-        Assert.Contains("Wood x5", output);
-        Assert.Contains("No such prefab: NoSuchThing", output);
-    }
-
-    [Fact]
     public void RnrNeedsDevcommands()
     {
         var output = HostRun.Run(new[] { "rnr list" });

@@ -21,7 +21,7 @@ public class StoneTests
         // Any other spawn goes on to the food commands, whose help names the stone beasts.
         Assert.Contains("| rnr spawn stag|greyling [1-10] |", Lines(output, "rnr spawn food [Fxx]").Single());
         Assert.Contains("Spawned 4 x RNR_StoneGreyling.", output);
-        // Three 6 m ahead (centre and 2.5 m either side), the fourth 9 m ahead in the centre.
+        // Three 6 m ahead (centre and 2.5 m either side), the fourth 9 m ahead and 2.5 m to the left (9.3 m).
         var greylings = Lines(output, "RNR_StoneGreyling(Clone)");
         Assert.Equal(new[] { "6.0", "6.5", "6.5", "9.3" }, greylings.Select(l => l.Split(" at ")[1].Split(' ')[0]));
         Assert.All(greylings, l => Assert.Contains("health 400/400", l));
