@@ -4,10 +4,10 @@ using System.Reflection;
 using BepInEx.Bootstrap;
 using HarmonyLib;
 using Jotunn.Managers;
-using RootsAndRemedies.Foods.Quests;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using WindowUi = RootsAndRemedies.Foods.Quests.QuestUi;
 
 namespace RootsAndRemedies.Foods
 {
@@ -161,14 +161,14 @@ namespace RootsAndRemedies.Foods
                 Vector2 centre = new Vector2(0.5f, 0.5f);
 
                 // A transparent full-screen layer that catches clicks behind the panel.
-                Image dim = QuestUi.Box("RNR_FoodWindow", GUIManager.CustomGUIFront.transform,
+                Image dim = WindowUi.Box("RNR_FoodWindow", GUIManager.CustomGUIFront.transform,
                     centre, centre, Vector2.zero, Vector2.zero, new Color(0f, 0f, 0f, 0f));
-                QuestUi.Stretch(dim.rectTransform);
+                WindowUi.Stretch(dim.rectTransform);
                 dim.raycastTarget = true;
 
                 root = dim.gameObject;
                 root.AddComponent<FoodWindowKeys>();
-                back = QuestUi.Box("Back", root.transform, centre, centre, Vector2.zero,
+                back = WindowUi.Box("Back", root.transform, centre, centre, Vector2.zero,
                     new Vector2(W, H), new Color(0.05f, 0.04f, 0.03f, 0.88f));
                 back.raycastTarget = false;
                 panel = (RectTransform)WindowSkin.Panel(root.transform, new Vector2(W, H)).transform;
@@ -179,7 +179,7 @@ namespace RootsAndRemedies.Foods
             Fill();
 
             // The window is scaled about its centre so that it stays centred at any size.
-            panel.localScale = Vector3.one * QuestUi.Scale();
+            panel.localScale = Vector3.one * WindowUi.Scale();
             back.rectTransform.localScale = panel.localScale;
 
             root.SetActive(true);
@@ -230,13 +230,13 @@ namespace RootsAndRemedies.Foods
             Vector2 topLeft = new Vector2(0f, 1f);
             Vector2 top = new Vector2(0.5f, 1f);
 
-            QuestUi.Label("Title", panel, top, top, new Vector2(0f, -16f), new Vector2(700f, 36f),
-                27, QuestUi.Title, TextAnchor.MiddleCenter, true, true).text = Localization.instance.Localize(machine.m_name);
+            WindowUi.Label("Title", panel, top, top, new Vector2(0f, -16f), new Vector2(700f, 36f),
+                27, WindowUi.Title, TextAnchor.MiddleCenter, true, true).text = Localization.instance.Localize(machine.m_name);
 
             WindowSkin.Braid(panel, new Vector2(0f, -54f), new Vector2(520f, 14f));
 
-            QuestUi.Label("Note", panel, top, top, new Vector2(0f, -72f), new Vector2(700f, 24f),
-                15, QuestUi.Grey, TextAnchor.MiddleCenter)
+            WindowUi.Label("Note", panel, top, top, new Vector2(0f, -72f), new Vector2(700f, 24f),
+                15, WindowUi.Grey, TextAnchor.MiddleCenter)
                 .text = Tr.T("Ticked items are moved automatically every few seconds.");
 
             for (int t = 0; t < 3; t++)
@@ -258,10 +258,10 @@ namespace RootsAndRemedies.Foods
             }
 
             // Column headings: inputs on the left, outputs on the right.
-            QuestUi.Label("Take", panel, topLeft, topLeft, new Vector2(34f, -150f), new Vector2(330f, 22f),
-                15, QuestUi.Orange, TextAnchor.MiddleLeft, false, true).text = Tr.T("Take from chests").ToUpperInvariant();
-            QuestUi.Label("Put", panel, topLeft, topLeft, new Vector2(396f, -150f), new Vector2(330f, 22f),
-                15, QuestUi.Orange, TextAnchor.MiddleLeft, false, true).text = Tr.T("Put into chests").ToUpperInvariant();
+            WindowUi.Label("Take", panel, topLeft, topLeft, new Vector2(34f, -150f), new Vector2(330f, 22f),
+                15, WindowUi.Orange, TextAnchor.MiddleLeft, false, true).text = Tr.T("Take from chests").ToUpperInvariant();
+            WindowUi.Label("Put", panel, topLeft, topLeft, new Vector2(396f, -150f), new Vector2(330f, 22f),
+                15, WindowUi.Orange, TextAnchor.MiddleLeft, false, true).text = Tr.T("Put into chests").ToUpperInvariant();
 
             // One row per input and one per output, each list ascending by the name it shows,
             // the fuel first on the input side.
@@ -297,8 +297,8 @@ namespace RootsAndRemedies.Foods
 
             if (inputs.Count == 0)
             {
-                QuestUi.Label("None", takeContent, topLeft, topLeft, Vector2.zero, new Vector2(0f, 30f),
-                    16, QuestUi.Grey).text = Tr.T("Nothing in this category.");
+                WindowUi.Label("None", takeContent, topLeft, topLeft, Vector2.zero, new Vector2(0f, 30f),
+                    16, WindowUi.Grey).text = Tr.T("Nothing in this category.");
             }
 
             Button qol = WindowSkin.Button("Runeheim", panel, new Vector2(24f, 18f), new Vector2(250f, 46f), out Text qolLabel);
@@ -369,13 +369,13 @@ namespace RootsAndRemedies.Foods
             frame.color = new Color(0.03f, 0.025f, 0.02f, 0.9f);
 
             RectTransform tray = frame.rectTransform;
-            ScrollRect scroll = QuestUi.Scroll("List", tray, Vector2.zero, Vector2.zero, out content, 2f);
+            ScrollRect scroll = WindowUi.Scroll("List", tray, Vector2.zero, Vector2.zero, out content, 2f);
             scroll.scrollSensitivity = 150f;
 
             RectTransform rows = (RectTransform)scroll.transform;
             // Insets of 6 on the left, bottom and top and 4 on the right keep the rows off the
             // frame's edge.
-            QuestUi.Stretch(rows, 0f);
+            WindowUi.Stretch(rows, 0f);
             rows.offsetMin = new Vector2(6f, 6f);
             rows.offsetMax = new Vector2(-4f, -6f);
             scroll.GetComponent<Image>().raycastTarget = true;
@@ -386,7 +386,7 @@ namespace RootsAndRemedies.Foods
         private static void Row(RectTransform content, ItemDrop item, bool output)
         {
             Vector2 topLeft = new Vector2(0f, 1f);
-            RectTransform row = QuestUi.Rect("Row", content, topLeft, topLeft, Vector2.zero, new Vector2(0f, 34f));
+            RectTransform row = WindowUi.Rect("Row", content, topLeft, topLeft, Vector2.zero, new Vector2(0f, 34f));
             LayoutElement height = row.gameObject.AddComponent<LayoutElement>();
             height.minHeight = 34f;
             height.preferredHeight = 34f;
@@ -411,11 +411,11 @@ namespace RootsAndRemedies.Foods
 
         private static void Tick(RectTransform row, float x, System.Func<bool> get, System.Action<bool> set)
         {
-            Image button = QuestUi.Box("Tick", row, new Vector2(0f, 1f), new Vector2(0f, 1f), new Vector2(x, -5f),
+            Image button = WindowUi.Box("Tick", row, new Vector2(0f, 1f), new Vector2(0f, 1f), new Vector2(x, -5f),
                 new Vector2(24f, 24f), new Color(0f, 0f, 0f, 0.55f));
             WindowSkin.Edge(button.rectTransform, new Color(0.77f, 0.59f, 0.35f, 0.9f));
-            Image mark = QuestUi.Box("On", button.transform, new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.5f),
-                Vector2.zero, new Vector2(14f, 14f), QuestUi.Orange);
+            Image mark = WindowUi.Box("On", button.transform, new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.5f),
+                Vector2.zero, new Vector2(14f, 14f), WindowUi.Orange);
             mark.raycastTarget = false;
             Toggle toggle = button.gameObject.AddComponent<Toggle>();
             toggle.targetGraphic = button;
@@ -435,7 +435,7 @@ namespace RootsAndRemedies.Foods
         private static void Picture(RectTransform row, float x, ItemDrop item)
         {
             Vector2 topLeft = new Vector2(0f, 1f);
-            Image icon = QuestUi.Box("Icon", row, topLeft, topLeft, new Vector2(x, -3f), new Vector2(28f, 28f), Color.white);
+            Image icon = WindowUi.Box("Icon", row, topLeft, topLeft, new Vector2(x, -3f), new Vector2(28f, 28f), Color.white);
             icon.sprite = item.m_itemData.GetIcon();
             icon.preserveAspect = true;
             icon.raycastTarget = false;
@@ -444,8 +444,8 @@ namespace RootsAndRemedies.Foods
         private static void Name(RectTransform row, float x, ItemDrop item)
         {
             Vector2 topLeft = new Vector2(0f, 1f);
-            Text name = QuestUi.Label("Name", row, topLeft, topLeft, new Vector2(x, -4f), new Vector2(262f, 26f),
-                17, QuestUi.Body, TextAnchor.MiddleLeft);
+            Text name = WindowUi.Label("Name", row, topLeft, topLeft, new Vector2(x, -4f), new Vector2(262f, 26f),
+                17, WindowUi.Body, TextAnchor.MiddleLeft);
             name.text = Localization.instance.Localize(item.m_itemData.m_shared.m_name);
             name.horizontalOverflow = HorizontalWrapMode.Overflow;
         }

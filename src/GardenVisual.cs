@@ -4,9 +4,9 @@ using UnityEngine;
 namespace RootsAndRemedies.Foods
 {
     /// <summary>
-    /// The looks of the garden items and pieces. Their art is not part of this build, so each
-    /// model is a blank placeholder named after it: a renderer with no mesh, seen (and hidden) as
-    /// a model is. The originals are hidden by the callers.
+    /// The looks of the garden items and pieces: each model a blank placeholder object named after
+    /// it, with a renderer and no mesh, seen (and hidden) as a model is. The originals are hidden
+    /// by the callers.
     /// </summary>
     internal static class GardenVisual
     {

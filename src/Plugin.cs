@@ -108,12 +108,9 @@ public sealed class Plugin : BaseUnityPlugin
         PrefabManager.OnVanillaPrefabsAvailable += Register;
         CommandManager.Instance.AddConsoleCommand(new FoodsCommand());
         AdminGate.Init();
-        // The quests give this mod's items only when the [Items] ItemSource setting says so.
-        if (QuestRewardsEnabled())
-        {
-            Quests.QuestModule.Init(this);
-            Quests.QuestBossNet.Init();
-        }
+        // The quests are offered only while the [Items] ItemSource setting in force says so.
+        Quests.QuestModule.Init(this);
+        Quests.QuestBossNet.Init();
         ObriNia.HubMod.Register(this, "Roots & Remedies", Logger, CountContent);
     }
 
@@ -293,11 +290,12 @@ internal sealed class FoodsCommand : ConsoleCommand
         // Both devcommands and the admin gate are required before anything runs.
         if (!Terminal.m_cheat) { context.AddString("Type devcommands first."); return; }
         if (!AdminGate.Allowed(context)) { return; }
-        // The quest commands get the words after "quest".
-        if (args.Length > 0 && args[0] == "quest") { Quests.QuestCommand.Run(args.Skip(1).ToArray(), context); return; }
+        // The quest commands get the words after "quest" while the quests give this mod's items.
+        if (args.Length > 0 && args[0] == "quest" && Plugin.QuestRewardsEnabled()) { Quests.QuestCommand.Run(args.Skip(1).ToArray(), context); return; }
         // These subsystems get the first claim on the arguments. The first that handles them ends
         // the command.
-        if (WorldRefresh.Command(args, context) || GardenObjects.Command(args, context) || Plants.Command(args, context) || DumpTools.Command(args, context) || Wyrm.WyrmCreatures.Command(args, context)) { return; }
+        if (WorldRefresh.Command(args, context) || GardenObjects.Command(args, context) || Plants.Command(args, context) || DumpTools.Command(args, context)) { return; }
+        if (Wyrm.WyrmCreatures.Command(args, context)) { return; }
         if (args.Length >= 2 && args[0] == "spawn" && args[1] == "raw")
         {
             var player = Player.m_localPlayer;

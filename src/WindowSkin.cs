@@ -10,10 +10,6 @@ namespace RootsAndRemedies.Foods
     // class is not static so that the quest window's skin can derive from it and share these.
     internal class WindowSkin
     {
-        protected WindowSkin()
-        {
-        }
-
         internal static readonly Color EdgeGold = new Color(0.9f, 0.7f, 0.3f, 1f);
 
         protected static Sprite panelSprite;
@@ -105,10 +101,6 @@ namespace RootsAndRemedies.Foods
     // The quest window's skin: the same panel and buttons, with reward slots and a dump of its parts.
     internal sealed class QuestSkin : WindowSkin
     {
-        private QuestSkin()
-        {
-        }
-
         // The colour of an enabled button's label, as Button writes it.
         internal static readonly Color ButtonColor = QuestUi.Orange;
 
@@ -116,10 +108,10 @@ namespace RootsAndRemedies.Foods
         // amount in its corner and the name under it.
         internal static void Slot(RectTransform parent, Vector2 pos, Sprite icon, string label, int amount, out Vector2 size)
         {
-            size = new Vector2(72f, 70f);
+            size = new Vector2(64f, 70f);
             Vector2 topLeft = new Vector2(0f, 1f);
             RectTransform slot = QuestUi.Rect("Slot", parent, topLeft, topLeft, pos, size);
-            Image square = Inset("Square", slot, new Vector2(12f, 0f), new Vector2(48f, 48f), 0.5f);
+            Image square = Inset("Square", slot, new Vector2(8f, 0f), new Vector2(48f, 48f), 0.5f);
             Edge(square.rectTransform, EdgeGold);
             if (icon)
             {
@@ -131,7 +123,7 @@ namespace RootsAndRemedies.Foods
             Text count = QuestUi.Label("Amount", square.transform, new Vector2(1f, 0f), new Vector2(1f, 0f),
                 new Vector2(-2f, 1f), new Vector2(44f, 18f), 14, Color.white, TextAnchor.MiddleRight, true);
             count.text = amount.ToString();
-            Text name = QuestUi.Label("Name", slot, topLeft, topLeft, new Vector2(0f, -50f), new Vector2(72f, 20f),
+            Text name = QuestUi.Label("Name", slot, topLeft, topLeft, new Vector2(0f, -50f), new Vector2(64f, 20f),
                 12, QuestUi.Body, TextAnchor.MiddleCenter, false, false);
             name.text = label;
         }

@@ -22,6 +22,7 @@ public class QuestTests
             "/look midka", "/interact shift", "/click Untrack", "/key Escape", "/wait 1", "/screen",
             "/look midka", "/interact shift", "/click Track", "/key Escape", "/wait 1", "/screen",
             "/look midka", "/interact shift", "/click Abort", "rnr quest list", "/goto 0 14", "/wait 1", "/screen",
+            "/goto 0 2", "/look midka", "/interact shift", "/screen", "/kill Player", "/screen",
         }, Trader);
         var parts = output.Split("Facing midka").Skip(1).ToArray();
         // Before the window opens the crosshair names her; while it is open only its title does.
@@ -46,8 +47,11 @@ public class QuestTests
         Assert.Contains("<color=#FFD140>For a Darker Day</color>", parts[3]);
         Assert.Contains("Quest aborted: For a Darker Day", parts[4]);
         Assert.Contains("midka_q1_supplies [midka] Available", parts[4]);
-        // 10 m away from her the window closes.
-        Assert.DoesNotContain("Abort", parts[4].Split("The player is at 0, 14.")[1]);
+        // 10 m away from her the window closes, and so it does when the player dies.
+        Assert.DoesNotContain("Abort", parts[4].Split("The player is at 0, 14.")[1].Split("The player is at 0, 2.")[0]);
+        var death = parts[5].Split("Player died.");
+        Assert.Contains("Accept", death[0]);
+        Assert.DoesNotContain("Accept", death[1]);
     }
 
     [Fact]
@@ -111,9 +115,25 @@ public class QuestTests
         Assert.Contains("R&R quest items: 16/16", quests);
         foreach (var entry in new[] { "[Quests]", "HudOffsetX = -30", "HudOffsetY = -290", "ShoalSize = 30", "WyrmHealth = 1000", "WyrmWaterScale = 0.6", "WyrmAirScale = 2.2", "WyrmSpitInterval = 2" })
             Assert.Contains(entry, settings);
-        var world = HostRun.Run(new[] { "devcommands", "/look midka", "/interact shift", "/screen" }, Trader, HostRun.Config("[Items]\nItemSource = World\n"));
-        Assert.DoesNotContain("R&R quest items", world);
+        // With the quests off, Shift+E at Midka opens no window and rnr quest is a word rnr does not know.
+        var world = HostRun.Run(new[] { "devcommands", "/look midka", "/interact shift", "/screen", "rnr quest list" }, Trader, HostRun.Config("[Items]\nItemSource = World\n"));
         Assert.DoesNotContain("For a Darker Day", world);
+        Assert.DoesNotContain("midka_q1_supplies", world);
+        Assert.Contains("rnr spawn food [Fxx]", world);
+    }
+
+    [Fact]
+    public void ClientsQuestsFollowTheServersItemSource()
+    {
+        // The client's own file says one thing, its server's the other: the server's admin-only setting is in force.
+        string Client(string own, string server, params string[] lines) => HostRun.Run(new[] { "devcommands", "god" }.Concat(lines).ToArray(), Trader + " --client admin",
+            folder => { HostRun.Config("[Items]\nItemSource = " + own + "\n")(folder); HostRun.Config("[Items]\nItemSource = " + server + "\n", "server")(folder); });
+        Assert.DoesNotContain("For a Darker Day", Client("Quests", "World", "/look midka", "/interact shift", "/screen"));
+        Assert.Contains("Quest accepted: For a Darker Day", Client("World", "Quests", "/look midka", "/interact shift", "/click Accept"));
+        // A boss killed with the quests off is no error.
+        var boss = Client("World", "World", "/goto 2000 1000", "/wait 1", "/hit Bonemass 100", "/hit Bonemass 5000", "/wait 1");
+        Assert.Contains("Bonemass(Clone) takes 5000 damage: health 0/5000, dead.", boss);
+        Assert.DoesNotContain("Quest boss patch", boss);
     }
 
     [Fact]

@@ -65,7 +65,7 @@ public class WyrmTests
     }
 
     [Fact]
-    public void TestEncounterShoalBoilSerpentsAndTrophy()
+    public void TestEncounterShoalBoilAndSerpents()
     {
         var output = HostRun.Run(new[]
         {
@@ -89,9 +89,9 @@ public class WyrmTests
         var boil = parts[2];
         Assert.Equal(3, boil.Split('\n').Count(line => line.StartsWith("Serpent(Clone) {health 800/800, size 1.0, -0.5 m over the water}")));
         Assert.Equal(3, boil.Split('\n').Count(line => line.EndsWith(", dead.")));
-        // Their own trophy drops are taken away, meat and scales stay; killing all three floats one trophy at the boil.
+        // Their own trophy drops are taken away, meat and scales stay; the test encounter has no quest, so no trophy floats.
         Assert.Contains("SerpentMeat(Clone) x1", boil);
-        Assert.Equal("TrophySerpent(Clone) x1 at 10.0 m", boil.Split('\n').Single(line => line.Contains("TrophySerpent")));
+        Assert.DoesNotContain("TrophySerpent", boil);
     }
 
     [Fact]

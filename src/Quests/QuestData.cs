@@ -1,9 +1,12 @@
+/*
+ * What the catalog describes: quests, their objectives, rewards and spawns, and the states a quest
+ * and the kinds an objective can have. The collections are created here, since the catalog's
+ * initializers add to them.
+ */
 using System.Collections.Generic;
 
 namespace RootsAndRemedies.Foods.Quests
 {
-    // What the catalog describes: quests, their objectives, rewards and spawns. The collections
-    // are created here, since the catalog's initializers add to them.
     internal enum QuestState
     {
         Locked,

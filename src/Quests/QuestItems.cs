@@ -1,3 +1,9 @@
+/*
+ * The items the quests hand out and ask back, registered once the game's prefabs exist: each a
+ * copy of a game item with its own shared data, name, description and tinted icon. Using Miki's
+ * letter reads it instead of consuming it. Also the mesh copies the quest props are built from
+ * and the serpent trophy of the sea fight.
+ */
 using System.Reflection;
 using HarmonyLib;
 using Jotunn.Entities;
@@ -6,8 +12,6 @@ using UnityEngine;
 
 namespace RootsAndRemedies.Foods.Quests
 {
-    // The items the quests hand out and ask back, registered once the game's prefabs exist; the
-    // mesh copies the quest props are built from; the serpent trophy of the sea fight.
     internal static class QuestItems
     {
         // Id, name, description, the game's item it is made from, and the icon's tint.
@@ -62,10 +66,6 @@ namespace RootsAndRemedies.Foods.Quests
                 shared.m_maxStackSize = def.Id == "RNR_BaitFly" || def.Id == "RNR_KelpBarrel" ? 10 : 1;
                 // The letter is used from the inventory to read it; the rest are plain quest items.
                 shared.m_itemType = def.Id == Letter ? ItemDrop.ItemData.ItemType.Consumable : ItemDrop.ItemData.ItemType.Material;
-                shared.m_food = 0f;
-                shared.m_foodStamina = 0f;
-                shared.m_foodEitr = 0f;
-                shared.m_consumeStatusEffect = null;
                 Sprite icon = baseDrop.m_itemData.m_shared.m_icons.Length > 0 ? baseDrop.m_itemData.m_shared.m_icons[0] : null;
                 shared.m_icons = icon ? new[] { QuestVisuals.TintIcon(icon, def.Tint) } : new Sprite[0];
                 if (ItemManager.Instance.AddItem(new CustomItem(prefab, false)))

@@ -67,6 +67,8 @@ internal static class ItBridge
 
     private static void OnRequested(TraderQuestContext c)
     {
+        // While the [Items] ItemSource setting in force gives no quests, the panel gets no answer.
+        if (!Plugin.QuestRewardsEnabled()) return;
         // A delivery at this trader takes precedence: its line is shown and the quest window stays
         // closed. Otherwise a turn-in is tried before a shortcut, and the id of whichever quest
         // results (or null) is passed to the window.

@@ -45,11 +45,11 @@ internal static class StoneKit
     internal static readonly List<GameObject> itemPrefabs = new();
 
     /// <summary>
-    /// A skinned body with its bones in the RNB1 layout.
+    /// A skinned body with its bones in the RNB1 layout, read the way the wyrm's is.
     /// </summary>
-    internal sealed class MeshData : WyrmMesh
+    internal static class MeshData
     {
-        internal static MeshData Read(string resource) => Read<MeshData>(resource);
+        internal static WyrmMesh Read(string resource) => WyrmMesh.Read(resource);
     }
 
     internal static void Start(ZNetScene scene)
@@ -94,19 +94,11 @@ internal static class StoneKit
         material.SetTexture("_MainTex", Texture(albedo, mipChain));
         material.SetTextureScale("_MainTex", Vector2.one);
         material.SetTextureOffset("_MainTex", Vector2.zero);
-        foreach (string map in new[] { "_SkinBumpMap", "_BumpMap", "_MetallicGlossMap", "_EmissionMap", "_ChestTex", "_LegsTex" })
-        {
-            if (material.HasProperty(map)) material.SetTexture(map, null);
-        }
-        foreach (string keyword in new[] { "_NORMALMAP", "_METALLICGLOSSMAP", "_EMISSION" }) material.DisableKeyword(keyword);
+        WyrmCreatures.OnlyTexture(material);
         if (normal != null)
         {
             material.SetTexture("_BumpMap", Texture(normal, mipChain));
             material.EnableKeyword("_NORMALMAP");
-        }
-        foreach (string color in new[] { "_Color", "_BaseColor", "_SkinColor" })
-        {
-            if (material.HasProperty(color)) material.SetColor(color, Color.white);
         }
         return material;
     }
@@ -119,7 +111,7 @@ internal static class StoneKit
         stream.ReadExactly(bytes);
         // LoadImage resizes the 2×2 texture to the embedded image.
         var texture = new Texture2D(2, 2, TextureFormat.RGBA32, mipChain) { name = resource, wrapMode = TextureWrapMode.Clamp, anisoLevel = 4 };
-        if (!texture.LoadImage(bytes)) throw new InvalidDataException(resource + " is not an image");
+        texture.LoadImage(bytes);
         return texture;
     }
 
@@ -137,7 +129,7 @@ internal static class StoneKit
     /// Binds the body to the bones of that name under <paramref name="visual"/> (the whole creature when
     /// null), in the creature's first skinned renderer and the skin; its other skinned renderers are hidden.
     /// </summary>
-    internal static void ApplySkin(GameObject creature, MeshData body, Material skin, List<Object> pool, Transform visual)
+    internal static void ApplySkin(GameObject creature, WyrmMesh body, Material skin, List<Object> pool, Transform visual)
     {
         Dictionary<string, Transform> map = Bones(visual ? visual : creature.transform);
         Transform[] bones = body.BoneNames
@@ -176,7 +168,7 @@ internal static class StoneKit
     /// scaled by the rig scale, its bones stretched by their lengths, the stone body and skin on it, and the
     /// creature's size; registered in the scene.
     /// </summary>
-    internal static GameObject BuildRagdoll(ZNetScene scene, GameObject source, GameObject creature, string name, MeshData body,
+    internal static GameObject BuildRagdoll(ZNetScene scene, GameObject source, GameObject creature, string name, WyrmMesh body,
         Material skin, string visualName, float rigScale, IEnumerable<KeyValuePair<string, float>> lengths)
     {
         GameObject original = source.GetComponent<Character>().m_deathEffects.m_effectPrefabs.Select(e => e.m_prefab)

@@ -313,9 +313,12 @@ internal sealed class SeaEncounterRunner : MonoBehaviour
                     // Done is handled by no case, so the site idles until the quest moves on and
                     // Update drops it.
                     site.State = EncounterSite.Stage.Done;
-                    // Dropped on the surface, not at the seabed, so you can fish for it.
-                    var at = site.Center; at.y = site.WaterLevel();
-                    QuestItems.DropTrophy(at);
+                    if (site.Quest != null)
+                    {
+                        // Dropped on the surface, not at the seabed, so you can fish for it.
+                        var at = site.Center; at.y = site.WaterLevel();
+                        QuestItems.DropTrophy(at);
+                    }
                     if (site.Quest != null) QuestProgress.SetVar(site.Quest, "outcome", "killed");
                     if (site.Quest != null) QuestProgress.Advance(site.Quest);
                 }

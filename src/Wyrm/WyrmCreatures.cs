@@ -7,6 +7,7 @@
  * AirPrefab, which the spawn command and the AI read later.
  */
 using System;
+using System.IO;
 using System.Reflection;
 using Jotunn.Entities;
 using Jotunn.Managers;
@@ -240,11 +241,58 @@ internal static class WyrmCreatures
         {
             return material;
         }
-        // The copy starts from the given creature's skinned material, which keeps its shader; the embedded texture
-        // is its only colour.
-        material = StoneBeasts.StoneKit.CreateMaterial(creature, null, "RNR.GardenGeometry.tex_wyrm.png", null, true);
-        material.name = "RNR Brinewyrm";
+        SkinnedMeshRenderer vanilla = creature.GetComponentInChildren<SkinnedMeshRenderer>(true);
+        if (!vanilla || !vanilla.sharedMaterial)
+        {
+            throw new Exception("No creature material to copy");
+        }
+        // The copy starts from the given creature's skinned material, which keeps its shader.
+        material = new Material(vanilla.sharedMaterial) { name = "RNR Brinewyrm" };
+
+        using Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("RNR.GardenGeometry.tex_wyrm.png");
+        if (stream is null)
+        {
+            throw new Exception("tex_wyrm.png is not embedded");
+        }
+        byte[] bytes = new byte[stream.Length];
+        stream.Read(bytes, 0, bytes.Length);
+        // The 2×2 size is only a starting size, because LoadImage resizes the texture to the
+        // embedded PNG.
+        Texture2D texture = new Texture2D(2, 2, TextureFormat.RGBA32, true) { name = "RNR Brinewyrm", wrapMode = TextureWrapMode.Clamp, anisoLevel = 4 };
+        ImageConversion.LoadImage(texture, bytes);
+        material.SetTexture("_MainTex", texture);
+        material.SetTextureScale("_MainTex", Vector2.one);
+        material.SetTextureOffset("_MainTex", Vector2.zero);
+        OnlyTexture(material);
         return material;
+    }
+
+    /// <summary>
+    /// Leaves a material's embedded texture as its only colour: the Brinewyrm's, and the stone
+    /// beasts' (StoneKit.CreateMaterial).
+    /// </summary>
+    internal static void OnlyTexture(Material material)
+    {
+        // Clears the stock detail maps and their keywords, and sets the colours to white. This
+        // leaves the embedded texture as the only source of colour.
+        foreach (string map in new[] { "_SkinBumpMap", "_BumpMap", "_MetallicGlossMap", "_EmissionMap", "_ChestTex", "_LegsTex" })
+        {
+            if (material.HasProperty(map))
+            {
+                material.SetTexture(map, null);
+            }
+        }
+        foreach (string keyword in new[] { "_NORMALMAP", "_METALLICGLOSSMAP", "_EMISSION" })
+        {
+            material.DisableKeyword(keyword);
+        }
+        foreach (string color in new[] { "_Color", "_BaseColor", "_SkinColor" })
+        {
+            if (material.HasProperty(color))
+            {
+                material.SetColor(color, Color.white);
+            }
+        }
     }
 
     /// <summary>

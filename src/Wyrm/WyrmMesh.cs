@@ -1,6 +1,6 @@
 /*
- * Loads a skinned mesh and bone list from an embedded binary resource in the RNB1 layout: the
- * wyrm's, built once and cached for every later call, and the stone beasts' (StoneKit.MeshData).
+ * Loads the wyrm's skinned mesh and bone list from an embedded binary resource. It builds a Unity
+ * Mesh once and caches the result for every later call.
  */
 using System;
 using System.IO;
@@ -10,7 +10,7 @@ using UnityEngine.Rendering;
 
 namespace RootsAndRemedies.Foods.Wyrm;
 
-internal class WyrmMesh
+internal sealed class WyrmMesh
 {
     internal Mesh Mesh;
     internal string[] BoneNames;
@@ -26,15 +26,15 @@ internal class WyrmMesh
         {
             return cached;
         }
-        cached = Read<WyrmMesh>("RNR.GardenGeometry.B0.skin");
-        cached.Mesh.name = "Brinewyrm";
+        cached = Read("RNR.GardenGeometry.B0.skin");
         return cached;
     }
 
     /// <summary>
-    /// Reads a skinned body and its bones in the RNB1 layout from an embedded resource.
+    /// Reads a skinned mesh and bone list in this layout from the named resource: the wyrm's, and
+    /// the stone beasts' body (StoneKit.MeshData).
     /// </summary>
-    internal static T Read<T>(string resource) where T : WyrmMesh, new()
+    internal static WyrmMesh Read(string resource)
     {
         using Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resource);
         if (stream is null)
@@ -52,7 +52,7 @@ internal class WyrmMesh
         int vertexCount = reader.ReadInt32();
         int faceCount = reader.ReadInt32();
         int boneCount = reader.ReadInt32();
-        T result = new T
+        WyrmMesh result = new WyrmMesh
         {
             BoneNames = new string[boneCount],
             Parents = new int[boneCount],
@@ -120,7 +120,7 @@ internal class WyrmMesh
             triangles[i + 2] = temp;
         }
         // Uses 32-bit indices above 65000 vertices, since 16-bit indices cannot exceed 65535.
-        Mesh mesh = new Mesh { name = resource, indexFormat = vertexCount > 65000 ? IndexFormat.UInt32 : IndexFormat.UInt16 };
+        Mesh mesh = new Mesh { name = "Brinewyrm", indexFormat = vertexCount > 65000 ? IndexFormat.UInt32 : IndexFormat.UInt16 };
         mesh.vertices = vertices;
         mesh.normals = normals;
         mesh.uv = uv;

@@ -137,6 +137,14 @@ public partial class Player : Humanoid
         if (m_localPlayer == this) m_localPlayer = null;
     }
 
+    /// <summary>The player dies: its death effects are made and those listening hear of it, but it stays in the world,
+    /// dead, until the game respawns it (the host does not).</summary>
+    public override void OnDeath()
+    {
+        m_deathEffects.Create(transform.position, transform.rotation, transform);
+        m_onDeath?.Invoke();
+    }
+
     private void Update()
     {
         // The crouch key crouches or stands up again, as in the game.

@@ -22,7 +22,8 @@ public static class Actions
     public static void Run(string[] words)
     {
         var rest = string.Join(" ", words.Skip(1));
-        if (!Player) { Say("The player is dead."); return; }
+        // The screen is seen while the player is dead too.
+        if ((!Player || Player.IsDead()) && words.FirstOrDefault() != "screen") { Say("The player is dead."); return; }
         switch (words.FirstOrDefault())
         {
             case "wait":
