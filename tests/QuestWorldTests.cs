@@ -120,6 +120,25 @@ public class QuestWorldTests
     }
 
     [Fact]
+    public void GatherQuestsTakeAndPayTheGamesItems()
+    {
+        string[] Hand(string trader, params string[] items) => items.Select(i => "/give " + i)
+            .Concat(new[] { "/wait 1", "/goto " + trader, "/look " + trader, "/interact shift", "/screen", "/key Escape", "/wait 1" }).ToArray();
+        var output = HostRun.Run(Lines(AcceptAt("mokra_dzika"), Hand("mokra_dzika", "Entrails 10", "Ooze 5", "Bloodbag 5", "Guck 5"),
+            AcceptAt("encek", "encek_01_man_who_came_back", "encek_02_stolen_standard"),
+            Hand("encek", "MaceBronze 3", "ShieldBronzeBuckler 3", "HelmetBronze 1", "ArmorBronzeChest 1", "ArmorBronzeLegs 1"),
+            AcceptAt("midka", "midka_q1_supplies", "midka_q2_miki", "midka_q3_rudy"), Hand("midka", "Raspberry 10", "Mushroom 10", "Dandelion 5", "LeatherScraps 3"),
+            AcceptAt("grimvald", "grimvald_q1_recipe", "grimvald_q2_barrels", "grimvald_q3_shoal", "grimvald_q4_brinewyrm"),
+            Hand("grimvald", "AncientSeed 3", "Blueberries 15", "CarrotSeeds 3"), new[] { "/inventory" }), Trader).Replace("\r", "");
+        // Each quest takes the game's items it asks for and pays its own, the game's items among them.
+        foreach (var title in new[] { "Something That Stinks", "Arm the Living", "Midka's Matcha", "A Smaller Favor" }) Assert.Contains("Quest completed: " + title, output);
+        var inventory = output.Split("The player is at ").Last();
+        foreach (var item in new[] { "Amber x3", "Ooze x2", "RNR_MugwortSeeds x3", "FishingBait x25" }) Assert.Contains(item, inventory);
+        // The quest window names a reward by the game's name for it.
+        Assert.Contains("5\nFishing bait\n", output);
+    }
+
+    [Fact]
     public void BaitPlacedAndHidingBringsTheGroup()
     {
         var output = HostRun.Run(Lines(AcceptAt("rudy_warg", "rudy_01_hunters_stock", "rudy_02_broken_trail"),

@@ -1,4 +1,4 @@
-// Stand-in for the game's world parts the quests use: the items their rewards and trophies name, the HUD's
+// Stand-in for the game's world parts the quests use: the items they ask for, pay or name as trophies, the HUD's
 // hover name, the map, the text viewer and the creatures' pathfinding.
 using UnityEngine;
 using UnityEngine.UI;
@@ -17,6 +17,15 @@ public static partial class World
         ("SwampHut1", Heightmap.Biome.Swamp, 1400, -900), ("Grave1", Heightmap.Biome.Swamp, -1700, -400),
         ("Bonemass", Heightmap.Biome.Swamp, 2000, 1000),
     };
+    // The game's items that the quests ask for or pay, under the game's names, with their stack sizes.
+    private static readonly (string Prefab, string Name, int Stack)[] Wares =
+    {
+        ("TrollHide", "Troll hide", 50), ("DeerHide", "Deer hide", 50), ("Entrails", "Entrails", 50), ("Bloodbag", "Bloodbag", 50), ("Ooze", "Ooze", 50),
+        ("Guck", "Guck", 50), ("Amber", "Amber", 20), ("AmberPearl", "Amber pearl", 20), ("Ruby", "Ruby", 20), ("FishingBait", "Fishing bait", 100),
+        ("Dandelion", "Dandelion", 50), ("AncientSeed", "Ancient seed", 50), ("Blueberries", "Blueberries", 50), ("MaceBronze", "Bronze mace", 1),
+        ("ShieldBronzeBuckler", "Bronze buckler", 1), ("HelmetBronze", "Bronze helmet", 1), ("ArmorBronzeChest", "Bronze plate cuirass", 1),
+        ("ArmorBronzeLegs", "Bronze plate leggings", 1),
+    };
 
     private static void QuestItems()
     {
@@ -24,6 +33,7 @@ public static partial class World
         Item("LeatherScraps", ItemType.Material, 50);
         Item("TrophySerpent", ItemType.Trophy, 20);
         foreach (var name in new[] { "Mushroom", "Thistle" }) Item(name, ItemType.Material, 50);
+        foreach (var (prefab, english, stack) in Wares) Word(Item(prefab, ItemType.Material, stack).m_name, english);
     }
 
     private static void QuestParts()
