@@ -73,7 +73,7 @@ internal static class StoneKit
     /// <summary>
     /// The faction of the Fenring cultists.
     /// </summary>
-    internal static string CultistFaction(ZNetScene scene) => Need(scene, "Fenring_Cultist").GetComponent<Character>().m_faction;
+    internal static Character.Faction CultistFaction(ZNetScene scene) => Need(scene, "Fenring_Cultist").GetComponent<Character>().m_faction;
 
     /// <summary>
     /// What the damages do to a character: their total.

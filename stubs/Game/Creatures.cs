@@ -8,8 +8,10 @@ using UnityEngine;
 
 public partial class Character
 {
+    public enum Faction { Players, AnimalsVeg, ForestMonsters, Undead, MountainMonsters, SeaMonsters, PlainsMonsters, Boss, MistlandsMonsters }
+
     public string m_name = "";
-    public string m_faction = "";
+    public Faction m_faction;
     public bool m_boss;
     public float m_health = 25f;
     public float m_staggerDamageFactor;
@@ -115,11 +117,7 @@ public partial class Humanoid
 
     /// <summary>A set of gear given together.</summary>
     [System.Serializable]
-    public class ItemSet
-    {
-        public string m_name = "";
-        public GameObject[] m_items = new GameObject[0];
-    }
+    public class ItemSet { }
 
     /// <summary>Takes the item in hand.</summary>
     public bool EquipItem(ItemDrop.ItemData item, bool triggerEquipEffects = true)
@@ -207,11 +205,7 @@ public class BaseAI : MonoBehaviour
     public bool m_avoidFire;
     public bool m_afraidOfFire;
 
-    private bool m_alerted;
-
-    public bool IsAlerted() => m_alerted;
-
-    public void Alert() => m_alerted = true;
+    public void Alert() { }
 
     /// <summary>The nearest living character of another faction within view.</summary>
     protected Character FindEnemy()
@@ -369,7 +363,7 @@ public class Projectile : MonoBehaviour
     }
 }
 
-public enum LiquidType { Water = 0, Tar = 1, All = 10 }
+public enum LiquidType { Water = 0, All = 10 }
 
 /// <summary>Keeps an object on the water surface.</summary>
 public class Floating : MonoBehaviour

@@ -289,13 +289,6 @@ public class Inventory
         return m_inventory.Count < m_width * m_height;
     }
 
-    public bool RemoveItem(ItemDrop.ItemData item)
-    {
-        if (!m_inventory.Remove(item)) return false;
-        Changed();
-        return true;
-    }
-
     public bool RemoveItem(ItemDrop.ItemData item, int amount)
     {
         if (!m_inventory.Contains(item)) return false;

@@ -22,8 +22,6 @@ public partial class ZNet : MonoBehaviour
     public static bool m_isServer = true;
 
     public bool IsServer() => m_isServer;
-
-    public bool IsDedicated() => false;
 }
 
 public struct ZDOID : IEquatable<ZDOID>
@@ -63,8 +61,6 @@ public class ZDO
     private readonly Dictionary<int, float> m_floats = new();
     private readonly Dictionary<int, string> m_strings = new();
     private readonly Dictionary<int, Vector3> m_vec3 = new();
-    private readonly Dictionary<int, Quaternion> m_quats = new();
-    private readonly Dictionary<int, byte[]> m_byteArrays = new();
 
     public ZDO(ZDOID id, Vector3 position)
     {
@@ -77,7 +73,6 @@ public class ZDO
     public int GetPrefab() => m_prefab;
     public void SetPrefab(int prefab) => m_prefab = prefab;
     public Vector3 GetPosition() => m_position;
-    public void SetPosition(Vector3 pos) => m_position = pos;
     public Quaternion GetRotation() => m_rotation;
     public void SetRotation(Quaternion rot) => m_rotation = rot;
 
@@ -88,18 +83,10 @@ public class ZDO
     public void Set(int hash, int value) => m_ints[hash] = value;
     public void Set(string name, bool value) => Set(name.GetStableHashCode(), value);
     public void Set(int hash, bool value) => m_ints[hash] = value ? 1 : 0;
-    public void Set(string name, long value) => Set(name.GetStableHashCode(), value);
-    public void Set(int hash, long value) => m_longs[hash] = value;
     public void Set(string name, float value) => Set(name.GetStableHashCode(), value);
     public void Set(int hash, float value) => m_floats[hash] = value;
     public void Set(string name, string value) => Set(name.GetStableHashCode(), value);
     public void Set(int hash, string value) => m_strings[hash] = value;
-    public void Set(string name, Vector3 value) => Set(name.GetStableHashCode(), value);
-    public void Set(int hash, Vector3 value) => m_vec3[hash] = value;
-    public void Set(string name, Quaternion value) => Set(name.GetStableHashCode(), value);
-    public void Set(int hash, Quaternion value) => m_quats[hash] = value;
-    public void Set(string name, byte[] value) => Set(name.GetStableHashCode(), value);
-    public void Set(int hash, byte[] value) => m_byteArrays[hash] = value;
 
     public int GetInt(string name, int defaultValue = 0) => GetInt(name.GetStableHashCode(), defaultValue);
     public int GetInt(int hash, int defaultValue = 0) => m_ints.TryGetValue(hash, out var v) ? v : defaultValue;
@@ -111,12 +98,7 @@ public class ZDO
     public float GetFloat(int hash, float defaultValue = 0f) => m_floats.TryGetValue(hash, out var v) ? v : defaultValue;
     public string GetString(string name, string defaultValue = "") => GetString(name.GetStableHashCode(), defaultValue);
     public string GetString(int hash, string defaultValue = "") => m_strings.TryGetValue(hash, out var v) ? v : defaultValue;
-    public Vector3 GetVec3(string name, Vector3 defaultValue) => GetVec3(name.GetStableHashCode(), defaultValue);
     public Vector3 GetVec3(int hash, Vector3 defaultValue) => m_vec3.TryGetValue(hash, out var v) ? v : defaultValue;
-    public Quaternion GetQuaternion(string name, Quaternion defaultValue) => GetQuaternion(name.GetStableHashCode(), defaultValue);
-    public Quaternion GetQuaternion(int hash, Quaternion defaultValue) => m_quats.TryGetValue(hash, out var v) ? v : defaultValue;
-    public byte[] GetByteArray(string name, byte[] defaultValue = null) => GetByteArray(name.GetStableHashCode(), defaultValue);
-    public byte[] GetByteArray(int hash, byte[] defaultValue = null) => m_byteArrays.TryGetValue(hash, out var v) ? v : defaultValue;
 }
 
 /// <summary>Every ZDO of the world, by id; a component beside ZNet.</summary>
@@ -275,8 +257,6 @@ public class ZNetView : MonoBehaviour
 
     public void Register(string name, Action<long> f) => AddFunction(name, f);
     public void Register<T>(string name, Action<long, T> f) => AddFunction(name, f);
-    public void Register<T, U>(string name, Action<long, T, U> f) => AddFunction(name, f);
-    public void Register<T, U, V>(string name, Action<long, T, U, V> f) => AddFunction(name, f);
 
     private void AddFunction(string name, Delegate f)
     {

@@ -20,7 +20,7 @@ public static partial class World
         var ragdoll = Prefab("Greyling_ragdoll");
         ragdoll.AddComponent<Ragdoll>();
         Rig(ragdoll, "Greyling", GreylingBones, GreylingParents);
-        var greyling = Creature("Greyling", "$enemy_greyling", "Greyling", 40, "ForestMonsters", GreylingBones, GreylingParents);
+        var greyling = Creature("Greyling", "$enemy_greyling", "Greyling", 40, Character.Faction.ForestMonsters, GreylingBones, GreylingParents);
         var attack = Item("Greyling_attack", ItemType.TwoHandedWeapon, 1);
         attack.m_damages = new HitData.DamageTypes { m_slash = 5 };
         greyling.m_defaultItems = new[] { items.Find(i => i.name == "Greyling_attack") };
@@ -28,7 +28,7 @@ public static partial class World
         greyling.gameObject.AddComponent<LevelEffects>();
         greyling.GetComponent<CharacterDrop>().m_drops.Add(new CharacterDrop.Drop { m_prefab = items.Find(i => i.name == "Resin"), m_amountMin = 1, m_amountMax = 2, m_chance = 1 });
 
-        var seeker = Creature("Seeker", "$enemy_seeker", "Seeker", 500, "MistlandsMonsters", new[] { "Root" }, new[] { -1 });
+        var seeker = Creature("Seeker", "$enemy_seeker", "Seeker", 500, Character.Faction.MistlandsMonsters, new[] { "Root" }, new[] { -1 });
         seeker.m_staggerDamageFactor = .3f;
         var kit = new List<GameObject>();
         foreach (var (name, damages) in new[] { ("seeker_pincers", new HitData.DamageTypes { m_pierce = 70 }), ("seeker_groundslam", new HitData.DamageTypes { m_blunt = 80 }), ("seeker_claw_left", new HitData.DamageTypes { m_slash = 75 }) })
@@ -37,15 +37,15 @@ public static partial class World
             kit.Add(items.Find(i => i.name == name));
         }
         seeker.m_defaultItems = kit.ToArray();
-        Creature("JotunWarrior", "$enemy_jotunwarrior", "JotunWarrior", 1200, "PlainsMonsters", new[] { "Root" }, new[] { -1 });
-        Creature("StoneGolem", "$enemy_stonegolem", "Stone golem", 1000, "MountainMonsters", new[] { "Root" }, new[] { -1 });
-        Creature("Fenring_Cultist", "$enemy_fenringcultist", "Fenring cultist", 300, "MountainMonsters", new[] { "Root" }, new[] { -1 });
-        var deer = Creature("Deer", "$enemy_deer", "Deer", 10, "AnimalsVeg", DeerBones, new[] { -1, 0, 1, 2, 3 });
+        Creature("JotunWarrior", "$enemy_jotunwarrior", "JotunWarrior", 1200, Character.Faction.PlainsMonsters, new[] { "Root" }, new[] { -1 });
+        Creature("StoneGolem", "$enemy_stonegolem", "Stone golem", 1000, Character.Faction.MountainMonsters, new[] { "Root" }, new[] { -1 });
+        Creature("Fenring_Cultist", "$enemy_fenringcultist", "Fenring cultist", 300, Character.Faction.MountainMonsters, new[] { "Root" }, new[] { -1 });
+        var deer = Creature("Deer", "$enemy_deer", "Deer", 10, Character.Faction.AnimalsVeg, DeerBones, new[] { -1, 0, 1, 2, 3 });
         deer.GetComponent<CharacterDrop>().m_drops.Add(new CharacterDrop.Drop { m_prefab = items.Find(i => i.name == "RawMeat"), m_amountMin = 1, m_amountMax = 2, m_chance = 1 });
     }
 
     /// <summary>A creature prefab: a Humanoid with the monster AI, a collider, its drops and its rig.</summary>
-    private static Humanoid Creature(string name, string key, string english, float health, string faction, string[] bones, int[] parents)
+    private static Humanoid Creature(string name, string key, string english, float health, Character.Faction faction, string[] bones, int[] parents)
     {
         var go = Prefab(name);
         var capsule = go.AddComponent<CapsuleCollider>();

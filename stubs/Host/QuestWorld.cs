@@ -25,15 +25,15 @@ public static partial class World
     {
         foreach (var name in new[] { "Ectoplasm", "Feathers", "TrophyBonemass", "TrophyTroll", "TrophyGreydwarf" })
             Item(name, name.StartsWith("Trophy") ? ItemType.Trophy : ItemType.Material, name.StartsWith("Trophy") ? 20 : 50);
-        Creature("Troll", "$enemy_troll", "Troll", 600, "ForestMonsters", "TrophyTroll");
-        Creature("Ghost", "$enemy_ghost", "Ghost", 60, "Undead", "Ectoplasm");
-        Creature("Greydwarf", "$enemy_greydwarf", "Greydwarf", 40, "ForestMonsters", "TrophyGreydwarf");
-        Creature("Greydwarf_Elite", "$enemy_greydwarfbrute", "Greydwarf brute", 300, "ForestMonsters", "TrophyGreydwarf");
-        Creature("Greydwarf_Shaman", "$enemy_greydwarfshaman", "Greydwarf shaman", 60, "ForestMonsters", "TrophyGreydwarf");
-        Creature("Wraith", "$enemy_wraith", "Wraith", 100, "Undead", null);
-        Creature("Blob", "$enemy_blob", "Blob", 50, "Undead", null);
-        Creature("BlobElite", "$enemy_blobelite", "Oozer", 150, "Undead", null);
-        Creature("Bonemass", "$enemy_bonemass", "Bonemass", 5000, "Boss", "TrophyBonemass").m_boss = true;
+        Creature("Troll", "$enemy_troll", "Troll", 600, Character.Faction.ForestMonsters, "TrophyTroll");
+        Creature("Ghost", "$enemy_ghost", "Ghost", 60, Character.Faction.Undead, "Ectoplasm");
+        Creature("Greydwarf", "$enemy_greydwarf", "Greydwarf", 40, Character.Faction.ForestMonsters, "TrophyGreydwarf");
+        Creature("Greydwarf_Elite", "$enemy_greydwarfbrute", "Greydwarf brute", 300, Character.Faction.ForestMonsters, "TrophyGreydwarf");
+        Creature("Greydwarf_Shaman", "$enemy_greydwarfshaman", "Greydwarf shaman", 60, Character.Faction.ForestMonsters, "TrophyGreydwarf");
+        Creature("Wraith", "$enemy_wraith", "Wraith", 100, Character.Faction.Undead, null);
+        Creature("Blob", "$enemy_blob", "Blob", 50, Character.Faction.Undead, null);
+        Creature("BlobElite", "$enemy_blobelite", "Oozer", 150, Character.Faction.Undead, null);
+        Creature("Bonemass", "$enemy_bonemass", "Bonemass", 5000, Character.Faction.Boss, "TrophyBonemass").m_boss = true;
         foreach (var name in new[] { "Crow", "Seagull", "Spawner_GreydwarfNest" })
         {
             var go = Prefab(name);
@@ -58,7 +58,7 @@ public static partial class World
     }
 
     /// <summary>A creature of the quests: it drops its item when it dies, if it has one.</summary>
-    private static Humanoid Creature(string name, string key, string english, float health, string faction, string drop)
+    private static Humanoid Creature(string name, string key, string english, float health, Character.Faction faction, string drop)
     {
         var creature = Creature(name, key, english, health, faction, new[] { "Root" }, new[] { -1 });
         if (drop != null) creature.GetComponent<CharacterDrop>().m_drops.Add(new CharacterDrop.Drop { m_prefab = items.Find(i => i.name == drop), m_amountMin = 1, m_amountMax = 1, m_chance = 1 });

@@ -21,10 +21,10 @@ public static partial class World
         spit.m_attack.m_projectileVel = 25;
         Item("SerpentScale", ItemType.Material, 50);
 
-        var serpent = Creature("Serpent", "Serpent", 800, "SeaMonsters", "Serpent_attack");
+        var serpent = Creature("Serpent", "Serpent", 800, Character.Faction.SeaMonsters, "Serpent_attack");
         serpent.AddComponent<CharacterDrop>().m_drops.AddRange(new[] { "SerpentMeat", "SerpentScale", "TrophySerpent" }.Select(drop => new CharacterDrop.Drop { m_prefab = items.First(i => i.name == drop) }));
         serpent.GetComponent<MonsterAI>().m_alertedEffects.m_effectPrefabs = new[] { new EffectList.EffectData { m_prefab = Prefab("sfx_serpent_alerted") } };
-        Creature("Hatchling", "Drake", 100, "MountainMonsters", "hatchling_spit_cold");
+        Creature("Hatchling", "Drake", 100, Character.Faction.MountainMonsters, "hatchling_spit_cold");
         Prefab("sfx_water_splash");
         Piece("Karve", "Karve", ObjectDBTable("Hammer"), ("FineWood", 30), ("Resin", 20)).AddComponent<Ship>();
 
@@ -39,7 +39,7 @@ public static partial class World
         }
     }
 
-    private static GameObject Creature(string name, string english, float health, string faction, string attack)
+    private static GameObject Creature(string name, string english, float health, Character.Faction faction, string attack)
     {
         var go = Prefab(name);
         go.AddComponent<Rigidbody>();

@@ -335,7 +335,5 @@ public static class Input
 
 public static class Debug
 {
-    public static void Log(object message) => Console.Out.WriteLine("[Unity] " + message);
-    public static void LogWarning(object message) => Console.Out.WriteLine("[Unity warning] " + message);
     public static void LogError(object message) => Console.Out.WriteLine("[Unity error] " + message);
 }

@@ -215,7 +215,6 @@ public class Component : Object
     public T[] GetComponentsInChildren<T>(bool includeInactive) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
     public T[] GetComponentsInChildren<T>() => m_gameObject.GetComponentsInChildren<T>(false);
     public T GetComponentInChildren<T>(bool includeInactive) => m_gameObject.GetComponentInChildren<T>(includeInactive);
-    public T GetComponentInChildren<T>() => m_gameObject.GetComponentInChildren<T>(false);
     public T GetComponentInParent<T>() => m_gameObject.GetComponentInParent<T>(false);
 
     internal override void DestroyNow() => EngineLoop.DestroyComponent(this);

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine;
 
-public enum HideFlags { None = 0, HideAndDontSave = 61 }
+public enum HideFlags { None = 0 }
 
 public enum FindObjectsSortMode { None = 0 }
 

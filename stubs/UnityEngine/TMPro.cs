@@ -8,7 +8,7 @@ public enum HorizontalAlignmentOptions { Left = 1, Center = 2, Right = 4 }
 
 public enum VerticalAlignmentOptions { Top = 256, Bottom = 1024 }
 
-public enum TextAlignmentOptions { Left = 513, Center = 514 }
+public enum TextAlignmentOptions { Left = 513 }
 
 public class TMP_FontAsset : ScriptableObject { }
 
