@@ -29,7 +29,7 @@ public class QuestTests
         Assert.Equal(1, Count(parts[0], "Midka"));
         var window = parts[1];
         Assert.Equal(1, Count(window.Split("The button Track is disabled.")[0], "Midka"));
-        foreach (var shown in new[] { "For a Darker Day", "• Find the ruined stone house", "100", "Coins", "Leather Scraps", "Mead Health Minor", "Abort", "Track", "Accept" })
+        foreach (var shown in new[] { "For a Darker Day", "• Find the ruined stone house", "100", "Coins", "Leather scraps", "Minor healing mead", "Abort", "Track", "Accept" })
             Assert.Contains(shown, window);
         // Locked quests are not listed; Abort and Track wait for an accepted quest.
         Assert.DoesNotContain("Ninety to One", window);

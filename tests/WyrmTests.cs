@@ -127,7 +127,7 @@ public class WyrmTests
         // Back again and all three killed: the trophy floats where the fight ended, and Grimvald takes it.
         Assert.Contains("grimvald_q4_brinewyrm [grimvald] Active step 3", output);
         Assert.Contains("TrophySerpent(Clone) x1 at 0.0 m", output);
-        Assert.Contains("[Message] Added Trophy Serpent", output);
+        Assert.Contains("[Message] Added Serpent trophy", output);
         Assert.Contains("By all the gods of the sea... so it's real.", output);
         Assert.Contains("grimvald_q4_brinewyrm [grimvald] Done", output);
     }

@@ -17,14 +17,12 @@ public static partial class World
         ("SwampHut1", Heightmap.Biome.Swamp, 1400, -900), ("Grave1", Heightmap.Biome.Swamp, -1700, -400),
         ("Bonemass", Heightmap.Biome.Swamp, 2000, 1000),
     };
-    // The game's items that the quests ask for or pay, under the game's names, with their stack sizes.
-    private static readonly (string Prefab, string Name, int Stack)[] Wares =
+    // The game's items that the quests ask for or pay, with their stack sizes.
+    private static readonly (string Prefab, int Stack)[] Wares =
     {
-        ("TrollHide", "Troll hide", 50), ("DeerHide", "Deer hide", 50), ("Entrails", "Entrails", 50), ("Bloodbag", "Bloodbag", 50), ("Ooze", "Ooze", 50),
-        ("Guck", "Guck", 50), ("Amber", "Amber", 20), ("AmberPearl", "Amber pearl", 20), ("Ruby", "Ruby", 20), ("FishingBait", "Fishing bait", 100),
-        ("Dandelion", "Dandelion", 50), ("AncientSeed", "Ancient seed", 50), ("Blueberries", "Blueberries", 50), ("MaceBronze", "Bronze mace", 1),
-        ("ShieldBronzeBuckler", "Bronze buckler", 1), ("HelmetBronze", "Bronze helmet", 1), ("ArmorBronzeChest", "Bronze plate cuirass", 1),
-        ("ArmorBronzeLegs", "Bronze plate leggings", 1),
+        ("TrollHide", 50), ("DeerHide", 50), ("Entrails", 50), ("Bloodbag", 50), ("Ooze", 50), ("Guck", 50), ("Amber", 20), ("AmberPearl", 20),
+        ("Ruby", 20), ("FishingBait", 100), ("Dandelion", 50), ("AncientSeed", 50), ("Blueberries", 50), ("MaceBronze", 1),
+        ("ShieldBronzeBuckler", 1), ("HelmetBronze", 1), ("ArmorBronzeChest", 1), ("ArmorBronzeLegs", 1),
     };
 
     private static void QuestItems()
@@ -33,7 +31,7 @@ public static partial class World
         Item("LeatherScraps", ItemType.Material, 50);
         Item("TrophySerpent", ItemType.Trophy, 20);
         foreach (var name in new[] { "Mushroom", "Thistle" }) Item(name, ItemType.Material, 50);
-        foreach (var (prefab, english, stack) in Wares) Word(Item(prefab, ItemType.Material, stack).m_name, english);
+        foreach (var (prefab, stack) in Wares) Item(prefab, ItemType.Material, stack);
     }
 
     private static void QuestParts()

@@ -19,6 +19,15 @@ public static partial class World
         ("Fish1", "Perch"), ("Fish2", "Pike"), ("Fish3", "Tuna"), ("Fish4_cave", "Tetra"), ("Fish5", "Trollfish"), ("Fish6", "Giant herring"),
         ("Fish7", "Grouper"), ("Fish8", "Coral cod"), ("Fish9", "Anglerfish"), ("Fish10", "Northern salmon"), ("Fish11", "Magmafish"), ("Fish12", "Pufferfish"),
     };
+    // The game's names of its items where they are not the prefab's words.
+    private static readonly Dictionary<string, string> Names = new()
+    {
+        ["TrollHide"] = "Troll hide", ["DeerHide"] = "Deer hide", ["AmberPearl"] = "Amber pearl", ["FishingBait"] = "Fishing bait", ["AncientSeed"] = "Ancient seed",
+        ["MaceBronze"] = "Bronze mace", ["ShieldBronzeBuckler"] = "Bronze buckler", ["HelmetBronze"] = "Bronze helmet", ["ArmorBronzeChest"] = "Bronze plate cuirass",
+        ["ArmorBronzeLegs"] = "Bronze plate leggings", ["MeadHealthMinor"] = "Minor healing mead", ["MeadHealthMedium"] = "Medium healing mead",
+        ["MeadStaminaMinor"] = "Minor stamina mead", ["TrophySerpent"] = "Serpent trophy", ["TrophyBonemass"] = "Bonemass trophy", ["RoundLog"] = "Core wood",
+        ["RawMeat"] = "Boar meat", ["FineWood"] = "Fine wood", ["LeatherScraps"] = "Leather scraps", ["CarrotSeeds"] = "Carrot seeds", ["Raspberry"] = "Raspberries",
+    };
     // Each mead's status effect, named as the game names it; a mead that restores health, stamina or eitr at once
     // keeps its effect as long as its cooldown.
     private static readonly (string Mead, string Effect, float Ttl, float Cooldown)[] Meads =
@@ -191,7 +200,7 @@ public static partial class World
     private static SharedData Item(string name, ItemType type, int stack)
     {
         var go = Prefab(name, true);
-        var shared = new SharedData { m_name = Word("$item_" + name.ToLowerInvariant(), Split(name)), m_itemType = type, m_maxStackSize = stack, m_weight = 1, m_icons = new[] { Blank } };
+        var shared = new SharedData { m_name = Word("$item_" + name.ToLowerInvariant(), Names.GetValueOrDefault(name, Split(name))), m_itemType = type, m_maxStackSize = stack, m_weight = 1, m_icons = new[] { Blank } };
         go.AddComponent<ItemDrop>().m_itemData = new ItemDrop.ItemData { m_shared = shared, m_dropPrefab = go };
         go.AddComponent<Rigidbody>();
         return shared;
