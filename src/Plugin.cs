@@ -108,7 +108,8 @@ public sealed class Plugin : BaseUnityPlugin
         PrefabManager.OnVanillaPrefabsAvailable += Register;
         CommandManager.Instance.AddConsoleCommand(new FoodsCommand());
         AdminGate.Init();
-        // The quests are offered only while the [Items] ItemSource setting in force says so.
+        // The quests always start; the trader's panel and rnr quest offer them while the [Items]
+        // ItemSource setting in force (a client's comes from its server) says so.
         Quests.QuestModule.Init(this);
         Quests.QuestBossNet.Init();
         ObriNia.HubMod.Register(this, "Roots & Remedies", Logger, CountContent);

@@ -268,8 +268,7 @@ internal static class WyrmCreatures
     }
 
     /// <summary>
-    /// Leaves a material's embedded texture as its only colour: the Brinewyrm's, and the stone
-    /// beasts' (StoneKit.CreateMaterial).
+    /// The Brinewyrm's material and the stone beasts' (StoneKit.CreateMaterial) are finished alike.
     /// </summary>
     internal static void OnlyTexture(Material material)
     {
