@@ -86,7 +86,7 @@ namespace RootsAndRemedies.Foods
           return true;
         }
         float radius = 45f;
-        if (a.Length > 1 && !float.TryParse(a[1], out radius))
+        if (a.Length > 1 && !float.TryParse(a[1], NumberStyles.Float, CultureInfo.InvariantCulture, out radius))
         { t.AddString("rnr dumpnear [radius 5-120]   (stand in the camp; default 45 m)"); return true; }
         try { Near(t, Mathf.Clamp(radius, 5f, 120f), a.Length > 2 ? a[2] : "goblin"); }
         catch (Exception ex) { t.AddString("Dump failed: " + ex.Message); Plugin.Instance.LoggerGarden("dumpnear: " + ex); }
@@ -114,7 +114,7 @@ namespace RootsAndRemedies.Foods
             Sprites(t, filter);
             break;
           // A missing or unparsable delay gives 5 s; otherwise the delay is clamped to 0–60 s.
-          case "screen": Screen(t, a.Length > 2 && float.TryParse(a[2], out float s) ? Mathf.Clamp(s, 0f, 60f) : 5f); break;
+          case "screen": Screen(t, a.Length > 2 && float.TryParse(a[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float s) ? Mathf.Clamp(s, 0f, 60f) : 5f); break;
           default: t.AddString(Help); break;
         }
       }
@@ -783,7 +783,7 @@ namespace RootsAndRemedies.Foods
 
       var inv = CultureInfo.InvariantCulture;
       // float.Parse throws on a malformed number, which ends the paste; the command's catch
-      // reports it.
+      // reports it, and the parts pasted so far stay listed for paste clear.
       Func<string, float[]> numbers = s => s.Split(' ').Select(x => float.Parse(x, inv)).ToArray();
 
       // In front of the player, on the ground, turned towards the player.
@@ -794,6 +794,7 @@ namespace RootsAndRemedies.Foods
       root.transform.position = at;
       // The root's forward axis points back at the player.
       root.transform.rotation = Quaternion.LookRotation(-fwd);
+      Pasted.Add(root);
 
       int spawned = 0, missing = 0;
       var unknown = new HashSet<string>();
@@ -837,7 +838,6 @@ namespace RootsAndRemedies.Foods
       // at the target point. Ground 30 and lowest point 29.5 give a move of 0.52.
       if (all != null) root.transform.position += Vector3.up * (at.y - (all.Value.min.y) + 0.02f);
 
-      Pasted.Add(root);
       t.AddString("Pasted " + name + ": " + spawned + " parts, " + distance.ToString("0") + " m in front of you"
                   + (missing > 0 ? "; unknown prefabs left out: " + string.Join(", ", unknown) : "") + ".  rnr paste clear removes it.");
     }

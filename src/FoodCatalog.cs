@@ -137,8 +137,8 @@ namespace RootsAndRemedies.Foods
 
         /// <summary>
         /// Checked on the tier-1 name, so a copy's bracketed suffix never affects it. Only a
-        /// leading "Smoked" counts.
+        /// leading "Smoked" or "Twice-Smoked" counts.
         /// </summary>
-        internal bool Smoked => Base.smokeFlag ?? Base.Name.StartsWith("Smoked");
+        internal bool Smoked => Base.smokeFlag ?? (Base.Name.StartsWith("Smoked") || Base.Name.StartsWith("Twice-Smoked"));
     }
 }

@@ -18,8 +18,6 @@ namespace RootsAndRemedies.Foods
     [NetworkCompatibility(CompatibilityLevel.EveryoneMustHaveMod, VersionStrictness.Minor)]
     [BepInDependency(Jotunn.Main.ModGuid)]
     [BepInDependency(TraderGuid, BepInDependency.DependencyFlags.SoftDependency)]
-    // ImmersiveTrader since 1.4.7 carries this mod at full: yield instead of coexisting.
-    [BepInIncompatibility(TraderGuid)]
     public sealed class Plugin : BaseUnityPlugin
     {
         internal const string ModGuid = "pl.rootsandremedies.foods";
@@ -462,7 +460,7 @@ namespace RootsAndRemedies.Foods
             if (request.Action == "status")
             {
                 context.AddString($"R&R foods: {Plugin.Registered.Count}/{FoodCatalog.All.Length * 3}");
-                foreach (FoodDefinition food in FoodCatalog.All.Where(d => !Plugin.Registered.ContainsKey(d.Name)))
+                foreach (FoodDefinition food in FoodCatalog.All.Where(d => Enumerable.Range(1, 3).Any(tier => !Plugin.Registered.ContainsKey(d.WithTier(tier).Name))))
                 {
                     context.AddString($"Missing: {food.Id} — {food.Name} (original: {food.Source})");
                 }

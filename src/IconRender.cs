@@ -20,6 +20,7 @@ internal static class IconRender
 
     GameObject model = null, cameraObject = null, key = null, fill = null;
     RenderTexture target = null;
+    Texture2D texture = null;
     try
     {
       model = new GameObject("RNR icon model");
@@ -75,7 +76,7 @@ internal static class IconRender
       // The previous active target is restored, so other rendering is left as it was.
       var previousTarget = RenderTexture.active;
       RenderTexture.active = target;
-      var texture = new Texture2D(size, size, TextureFormat.RGBA32, false);
+      texture = new Texture2D(size, size, TextureFormat.RGBA32, false);
       texture.filterMode = FilterMode.Bilinear;
       texture.ReadPixels(new Rect(0, 0, size, size), 0, 0);
       texture.Apply();
@@ -83,12 +84,15 @@ internal static class IconRender
 
       var opaque = texture.GetPixels32().Count(p => p.a > 40);
       // At size 128, more than 1310 pixels (8% of 16384) need alpha above 40, or the capture is
-      // rejected.
-      return opaque > size * size * 0.08f ? texture : null;
+      // rejected and its texture destroyed.
+      if (opaque > size * size * 0.08f) return texture;
+      UnityEngine.Object.DestroyImmediate(texture);
+      return null;
     }
     catch (Exception e)
     {
       Plugin.Instance.LoggerGarden($"Icon render failed: {e.Message}");
+      if (texture) UnityEngine.Object.DestroyImmediate(texture);
       return null;
     }
     finally

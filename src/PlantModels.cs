@@ -16,6 +16,7 @@ internal static class PlantModels
   /// </summary>
   private static readonly Dictionary<int, Mesh> Meshes = new();
   private static Material material;
+  private static Material unhealthyMaterial;
   private static bool loggedFallback;
 
   internal static byte[] Resource(string name)
@@ -101,10 +102,15 @@ internal static class PlantModels
     var selected = material;
     if (unhealthy)
     {
-      // A per-call copy is tinted, so the shared material stays untinted.
-      selected = new Material(material);
-      if (selected.HasProperty("_Color"))
-        selected.SetColor("_Color", new Color(0.5f, 0.35f, 0.2f));
+      // One copy, shared by every unhealthy visual, is tinted, so the shared material stays
+      // untinted.
+      if (!unhealthyMaterial)
+      {
+        unhealthyMaterial = new Material(material);
+        if (unhealthyMaterial.HasProperty("_Color"))
+          unhealthyMaterial.SetColor("_Color", new Color(0.5f, 0.35f, 0.2f));
+      }
+      selected = unhealthyMaterial;
     }
     Attach(visual, mesh, selected, "Foliage");
     if (open) Attach(visual, open, selected, "Flowers");

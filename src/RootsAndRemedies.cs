@@ -2,11 +2,11 @@ using BepInEx; using BepInEx.Configuration; using HarmonyLib; using Jotunn.Entit
         }; }
     /// <summary>
     /// A tier 1 definition is its own Base. Tiered copies are always built from Base, so chained
-    /// WithTier calls never stack the label or the "_T" suffix. Smoked looks at Base.Name, so
-    /// "Twice-Smoked" names do not count. BaseDuration and BaseName are set by no constructor, and
+    /// WithTier calls never stack the label or the "_T" suffix. Smoked looks at Base.Name, where
+    /// "Twice-Smoked" names count too. BaseDuration and BaseName are set by no constructor, and
     /// a tiered copy starts without them.
     /// </summary>
-    internal sealed class FoodDefinition { internal readonly string Id, Name, Source, Prefab, Effect, Attribute; internal readonly int Tier; internal readonly FoodDefinition Base; internal float BaseDuration; internal string BaseName; internal FoodDefinition(string id,string name,string source,string prefab,string effect,string attribute){Id=id;Name=name;Source=source;Prefab=prefab;Effect=effect;Attribute=attribute;Tier=1;Base=this;} private FoodDefinition(FoodDefinition b,int tier){Id=b.Id;Name=b.Name+" ["+FoodRules.TierLabel(tier)+"]";Source=b.Source;Prefab=b.Prefab+"_T"+tier;Effect=b.Effect;Attribute=b.Attribute;Tier=tier;Base=b;} internal FoodDefinition WithTier(int tier)=> tier>1?new FoodDefinition(Base,tier):Base; internal bool Smoked=>Base.Name.StartsWith("Smoked"); }
+    internal sealed class FoodDefinition { internal readonly string Id, Name, Source, Prefab, Effect, Attribute; internal readonly int Tier; internal readonly FoodDefinition Base; internal float BaseDuration; internal string BaseName; internal FoodDefinition(string id,string name,string source,string prefab,string effect,string attribute){Id=id;Name=name;Source=source;Prefab=prefab;Effect=effect;Attribute=attribute;Tier=1;Base=this;} private FoodDefinition(FoodDefinition b,int tier){Id=b.Id;Name=b.Name+" ["+FoodRules.TierLabel(tier)+"]";Source=b.Source;Prefab=b.Prefab+"_T"+tier;Effect=b.Effect;Attribute=b.Attribute;Tier=tier;Base=b;} internal FoodDefinition WithTier(int tier)=> tier>1?new FoodDefinition(Base,tier):Base; internal bool Smoked=>Base.Name.StartsWith("Smoked")||Base.Name.StartsWith("Twice-Smoked"); }
     internal static class FoodRules {
         /// <summary>
         /// The tier is clamped to 1–3, giving 300, 360 or 420 seconds. Tier 0 counts as 1 and tier

@@ -21,13 +21,15 @@ public class MachineTests
     public void SmokehouseSmokesAtTheTierOfTheWoodBurned()
     {
         var output = HostRun.Run(Lines("/build RNR_Smokehouse", "/look RNR_Smokehouse", "/hover", "/give DeerStew 1", "/give FineWood 4", "/give Wood 1",
-            "/use DeerStew", Times(4, "/use FineWood"), "/use Wood", "/hover", "/wait 1799", "/near", "/wait 1", "/near"));
+            "/use DeerStew", Times(4, "/use FineWood"), "/use Wood", "/hover", "/wait 1799", "/near", "/wait 1", "/near", "/give SmokedFish 1", "/use SmokedFish"));
         Assert.Contains("Clay Smokehouse (Wood 0/50)\n[<color=yellow><b>E</b></color>] Add Wood", output.Replace("\r", ""));
         Assert.Contains("Clay Smokehouse (1/12)", output);
         Assert.Contains("Clay Smokehouse (Wood 4/50, Fine)", output);
         // Plain wood while fine wood burns is refused; the food comes out after 30 minutes, not before.
         Assert.Equal(1, Count(output, "[Message] Wrong item"));
         Assert.Equal(1, Count(output, "RNR_F05_SmokedDeerStew_T2(Clone) x1 at"));
+        // Smoked fish goes in to be smoked twice.
+        Assert.Contains("[Message] Added Smoked Fish", output);
     }
 
     [Fact]

@@ -22,6 +22,8 @@ public class QuestWorldTests
         {
             "/wait 1", "/screen", "/goto 598 280", "/wait 1", "/near 10", "/goto 600 240", "/wait 1", "/screen", "/goto 600 200", "/wait 1", "/near 6", "/pickup", "/wait 1", "/screen",
             "/goto 0 2", "/look midka", "/interact shift", "/inventory",
+            "rnr quest complete mokra_01_something_that_stinks", "rnr quest complete mokra_02_juicy_rumor", "rnr quest complete mokra_03_who_slept",
+            "/goto 1400 -3500", "rnr quest open mokra_dzika", "/click Accept", "/key Escape", "/wait 1", "rnr quest goto mokra_04_beautiful_smell",
         }), Trader);
         // The stone house in the black forest is found and circled on the map.
         Assert.Contains("Quest midka_q1_supplies: 1 matching locations in the world (StoneHouse), 1 usable.", output);
@@ -39,6 +41,8 @@ public class QuestWorldTests
         Assert.Contains("Quest completed: For a Darker Day", parts[5]);
         Assert.Contains("Coins x100 (Coins)", parts[5]);
         Assert.Contains("RNR_MidkaSupplies x1", parts[5]);
+        // Far out on the plains both swamp places lie beyond the quest's 2500 m: the nearer one, the hut, is the target.
+        Assert.Contains("Teleporting to the target of mokra_04_beautiful_smell (1400, -900).", parts[6]);
     }
 
     [Fact]

@@ -130,5 +130,8 @@ public class WyrmTests
         Assert.Contains("[Message] Added Serpent trophy", output);
         Assert.Contains("By all the gods of the sea... so it's real.", output);
         Assert.Contains("grimvald_q4_brinewyrm [grimvald] Done", output);
+        // Moved on to the wait far from the shoal, the quest stays there: nothing has risen to flee from yet.
+        var early = HostRun.Run(Quest("rnr quest complete grimvald_q3_shoal", "rnr quest step", "/wait 1", "rnr quest list"), Trader);
+        Assert.Contains("grimvald_q4_brinewyrm [grimvald] Active step 1", early);
     }
 }

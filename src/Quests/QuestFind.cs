@@ -295,8 +295,9 @@ internal static class QuestFind
             return slice[Random.Range(0, slice.Count)].Value;
         }
 
-        // No location in the distance slice (outer edge of the map): the farthest one available.
-        return found.OrderByDescending(v => v.Key).Select(v => (Vector2?)v.Value).FirstOrDefault();
+        // No location in the distance slice: the one nearest to it, the farthest when all lie too
+        // close (outer edge of the map), the nearest when all lie too far.
+        return found.OrderBy(v => Mathf.Max(spec.MinDist - v.Key, v.Key - spec.MaxDist)).Select(v => (Vector2?)v.Value).FirstOrDefault();
     }
 
     /// <summary>

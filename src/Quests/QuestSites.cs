@@ -534,9 +534,9 @@ internal static class QuestSites
     /// <summary>A boss objective also completes when the boss's trophy is in the inventory.</summary>
     private static void TickBoss(Player player, QuestDef q, int step, ObjectiveDef o)
     {
-        // The item name is "Trophy" followed by the objective's creature name, independent of the
-        // BossTrophies map.
-        if (QuestObjectives.ItemCount("Trophy" + o.Creature) > 0)
+        // The item name is the creature's trophy in BossTrophies, or "Trophy" followed by the
+        // objective's creature name for a creature not listed there.
+        if (QuestObjectives.ItemCount(BossTrophies.TryGetValue(o.Creature, out string? trophy) ? trophy : "Trophy" + o.Creature) > 0)
             QuestProgress.Advance(q);
     }
 

@@ -517,7 +517,8 @@ internal static class QuestVisuals
             float baseR = Radius(v);
             for (var j = 0; j <= segs; j++)
             {
-                float a = j / (float)segs * Mathf.PI * 2f;
+                // The seam vertex j = segs takes the angle of j = 0, so both get the same radius.
+                float a = j % segs / (float)segs * Mathf.PI * 2f;
                 // Two sine ripples and a Perlin term move each radius by a few percent, so the
                 // surface reads as slack cloth rather than a turned solid.
                 float noise = 1f + 0.05f * Mathf.Sin(a * 5f + v * 6f) + 0.035f * Mathf.Sin(a * 9f - v * 11f)
@@ -779,9 +780,12 @@ internal static class QuestVisuals
             RenderTexture.active = prev;
 
             // Pixels with alpha over 40 of 255 count as covered. More than 8% must be covered,
-            // which at the default size of 128 means 1311 pixels; otherwise null is returned.
+            // which at the default size of 128 means 1311 pixels; otherwise the texture is
+            // destroyed and null is returned.
             var had = readable.GetPixels32().Count(p => p.a > 40);
-            return had > size * size * 0.08f ? readable : null;
+            if (had > size * size * 0.08f) return readable;
+            Object.DestroyImmediate(readable);
+            return null;
         }
         catch (System.Exception ex)
         {

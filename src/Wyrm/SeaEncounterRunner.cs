@@ -239,9 +239,11 @@ internal sealed class SeaEncounterRunner : MonoBehaviour
 
         // Walking too far from the site sends the quest back to an earlier step and despawns the monsters.
         ObjectiveDef step = site.Quest != null ? site.Quest.Objectives[site.Step] : null;
-        // A negative FleeResetsTo or a zero FleeDistance turns this reset off. When it fires the
-        // quest step is rewound, and the next Update rebuilds a site that had moved past Waiting.
-        if (step != null && step.FleeResetsTo >= 0 && step.FleeDistance > 0f && distance > step.FleeDistance)
+        // A negative FleeResetsTo or a zero FleeDistance turns this reset off, and a site still
+        // Waiting has nothing to flee from. When it fires the quest step is rewound, and the next
+        // Update rebuilds a site that had moved past Waiting.
+        if (step != null && step.FleeResetsTo >= 0 && step.FleeDistance > 0f && distance > step.FleeDistance
+            && site.State != EncounterSite.Stage.Waiting)
         {
             DespawnMonsters(site);
             QuestProgress.SetStep(site.Quest, step.FleeResetsTo);
