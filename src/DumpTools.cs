@@ -36,7 +36,7 @@ namespace RootsAndRemedies.Foods
         }
         if (a.Length < 2) { t.AddString("rnr dumploc <location>   e.g. rnr dumploc GoblinCamp2"); return true; }
         try { Location_(t, a[1]); }
-        catch (Exception ex) { t.AddString("Dump failed: " + ex.Message); Plugin.Instance.LoggerGarden("dumploc: " + ex); }
+        catch (Exception ex) { t.AddString("Dump failed: " + ex.Message); Plugin.Instance.LogInfo("dumploc: " + ex); }
         return true;
       }
       // `rnr paste <name>` — places a saved copy in front of the player, instantiated on the client only.
@@ -52,7 +52,7 @@ namespace RootsAndRemedies.Foods
         // m.
         if (a.Length > 2 && !float.TryParse(a[2], NumberStyles.Float, CultureInfo.InvariantCulture, out dist)) dist = 8f;
         try { Paste(t, a[1], Mathf.Clamp(dist, 2f, 60f)); }
-        catch (Exception ex) { ZNetView.m_forceDisableInit = false; t.AddString("Paste failed: " + ex.Message); Plugin.Instance.LoggerGarden("paste: " + ex); }
+        catch (Exception ex) { ZNetView.m_forceDisableInit = false; t.AddString("Paste failed: " + ex.Message); Plugin.Instance.LogInfo("paste: " + ex); }
         return true;
       }
       // `rnr copyarea <name> <x> <y> <z> [radius] [filter]` — saves the Zones' object data around a point.
@@ -74,7 +74,7 @@ namespace RootsAndRemedies.Foods
         if (a.Length > 5 && !float.TryParse(a[5].Replace(',', '.'), NumberStyles.Float, inv, out cr))
         { t.AddString("radius must be a number"); return true; }
         try { CopyArea(t, a[1], new Vector3(cx, cy, cz), Mathf.Clamp(cr, 3f, 60f), a.Length > 6 ? a[6] : ""); }
-        catch (Exception ex) { t.AddString("Copy failed: " + ex.Message); Plugin.Instance.LoggerGarden("copyarea: " + ex); }
+        catch (Exception ex) { t.AddString("Copy failed: " + ex.Message); Plugin.Instance.LogInfo("copyarea: " + ex); }
         return true;
       }
       // `rnr dumpnear [radius] [filter]` — describes the networked objects around the player, with pictures.
@@ -89,7 +89,7 @@ namespace RootsAndRemedies.Foods
         if (a.Length > 1 && !float.TryParse(a[1], NumberStyles.Float, CultureInfo.InvariantCulture, out radius))
         { t.AddString("rnr dumpnear [radius 5-120]   (stand in the camp; default 45 m)"); return true; }
         try { Near(t, Mathf.Clamp(radius, 5f, 120f), a.Length > 2 ? a[2] : "goblin"); }
-        catch (Exception ex) { t.AddString("Dump failed: " + ex.Message); Plugin.Instance.LoggerGarden("dumpnear: " + ex); }
+        catch (Exception ex) { t.AddString("Dump failed: " + ex.Message); Plugin.Instance.LogInfo("dumpnear: " + ex); }
         return true;
       }
       // False lets other command handlers try the arguments; every branch of this class returns
@@ -121,7 +121,7 @@ namespace RootsAndRemedies.Foods
       catch (Exception ex)
       {
         t.AddString("Dump failed: " + ex.Message);
-        Plugin.Instance.LoggerGarden("dumpsprites: " + ex);
+        Plugin.Instance.LogInfo("dumpsprites: " + ex);
       }
       return true;
     }
@@ -191,7 +191,7 @@ namespace RootsAndRemedies.Foods
       {
         if (ok >= MaxFiles) break;
         try { if (Save(s, folder, used)) ok++; }
-        catch (Exception ex) { Plugin.Instance.LoggerGarden("dumpsprites " + s.name + ": " + ex.Message); }
+        catch (Exception ex) { Plugin.Instance.LogInfo("dumpsprites " + s.name + ": " + ex.Message); }
       }
       return ok;
     }
@@ -865,7 +865,7 @@ namespace RootsAndRemedies.Foods
       tex.Apply();
       File.WriteAllBytes(file, tex.EncodeToPNG());
       UnityEngine.Object.Destroy(tex);
-      Plugin.Instance.LoggerGarden("Screenshot saved: " + file);
+      Plugin.Instance.LogInfo("Screenshot saved: " + file);
     }
 
     /// <summary>

@@ -206,7 +206,7 @@ internal static class FoodScan
         Take("RNR_Smokehouse", Dishes.Concat(Feasts).Where(d => d.Smoked));
         Take("RNR_DryingRack", Dishes.Where(d => !d.Smoked));
 
-        Plugin.Instance.LoggerGarden("Foods for the smokehouse and the drying rack from the game and other mods: " +
+        Plugin.Instance.LogInfo("Foods for the smokehouse and the drying rack from the game and other mods: " +
                                      Dishes.Count + " dishes and " + Feasts.Count + " feasts. Dishes: " +
                                      string.Join(", ", Dishes.Select(d => d.Source)) +
                                      (Feasts.Count > 0

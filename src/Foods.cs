@@ -62,7 +62,7 @@ namespace RootsAndRemedies.Foods
 
         internal static bool QuestRewardsEnabled() => ItemSources.QuestRewards;
 
-        internal void LoggerGarden(string message) => Logger.LogInfo(message);
+        internal void LogInfo(string message) => Logger.LogInfo(message);
 
         // Admin-gated in the ConfigurationManager.
         private ConfigEntry<T> Synced<T>(string section, string key, T value, string description) =>

@@ -46,7 +46,7 @@ internal static void Register(Action<string> error) { for (var i = 0; i < Ids.Le
     for (var i = 0; i < 8; i++) {
         try { Piece(i); } catch (Exception exception) { error("Garden piece " + i + ": " + exception); } }
     try { Potions.Register(error); } catch (Exception exception) { error("Improved potions: " + exception); }
-    Plugin.Instance.LoggerGarden("R&R garden pieces: " + Pieces + "/8; items " + Items.Count + "/" + Ids.Length); }
+    Plugin.Instance.LogInfo("R&R garden pieces: " + Pieces + "/8; items " + Items.Count + "/" + Ids.Length); }
 
 /// <summary>
 /// A missing resource throws, and the caller's try turns that into a logged failure for that item
@@ -140,7 +140,7 @@ private static void Recipes() { cc("RNR_Recipe_SunflowerOil", "RNR_SunflowerOil"
             // The yield is computed from the localized display name, not from the prefab id.
             var loc = Localization.instance.Localize(name);
             var yield = Potions.BileYield(loc);
-            Plugin.Instance.LoggerGarden("R&R fish bile: " + id + " (" + loc + ") -> " + yield);
+            Plugin.Instance.LogInfo("R&R fish bile: " + id + " (" + loc + ") -> " + yield);
             if (!fish.TryGetValue(yield, out var l)) fish[yield] = l = new();
             l.Add(id);
         } 
@@ -379,7 +379,7 @@ internal static void cc(string name, string item, int amount, string material, i
 /// With more than one material, any single listed ingredient is enough. Failures are logged and not
 /// thrown, so the remaining recipes still register. All of these recipes need prep table level 2.
 /// </summary>
-internal static void cd(string name, string item, int amount, string[] materials, int count) { try { var recipe = new RecipeConfig { Name = name, Item = item, Amount = amount, CraftingStation = "piece_preptable", MinStationLevel = 2, RequireOnlyOneIngredient = materials.Length > 1, Requirements = materials.Select(m => new RequirementConfig { Item = m, Amount = count }).ToArray() }; if (!ItemManager.Instance.AddRecipe(new CustomRecipe(recipe))) Plugin.Instance.LoggerGarden("R&R recipe rejected: " + name); } catch (Exception exception) { Plugin.Instance.LoggerGarden("R&R recipe " + name + ": " + exception.Message); } }
+internal static void cd(string name, string item, int amount, string[] materials, int count) { try { var recipe = new RecipeConfig { Name = name, Item = item, Amount = amount, CraftingStation = "piece_preptable", MinStationLevel = 2, RequireOnlyOneIngredient = materials.Length > 1, Requirements = materials.Select(m => new RequirementConfig { Item = m, Amount = count }).ToArray() }; if (!ItemManager.Instance.AddRecipe(new CustomRecipe(recipe))) Plugin.Instance.LogInfo("R&R recipe rejected: " + name); } catch (Exception exception) { Plugin.Instance.LogInfo("R&R recipe " + name + ": " + exception.Message); } }
 }
 /// <summary>
 /// Every frame, this keeps the trimmed model visible exactly when the grown model is hidden.

@@ -91,7 +91,7 @@ internal static class IconRender
     }
     catch (Exception e)
     {
-      Plugin.Instance.LoggerGarden($"Icon render failed: {e.Message}");
+      Plugin.Instance.LogInfo($"Icon render failed: {e.Message}");
       if (texture) UnityEngine.Object.DestroyImmediate(texture);
       return null;
     }

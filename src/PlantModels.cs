@@ -170,7 +170,7 @@ internal static class PlantModels
       if (!loggedFallback)
       {
         loggedFallback = true;
-        Plugin.Instance.LoggerGarden($"No vanilla crop material found ({probed.ToString().Trim()}): plain material used for the plants.");
+        Plugin.Instance.LogInfo($"No vanilla crop material found ({probed.ToString().Trim()}): plain material used for the plants.");
       }
       // If none of these shaders exists, no material is made and plants get no renderers.
       var plain = Shader.Find("Standard")

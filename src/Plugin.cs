@@ -55,7 +55,7 @@ public sealed class Plugin : BaseUnityPlugin
 
     internal static bool QuestRewardsEnabled() => ItemSources.QuestRewards;
 
-    internal void LoggerGarden(string message) => Logger.LogInfo(message);
+    internal void LogInfo(string message) => Logger.LogInfo(message);
     internal void LogWarn(string message) => Logger.LogWarning(message);
     internal void LogProblem(string message) => Logger.LogError(message);
 
@@ -181,16 +181,16 @@ public sealed class Plugin : BaseUnityPlugin
         if (drop == null || (!def.Material && drop.m_itemData.m_shared.m_foodBurnTime <= 0)) { throw new Exception("Missing food data " + def.Source); }
 
         var prefab = PrefabManager.Instance.CreateClonedPrefab(def.Prefab, source);
-        var component = prefab.GetComponent<ItemDrop>() ?? prefab.AddComponent<ItemDrop>();
-        component.m_itemData = new ItemDrop.ItemData();
+        var itemDrop = prefab.GetComponent<ItemDrop>() ?? prefab.AddComponent<ItemDrop>();
+        itemDrop.m_itemData = new ItemDrop.ItemData();
         var shared = new ItemDrop.ItemData.SharedData();
         // This copies every SharedData field one by one, so the clone gets its own SharedData.
         // Renaming it or raising its burn time then leaves the source food untouched. Reference
         // fields still point to the source's objects, which is why m_icons is replaced with a new
         // array below and never edited in place.
         foreach (var field in typeof(ItemDrop.ItemData.SharedData).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) { field.SetValue(shared, field.GetValue(drop.m_itemData.m_shared)); }
-        component.m_itemData.m_shared = shared;
-        component.m_itemData.m_dropPrefab = prefab;
+        itemDrop.m_itemData.m_shared = shared;
+        itemDrop.m_itemData.m_dropPrefab = prefab;
 
         // The base values are captured before the tier bonus is added. The tooltip shows
         // BaseDuration, and Family groups every tier under BaseName.
@@ -224,7 +224,7 @@ public sealed class Plugin : BaseUnityPlugin
         }
         // Non-feast clones drop their feast, build-piece and damage components and stay plain
         // items.
-        if (!def.Feast) { foreach (var component2 in prefab.GetComponents<Component>()) { if (component2 is Feast or Piece or WearNTear) { UnityEngine.Object.DestroyImmediate(component2); } } }
+        if (!def.Feast) { foreach (var component in prefab.GetComponents<Component>()) { if (component is Feast or Piece or WearNTear) { UnityEngine.Object.DestroyImmediate(component); } } }
         if (!prefab.GetComponent<Rigidbody>()) { prefab.AddComponent<Rigidbody>(); }
         if (!ItemManager.Instance.AddItem(new CustomItem(prefab, false))) { throw new Exception("Registration rejected"); }
         // When ObjectDB lists the prefab but cannot find it by name, fill in its hash index; otherwise register it there.
@@ -245,7 +245,7 @@ public sealed class Plugin : BaseUnityPlugin
         // Slot tier - 1, so tiers 1–3 fill indexes 0–2. A tier whose registration threw leaves its
         // slot null, and the spawn command treats null as skipped.
         set[def.Tier - 1] = def;
-        return component;
+        return itemDrop;
     }
 
     internal static float Percent(Character character, string effect)

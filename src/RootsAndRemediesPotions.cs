@@ -82,18 +82,18 @@ namespace RootsAndRemedies.Foods
                     ? d.m_itemData.m_shared.m_consumeStatusEffect : null;
                 if (!eff)
                 {
-                    Plugin.Instance.LoggerGarden("R&R potion prefab " + kv.Value + " missing or without effect");
+                    Plugin.Instance.LogInfo("R&R potion prefab " + kv.Value + " missing or without effect");
                     continue;
                 }
                 // A mismatch is only logged, and the prefab is still stored under the expected
                 // effect name.
                 if (eff.name != kv.Key)
                 {
-                    Plugin.Instance.LoggerGarden("R&R potion prefab " + kv.Value + " has effect " + eff.name + " (expected " + kv.Key + ")");
+                    Plugin.Instance.LogInfo("R&R potion prefab " + kv.Value + " has effect " + eff.name + " (expected " + kv.Key + ")");
                 }
                 potions[kv.Key] = prefab!;
             }
-            Plugin.Instance.LoggerGarden("R&R potions: found " + potions.Count + " of " + vanilla.Count + " vanilla potions");
+            Plugin.Instance.LogInfo("R&R potions: found " + potions.Count + " of " + vanilla.Count + " vanilla potions");
             // give effects without a group their own one
             foreach (var def in Defs)
             {
@@ -113,7 +113,7 @@ namespace RootsAndRemedies.Foods
                 }
                 catch (Exception e) { error("Potion " + def.Effect + ": " + e); }
             }
-            Plugin.Instance.LoggerGarden("R&R improved potions: " + Count + "/" + Defs.Length);
+            Plugin.Instance.LogInfo("R&R improved potions: " + Count + "/" + Defs.Length);
         }
 
         private static void Make(Def def, GameObject baseItem)
@@ -177,7 +177,7 @@ namespace RootsAndRemedies.Foods
                 Requirements = reqs.ToArray(),
             };
             if (!ItemManager.Instance.AddRecipe(new CustomRecipe(recipe))) throw new Exception("Recipe rejected");
-            Plugin.Instance.LoggerGarden("R&R potion RNR_" + baseItem.name + ": time " + ttl + " -> " + se.m_ttl + ", cooldown " + cd + " -> " + se.m_cooldown + ", group '" + se.m_category + "'");
+            Plugin.Instance.LogInfo("R&R potion RNR_" + baseItem.name + ": time " + ttl + " -> " + se.m_ttl + ", cooldown " + cd + " -> " + se.m_cooldown + ", group '" + se.m_category + "'");
         }
 
         // brighter, warmer sprite with a golden "+" mark near the top right
@@ -236,7 +236,7 @@ namespace RootsAndRemedies.Foods
             }
             catch (Exception e)
             {
-                Plugin.Instance.LoggerGarden("R&R potion icon tint failed: " + e.Message);
+                Plugin.Instance.LogInfo("R&R potion icon tint failed: " + e.Message);
                 // On any failure the untinted sprite is used.
                 return source;
             }

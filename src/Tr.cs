@@ -80,7 +80,7 @@ namespace RootsAndRemedies.Foods
                         using (var r = new StreamReader(s, Encoding.UTF8))
                             Merge(found, r.ReadToEnd());
             }
-            catch (Exception e) { Plugin.Instance?.LoggerGarden("Translations: the built-in " + lang + " table could not be read: " + e.Message); }
+            catch (Exception e) { Plugin.Instance?.LogInfo("Translations: the built-in " + lang + " table could not be read: " + e.Message); }
 
             // 2. Files on disk, merged over the built-in table: beside the DLL first,
             //    then the plugins folder, then the config folder; later ones win.
@@ -105,7 +105,7 @@ namespace RootsAndRemedies.Foods
                     Merge(found, File.ReadAllText(p, Encoding.UTF8));
                 }
             }
-            catch (Exception e) { Plugin.Instance?.LoggerGarden("Translations: the " + lang + " file could not be read: " + e.Message); }
+            catch (Exception e) { Plugin.Instance?.LogInfo("Translations: the " + lang + " file could not be read: " + e.Message); }
             // An empty result is stored as null, so T returns the English wording.
             table = found.Count > 0 ? found : null;
             return table;

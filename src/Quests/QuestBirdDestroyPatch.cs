@@ -88,7 +88,7 @@ namespace RootsAndRemedies.Foods.Quests
                 QuestProgress.SetVar(def, "birds." + biome,
                     (count + 1).ToString());
                 // For example, a stored 2 against o.Count 5 logs "(3/5)".
-                Plugin.Instance.LoggerGarden(
+                Plugin.Instance.LogInfo(
                     "Quest " + def.Id + ": bird killed in " + biome + " ("
                     + (count + 1) + "/" + o.Count + ").");
             }

@@ -74,7 +74,7 @@ namespace RootsAndRemedies.Foods.Quests
                 int.TryParse(QuestProgress.Var(def, "birds." + biome), out count);
                 QuestProgress.SetVar(def, "birds." + biome,
                     (count + 1).ToString());
-                Plugin.Instance.LoggerGarden(
+                Plugin.Instance.LogInfo(
                     "Quest " + def.Id + ": bird killed in " + biome + " ("
                     + (count + 1) + "/" + o.Count + ").");
             }

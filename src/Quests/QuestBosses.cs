@@ -30,7 +30,7 @@ namespace RootsAndRemedies.Foods.Quests
             }
             catch (Exception ex)
             {
-                Plugin.Instance.LoggerGarden("Quest boss patch: " + ex.Message);
+                Plugin.Instance.LogInfo("Quest boss patch: " + ex.Message);
             }
         }
     }

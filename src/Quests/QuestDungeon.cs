@@ -131,7 +131,7 @@ namespace RootsAndRemedies.Foods.Quests
             // For the first 45 s only reachable spots count; after that an unreachable one is accepted too.
             if (letterWait < 0f) letterWait = Time.time;
             // While this is true, unreachable candidates are skipped.
-            bool adventureWait = Time.time - letterWait < 45f;
+            bool reachableOnly = Time.time - letterWait < 45f;
             // Sample every room within 120 m. For each candidate, raycast ALL floors down and take the highest clean
             // floor that has head room. Keep the farthest-from-the-player candidate, reachable ones first, so across
             // playthroughs the hiding spot wanders around the whole complex.
@@ -191,7 +191,7 @@ namespace RootsAndRemedies.Foods.Quests
                         if (reachable) onFoot++;
                         // While waiting, an unreachable floor falls through to the next lower hit
                         // of the same ray instead of ending the sample.
-                        if (!reachable && adventureWait) continue;
+                        if (!reachable && reachableOnly) continue;
                         // Score is distance plus 300 if reachable. A reachable floor at 20 m
                         // scores 320 and beats an unreachable one at 110 m, which scores 110.
                         // Among spots of the same kind, the farther one wins.
@@ -210,14 +210,14 @@ namespace RootsAndRemedies.Foods.Quests
             {
                 // Nothing is logged during the 45 s wait; after it, a warning appears at most
                 // every 10 s through the shared nextWarn.
-                if (!adventureWait && Time.time > nextWarn)
+                if (!reachableOnly && Time.time > nextWarn)
                 {
                     nextWarn = Time.time + 10f;
-                    Plugin.Instance.LoggerGarden("Quest: no reachable floor spot found yet (" + tested + " tested, " + onFoot + " on foot).");
+                    Plugin.Instance.LogInfo("Quest: no reachable floor spot found yet (" + tested + " tested, " + onFoot + " on foot).");
                 }
                 return false;
             }
-            Plugin.Instance.LoggerGarden("Quest: dungeon spot chosen at " + best.Value.ToString("F0") + " (" + tested + " candidates, " + onFoot + " with a known way on foot).");
+            Plugin.Instance.LogInfo("Quest: dungeon spot chosen at " + best.Value.ToString("F0") + " (" + tested + " candidates, " + onFoot + " with a known way on foot).");
             // Reset so the next search starts a fresh 45 s wait.
             letterWait = -1f;
             spot = best.Value;
@@ -326,7 +326,7 @@ namespace RootsAndRemedies.Foods.Quests
             if (Time.time > nextWarn)
             {
                 nextWarn = Time.time + 10f;
-                Plugin.Instance.LoggerGarden("Quest: no free floor spot found around the player for the quest creature, retrying.");
+                Plugin.Instance.LogInfo("Quest: no free floor spot found around the player for the quest creature, retrying.");
             }
             return false;
         }
@@ -421,12 +421,12 @@ namespace RootsAndRemedies.Foods.Quests
                             Character ch = go.GetComponent<Character>();
                             if (ch) ch.SetLevel(3); // level 3 = 2 stars
                             Remember(q, "troll", go);
-                            Plugin.Instance.LoggerGarden("Quest " + q.Id + ": quest troll (2 stars) spawned at the cave entrance " + spot.ToString("F1") + ", target " + tg.Value + ", player " + player.transform.position.ToString("F0") + ".");
+                            Plugin.Instance.LogInfo("Quest " + q.Id + ": quest troll (2 stars) spawned at the cave entrance " + spot.ToString("F1") + ", target " + tg.Value + ", player " + player.transform.position.ToString("F0") + ".");
                         }
                         else if (Time.time > nextWarn)
                         {
                             nextWarn = Time.time + 10f;
-                            Plugin.Instance.LoggerGarden("Quest " + q.Id + ": no free ground at the cave entrance yet, retrying.");
+                            Plugin.Instance.LogInfo("Quest " + q.Id + ": no free ground at the cave entrance yet, retrying.");
                         }
                     }
                 }
@@ -439,7 +439,7 @@ namespace RootsAndRemedies.Foods.Quests
                     if (QuestProgress.Var(q, "troll.seen") == null && QuestObjectives.Gone(q, "troll"))
                     {
                         QuestProgress.SetVar(q, "troll", null);
-                        Plugin.Instance.LoggerGarden("Quest " + q.Id + ": the quest troll vanished right after spawning, spawning it again.");
+                        Plugin.Instance.LogInfo("Quest " + q.Id + ": the quest troll vanished right after spawning, spawning it again.");
                     }
                 }
             }
@@ -461,7 +461,7 @@ namespace RootsAndRemedies.Foods.Quests
                 // The letter lands at an offset of 0.8, 0.3 and 0.4 m along the world axes from
                 // the remains spot, tracked under "sid".
                 QuestObjectives.SpawnAt(q, "sid", "RNR_MikiLetter", remainsSpot + new Vector3(0.8f, 0.3f, 0.4f));
-                Plugin.Instance.LoggerGarden("Quest " + q.Id + ": Miki's remains and letter placed inside at " + remainsSpot.ToString("F1") + ".");
+                Plugin.Instance.LogInfo("Quest " + q.Id + ": Miki's remains and letter placed inside at " + remainsSpot.ToString("F1") + ".");
             }
             else
             {
@@ -560,7 +560,7 @@ namespace RootsAndRemedies.Foods.Quests
                     // counts in neither the vanish check nor the replenish count.
                     GameObject g = SpawnGhost(ghost, spots[i], ect, i < 3 ? 2 : 3);
                     if (i < 3) Remember(q, "g" + i, g);
-                    Plugin.Instance.LoggerGarden("Quest " + q.Id + ": ghost " + i + (i < 3 ? " (1 star, drops Ectoplasm)" : " (2 stars, drops Ectoplasm)") + " spawned at " + spots[i].ToString("F1") + ", player " + player.transform.position.ToString("F0") + ".");
+                    Plugin.Instance.LogInfo("Quest " + q.Id + ": ghost " + i + (i < 3 ? " (1 star, drops Ectoplasm)" : " (2 stars, drops Ectoplasm)") + " spawned at " + spots[i].ToString("F1") + ", player " + player.transform.position.ToString("F0") + ".");
                 }
                 // Set after the loop, so a call that found too few spots leaves the flag unset and
                 // tries again.
@@ -569,17 +569,17 @@ namespace RootsAndRemedies.Foods.Quests
             }
             // spawned at least once: a ghost that vanished before anyone saw it gets them all respawned, rather than
             // ending the quest without a kill
-            string[] wisps = { "g0", "g1", "g2" };
-            foreach (string gk in wisps) QuestObjectives.MarkSeen(q, gk);
-            if (wisps.Any(gk =>
+            string[] ghostKeys = { "g0", "g1", "g2" };
+            foreach (string gk in ghostKeys) QuestObjectives.MarkSeen(q, gk);
+            if (ghostKeys.Any(gk =>
                 QuestProgress.Var(q, gk) != null && QuestProgress.Var(q, gk + ".seen") == null
                 && QuestObjectives.Gone(q, gk)))
             {
                 // Clearing g0-g2 and "ghosts" makes the next call spawn a whole new set. The
                 // replacement keys r0, r1 and so on are left as they are.
-                foreach (string gk in wisps) QuestProgress.SetVar(q, gk, null);
+                foreach (string gk in ghostKeys) QuestProgress.SetVar(q, gk, null);
                 QuestProgress.SetVar(q, "ghosts", null);
-                Plugin.Instance.LoggerGarden("Quest " + q.Id + ": a quest ghost vanished right after spawning, spawning them again.");
+                Plugin.Instance.LogInfo("Quest " + q.Id + ": a quest ghost vanished right after spawning, spawning them again.");
                 return;
             }
             // Replenishing runs at most every 5 s. The timer is pushed before the count, so a
@@ -587,7 +587,7 @@ namespace RootsAndRemedies.Foods.Quests
             if (Time.time < nextReplenish) return;
             nextReplenish = Time.time + 5f;
             int alive = 0;
-            foreach (string gk in wisps)
+            foreach (string gk in ghostKeys)
                 if (QuestProgress.Var(q, gk) != null && !QuestObjectives.Gone(q, gk)) alive++;
             // Replacement keys are numbered from r0 and never cleared in this code, so counting
             // stops at the first unset index.
@@ -607,20 +607,20 @@ namespace RootsAndRemedies.Foods.Quests
 
         /// <summary>A ghost at a level. With a drop prefab, its CharacterDrop is replaced by a guaranteed single drop
         /// of it, so killing this ghost yields the quest item.</summary>
-        private static GameObject SpawnGhost(GameObject prefab, Vector3 at, GameObject dropsEctoplasm, int level)
+        private static GameObject SpawnGhost(GameObject prefab, Vector3 at, GameObject dropPrefab, int level)
         {
             // Always spawned with identity rotation.
             GameObject go = UnityEngine.Object.Instantiate(prefab, at, Quaternion.identity);
             Character ch = go.GetComponent<Character>();
             if (ch) ch.SetLevel(level);
             // With no drop prefab, the ghost keeps its own drops.
-            if (dropsEctoplasm)
+            if (dropPrefab)
             {
                 CharacterDrop cd = go.GetComponent<CharacterDrop>() ?? go.AddComponent<CharacterDrop>();
                 // Existing drops are cleared, so the single entry added next is the only drop: an
                 // amount of exactly 1 at chance 1.
                 cd.m_drops.Clear();
-                cd.m_drops.Add(new CharacterDrop.Drop { m_prefab = dropsEctoplasm, m_amountMin = 1, m_amountMax = 1, m_chance = 1f, m_levelMultiplier = false });
+                cd.m_drops.Add(new CharacterDrop.Drop { m_prefab = dropPrefab, m_amountMin = 1, m_amountMax = 1, m_chance = 1f, m_levelMultiplier = false });
             }
             return go;
         }

@@ -149,7 +149,7 @@ internal static class QuestFind
 
         if (target == null)
         {
-            Plugin.Instance.LoggerGarden("Quest " + questId + ": no suitable location found.");
+            Plugin.Instance.LogInfo("Quest " + questId + ": no suitable location found.");
             if (Player.m_localPlayer)
             {
                 Player.m_localPlayer.Message(MessageHud.MessageType.Center, "The place could not be located.");
@@ -284,7 +284,7 @@ internal static class QuestFind
             found.Add(new System.Collections.Generic.KeyValuePair<float, Vector2>(Vector2.Distance(origin, p), p));
         }
 
-        Plugin.Instance.LoggerGarden("Quest " + questId + ": " + matches + " matching locations in the world (" + string.Join("/", spec.Names) + "), " + found.Count + " usable.");
+        Plugin.Instance.LogInfo("Quest " + questId + ": " + matches + " matching locations in the world (" + string.Join("/", spec.Names) + "), " + found.Count + " usable.");
         // Keeps the locations within MinDist..MaxDist, takes the Pick nearest, and picks one of
         // those at random. For example, Pick 4 with six locations in range chooses among the four
         // closest.

@@ -73,7 +73,7 @@ namespace RootsAndRemedies.Foods.Quests
                     Registered++;
                 }
             }
-            Plugin.Instance.LoggerGarden($"R&R quest items: {Registered}/{Items.Length}");
+            Plugin.Instance.LogInfo($"R&R quest items: {Registered}/{Items.Length}");
         }
 
         // Reading the letter: its text in the text viewer, and the quest that waits for it moves on.

@@ -29,7 +29,7 @@ internal static class QuestModule
         // Without the trader plugin no handler is attached, so the panel never opens and only this
         // log line reports it.
         if (Chainloader.PluginInfos.ContainsKey(ItBridge.Guid)) ItBridge.Connect();
-        else plugin.LoggerGarden("ImmersiveTrader not found: trader quest panel (Shift+E) is unavailable.");
+        else plugin.LogInfo("ImmersiveTrader not found: trader quest panel (Shift+E) is unavailable.");
     }
 }
 
@@ -152,20 +152,20 @@ internal sealed class QuestRunner : MonoBehaviour
         }
         // The last tracked quest is the primary one. The filter above guarantees that its step
         // indexes a real objective.
-        QuestDef q2 = tracked[tracked.Count - 1];
-        int step = QuestProgress.Step(q2);
-        var obj = q2.Objectives[step];
-        float r = QuestObjectives.CircleRadius(q2, step);
+        QuestDef primary = tracked[tracked.Count - 1];
+        int step = QuestProgress.Step(primary);
+        var obj = primary.Objectives[step];
+        float r = QuestObjectives.CircleRadius(primary, step);
         // The pin shows only for objectives that have a circle, and is cleared while the player is
         // indoors.
         QuestMap.Set((QuestObjectives.HasCircle(obj) && !player.InInterior())
-                     ? QuestProgress.Zone(q2, step) : null, r);
+                     ? QuestProgress.Zone(primary, step) : null, r);
         // The HUD hides whenever another interface is showing.
         if (!GUIManager.CustomGUIFront || InventoryGui.IsVisible() || Menu.IsVisible()
             || StoreGui.IsVisible() || TextInput.IsVisible() || QuestWindow.IsOpen
             || (Minimap.instance && Minimap.IsOpen())) QuestHud.Hide();
         else QuestHud.Show(tracked, player.transform.position);
-        SetRing(q2, step);
+        SetRing(primary, step);
     }
 
     private static void QuestUiSound()
@@ -215,11 +215,11 @@ internal sealed class QuestRunner : MonoBehaviour
         var ro = center.Value;
         // Uses the objective's Radius. The 64 points are 2π/64 ≈ 0.098 rad apart, and each sits
         // 0.6 m above the ground.
-        float refl = q.Objectives[step].Radius;
+        float radius = q.Objectives[step].Radius;
         for (var i = 0; i < 64; i++)
         {
             float a = i * Mathf.PI * 2f / 64f;
-            var p = ro + new Vector3(Mathf.Cos(a) * refl, 0f, Mathf.Sin(a) * refl);
+            var p = ro + new Vector3(Mathf.Cos(a) * radius, 0f, Mathf.Sin(a) * radius);
             p.y = (ZoneSystem.instance ? ZoneSystem.instance.GetGroundHeight(p) : ro.y) + 0.6f;
             ring.SetPosition(i, p);
         }

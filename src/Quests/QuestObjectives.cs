@@ -275,10 +275,10 @@ namespace RootsAndRemedies.Foods.Quests
                     break;
 
                 case ObjectiveKind.ReachAtNight:
-                    Vector2? rn = QuestProgress.Vec(q, "t");
+                    Vector2? nightTarget = QuestProgress.Vec(q, "t");
                     // Needs both night and closeness within 30 units of the target point.
-                    if (rn.HasValue && EnvMan.IsNight()
-                        && Flat(new Vector3(rn.Value.x, 0f, rn.Value.y), pos) <= 30f)
+                    if (nightTarget.HasValue && EnvMan.IsNight()
+                        && Flat(new Vector3(nightTarget.Value.x, 0f, nightTarget.Value.y), pos) <= 30f)
                     {
                         Done(q);
                     }
@@ -301,8 +301,8 @@ namespace RootsAndRemedies.Foods.Quests
                     break;
 
                 case ObjectiveKind.ReachNear:
-                    Vector2? rnr = QuestProgress.Vec(q, "t");
-                    if (rnr.HasValue && Flat(new Vector3(rnr.Value.x, 0f, rnr.Value.y), pos) <= o.Observe)
+                    Vector2? reachTarget = QuestProgress.Vec(q, "t");
+                    if (reachTarget.HasValue && Flat(new Vector3(reachTarget.Value.x, 0f, reachTarget.Value.y), pos) <= o.Observe)
                     {
                         Done(q);
                     }
@@ -550,8 +550,7 @@ namespace RootsAndRemedies.Foods.Quests
             // unloaded one is removed by destroying its ZDO directly.
             if (view)
             {
-                ZNetView znv = view.GetComponent<ZNetView>();
-                if (znv && znv.IsValid()) { znv.ClaimOwnership(); znv.Destroy(); }
+                if (view.IsValid()) { view.ClaimOwnership(); view.Destroy(); }
             }
             else
             {
@@ -829,29 +828,29 @@ namespace RootsAndRemedies.Foods.Quests
             {
                 return null;
             }
-            QuestDef? spider = QuestCatalog.Get("grimvald_q4_brinewyrm");
-            QuestDef? q3 = QuestCatalog.Get("grimvald_q3_shoal");
+            QuestDef? brinewyrm = QuestCatalog.Get("grimvald_q4_brinewyrm");
+            QuestDef? shoal = QuestCatalog.Get("grimvald_q3_shoal");
             // Applies only when the target quest belongs to this trader and is still Available, so
             // an accepted or finished quest is never completed this way.
-            if (spider == null || q3 == null || spider.TraderId != traderId
-                || QuestProgress.GetState(spider) != QuestState.Available)
+            if (brinewyrm == null || shoal == null || brinewyrm.TraderId != traderId
+                || QuestProgress.GetState(brinewyrm) != QuestState.Available)
             {
                 return null;
             }
             // Needs the earlier quest's outcome recorded as "killed" and at least one
             // TrophySerpent held.
-            if (QuestProgress.Var(q3, "outcome") != "killed" || ItemCount("TrophySerpent") < 1)
+            if (QuestProgress.Var(shoal, "outcome") != "killed" || ItemCount("TrophySerpent") < 1)
             {
                 return null;
             }
             // Exactly one trophy is removed by shared name before the quest is completed directly.
-            string? chop = SharedName("TrophySerpent");
-            if (chop != null)
+            string? trophyName = SharedName("TrophySerpent");
+            if (trophyName != null)
             {
-                player.GetInventory().RemoveItem(chop, 1);
+                player.GetInventory().RemoveItem(trophyName, 1);
             }
-            QuestProgress.CompleteDirect(spider);
-            return spider;
+            QuestProgress.CompleteDirect(brinewyrm);
+            return brinewyrm;
         }
     }
 }

@@ -226,7 +226,7 @@ internal static class QuestProgress
         foreach (var r in items)
         {
             var prefab = ObjectDB.instance.GetItemPrefab(r.Prefab);
-            if (!prefab) { Plugin.Instance.LoggerGarden($"Quest reward prefab not found: {r.Prefab}"); continue; }
+            if (!prefab) { Plugin.Instance.LogInfo($"Quest reward prefab not found: {r.Prefab}"); continue; }
             if (p.GetInventory().AddItem(r.Prefab, r.Amount, 1, 0, 0, "", false, false) == null)
             {
                 var drop = Object.Instantiate(prefab, p.transform.position + p.transform.forward * 1.5f + Vector3.up * 1.5f, Quaternion.identity)
@@ -289,9 +289,9 @@ internal static class QuestProgress
         {
             // The held item count, clamped to 0..Count-1, picks the point; with Count 5, holding 2
             // reads "bc2" and holding 9 reads "bc4".
-            var dom = Vec(q, "bc" + Mathf.Clamp(QuestObjectives.ItemCount(obj.Item), 0, obj.Count - 1));
-            if (dom == null) return null;
-            w = dom.Value;
+            var barrelCircle = Vec(q, "bc" + Mathf.Clamp(QuestObjectives.ItemCount(obj.Item), 0, obj.Count - 1));
+            if (barrelCircle == null) return null;
+            w = barrelCircle.Value;
         }
         else
         {

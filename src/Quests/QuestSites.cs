@@ -254,23 +254,23 @@ internal static class QuestSites
                     QuestDef clans = QuestCatalog.Get("troldad_03_clan_remains");
                     // Reuses the earlier quest's "t" when that quest exists and has one saved;
                     // otherwise it searches 300 to 500m from the player in the black forest.
-                    Vector2? isle = clans != null ? QuestProgress.Vec(clans, "t") : null;
-                    isle ??= FindLand(o, 300, 500, Heightmap.Biome.BlackForest);
-                    if (isle == null) { Warn("The old clan grounds could not be located."); return; }
+                    Vector2? clanGrounds = clans != null ? QuestProgress.Vec(clans, "t") : null;
+                    clanGrounds ??= FindLand(o, 300, 500, Heightmap.Biome.BlackForest);
+                    if (clanGrounds == null) { Warn("The old clan grounds could not be located."); return; }
                     // This point is used when none of the 40 random points 60m away is on land and
                     // reachable over dry ground.
-                    Vector2 bSummit = isle.Value + new Vector2(60f, 0f);
+                    Vector2 target = clanGrounds.Value + new Vector2(60f, 0f);
                     for (int i = 0; i < 40; i++)
                     {
                         float a = Random.value * Mathf.PI * 2f;
-                        Vector2 c = isle.Value + new Vector2(Mathf.Cos(a), Mathf.Sin(a)) * 60f;
-                        if (IsLand(c, Heightmap.Biome.None) && PathDry(isle.Value, c)) { bSummit = c; break; }
+                        Vector2 c = clanGrounds.Value + new Vector2(Mathf.Cos(a), Mathf.Sin(a)) * 60f;
+                        if (IsLand(c, Heightmap.Biome.None) && PathDry(clanGrounds.Value, c)) { target = c; break; }
                     }
-                    QuestProgress.SetVec(q, "t", bSummit);
-                    QuestProgress.SetVec(q, "c0", QuestFind.Offset(bSummit, q.Objectives[0].Radius));
+                    QuestProgress.SetVec(q, "t", target);
+                    QuestProgress.SetVec(q, "c0", QuestFind.Offset(target, q.Objectives[0].Radius));
                     // The trail starts at the target with 25m spacing in any biome, so its last
                     // track, which becomes "site", lies at most about 57.5m away.
-                    BuildTrail(q, bSummit, 3, 25, Heightmap.Biome.None);
+                    BuildTrail(q, target, 3, 25, Heightmap.Biome.None);
                     break;
                 }
         }
@@ -353,7 +353,7 @@ internal static class QuestSites
     /// </summary>
     private static void Warn(string text)
     {
-        Plugin.Instance.LoggerGarden("Quest: " + text);
+        Plugin.Instance.LogInfo("Quest: " + text);
         if (Player.m_localPlayer)
             Player.m_localPlayer.Message(MessageHud.MessageType.Center, text);
     }
@@ -430,7 +430,7 @@ internal static class QuestSites
                 QuestProgress.SetVar(q, "isite", null);
                 // "native" is cleared too, so the new spot gets its decor.
                 QuestProgress.SetVar(q, "native", null);
-                Plugin.Instance.LoggerGarden($"Quest {q.Id}: the saved dungeon prop was not in the quest dungeon, placing it again.");
+                Plugin.Instance.LogInfo($"Quest {q.Id}: the saved dungeon prop was not in the quest dungeon, placing it again.");
             }
         }
         // Nothing new is chosen unless create is set, the player is indoors within Gate of the
@@ -446,7 +446,7 @@ internal static class QuestSites
             // "native" marks the prop as the dungeon's own stone, and TickNearSite then builds no
             // decor on it.
             QuestProgress.SetVar(q, "native", "1");
-            Plugin.Instance.LoggerGarden($"Quest {q.Id}: using the runestone that is already in the dungeon.");
+            Plugin.Instance.LogInfo($"Quest {q.Id}: using the runestone that is already in the dungeon.");
         }
         else if (q.Id.StartsWith("mokra"))
         {
@@ -456,7 +456,7 @@ internal static class QuestSites
         // Saved with the "R" round-trip format and invariant culture, so the exact position
         // reloads.
         QuestProgress.SetVar(q, "isite", string.Concat(site.x.ToString("R", CultureInfo.InvariantCulture), ";", site.y.ToString("R", CultureInfo.InvariantCulture), ";", site.z.ToString("R", CultureInfo.InvariantCulture)));
-        Plugin.Instance.LoggerGarden($"Quest {q.Id}: dungeon prop placed at {site:F0}.");
+        Plugin.Instance.LogInfo($"Quest {q.Id}: dungeon prop placed at {site:F0}.");
         return site;
     }
 
@@ -672,7 +672,7 @@ internal static class QuestSites
                 // Clearing ".n" makes a later tick spawn the whole group again once the player is
                 // within Radius.
                 QuestProgress.SetVar(q, g + ".n", null);
-                Plugin.Instance.LoggerGarden($"Quest {q.Id}: a creature of group {g} vanished right after spawning, spawning the group again.");
+                Plugin.Instance.LogInfo($"Quest {q.Id}: a creature of group {g} vanished right after spawning, spawning the group again.");
                 return;
             }
             if (QuestObjectives.Dead(q, key)) dead++;
@@ -728,7 +728,7 @@ internal static class QuestSites
             for (int k = 0; k < def.Count; k++)
             {
                 GameObject? prefab = ResolveCreature(def.Prefab);
-                if (!prefab) { Plugin.Instance.LoggerGarden($"Quest {q.Id}: creature prefab '{def.Prefab}' not found."); continue; }
+                if (!prefab) { Plugin.Instance.LogInfo($"Quest {q.Id}: creature prefab '{def.Prefab}' not found."); continue; }
                 if (!GroundSpot(center, minR, maxR, 0.7f, out Vector3 at))
                     at = center + Vector3.up * 0.5f;
                 GameObject go = Object.Instantiate(prefab, at, Quaternion.Euler(0f, Random.Range(0f, 360f), 0f));
@@ -745,7 +745,7 @@ internal static class QuestSites
         QuestProgress.SetVar(q, g + ".n", spawned.ToString());
         // Resets the dead count, including on a respawn after TickGroup cleared ".n".
         QuestProgress.SetVar(q, g + ".dead", "0");
-        Plugin.Instance.LoggerGarden($"Quest {q.Id}: group {g} spawned ({spawned} creatures) around {center:F0}.");
+        Plugin.Instance.LogInfo($"Quest {q.Id}: group {g} spawned ({spawned} creatures) around {center:F0}.");
     }
 
     /// <summary>A free spot on the ground in the ring around <paramref name="center"/>: found by a
@@ -816,7 +816,7 @@ internal static class QuestSites
         // Reset so the next search that comes up short starts its own 40 second wait.
         notesWait = -1f;
         QuestProgress.SetVar(q, "nspots" + step, string.Join("|", spots.Select(v => v.x.ToString("R", inv) + ";" + v.y.ToString("R", inv) + ";" + v.z.ToString("R", inv))));
-        Plugin.Instance.LoggerGarden($"Quest {q.Id}: {count} letters placed in the dungeon.");
+        Plugin.Instance.LogInfo($"Quest {q.Id}: {count} letters placed in the dungeon.");
         return spots;
     }
 

@@ -201,10 +201,10 @@ internal static class QuestVisuals
             var go = GameObject.CreatePrimitive(PrimitiveType.Quad);
             Object.Destroy(go.GetComponent<Collider>());
             go.transform.SetParent(root.transform, false);
-            var range = UnityEngine.Random.insideUnitCircle * radius;
+            var offset = UnityEngine.Random.insideUnitCircle * radius;
             // Each quad is raised 0.003 above the one before, so overlapping splats never share a
             // depth and fight over which draws on top.
-            go.transform.localPosition = new Vector3(range.x, 0.04f + i * 0.003f, range.y);
+            go.transform.localPosition = new Vector3(offset.x, 0.04f + i * 0.003f, offset.y);
             // The 90° pitch lays the quad flat facing up. A random yaw and a size of 0.8 to 1.9
             // units vary the splats.
             go.transform.localRotation = Quaternion.Euler(90f, UnityEngine.Random.Range(0f, 360f), 0f);
@@ -249,7 +249,7 @@ internal static class QuestVisuals
         // Jotunn's prefab manager is asked first, then ZNetScene. If neither has the prefab, false
         // is returned before any object is created.
         var prefab = Jotunn.Managers.PrefabManager.Instance.GetPrefab(prefabName)
-                     ?? (GameObject?)ZNetScene.instance?.GetPrefab(prefabName);
+                     ?? ZNetScene.instance?.GetPrefab(prefabName);
         if (!prefab) return false;
         var holder = new GameObject("model " + prefabName);
         holder.transform.SetParent(root.transform, false);
@@ -394,7 +394,7 @@ internal static class QuestVisuals
         {
             // Any failure on this path is logged and the original sprite is returned, so callers
             // always get a usable sprite.
-            Plugin.Instance.LoggerGarden("Quest icon tint failed: " + ex.Message);
+            Plugin.Instance.LogInfo("Quest icon tint failed: " + ex.Message);
             return source;
         }
     }
@@ -443,7 +443,7 @@ internal static class QuestVisuals
         catch (System.Exception ex)
         {
             // A failure is logged and the source sprite handed back, as in TintIcon.
-            Plugin.Instance.LoggerGarden("Quest icon tint failed: " + ex.Message);
+            Plugin.Instance.LogInfo("Quest icon tint failed: " + ex.Message);
             return source;
         }
     }
@@ -609,11 +609,11 @@ internal static class QuestVisuals
         for (var strand = 0; strand < 2; strand++)
         {
             var path = new List<Vector3>();
-            float baseY = 0.745f + strand * 0.035f, tilt = 0.142f - strand * 0.004f;
+            float baseY = 0.745f + strand * 0.035f, ringRadius = 0.142f - strand * 0.004f;
             for (var k = 0; k <= 24; k++)
             {
                 float a = k / 24f * Mathf.PI * 2f;
-                path.Add(new Vector3(Mathf.Cos(a) * tilt, baseY + 0.006f * Mathf.Sin(a * 2f), Mathf.Sin(a) * tilt));
+                path.Add(new Vector3(Mathf.Cos(a) * ringRadius, baseY + 0.006f * Mathf.Sin(a * 2f), Mathf.Sin(a) * ringRadius));
             }
             // Radius and path are in sack-local units, so the rope scales together with the sack.
             Tube(v, t, uv, path, 0.022f, 6);
@@ -782,14 +782,14 @@ internal static class QuestVisuals
             // Pixels with alpha over 40 of 255 count as covered. More than 8% must be covered,
             // which at the default size of 128 means 1311 pixels; otherwise the texture is
             // destroyed and null is returned.
-            var had = readable.GetPixels32().Count(p => p.a > 40);
-            if (had > size * size * 0.08f) return readable;
+            var opaque = readable.GetPixels32().Count(p => p.a > 40);
+            if (opaque > size * size * 0.08f) return readable;
             Object.DestroyImmediate(readable);
             return null;
         }
         catch (System.Exception ex)
         {
-            Plugin.Instance.LoggerGarden("Quest icon render failed: " + ex.Message);
+            Plugin.Instance.LogInfo("Quest icon render failed: " + ex.Message);
             return null;
         }
         finally
@@ -835,24 +835,24 @@ internal static class QuestVisuals
                 // gold. A dark trim line sits just inside each side and one runs across near v
                 // 0.94. Edge is tested first, so gold wins where they meet.
                 bool edge = u < 0.075f || u > 0.925f || v > 0.965f || v < 0.03f;
-                bool dagger = ((u > 0.105f && u < 0.12f) || (u > 0.88f && u < 0.895f) || (v > 0.935f && v < 0.95f));
+                bool trim = ((u > 0.105f && u < 0.12f) || (u > 0.88f && u < 0.895f) || (v > 0.935f && v < 0.95f));
                 if (edge) bg = new Color(0.82f * m, 0.62f * m, 0.2f * m, 1f);
-                else if (dagger) bg = new Color(0.20f * m, 0.03f * m, 0.03f * m, 1f);
+                else if (trim) bg = new Color(0.20f * m, 0.03f * m, 0.03f * m, 1f);
                 // cx and cy are offsets from the centre in pixels, up to 64 across and 96 up.
                 // Using pixels keeps circles round on the non-square texture.
                 float cx = (u - 0.5f) * 128f, cy = (v - 0.5f) * 192f;
-                float ray = Mathf.Sqrt(cx * cx + cy * cy);
-                bool ring = Mathf.Abs(ray - 30f) < 2.6f;
+                float radius = Mathf.Sqrt(cx * cx + cy * cy);
+                bool ring = Mathf.Abs(radius - 30f) < 2.6f;
                 // d1 and d2 are the distances to the two diagonals through the centre. Dividing by
                 // 1.414 turns the coordinate difference into a perpendicular distance.
                 float d1 = Mathf.Abs(cx - cy) / 1.414f, d2 = Mathf.Abs(cx + cy) / 1.414f;
                 // && binds tighter than ||, so this is a diagonal cross inside radius 27, or else
                 // a solid disc of radius 6 at the centre. Together with the ring at radius 30 ±2.6
                 // it is drawn in pale over whatever colour came before.
-                bool plus = (d1 < 2.2f || d2 < 2.2f) && ray < 27f || ray < 6f;
-                bool toll = Mathf.Abs(cx - cy) < 1.5f && ray > 15f && ray < 17f;
-                if (ring || plus) bg = new Color(0.90f * m, 0.84f * m, 0.70f * m, 1f);
-                if (toll) bg = new Color(0.90f * m, 0.84f * m, 0.70f * m, 1f);
+                bool cross = (d1 < 2.2f || d2 < 2.2f) && radius < 27f || radius < 6f;
+                bool diagonalTick = Mathf.Abs(cx - cy) < 1.5f && radius > 15f && radius < 17f;
+                if (ring || cross) bg = new Color(0.90f * m, 0.84f * m, 0.70f * m, 1f);
+                if (diagonalTick) bg = new Color(0.90f * m, 0.84f * m, 0.70f * m, 1f);
                 tex.SetPixel(x, y, bg);
             }
         }
@@ -895,10 +895,10 @@ internal static class QuestVisuals
             }
         // Vertices and UVs are listed twice, and the second copy carries the back face. The two
         // sides therefore get separate normals from RecalculateNormals.
-        var front = new List<Vector3>(verts);
-        front.AddRange(verts);
-        var frontUv = new List<Vector2>(uvs);
-        frontUv.AddRange(uvs);
+        var twoSidedVerts = new List<Vector3>(verts);
+        twoSidedVerts.AddRange(verts);
+        var twoSidedUvs = new List<Vector2>(uvs);
+        twoSidedUvs.AddRange(uvs);
         var tris = new List<int>();
         int stride = cols + 1, half = verts.Count;
         for (var ry = 0; ry < rows; ry++)
@@ -913,8 +913,8 @@ internal static class QuestVisuals
                 tris.Add(half + b); tris.Add(half + c); tris.Add(half + d);
             }
         var m = new Mesh { name = "RNR cloth" };
-        m.SetVertices(front);
-        m.SetUVs(0, frontUv);
+        m.SetVertices(twoSidedVerts);
+        m.SetUVs(0, twoSidedUvs);
         m.SetTriangles(tris, 0);
         m.RecalculateNormals();
         m.RecalculateBounds();
@@ -953,17 +953,17 @@ internal static class QuestVisuals
         holder.transform.localScale = Vector3.one * scale;
         // Dark wooden T-post with iron rings and spear point, gold collar and tassels,
         // and the red banner cloth hanging from the crossbar.
-        var bone = new Color(0.20f, 0.13f, 0.08f);   // dark weathered wood
+        var wood = new Color(0.20f, 0.13f, 0.08f);   // dark weathered wood
         var steel = new Color(0.16f, 0.16f, 0.17f);  // iron / blackened spear-point steel
         var gold = new Color(0.70f, 0.55f, 0.20f);
         // Unity's cylinder is 2 units tall, so a y scale of 1.15 centred at 1.15 runs the upright
         // from the ground to 2.3.
         Part(holder, PrimitiveType.Cylinder, new Vector3(0f, 1.15f, 0f), new Vector3(0.07f, 1.15f, 0.07f),
-            Vector3.zero, bone);                                                 // upright
+            Vector3.zero, wood);                                                 // upright
         // Rolled 90° about z, the crossbar lies along x and spans ±0.56 at height 2.02. The end
         // rings at ±0.58 sit just beyond its ends.
         Part(holder, PrimitiveType.Cylinder, new Vector3(0f, 2.02f, 0f), new Vector3(0.05f, 0.56f, 0.05f),
-            new Vector3(0f, 0f, 90f), bone);                                    // crossbar
+            new Vector3(0f, 0f, 90f), wood);                                    // crossbar
         Part(holder, PrimitiveType.Sphere, new Vector3(-0.58f, 2.02f, 0f), new Vector3(0.09f, 0.09f, 0.09f),
             Vector3.zero, steel);                                                 // left crossbar end ring
         Part(holder, PrimitiveType.Sphere, new Vector3(0.58f, 2.02f, 0f), new Vector3(0.09f, 0.09f, 0.09f),

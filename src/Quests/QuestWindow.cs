@@ -219,10 +219,10 @@ namespace RootsAndRemedies.Foods.Quests
             ColorBlock cb = button.colors;
             // The selected row is tinted orange at 55% alpha and 75% on hover; other rows are
             // transparent with a faint white hover at 14%.
-            Color clear = isSel ? new Color(QuestUi.Orange.r, QuestUi.Orange.g, QuestUi.Orange.b, 0.55f)
-                                : new Color(1f, 1f, 1f, 0f);
-            cb.normalColor = clear;
-            cb.selectedColor = clear;
+            Color normal = isSel ? new Color(QuestUi.Orange.r, QuestUi.Orange.g, QuestUi.Orange.b, 0.55f)
+                                 : new Color(1f, 1f, 1f, 0f);
+            cb.normalColor = normal;
+            cb.selectedColor = normal;
             cb.highlightedColor = isSel ? new Color(QuestUi.Orange.r, QuestUi.Orange.g, QuestUi.Orange.b, 0.75f)
                                         : new Color(1f, 1f, 1f, 0.14f);
             cb.pressedColor = new Color(1f, 1f, 1f, 0.3f);

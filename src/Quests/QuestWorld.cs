@@ -17,7 +17,7 @@ internal static class QuestWorld
 {
     internal static void Begin(QuestDef q, Vector3 origin)
     {
-        var origin2 = new Vector2(origin.x, origin.z);
+        var flatOrigin = new Vector2(origin.x, origin.z);
         switch (q.Id)
         {
             case "grimvald_q1_recipe":
@@ -58,7 +58,7 @@ internal static class QuestWorld
                 break;
             case "grimvald_q2_barrels":
                 // Three barrels in open water, each one placed from the previous.
-                var from = origin2;
+                var from = flatOrigin;
                 // Only the first barrel uses this 300..1200 ring around the origin; later barrels
                 // are 300..650 from the previous one, each with a shore 80..400 away.
                 var mind = 300f;
@@ -101,7 +101,7 @@ internal static class QuestWorld
                 break;
             case "grimvald_q3_shoal":
                 // A spot in the open sea, 300–500 m from the coast.
-                var sp = QuestFind.FindWater(origin2, 300f, 2000f, 300f, 500f);
+                var sp = QuestFind.FindWater(flatOrigin, 300f, 2000f, 300f, 500f);
                 if (sp == null)
                 {
                     Warn("No open sea found for the shoal.");
@@ -116,26 +116,26 @@ internal static class QuestWorld
                 break;
             case "grimvald_q4_brinewyrm":
                 // Reuses the shoal (target + circle) of the previous quest; a new one is found if it is missing.
-                var sg = QuestCatalog.Get("grimvald_q3_shoal");
-                var st = sg != null ? QuestProgress.Vec(sg, "t") : null;
-                var sci = sg != null ? QuestProgress.Vec(sg, "c0") : null;
+                var shoalQuest = QuestCatalog.Get("grimvald_q3_shoal");
+                var shoalTarget = shoalQuest != null ? QuestProgress.Vec(shoalQuest, "t") : null;
+                var shoalCircle = shoalQuest != null ? QuestProgress.Vec(shoalQuest, "c0") : null;
                 // If either value is missing, a fresh search replaces both, so the target and
                 // circle always come from the same spot.
-                if (st == null || sci == null)
+                if (shoalTarget == null || shoalCircle == null)
                 {
-                    var sh = QuestFind.FindWater(origin2, 300f, 2000f, 300f, 500f);
-                    if (sh == null)
+                    var freshShoal = QuestFind.FindWater(flatOrigin, 300f, 2000f, 300f, 500f);
+                    if (freshShoal == null)
                     {
                         Warn("No open sea found for the shoal.");
                         return;
                     }
 
-                    st = sh.Value;
-                    sci = QuestFind.Offset(sh.Value, q.Objectives[0].Radius);
+                    shoalTarget = freshShoal.Value;
+                    shoalCircle = QuestFind.Offset(freshShoal.Value, q.Objectives[0].Radius);
                 }
 
-                QuestProgress.SetVec(q, "t", st.Value);
-                QuestProgress.SetVec(q, "c0", sci.Value);
+                QuestProgress.SetVec(q, "t", shoalTarget.Value);
+                QuestProgress.SetVec(q, "c0", shoalCircle.Value);
                 break;
             default:
                 QuestSites.Begin(q, origin);
@@ -146,7 +146,7 @@ internal static class QuestWorld
     private static void Warn(string text)
     {
         // Logs the text, and shows it in the centre of the screen when there is a local player.
-        Plugin.Instance.LoggerGarden("Quest: " + text);
+        Plugin.Instance.LogInfo("Quest: " + text);
         if (Player.m_localPlayer)
         {
             Player.m_localPlayer.Message(MessageHud.MessageType.Center, text);

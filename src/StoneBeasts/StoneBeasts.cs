@@ -265,8 +265,8 @@ internal static class StoneGreyling
         {
             GameObject item = UnityEngine.Object.Instantiate(weapon, store.transform, false);
             item.name = "RNR_StoneGreyling_" + spec.Suffix;
-            var drop2 = item.GetComponent<ItemDrop>();
-            drop2.m_itemData = weaponDrop.m_itemData.Clone();
+            var itemDrop = item.GetComponent<ItemDrop>();
+            itemDrop.m_itemData = weaponDrop.m_itemData.Clone();
             // SharedData is shallow-copied by reflection so that changing damages, ranges and
             // force here leaves the Greyling weapon's own shared data untouched.
             var shared = (ItemDrop.ItemData.SharedData)typeof(object)
@@ -289,9 +289,9 @@ internal static class StoneGreyling
             shared.m_attack.m_attackRange = spec.Range;
             shared.m_attack.m_attackAngle = spec.Angle;
             shared.m_attack.m_staggerMultiplier = spec.Stagger;
-            drop2.m_itemData.m_shared = shared;
+            itemDrop.m_itemData.m_shared = shared;
             // Each item becomes its own drop prefab.
-            drop2.m_itemData.m_dropPrefab = item;
+            itemDrop.m_itemData.m_dropPrefab = item;
             items.Add(item);
             dump.AppendLine($"  {item.name}: blunt {blunt:0.0} ({spec.SeekerItem}), ai range {spec.AiRangeMin}-{spec.AiRange}, interval {spec.AiInterval}");
         }
@@ -316,32 +316,32 @@ internal static class StoneGreyling
         foreach (var t in go.GetComponentsInChildren<Transform>(true))
             if (!map.ContainsKey(t.name)) map[t.name] = t;
         // bone table for the stone pose
-        var warden = go.AddComponent<RnrGreylingBehaviour>();
-        int gn = GreylingPose.Bones.Length;
-        warden.Bones = new Transform[gn]; warden.LocalPos = new Vector3[gn];
-        warden.Lengths = new float[gn]; warden.Rest = new Quaternion[gn]; warden.Stone = new Quaternion[gn];
-        for (int i = 0; i < gn; i++)
+        var behaviour = go.AddComponent<RnrGreylingBehaviour>();
+        int boneCount = GreylingPose.Bones.Length;
+        behaviour.Bones = new Transform[boneCount]; behaviour.LocalPos = new Vector3[boneCount];
+        behaviour.Lengths = new float[boneCount]; behaviour.Rest = new Quaternion[boneCount]; behaviour.Stone = new Quaternion[boneCount];
+        for (int i = 0; i < boneCount; i++)
         {
             if (!map.TryGetValue(GreylingPose.Bones[i].Name, out var bone))
                 throw new InvalidOperationException("Greyling bone missing: " + GreylingPose.Bones[i].Name);
             // The stretch changes the copied prefab, so every spawn inherits it; LocalPos records
             // the stretched position.
             bone.localPosition *= GreylingPose.Bones[i].Length;
-            warden.Bones[i]    = bone;
-            warden.LocalPos[i] = bone.localPosition;
-            warden.Lengths[i]  = GreylingPose.Bones[i].Length;
-            warden.Stone[i]    = GreylingPose.Bones[i].Stone;
+            behaviour.Bones[i]    = bone;
+            behaviour.LocalPos[i] = bone.localPosition;
+            behaviour.Lengths[i]  = GreylingPose.Bones[i].Length;
+            behaviour.Stone[i]    = GreylingPose.Bones[i].Stone;
         }
         // Rest rotations are stored relative to the root's rotation, taken after every bone has
         // been stretched.
         var inv = Quaternion.Inverse(go.transform.rotation);
-        for (int i = 0; i < gn; i++) warden.Rest[i] = inv * warden.Bones[i].rotation;
-        warden.Visual = visual;
-        warden.VisualPos = visual.localPosition;
-        warden.Drop = 0.3f;
+        for (int i = 0; i < boneCount; i++) behaviour.Rest[i] = inv * behaviour.Bones[i].rotation;
+        behaviour.Visual = visual;
+        behaviour.VisualPos = visual.localPosition;
+        behaviour.Drop = GreylingPose.StoneDrop;
         // These names must match the items built above, "RNR_StoneGreyling_" plus the suffix.
-        warden.RushItem = "RNR_StoneGreyling_rush";
-        warden.QuickItem = "RNR_StoneGreyling_quick";
+        behaviour.RushItem = "RNR_StoneGreyling_rush";
+        behaviour.QuickItem = "RNR_StoneGreyling_quick";
         StoneKit.ApplySkin(go, body, skin, pool, null);
         // The animator keeps running while the creature is off screen.
         animator.cullingMode = AnimatorCullingMode.AlwaysAnimate;

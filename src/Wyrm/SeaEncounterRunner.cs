@@ -52,7 +52,7 @@ internal sealed class SeaEncounterRunner : MonoBehaviour
     private void Update()
     {
         Player player = Player.m_localPlayer;
-        if (!player || player.IsDead() || GUIManager_IsHeadless()) { Clear(); return; }
+        if (!player || player.IsDead() || IsHeadless()) { Clear(); return; }
 
         // Every active quest keeps its encounter site (so objectives ahead still show), but only the
         // current one reacts.
@@ -63,15 +63,15 @@ internal sealed class SeaEncounterRunner : MonoBehaviour
             // Quests with no encounter objective anywhere are skipped.
             int encounterIndex = quest.Objectives.FindIndex(o => QuestObjectives.IsEncounter(o.Kind));
             if (encounterIndex < 0) continue;
-            int now = QuestProgress.Step(quest);
+            int step = QuestProgress.Step(quest);
             // A step outside the objective list, such as that of a finished quest, produces no
             // site.
-            if (now < 0 || now >= quest.Objectives.Count) continue;
-            bool isEncounter = QuestObjectives.IsEncounter(quest.Objectives[now].Kind);
+            if (step < 0 || step >= quest.Objectives.Count) continue;
+            bool isEncounter = QuestObjectives.IsEncounter(quest.Objectives[step].Kind);
             // Past the encounter step no site is kept, and before it the site stays as a preview.
             // Example: with the encounter at index 2, step 1 keeps a preview and step 3 is
             // skipped.
-            if (!isEncounter && now > encounterIndex) continue;
+            if (!isEncounter && step > encounterIndex) continue;
             // The site center comes from the quest's stored 2D vector "t", used as x and z.
             // Without it no site is made.
             Vector2? target = QuestProgress.Vec(quest, "t");
@@ -95,10 +95,10 @@ internal sealed class SeaEncounterRunner : MonoBehaviour
             // center.
             if (site == null) sites[id] = site = new EncounterSite { Center = center, Quest = quest };
             site.Preview = !isEncounter;
-            site.Step = now;
+            site.Step = step;
             // Preview sites use a fixed 35 radius. On the encounter step the objective's own
             // Radius applies.
-            site.TriggerRadius = isEncounter ? quest.Objectives[now].Radius : 35f;
+            site.TriggerRadius = isEncounter ? quest.Objectives[step].Radius : 35f;
             Tick(site, player);
         }
         // Sites for finished quests go away too.
@@ -111,7 +111,7 @@ internal sealed class SeaEncounterRunner : MonoBehaviour
         if (sites.TryGetValue("test", out EncounterSite test)) Tick(test, player);
     }
 
-    private static bool GUIManager_IsHeadless() => Jotunn.Managers.GUIManager.IsHeadless();
+    private static bool IsHeadless() => Jotunn.Managers.GUIManager.IsHeadless();
 
     /// <summary>True once this quest's encounter has actually exploded — the map only shows it then.</summary>
     internal static bool Revealed(QuestDef q) =>

@@ -21,7 +21,7 @@ internal sealed class Shoal : MonoBehaviour
     /// <summary>
     /// One entry per built fish. Prefabs without a usable mesh get no entry.
     /// </summary>
-    private readonly List<Fish> fish = new();
+    private readonly List<Fish> allFish = new();
     private Vector3 center;
     private float level;
     /// <summary>
@@ -47,7 +47,7 @@ internal sealed class Shoal : MonoBehaviour
         /// is not jumping.
         /// </summary>
         public float Angle, Speed, Radius, Depth, Bob, Phase, NextJump, JumpStart, JumpHeight, JumpLength;
-        public Transform T, Body;
+        public Transform Holder, Body;
     }
 
     /// <summary>
@@ -86,8 +86,8 @@ internal sealed class Shoal : MonoBehaviour
             else
             {
                 var mf = prefab.GetComponentInChildren<MeshFilter>(true);
-                var mr0 = mf ? mf.GetComponent<MeshRenderer>() : null;
-                if (mf && mr0) { mesh = mf.sharedMesh; mats = mr0.sharedMaterials; }
+                var meshRenderer = mf ? mf.GetComponent<MeshRenderer>() : null;
+                if (mf && meshRenderer) { mesh = mf.sharedMesh; mats = meshRenderer.sharedMaterials; }
             }
             if (!mesh) { Object.Destroy(holder); continue; }
 
@@ -105,9 +105,9 @@ internal sealed class Shoal : MonoBehaviour
             // at a similar pace along their circles. Example: radius 5 at 3 units per second gives
             // 0.6 rad/s. About 12% swim the other way, and the first jump comes 0.3 to 4 seconds
             // in.
-            fish.Add(new Fish
+            allFish.Add(new Fish
             {
-                T = holder.transform, Body = visual.transform,
+                Holder = holder.transform, Body = visual.transform,
                 Radius = radius, Angle = Random.value * Mathf.PI * 2f,
                 Speed = ((Random.value < 0.12f ? -1f : 1f) * (2f + Random.value * 1.5f)) / radius,
                 Depth = 0.05f + Random.value * 0.3f,
@@ -121,7 +121,7 @@ internal sealed class Shoal : MonoBehaviour
     {
         float dt = Time.deltaTime, now = Time.time;
         float speedUp = Panic ? 2.2f : 1f;
-        foreach (Fish fish in fish)
+        foreach (Fish fish in allFish)
         {
             fish.Angle += fish.Speed * dt * speedUp;
             var pos = center + new Vector3(Mathf.Cos(fish.Angle) * fish.Radius, 0f, Mathf.Sin(fish.Angle) * fish.Radius);
@@ -155,9 +155,9 @@ internal sealed class Shoal : MonoBehaviour
                 }
             }
 
-            fish.T.position = pos;
+            fish.Holder.position = pos;
             if (dir.sqrMagnitude > 0.0001f)
-                fish.T.rotation = Quaternion.LookRotation(dir) * Quaternion.Euler(pitch, 0f, 0f);
+                fish.Holder.rotation = Quaternion.LookRotation(dir) * Quaternion.Euler(pitch, 0f, 0f);
             // The body sways by up to 14 degrees of yaw, faster when panicking.
             fish.Body.localRotation = Quaternion.Euler(0f, Mathf.Sin(now * (Panic ? 22f : 12f) + fish.Phase) * 14f, 0f);
         }

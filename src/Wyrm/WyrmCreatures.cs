@@ -63,7 +63,7 @@ internal static class WyrmCreatures
                 s => { s.m_damages = new HitData.DamageTypes { m_blunt = 25f }; s.m_damagesPerLevel = default; s.m_aiAttackInterval = Plugin.Instance.WyrmSpitInterval.Value; s.m_attack.m_attackProjectile = projectile; });
             WaterPrefab = Water(bite);
             AirPrefab = Air(spit);
-            Plugin.Instance.LoggerGarden($"R&R Brinewyrm: registered ({Registered} prefabs)");
+            Plugin.Instance.LogInfo($"R&R Brinewyrm: registered ({Registered} prefabs)");
         }
         catch (Exception e) { error("Brinewyrm: " + e); }
     }
