@@ -35,7 +35,7 @@ namespace RootsAndRemedies.Foods
           return true;
         }
         if (a.Length < 2) { t.AddString("rnr dumploc <location>   e.g. rnr dumploc GoblinCamp2"); return true; }
-        try { Location_(t, a[1]); }
+        try { DumpLocation(t, a[1]); }
         catch (Exception ex) { t.AddString("Dump failed: " + ex.Message); Plugin.Instance.LogInfo("dumploc: " + ex); }
         return true;
       }
@@ -334,7 +334,7 @@ namespace RootsAndRemedies.Foods
 
     // ------------------------------------------------------------- a whole location, described
 
-    private static void Location_(Terminal t, string name)
+    private static void DumpLocation(Terminal t, string name)
     {
       ZoneSystem zs = ZoneSystem.instance;
       if (zs == null) { t.AddString("Enter a world first."); return; }
@@ -375,7 +375,7 @@ namespace RootsAndRemedies.Foods
       if (items.Count == 0)
       {
         // No meshes among the renderers: the location is generated from rooms. Describe those instead.
-        Rooms_(t, prefab, name, folder);
+        DumpRooms(t, prefab, name, folder);
         return;
       }
 
@@ -488,15 +488,15 @@ namespace RootsAndRemedies.Foods
     }
 
     /// <summary>A generated location: the rooms of its dungeon generator's theme, with a picture of each room prefab.</summary>
-    private static void Rooms_(Terminal t, GameObject prefab, string name, string folder)
+    private static void DumpRooms(Terminal t, GameObject prefab, string name, string folder)
     {
-      var gens = prefab.GetComponentInChildren<DungeonGenerator>(true);
-      if (gens == null) { t.AddString(name + " has no meshes and no dungeon generator: nothing to show."); return; }
-      Room.Theme theme = gens.m_themes;
+      var generator = prefab.GetComponentInChildren<DungeonGenerator>(true);
+      if (generator == null) { t.AddString(name + " has no meshes and no dungeon generator: nothing to show."); return; }
+      Room.Theme theme = generator.m_themes;
       List<DungeonDB.RoomData> rooms = DungeonDB.GetRooms().Where(r => r.m_theme == theme).ToList();
 
       var head = new StringBuilder();
-      head.AppendLine("rooms of " + name + " (generator theme " + theme + ", " + rooms.Count + " rooms, places " + gens.m_minRooms + "-" + gens.m_maxRooms + "): N  prefab  size(cells)  weight  flags  meshes  colliders  net  wear  top parts");
+      head.AppendLine("rooms of " + name + " (generator theme " + theme + ", " + rooms.Count + " rooms, places " + generator.m_minRooms + "-" + generator.m_maxRooms + "): N  prefab  size(cells)  weight  flags  meshes  colliders  net  wear  top parts");
       var icons = new List<Texture2D>();
       int idx = 0;
       foreach (DungeonDB.RoomData rd in rooms)

@@ -103,8 +103,8 @@ namespace RootsAndRemedies.Foods
         private static void Postfix(Smelter __instance, Switch __1, ref List<string> __2)
         {
             if (!OvenMachine.Of(__instance) || __1 != __instance.m_addWoodSwitch || __2 == null) return;
-            foreach (var t in Processing.Fuel)
-            foreach (var prefab in t)
+            foreach (var tier in Processing.Fuel)
+            foreach (var prefab in tier)
             {
                 var obj = ObjectDB.instance ? ObjectDB.instance.GetItemPrefab(prefab) : null;
                 var item = obj ? obj.GetComponent<ItemDrop>() : null;

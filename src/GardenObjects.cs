@@ -127,16 +127,16 @@ private static void PiecePress() {
     Pieces++; Recipes();
 }
 
-private static void Recipes() { cc("RNR_Recipe_SunflowerOil", "RNR_SunflowerOil", 1, "RNR_SunflowerHead", 1);
+private static void Recipes() { AddPrepRecipe("RNR_Recipe_SunflowerOil", "RNR_SunflowerOil", 1, "RNR_SunflowerHead", 1);
     // Fish are grouped by bile yield, so there is one recipe per yield. The sorted keys make the
     // order and the names stable. For example, two fish that both yield 2 share
     // "RNR_Recipe_FishBile_x2", and either one fish gives 2 bile.
     var fish = new SortedDictionary<int, List<string>>();
     foreach (var id in new[] { "Fish1", "Fish2", "Fish3", "Fish4_cave", "Fish5", "Fish6", "Fish7", "Fish8", "Fish9", "Fish10", "Fish11", "Fish12" }) { 
-        var fi = PrefabManager.Instance.GetPrefab(id);
+        var fishPrefab = PrefabManager.Instance.GetPrefab(id);
         // Fish prefabs that are not found are skipped without a log line.
-        if (fi) {
-            var name = fi.GetComponent<ItemDrop>().m_itemData.m_shared.m_name;
+        if (fishPrefab) {
+            var name = fishPrefab.GetComponent<ItemDrop>().m_itemData.m_shared.m_name;
             // The yield is computed from the localized display name, not from the prefab id.
             var loc = Localization.instance.Localize(name);
             var yield = Potions.BileYield(loc);
@@ -147,7 +147,7 @@ private static void Recipes() { cc("RNR_Recipe_SunflowerOil", "RNR_SunflowerOil"
     }
     // Both serpent meats get a fixed yield of 5 and join any fish that also yields 5.
     foreach (var id in new[] { "SerpentMeat", "BoneMawSerpentMeat" }) { if (!fish.TryGetValue(5, out var l)) fish[5] = l = new(); l.Add(id); }
-    foreach (var pair in fish) cd("RNR_Recipe_FishBile_x" + pair.Key, "RNR_FishBile", pair.Key, pair.Value.ToArray(), 1); }
+    foreach (var pair in fish) AddPrepRecipe("RNR_Recipe_FishBile_x" + pair.Key, "RNR_FishBile", pair.Key, pair.Value.ToArray(), 1); }
 
 /// <summary>
 /// The ids and names arrays here must stay in the same order as those in Piece.
@@ -317,22 +317,22 @@ private static void StripHiveEffects(GameObject obj, bool stone) {
     } 
     var hive = obj.GetComponent<Beehive>();
     if (hive) hive.m_spawnEffect = new();
-    var nearby = obj.GetComponent<WearNTear>();
-    if (!nearby) {
+    var wear = obj.GetComponent<WearNTear>();
+    if (!wear) {
         return;
     }
     // Hit, destroy and switch effects are borrowed from a stone wall or a wood beam. If that
     // prefab is missing, the effects are emptied instead.
     var pattern = PrefabManager.Instance.GetPrefab(stone ? "stone_wall_1x1" : "wood_beam");
-    var pair = pattern ? pattern.GetComponent<WearNTear>() : null;
-    if (pair) {
-        nearby.m_hitEffect = pair.m_hitEffect;
-        nearby.m_destroyedEffect = pair.m_destroyedEffect;
-        nearby.m_switchEffect = pair.m_switchEffect;
+    var patternWear = pattern ? pattern.GetComponent<WearNTear>() : null;
+    if (patternWear) {
+        wear.m_hitEffect = patternWear.m_hitEffect;
+        wear.m_destroyedEffect = patternWear.m_destroyedEffect;
+        wear.m_switchEffect = patternWear.m_switchEffect;
     } else {
-        nearby.m_hitEffect = new();
-        nearby.m_destroyedEffect = new();
-        nearby.m_switchEffect = new();
+        wear.m_hitEffect = new();
+        wear.m_destroyedEffect = new();
+        wear.m_switchEffect = new();
     }
 }
 
@@ -374,12 +374,12 @@ internal static bool Command(string[] args, Terminal terminal) {
     return true;
 }
 
-internal static void cc(string name, string item, int amount, string material, int count) => cd(name, item, amount, new[] { material }, count);
+internal static void AddPrepRecipe(string name, string item, int amount, string material, int count) => AddPrepRecipe(name, item, amount, new[] { material }, count);
 /// <summary>
 /// With more than one material, any single listed ingredient is enough. Failures are logged and not
 /// thrown, so the remaining recipes still register. All of these recipes need prep table level 2.
 /// </summary>
-internal static void cd(string name, string item, int amount, string[] materials, int count) { try { var recipe = new RecipeConfig { Name = name, Item = item, Amount = amount, CraftingStation = "piece_preptable", MinStationLevel = 2, RequireOnlyOneIngredient = materials.Length > 1, Requirements = materials.Select(m => new RequirementConfig { Item = m, Amount = count }).ToArray() }; if (!ItemManager.Instance.AddRecipe(new CustomRecipe(recipe))) Plugin.Instance.LogInfo("R&R recipe rejected: " + name); } catch (Exception exception) { Plugin.Instance.LogInfo("R&R recipe " + name + ": " + exception.Message); } }
+internal static void AddPrepRecipe(string name, string item, int amount, string[] materials, int count) { try { var recipe = new RecipeConfig { Name = name, Item = item, Amount = amount, CraftingStation = "piece_preptable", MinStationLevel = 2, RequireOnlyOneIngredient = materials.Length > 1, Requirements = materials.Select(m => new RequirementConfig { Item = m, Amount = count }).ToArray() }; if (!ItemManager.Instance.AddRecipe(new CustomRecipe(recipe))) Plugin.Instance.LogInfo("R&R recipe rejected: " + name); } catch (Exception exception) { Plugin.Instance.LogInfo("R&R recipe " + name + ": " + exception.Message); } }
 }
 /// <summary>
 /// Every frame, this keeps the trimmed model visible exactly when the grown model is hidden.

@@ -56,9 +56,9 @@ internal static class IconMatte
         }
         else if (source[i + 3] < 240)
         {
-          cleaned[i] = (byte)Math.Min(cleaned[i], (byte)64);
-          cleaned[i + 1] = (byte)Math.Min(cleaned[i + 1], (byte)48);
-          cleaned[i + 2] = (byte)Math.Min(cleaned[i + 2], (byte)36);
+          cleaned[i] = Math.Min(cleaned[i], (byte)64);
+          cleaned[i + 1] = Math.Min(cleaned[i + 1], (byte)48);
+          cleaned[i + 2] = Math.Min(cleaned[i + 2], (byte)36);
         }
       }
     }

@@ -24,7 +24,7 @@ internal static class IconSizing
 
     var width = Mathf.RoundToInt(original.rect.width);
     var height = Mathf.RoundToInt(original.rect.height);
-    var sprite = original.textureRect;
+    var spriteRect = original.textureRect;
     var target = RenderTexture.GetTemporary(width, height, 0, RenderTextureFormat.ARGB32);
     var previous = RenderTexture.active;
     Texture2D plate = null;
@@ -32,9 +32,9 @@ internal static class IconSizing
     {
       // Copies only the sprite's region of its atlas texture into a target the size of the sprite.
       Graphics.Blit(original.texture, target,
-        new Vector2(sprite.width / original.texture.width,
-          sprite.height / original.texture.height),
-        new Vector2(sprite.x / original.texture.width, sprite.y / original.texture.height));
+        new Vector2(spriteRect.width / original.texture.width,
+          spriteRect.height / original.texture.height),
+        new Vector2(spriteRect.x / original.texture.width, spriteRect.y / original.texture.height));
       RenderTexture.active = target;
       plate = new Texture2D(width, height, TextureFormat.RGBA32, false);
       plate.ReadPixels(new Rect(0, 0, width, height), 0, 0);

@@ -38,40 +38,40 @@ namespace RootsAndRemedies.Foods
             if (!PanMachine.Is(__instance)) return true;
             var user = __1;
             var inv = user.GetInventory();
-            var self = __instance.GetComponent<ZNetView>();
+            var nview = __instance.GetComponent<ZNetView>();
 
             // Fullness is checked before the item, so a full pan reports full even when offered
             // the wrong item.
-            if (self.GetZDO().GetFloat(ZDOVars.s_fuel) > __instance.m_maxFuel - 1)
+            if (nview.GetZDO().GetFloat(ZDOVars.s_fuel) > __instance.m_maxFuel - 1)
             {
                 user.Message(MessageHud.MessageType.Center, "$msg_itsfull");
                 __result = false;
                 return false;
             }
 
-            var addFuel = __2;
+            var fuelItem = __2;
             // A named non-fuel item is refused; another wood is not substituted for it.
-            if (addFuel != null && !PanMachine.IsFuel(Processing.PrefabName(addFuel)))
+            if (fuelItem != null && !PanMachine.IsFuel(Processing.PrefabName(fuelItem)))
             {
                 user.Message(MessageHud.MessageType.Center, "$msg_wrongitem");
                 __result = false;
                 return false;
             }
-            if (addFuel == null)
+            if (fuelItem == null)
                 foreach (var it in inv.GetAllItems())
-                    if (PanMachine.IsFuel(Processing.PrefabName(it))) { addFuel = it; break; }
-            if (addFuel == null)
+                    if (PanMachine.IsFuel(Processing.PrefabName(it))) { fuelItem = it; break; }
+            if (fuelItem == null)
             {
                 user.Message(MessageHud.MessageType.Center, "$msg_donthaveany Wood");
                 __result = false;
                 return false;
             }
 
-            user.Message(MessageHud.MessageType.Center, "$msg_added " + addFuel.m_shared.m_name);
+            user.Message(MessageHud.MessageType.Center, "$msg_added " + fuelItem.m_shared.m_name);
             // The wood leaves the user's inventory here. The fuel itself is added only through the
             // RPC, once per call.
-            inv.RemoveItem(addFuel, 1);
-            self.InvokeRPC("RPC_AddFuel");
+            inv.RemoveItem(fuelItem, 1);
+            nview.InvokeRPC("RPC_AddFuel");
             __result = true;
             return false;
         }

@@ -40,23 +40,23 @@ internal static class PlantModels
     using var reader = new BinaryReader(file);
     // Layout: vertex count, index count, then positions, normals and UVs as floats, then the
     // indices. The second count is indices, not triangles.
-    var vertices = reader.ReadInt32();
-    var triangles = reader.ReadInt32();
-    var position = new Vector3[vertices];
-    var normal = new Vector3[vertices];
-    var uv = new Vector2[vertices];
-    var indices = new int[triangles];
-    for (var i = 0; i < vertices; i++)
+    var vertexCount = reader.ReadInt32();
+    var indexCount = reader.ReadInt32();
+    var position = new Vector3[vertexCount];
+    var normal = new Vector3[vertexCount];
+    var uv = new Vector2[vertexCount];
+    var indices = new int[indexCount];
+    for (var i = 0; i < vertexCount; i++)
       position[i] = new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
-    for (var i = 0; i < vertices; i++)
+    for (var i = 0; i < vertexCount; i++)
       normal[i] = new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
-    for (var i = 0; i < vertices; i++)
+    for (var i = 0; i < vertexCount; i++)
       uv[i] = new Vector2(reader.ReadSingle(), 1f - reader.ReadSingle());
-    for (var i = 0; i < triangles; i++) indices[i] = reader.ReadInt32();
+    for (var i = 0; i < indexCount; i++) indices[i] = reader.ReadInt32();
 
     // White vertex colour on every vertex.
-    var colour = new Color[vertices];
-    for (var i = 0; i < vertices; i++) colour[i] = Color.white;
+    var colour = new Color[vertexCount];
+    for (var i = 0; i < vertexCount; i++) colour[i] = Color.white;
 
     var mesh = new Mesh
     {
@@ -86,16 +86,16 @@ internal static class PlantModels
 
     var mesh = Model(index);
     // The foliage comes from P, the flowers from F when that resource exists.
-    Mesh open = null;
+    Mesh flowerMesh = null;
     var floret = "F" + index.ToString("00") + ".mesh.gz";
     if (Assembly.GetExecutingAssembly()
       .GetManifestResourceInfo("RNR.Plants." + floret) != null)
-      open = Model(100 + index);
-    var bounds = mesh.bounds.size;
+      flowerMesh = Model(100 + index);
+    var size = mesh.bounds.size;
     // Scales so the largest side equals height. Bounds 0.5 x 2 x 0.4 with height 2.3 give 1.15.
     // The 0.001 floor guards a flat mesh, and a height of zero or less keeps native size.
     var scale = height > 0f
-      ? height / Math.Max(0.001f, Math.Max(bounds.x, Math.Max(bounds.y, bounds.z)))
+      ? height / Math.Max(0.001f, Math.Max(size.x, Math.Max(size.y, size.z)))
       : 1f;
     visual.transform.localScale = new Vector3(scale, scale, scale);
 
@@ -113,7 +113,7 @@ internal static class PlantModels
       selected = unhealthyMaterial;
     }
     Attach(visual, mesh, selected, "Foliage");
-    if (open) Attach(visual, open, selected, "Flowers");
+    if (flowerMesh) Attach(visual, flowerMesh, selected, "Flowers");
     // Models at index % 4 == 3 hold still; all others get the wind sway.
     if (index % 4 != 3) visual.AddComponent<RnrPlantWind>();
     return visual;
@@ -131,7 +131,7 @@ internal static class PlantModels
   private static Material CreateMaterial(GameObject parent)
   {
     Material vegetation = null;
-    var texture = (string)null;
+    string textureProperty = null;
     var probed = new StringBuilder();
     // Probed in this order; the first usable material wins.
     foreach (var name in new[] { "Pickable_Carrot", "sapling_carrot", "BlueberryBush", "wood_floor" })
@@ -157,7 +157,7 @@ internal static class PlantModels
           foreach (var candidateTexture in new[] { "_MainTex", "_BaseMap", "_BaseColorMap" })
             if (candidate.HasProperty(candidateTexture))
             {
-              vegetation = candidate; texture = candidateTexture; break;
+              vegetation = candidate; textureProperty = candidateTexture; break;
             }
           if (vegetation) break;
         }
@@ -200,10 +200,10 @@ internal static class PlantModels
 
     // A copy, so the game's material itself is not changed.
     var selected = new Material(vegetation) { name = "RNR plants" };
-    selected.SetTexture(texture, atlas);
+    selected.SetTexture(textureProperty, atlas);
     // Scale and offset are reset, so atlas UVs map one to one.
-    selected.SetTextureScale(texture, Vector2.one);
-    selected.SetTextureOffset(texture, Vector2.zero);
+    selected.SetTextureScale(textureProperty, Vector2.one);
+    selected.SetTextureOffset(textureProperty, Vector2.zero);
     // White tint, so the atlas shows as painted.
     foreach (var tint in new[] { "_Color", "_BaseColor" })
       if (selected.HasProperty(tint)) selected.SetColor(tint, Color.white);

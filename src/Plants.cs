@@ -17,16 +17,16 @@ public sealed class RnrPlantWind : MonoBehaviour {
   void Start() {
     // The phase comes from world position so neighbouring plants do not sway in step.
     phase = transform.position.x * .73f + transform.position.z * .91f;
-    foreach (MeshFilter Filter in GetComponentsInChildren<MeshFilter>(true)) {
+    foreach (MeshFilter filter in GetComponentsInChildren<MeshFilter>(true)) {
       // Each filter gets its own mesh copy so the vertex edits below leave the shared mesh, and
       // every other plant using it, untouched. OnDestroy frees these copies.
-      Mesh Mesh = Instantiate(Filter.sharedMesh);
-      Mesh.MarkDynamic();
-      Filter.sharedMesh = Mesh;
-      moving.Add(new MovingMesh { Mesh = Mesh, Rest = Mesh.vertices, Moving = new Vector3[Mesh.vertexCount], Flowers = Filter.gameObject.name == "Flowers", Top = Mathf.Max(.1f, Mesh.bounds.max.y) });
+      Mesh copy = Instantiate(filter.sharedMesh);
+      copy.MarkDynamic();
+      filter.sharedMesh = copy;
+      moving.Add(new MovingMesh { Mesh = copy, Rest = copy.vertices, Moving = new Vector3[copy.vertexCount], Flowers = filter.gameObject.name == "Flowers", Top = Mathf.Max(.1f, copy.bounds.max.y) });
       // A fixed box 4 wide and 3.5 tall, centred 1.25 up, is meant to keep displaced vertices
       // inside the culling bounds.
-      Mesh.bounds = new(new(0, 1.25f, 0), new(4, 3.5f, 4));
+      copy.bounds = new(new(0, 1.25f, 0), new(4, 3.5f, 4));
     }
   }
   void Update() {
@@ -112,8 +112,8 @@ static class Plants {
         shared.m_maxStackSize = item.Seed ? 100 : 50; shared.m_weight = .1f; shared.m_buildPieces = null; shared.m_appendToolTip = null;
         shared.m_icons = [PlantModels.Icon(item.Model, shared.m_icons.FirstOrDefault())];
         PlantModels.HideOriginal(prefab);
-        GameObject icon = PlantModels.Visual(prefab, item.Model, item.Seed ? .38f : .6f);
-        icon.transform.localPosition = new(0,.02f,0);
+        GameObject visual = PlantModels.Visual(prefab, item.Model, item.Seed ? .38f : .6f);
+        visual.transform.localPosition = new(0,.02f,0);
         if (!ItemManager.Instance.AddItem(new CustomItem(prefab, false))) throw new("Item registration failed");
         // Only items that registered fully land here. RegisterCrop checks this map, and a
         // duplicate prefab name throws and is reported for that item.
@@ -158,8 +158,8 @@ static class Plants {
     PrefabManager.Instance.AddPrefab(new CustomPrefab(pickable, false));
     GameObject plant = PrefabManager.Instance.CreateClonedPrefab(PlantCatalog.CropPrefab(row), "sapling_carrot");
     PlantModels.HideOriginal(plant);
-    Plant container = plant.GetComponent<Plant>(); container.m_name = PlantCatalog.PlantNames[model]; container.m_growTime = PlantCatalog.GrowSeconds(row); container.m_growTimeMax = container.m_growTime;
-    container.m_grownPrefabs = [pickable]; container.m_minScale = 1; container.m_maxScale = 1; container.m_growRadius = PlantCatalog.Radius(row); container.m_needCultivatedGround = true; container.m_biome = Heightmap.Biome.Meadows | Heightmap.Biome.BlackForest | Heightmap.Biome.Plains; container.m_destroyIfCantGrow = false;
+    Plant crop = plant.GetComponent<Plant>(); crop.m_name = PlantCatalog.PlantNames[model]; crop.m_growTime = PlantCatalog.GrowSeconds(row); crop.m_growTimeMax = crop.m_growTime;
+    crop.m_grownPrefabs = [pickable]; crop.m_minScale = 1; crop.m_maxScale = 1; crop.m_growRadius = PlantCatalog.Radius(row); crop.m_needCultivatedGround = true; crop.m_biome = Heightmap.Biome.Meadows | Heightmap.Biome.BlackForest | Heightmap.Biome.Plains; crop.m_destroyIfCantGrow = false;
     RnrPlantVisuals links = plant.AddComponent<RnrPlantVisuals>();
     links.Young = PlantModels.Visual(plant, model * 4, 0);
     links.Middle = PlantModels.Visual(plant, model * 4 + 1, 0);
@@ -167,7 +167,7 @@ static class Plants {
     links.MiddleUnhealthy = PlantModels.Visual(plant, model * 4 + 1, 0, true);
     // Only the healthy young stage starts visible. Plant toggles the four objects bound below.
     links.Middle.SetActive(false); links.YoungUnhealthy.SetActive(false); links.MiddleUnhealthy.SetActive(false);
-    PlantStagePatch.Bind(container, links);
+    PlantStagePatch.Bind(crop, links);
     if (PlantCatalog.Bush(row)) WalkThrough(plant);
     Sprite icon = PlantModels.Icon(model * 4 + 2, Items[output.Prefab].GetComponent<ItemDrop>().m_itemData.m_shared.m_icons[0]);
     Piece piece = plant.GetComponent<Piece>(); piece.m_spaceRequirement = PlantCatalog.Radius(row); piece.m_cultivatedGroundOnly = true;
@@ -180,7 +180,7 @@ static class Plants {
   static void DropWood(GameObject obj) {
     GameObject wood = PrefabManager.Instance.GetPrefab("Wood"); if (!wood) throw new("Missing Wood");
     Destructible destructible = obj.GetComponent<Destructible>(); if (!destructible) destructible = obj.AddComponent<Destructible>(); destructible.m_health = 20; destructible.m_minToolTier = 0; destructible.m_destructibleType = DestructibleType.Default;
-    GameObject sound = PrefabManager.Instance.GetPrefab("Bush01"); Destructible source = sound ? sound.GetComponent<Destructible>() : null;
+    GameObject bush = PrefabManager.Instance.GetPrefab("Bush01"); Destructible source = bush ? bush.GetComponent<Destructible>() : null;
     if (source) { destructible.m_destroyedEffect = source.m_destroyedEffect; destructible.m_hitEffect = source.m_hitEffect; }
     DropOnDestroyed drop = obj.GetComponent<DropOnDestroyed>(); if (!drop) drop = obj.AddComponent<DropOnDestroyed>(); drop.m_dropWhenDestroyed = new() { m_dropMin = 1, m_dropMax = 1, m_dropChance = 1, m_oneOfEach = false, m_drops = [new() { m_item = wood, m_stackMin = 1, m_stackMax = 2, m_weight = 1 }] };
   }
@@ -219,7 +219,7 @@ static class Plants {
     }
     terminal.AddString("R&R plant items spawned: " + spawned); return true;
   }
-  internal static void Status(Terminal terminal) => terminal.AddString("R&R plants: " + Pieces + "/6; items: " + Items.Count + "/6");
+  internal static void Status(Terminal terminal) => terminal.AddString("R&R plants: " + Pieces + "/" + PlantCatalog.Rows.Length + "; items: " + Items.Count + "/" + PlantCatalog.Items.Length);
 }
 
 [HarmonyPatch(typeof(Plant), "Start")]
