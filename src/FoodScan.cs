@@ -47,7 +47,7 @@ internal static class FoodScan
         }
     }
 
-    private static string Sort(GameObject o)
+    private static string SortKey(GameObject o)
     {
         return o.name;
     }
@@ -81,7 +81,7 @@ internal static class FoodScan
         var taken = new HashSet<string>(FoodCatalog.All.Select(d => d.Source));
         // Ordinal sorting by name keeps registration and log order the same whatever order
         // ObjectDB lists its items in.
-        var items = db.m_items.Where(i => i && i.GetComponent<ItemDrop>()).OrderBy(Sort, StringComparer.Ordinal)
+        var items = db.m_items.Where(i => i && i.GetComponent<ItemDrop>()).OrderBy(SortKey, StringComparer.Ordinal)
             .ToList();
 
         foreach (var prefab in items)
@@ -162,15 +162,15 @@ internal static class FoodScan
                 {
                     var variant = def.WithTier(tier);
                     var feastDrop = Plugin.RegisterTier(variant);
-                    var built = feastDrop.GetComponent<Piece>();
-                    var worksIt = feastDrop.GetComponent<Feast>();
+                    var newPiece = feastDrop.GetComponent<Piece>();
+                    var newFeast = feastDrop.GetComponent<Feast>();
                     // Points the Feast at the new drop itself rather than at the original food
                     // item.
-                    if (worksIt) worksIt.m_foodItem = feastDrop;
-                    if (built)
+                    if (newFeast) newFeast.m_foodItem = feastDrop;
+                    if (newPiece)
                     {
-                        built.m_name = variant.Display;
-                        built.m_resources = new[]
+                        newPiece.m_name = variant.Display;
+                        newPiece.m_resources = new[]
                         {
                             new Piece.Requirement
                             {

@@ -239,7 +239,7 @@ namespace RootsAndRemedies.Foods
                 15, WindowUi.Grey, TextAnchor.MiddleCenter)
                 .text = Tr.T("Ticked items are moved automatically every few seconds.");
 
-            for (int t = 0; t < 3; t++)
+            for (int t = 0; t < TabNames.Length; t++)
             {
                 // A per-pass copy. The lambda would otherwise capture the shared loop variable and
                 // see 3 after the loop.
@@ -526,7 +526,7 @@ namespace RootsAndRemedies.Foods
         /// High priority and ordered before Runeheim QOL, so this prefix decides before that
         /// plugin's Interact handling.
         /// </summary>
-        [HarmonyPriority(800)]
+        [HarmonyPriority(Priority.First)]
         [HarmonyBefore("welnelix.runeheimqol")]
         private static bool Prefix(Player __instance, GameObject go, bool hold, bool alt)
         {

@@ -36,8 +36,8 @@ namespace RootsAndRemedies.Foods
             if (string.IsNullOrEmpty(english)) return english;
             var t = Table();
             // An empty translation falls back to the English text.
-            return t != null && t.TryGetValue(english, out var y) && !string.IsNullOrEmpty(y)
-                ? y : english;
+            return t != null && t.TryGetValue(english, out var translation) && !string.IsNullOrEmpty(translation)
+                ? translation : english;
         }
 
         /// <summary>Marks an English name for translation; returns it unchanged.</summary>
