@@ -84,13 +84,13 @@ namespace RootsAndRemedies.Foods
                 tr.pivot = tr.anchorMin = tr.anchorMax = new Vector2(0.5f, 0.5f);
             }
             var rt = (RectTransform)child;
-            float a = ts * 0.95f;
-            rt.sizeDelta = new Vector2(a, a);
+            float badgeSize = ts * 0.95f;
+            rt.sizeDelta = new Vector2(badgeSize, badgeSize);
             // Steps back 1.15 em from the end of the run into the 1.3 em gap, then adds half the
             // badge width to centre it. The badge is 0.95 em square.
-            rt.anchoredPosition = new Vector2(tx + size.x - ts * 1.15f + a / 2f, ty);
-            var img2 = child.GetComponent<Image>();
-            if (img2.sprite != s) img2.sprite = s;
+            rt.anchoredPosition = new Vector2(tx + size.x - ts * 1.15f + badgeSize / 2f, ty);
+            var image = child.GetComponent<Image>();
+            if (image.sprite != s) image.sprite = s;
             if (!child.gameObject.activeSelf) child.gameObject.SetActive(true);
         }
 
@@ -138,20 +138,20 @@ namespace RootsAndRemedies.Foods
             try
             {
                 var inv = __instance.GetInventory();
-                var elements = Elements?.GetValue(__instance) as System.Collections.Generic.List<InventoryElement>;
+                var elements = Elements?.GetValue(__instance) as System.Collections.Generic.List<InventoryGrid.Element>;
                 if (inv == null || elements == null) return;
                 // Slots without an item stay 0, so a badge left over from a moved item is hidden.
-                var items = new int[elements.Count];
+                var kinds = new int[elements.Count];
                 int w = inv.GetWidth();
                 foreach (var item in inv.GetAllItems())
                 {
                     // Uses a row-major index, which assumes m_elements follows the inventory
                     // width.
                     int i = item.m_gridPos.y * w + item.m_gridPos.x;
-                    if (i >= 0 && i < items.Length) items[i] = FoodMarks.Kind(item);
+                    if (i >= 0 && i < kinds.Length) kinds[i] = FoodMarks.Kind(item);
                 }
                 for (int i = 0; i < elements.Count; i++)
-                    if (elements[i]) FoodMarks.Apply(elements[i].transform, items[i]);
+                    if (elements[i].m_go) FoodMarks.Apply(elements[i].m_go.transform, kinds[i]);
             }
             catch (Exception) { }
         }
@@ -162,7 +162,7 @@ namespace RootsAndRemedies.Foods
     {
         private static readonly FieldInfo Elements = AccessTools.Field(typeof(HotkeyBar), "m_elements");
         private static readonly FieldInfo Items = AccessTools.Field(typeof(HotkeyBar), "m_items");
-        private static FieldInfo go;   // m_go of the hotbar's private element type, looked up by reflection
+        private static FieldInfo goField;   // m_go of the hotbar's private element type, looked up by reflection
         private static void Postfix(HotkeyBar __instance)
         {
             try
@@ -171,7 +171,7 @@ namespace RootsAndRemedies.Foods
                 if (elements.Count == 0) return;
                 // The element type is private, so m_go is looked up once from the first element's
                 // runtime type and then cached.
-                if (go == null) go = elements[0].GetType().GetField("m_go");
+                if (goField == null) goField = elements[0].GetType().GetField("m_go");
                 var kinds = new int[elements.Count];
                 foreach (var item in items)
                 {
@@ -180,7 +180,7 @@ namespace RootsAndRemedies.Foods
                     if (item.m_gridPos.x >= 0 && item.m_gridPos.x < kinds.Length) kinds[item.m_gridPos.x] = FoodMarks.Kind(item);
                 }
                 for (int i = 0; i < elements.Count; i++)
-                    if (go.GetValue(elements[i]) is GameObject g && g) FoodMarks.Apply(g.transform, kinds[i]);
+                    if (goField.GetValue(elements[i]) is GameObject g && g) FoodMarks.Apply(g.transform, kinds[i]);
             }
             catch (Exception) { }
         }
@@ -201,10 +201,10 @@ namespace RootsAndRemedies.Foods
                 var tmp = topic.GetComponent<TMP_Text>();
                 if (!tmp) return;
                 string t = __instance.m_topic ?? "";
-                int k = 0;
+                int kind = 0;
                 // Any topic that is not a registered name passes 0, which hides the mark.
-                if (Plugin.Registered.TryGetValue(t, out var d)) k = d.Smoked ? 1 : 2;
-                FoodMarks.Icon(tmp, k);
+                if (Plugin.Registered.TryGetValue(t, out var d)) kind = d.Smoked ? 1 : 2;
+                FoodMarks.Icon(tmp, kind);
             }
             catch (Exception) { }
         }

@@ -62,7 +62,7 @@ namespace RootsAndRemedies.Foods
             foreach (var vegetation in Vegetation)
             {
                 if (UnityEngine.Random.value >= UnityEngine.Random.Range(vegetation.m_min, vegetation.m_max)) continue;
-                var position = ZoneSystem.GetZonePos(zone) + new Vector3(UnityEngine.Random.Range(-ZoneSystem.ZoneSize / 2, ZoneSystem.ZoneSize / 2), 0, UnityEngine.Random.Range(-ZoneSystem.ZoneSize / 2, ZoneSystem.ZoneSize / 2));
+                var position = ZoneSystem.GetZonePos(zone) + new Vector3(UnityEngine.Random.Range(-ZoneSystem.c_ZoneSize / 2, ZoneSystem.c_ZoneSize / 2), 0, UnityEngine.Random.Range(-ZoneSystem.c_ZoneSize / 2, ZoneSystem.c_ZoneSize / 2));
                 if ((Heightmap.FindBiome(position) & vegetation.m_biome) == 0) continue;
                 position.y = ZoneSystem.instance.GetGroundHeight(position) + vegetation.m_groundOffset;
                 UnityEngine.Object.Instantiate(vegetation.m_prefab, position, Quaternion.identity);

@@ -4,12 +4,6 @@ using System.Runtime.CompilerServices;
 using TMPro;
 using UnityEngine;
 
-/// <summary>One slot of an inventory grid.</summary>
-public class InventoryElement : MonoBehaviour
-{
-    public ItemDrop.ItemData m_item;
-}
-
 /// <summary>The inventory window: its grid shows the player's inventory every frame; Tab opens and closes it.</summary>
 public class InventoryGui : MonoBehaviour
 {
@@ -41,11 +35,17 @@ public class InventoryGui : MonoBehaviour
 /// <summary>The grid of slots showing an inventory.</summary>
 public class InventoryGrid : MonoBehaviour
 {
-    /// <summary>A slot: an InventoryElement, with a UITooltip that shows the item's tooltip.</summary>
+    /// <summary>One slot of the grid: its object, with a UITooltip that shows the item's tooltip.</summary>
+    public class Element
+    {
+        public GameObject m_go;
+        public UITooltip m_tooltip;
+    }
+
     public GameObject m_elementPrefab;
 
     private Inventory m_inventory;
-    private List<InventoryElement> m_elements = new();
+    private List<Element> m_elements = new();
 
     public Inventory GetInventory() => m_inventory;
 
@@ -64,21 +64,21 @@ public class InventoryGrid : MonoBehaviour
         int count = width * m_inventory.GetHeight();
         while (m_elements.Count < count)
         {
-            var go = m_elementPrefab ? Object.Instantiate(m_elementPrefab, transform) : new GameObject("", typeof(RectTransform), typeof(InventoryElement));
+            var go = m_elementPrefab ? Object.Instantiate(m_elementPrefab, transform) : new GameObject("", typeof(RectTransform));
             go.transform.SetParent(transform, false);
             go.name = "Element " + m_elements.Count;
-            m_elements.Add(go.GetComponent<InventoryElement>());
+            m_elements.Add(new Element { m_go = go, m_tooltip = go.GetComponent<UITooltip>() });
         }
-        foreach (var element in m_elements) element.m_item = null;
+        var items = new ItemDrop.ItemData[m_elements.Count];
         foreach (var item in m_inventory.GetAllItems())
         {
             int index = item.m_gridPos.y * width + item.m_gridPos.x;
-            if (index >= 0 && index < m_elements.Count) m_elements[index].m_item = item;
+            if (index >= 0 && index < items.Length) items[index] = item;
         }
-        foreach (var element in m_elements)
+        for (int i = 0; i < m_elements.Count; i++)
         {
-            var tooltip = element.GetComponent<UITooltip>();
-            if (tooltip) tooltip.Set(element.m_item != null ? element.m_item.m_shared.m_name : "", element.m_item != null ? element.m_item.GetTooltip() : "");
+            var tooltip = m_elements[i].m_tooltip;
+            if (tooltip) tooltip.Set(items[i] != null ? items[i].m_shared.m_name : "", items[i] != null ? items[i].GetTooltip() : "");
         }
     }
 }

@@ -32,7 +32,7 @@ public partial class ZoneSystem : MonoBehaviour
         public bool m_placed;
     }
 
-    public const float ZoneSize = 64f;
+    public const float c_ZoneSize = 64f;
 
     public static ZoneSystem instance;
 
@@ -91,7 +91,7 @@ public partial class ZoneSystem : MonoBehaviour
             int count = (int)n + (Random.value < n - (int)n ? 1 : 0);
             for (int i = 0; i < count; i++)
             {
-                var at = centre + new Vector3(Random.Range(-ZoneSize / 2, ZoneSize / 2), 0f, Random.Range(-ZoneSize / 2, ZoneSize / 2));
+                var at = centre + new Vector3(Random.Range(-c_ZoneSize / 2, c_ZoneSize / 2), 0f, Random.Range(-c_ZoneSize / 2, c_ZoneSize / 2));
                 if ((Heightmap.FindBiome(at) & vegetation.m_biome) == 0) continue;
                 at.y = GetGroundHeight(at) + vegetation.m_groundOffset;
                 Instantiate(vegetation.m_prefab, at, Quaternion.identity);
@@ -104,9 +104,9 @@ public partial class ZoneSystem : MonoBehaviour
 
     /// <summary>Zone (0, 0) is centred on the origin.</summary>
     public static Vector2i GetZone(Vector3 point) =>
-        new Vector2i(Mathf.FloorToInt((point.x + ZoneSize / 2) / ZoneSize), Mathf.FloorToInt((point.z + ZoneSize / 2) / ZoneSize));
+        new Vector2i(Mathf.FloorToInt((point.x + c_ZoneSize / 2) / c_ZoneSize), Mathf.FloorToInt((point.z + c_ZoneSize / 2) / c_ZoneSize));
 
-    public static Vector3 GetZonePos(Vector2i id) => new Vector3(id.x * ZoneSize, 0f, id.y * ZoneSize);
+    public static Vector3 GetZonePos(Vector2i id) => new Vector3(id.x * c_ZoneSize, 0f, id.y * c_ZoneSize);
 }
 
 public class DungeonDB : MonoBehaviour

@@ -54,8 +54,8 @@ public static class Actions
                 if (tip == null) { Say("No such item: " + rest); break; }
                 Say(tip.m_shared.m_name);
                 Say(ItemDrop.ItemData.GetTooltip(tip, 1, false, 0, -1, false));
-                // The pointer rests on the item's slot, which opens the tooltip window.
-                var slot = UnityEngine.Object.FindObjectsOfType<InventoryElement>().FirstOrDefault(e => e.m_item == tip);
+                // The pointer rests on the item's slot (the grid's elements go row by row), which opens the tooltip window.
+                var slot = Inventory.GetAllItems().Contains(tip) ? InventoryGui.instance.m_playerGrid.transform.Find("Element " + (tip.m_gridPos.y * Inventory.GetWidth() + tip.m_gridPos.x)) : null;
                 if (slot) slot.GetComponent<UITooltip>()?.OnHoverStart(slot.gameObject);
                 break;
             case "stamina": Stamina(words.ElementAtOrDefault(1)); break;

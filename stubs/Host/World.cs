@@ -169,7 +169,7 @@ public static partial class World
         var tooltip = new GameObject("InventoryTooltip", typeof(RectTransform));
         tooltip.transform.SetParent(prefabs.transform, false);
         foreach (var part in new[] { "Topic", "Text" }) new GameObject(part, typeof(RectTransform), typeof(TMPro.TextMeshProUGUI)).transform.SetParent(tooltip.transform, false);
-        var element = new GameObject("Element", typeof(RectTransform), typeof(InventoryElement), typeof(UITooltip));
+        var element = new GameObject("Element", typeof(RectTransform), typeof(UITooltip));
         element.transform.SetParent(prefabs.transform, false);
         element.GetComponent<UITooltip>().m_tooltipPrefab = tooltip;
         var window = new GameObject("InventoryGui", typeof(RectTransform));
