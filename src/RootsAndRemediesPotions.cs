@@ -24,7 +24,7 @@ namespace RootsAndRemedies.Foods
         }
 
         private const string Fox = "RNR_FoxgloveFlowers", Lav = "RNR_LavenderFlowers", Mug = "RNR_Mugwort",
-            Head = "RNR_SunflowerHead", Oil = "RNR_SunflowerOil", Bile = "RNR_FishBile", Salt = "RNR_Kaolin",
+            Head = "RNR_SunflowerHead", Oil = "RNR_SunflowerOil", Bile = "RNR_FishBile", Kaolin = "RNR_Kaolin",
             Rose = "RNR_RosemaryLeaves", Oyster = "RNR_OysterMushroom", Fly = "RNR_Fly";
 
         /// <summary>
@@ -33,25 +33,25 @@ namespace RootsAndRemedies.Foods
         private static readonly Def[] Defs = {
             new Def("Potion_health_minor", "Cd", Fox, "1", Mug, "1", Head, "1"),
             new Def("Potion_stamina_minor", "Cd", Lav, "1", Mug, "1", Oil, "1"),
-            new Def("Potion_poisonresist", "Long", Mug, "1", Rose, "1", Salt, "1", Oil, "1"),
+            new Def("Potion_poisonresist", "Long", Mug, "1", Rose, "1", Kaolin, "1", Oil, "1"),
             new Def("Potion_tasty", "Long", Lav, "1", Head, "2", Oyster, "1", Mug, "1"),
-            new Def("Potion_swimmer", "Long", Bile, "1", Rose, "1", Oil, "1", Mug, "1", Salt, "1"),
-            new Def("Potion_frostresist", "Long", Rose, "1", Oil, "1", Salt, "1", Mug, "1"),
+            new Def("Potion_swimmer", "Long", Bile, "1", Rose, "1", Oil, "1", Mug, "1", Kaolin, "1"),
+            new Def("Potion_frostresist", "Long", Rose, "1", Oil, "1", Kaolin, "1", Mug, "1"),
             new Def("Potion_TrollPheromones", "Long", Fly, "1", Bile, "1", Oil, "1", Mug, "1"),
-            new Def("Potion_strength", "Long", Oyster, "2", Bile, "1", Oil, "1", Mug, "1", Salt, "1"),
-            new Def("Potion_health_medium", "Cd", Fox, "2", Bile, "1", Salt, "1", Oyster, "1", Oil, "1"),
-            new Def("Potion_hasty", "Long", Bile, "1", Head, "1", Salt, "1", Oil, "1", Mug, "1"),
-            new Def("Potion_bzerker", "Berserk", Oyster, "2", Fox, "1", Bile, "1", Oil, "1", Salt, "1"),
+            new Def("Potion_strength", "Long", Oyster, "2", Bile, "1", Oil, "1", Mug, "1", Kaolin, "1"),
+            new Def("Potion_health_medium", "Cd", Fox, "2", Bile, "1", Kaolin, "1", Oyster, "1", Oil, "1"),
+            new Def("Potion_hasty", "Long", Bile, "1", Head, "1", Kaolin, "1", Oil, "1", Mug, "1"),
+            new Def("Potion_bzerker", "Berserk", Oyster, "2", Fox, "1", Bile, "1", Oil, "1", Kaolin, "1"),
             new Def("Potion_tamer", "Long", Fly, "1", Bile, "1", Rose, "1", Mug, "1", Oil, "1"),
-            new Def("Potion_BugRepellent", "Long", Fly, "2", Salt, "1", Oil, "1", Mug, "1"),
-            new Def("Potion_barleywine", "Long", Rose, "1", Oil, "1", Salt, "1", Head, "1"),
-            new Def("Potion_stamina_medium", "Cd", Lav, "2", Oil, "1", Salt, "1", Oyster, "1", Mug, "1"),
+            new Def("Potion_BugRepellent", "Long", Fly, "2", Kaolin, "1", Oil, "1", Mug, "1"),
+            new Def("Potion_barleywine", "Long", Rose, "1", Oil, "1", Kaolin, "1", Head, "1"),
+            new Def("Potion_stamina_medium", "Cd", Lav, "2", Oil, "1", Kaolin, "1", Oyster, "1", Mug, "1"),
             new Def("Potion_LightFoot", "Long", Bile, "1", Fly, "1", Oil, "1", Mug, "1"),
-            new Def("Potion_stamina_lingering", "Long", Bile, "1", Oil, "2", Salt, "1", Mug, "1"),
-            new Def("Potion_health_major", "Cd", Fox, "2", Bile, "2", Oil, "1", Salt, "1", Oyster, "1", Mug, "1"),
+            new Def("Potion_stamina_lingering", "Long", Bile, "1", Oil, "2", Kaolin, "1", Mug, "1"),
+            new Def("Potion_health_major", "Cd", Fox, "2", Bile, "2", Oil, "1", Kaolin, "1", Oyster, "1", Mug, "1"),
             new Def("Potion_eitr_minor", "Cd", Mug, "2", Bile, "1", Oil, "1", Oyster, "1"),
-            new Def("Potion_eitr_lingering", "Long", Mug, "2", Oil, "2", Salt, "1", Oyster, "1"),
-            new Def("Potion_health_lingering", "Long", Fox, "1", Rose, "1", Oil, "2", Salt, "1", Mug, "1"),
+            new Def("Potion_eitr_lingering", "Long", Mug, "2", Oil, "2", Kaolin, "1", Oyster, "1"),
+            new Def("Potion_health_lingering", "Long", Fox, "1", Rose, "1", Oil, "2", Kaolin, "1", Mug, "1"),
         };
 
         internal static int Count;

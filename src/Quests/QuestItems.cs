@@ -81,7 +81,7 @@ namespace RootsAndRemedies.Foods.Quests
         {
             if (TextViewer.instance != null)
             {
-                TextViewer.instance.ShowText(TextViewer.Style.Normal, item.m_shared.m_name, item.m_shared.m_description, false);
+                TextViewer.instance.ShowText(TextViewer.Style.Rune, item.m_shared.m_name, item.m_shared.m_description, false);
             }
             foreach (QuestDef q in QuestCatalog.All)
             {

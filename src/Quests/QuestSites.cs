@@ -879,7 +879,7 @@ internal static class QuestSites
             return;
         if (InventoryGui.instance != null && InventoryGui.IsVisible())
             InventoryGui.instance.Hide();
-        TextViewer.instance.ShowText(TextViewer.Style.Normal, title ?? "Inscription", text, false);
+        TextViewer.instance.ShowText(TextViewer.Style.Rune, title ?? "Inscription", text, false);
     }
 
     /// <summary>Keeps the objective's interactable object in place while the player is near.</summary>

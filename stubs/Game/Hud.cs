@@ -83,8 +83,7 @@ public class TextViewer : MonoBehaviour
 {
     public enum Style
     {
-        Normal = 0,
-        Rune = 3,
+        Rune,
     }
 
     public static TextViewer instance;
